@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CameraRTCleanup : MonoBehaviour 
+{
+    void Start() {
+    } 
+
+    void OnDestroy() {
+    }
+}

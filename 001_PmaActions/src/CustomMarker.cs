@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty marker; its type alone tags a custom spot.
+/// </summary>
+public class CustomMarker : ShortcutMarker {
+}

@@ -1,0 +1,63 @@
+using UnityEngine;
+
+/// <summary>
+/// A spherical collision volume.
+/// </summary>
+[AddComponentMenu("Welvidex/Systems/Bounds/Sphere")]
+public class DMBoundsSphere : DMBounds
+{
+	public float BoundsRadius=1;
+	public Color BoundsColor=new Color(0,0,1,0.5f);
+
+	public override bool IsIntersect(Vector3 point,out float distance)
+	{
+		return DMSphere.IsIntersect(GetSphere(),point,out distance);
+	}
+
+	public override bool IsIntersect(DMLine line,out Vector3 intersect,out float distance)
+	{
+		return DMSphere.IsIntersect(GetSphere(),line,out intersect,out distance);
+	}
+
+	public override bool IsIntersect(DMLineSegment segment,out Vector3 intersect,out float distance,out float tSegment)
+	{
+		return DMSphere.IsIntersect(GetSphere(),segment,out intersect,out distance,out tSegment);
+	}
+
+	/// <summary>
+	/// Returns the radius of this volume.
+	/// </summary>
+	public override float GetRadius()
+	{
+		// The radius grows with the product of the axis scales; radius 1 at scale (2,2,2) gives 8.
+		return BoundsRadius*GetUnifiedScale();
+	}
+
+	/// <summary>
+	/// Returns the bounding box associated with this volume.
+	/// </summary>
+	public override Bounds GetBoundingBox()
+	{
+		// The box size comes only from the world scale and does not depend on BoundsRadius.
+		Bounds bounds=new Bounds(transform.position,transform.lossyScale);
+		return bounds;
+	}
+
+	public void OnDrawGizmosSelected()
+	{
+		Gizmos.color=BoundsColor;
+		Gizmos.DrawWireSphere(transform.position,GetRadius());
+	}
+
+	private float GetUnifiedScale()
+	{
+		// Product of the three world-scale axes; a negative axis flips the sign.
+		return transform.lossyScale.x*transform.lossyScale.y*transform.lossyScale.z;
+	}
+
+	private DMSphere GetSphere()
+	{
+		// Rebuilt from the current transform on every call, so moving the object needs no refresh.
+		return new DMSphere(transform.position,GetRadius());
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// All behaviour comes from SpatialIndicator; this type only gives drop points their own type.
+/// </summary>
+public class DeadDropIndicator : SpatialIndicator
+{
+}

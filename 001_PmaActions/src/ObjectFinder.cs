@@ -1,0 +1,8 @@
+using UnityEngine;
+
+internal class ObjectFinder
+{
+	public static void LogStaticReferencesToFile(string suffix)
+	{
+	}
+}

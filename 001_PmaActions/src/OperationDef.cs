@@ -1,0 +1,24 @@
+using UnityEngine;
+
+[System.Serializable]
+public class OperationDef : Definition
+{
+    public int BaseDifficultyModifier;
+    public int BaseReadinessChange;
+    public int ThreatChangeOnSkip;
+    public float RecoveryLevelTimer;
+    [DefinitionReferenceAttribute( typeof( EconomyDef ) )]
+    public string EconomyDefinition;
+
+    public override bool Validate()
+    {
+        bool success = base.Validate();
+        // An unspecified EconomyDefinition fails validation. The other fields have no checks here.
+        if (DMString.IsUnspecified(EconomyDefinition))
+        {
+            Debug.LogError("Economy Def not set for " + Identifier);
+            success = false;
+        }
+        return success;
+    }
+}

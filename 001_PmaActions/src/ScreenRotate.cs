@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This component has no members and does nothing at runtime.
+/// </summary>
+[AddComponentMenu("Welvidex/Menus/Screen Rotate")]
+public class ScreenRotate : MonoBehaviour {
+}
