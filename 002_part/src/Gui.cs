@@ -108,7 +108,7 @@ public class Gui : MonoBehaviour
 				targets[CurrentTarget].animation.Play("backward"+CurrentTarget);
 	}
 	
-	public void Main () {
+	public void Awake () {
 		
 		emptyStyle = new GUIStyle();
 		targets = new GameObject[8];

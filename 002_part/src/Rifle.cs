@@ -153,7 +153,7 @@ public class Rifle : MonoBehaviour
 		SnipFlag = true;
 	}
 	
-	public void Main () {
+	public void Awake () {
 		
 		 shoot = GameObject.Find("Shoot");
 		 shoot.SetActive(false);

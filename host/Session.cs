@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+// Reads typed commands, feeds them to the engine's input, runs frames and prints what the game shows.
+public class Session
+{
+	readonly TextWriter output;
+	readonly HashSet<AudioSource> playing = new HashSet<AudioSource>();
+	readonly Dictionary<Animation, string> clips = new Dictionary<Animation, string>();
+	string cameras = "";
+	string cursor = "";
+	string gui = "";
+	int decals;
+
+	public Session(TextWriter output)
+	{
+		this.output = output;
+	}
+
+	public const string Help =
+		"commands: key K | hold K | release K | button B | click OBJECT | goto OBJECT | wait SECONDS | frames N | look | help | quit";
+
+	/// <summary>Runs one typed command; false when the session ends.</summary>
+	public bool Run(string line)
+	{
+		string[] words = line.Trim().Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
+			return true;
+		string argument = words.Length > 1 ? words[1].Trim() : "";
+		switch (words[0].ToLowerInvariant())
+		{
+		case "key":
+			Engine.SetKey(ParseKey(argument), true);
+			Step();
+			Engine.SetKey(ParseKey(argument), false);
+			Step();
+			break;
+		case "hold":
+			Engine.SetKey(ParseKey(argument), true);
+			Step();
+			break;
+		case "release":
+			Engine.SetKey(ParseKey(argument), false);
+			Step();
+			break;
+		case "button":
+			Engine.SetButton(argument, true);
+			Step();
+			Engine.SetButton(argument, false);
+			Step();
+			break;
+		case "click":
+			Engine.MouseDown(Find(argument));
+			Step();
+			break;
+		case "goto":
+			var player = GameObject.Find("Player");
+			Vector3 place = Find(argument).transform.position;
+			player.transform.position = new Vector3(place.x, player.transform.position.y, place.z);
+			Step();
+			break;
+		case "wait":
+			float seconds = float.Parse(argument, CultureInfo.InvariantCulture);
+			float end = Time.time + seconds;
+			while (Time.time < end - 0.0001f)
+				Step();
+			break;
+		case "frames":
+			for (int i = int.Parse(argument, CultureInfo.InvariantCulture); i > 0; i--)
+				Step();
+			break;
+		case "look":
+			Look();
+			break;
+		case "help":
+			output.WriteLine(Help);
+			break;
+		case "quit":
+			return false;
+		default:
+			output.WriteLine("unknown command: " + words[0] + " (" + Help + ")");
+			break;
+		}
+		return true;
+	}
+
+	static KeyCode ParseKey(string name)
+	{
+		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+	}
+
+	static GameObject Find(string name)
+	{
+		var found = GameObject.Find(name);
+		if (found == null)
+			throw new ArgumentException("no object named " + name);
+		return found;
+	}
+
+	/// <summary>One frame, then what changed on screen and in the speakers.</summary>
+	public void Step()
+	{
+		Engine.Frame();
+		Watch(false);
+	}
+
+	void Look()
+	{
+		Watch(true);
+	}
+
+	void Watch(bool all)
+	{
+		foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)))
+		{
+			if (source.isPlaying && playing.Add(source))
+				output.WriteLine("sound: " + source.name);
+			else if (!source.isPlaying)
+				playing.Remove(source);
+		}
+		foreach (Animation animation in UnityEngine.Object.FindObjectsOfType(typeof(Animation)))
+		{
+			string clip = "";
+			foreach (AnimationState state in animation)
+				if (animation.IsPlaying(state.name))
+					clip = state.name;
+			clips.TryGetValue(animation, out string before);
+			if (clip != (before ?? "") && clip != "")
+				output.WriteLine("animation: " + animation.name + " plays " + clip);
+			clips[animation] = clip;
+		}
+		string nowCameras = string.Join(", ", UnityEngine.Object.FindObjectsOfType(typeof(Camera)).Select(c => c.name).OrderBy(n => n));
+		if (all || nowCameras != cameras)
+			output.WriteLine("camera: " + nowCameras);
+		cameras = nowCameras;
+		string nowCursor = Screen.lockCursor ? "locked" : "free";
+		if (all || nowCursor != cursor)
+			output.WriteLine("cursor: " + nowCursor);
+		cursor = nowCursor;
+		int nowDecals = GameObject.FindGameObjectsWithTag("Decal").Length;
+		if (all || nowDecals != decals)
+			output.WriteLine("decals: " + nowDecals);
+		decals = nowDecals;
+		string nowGui = string.Join("; ", Engine.GuiDrawn);
+		if (all || nowGui != gui)
+			output.WriteLine("gui: " + (nowGui == "" ? "(nothing)" : nowGui));
+		gui = nowGui;
+	}
+}

@@ -1,0 +1,24 @@
+// Stand-in for NGUI's TweenAlpha: tweens the alpha of the widget (or else the panel) on its object.
+using UnityEngine;
+
+public class TweenAlpha : UITweener
+{
+	public float from = 1f;
+	public float to = 1f;
+
+	protected override void OnUpdate(float factor, bool isFinished)
+	{
+		float value = Mathf.Lerp(from, to, factor);
+		UIWidget widget = GetComponent<UIWidget>();
+		if (widget != null)
+		{
+			widget.alpha = value;
+			return;
+		}
+		UIPanel panel = GetComponent<UIPanel>();
+		if (panel != null)
+		{
+			panel.alpha = value;
+		}
+	}
+}
