@@ -3,8 +3,6 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // The sniper range of 002_part, run from the host's scene with typed commands as a player types them.
 public class RangeTests
 {
