@@ -1,4 +1,5 @@
 using System;
+using Server;
 using UnityEngine;
 
 // The start: plays Unity's part. It loads the first scene, runs frames and reads typed commands
@@ -7,7 +8,12 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string scene = args.Length > 0 ? args[0] : RangeScene.Name;
+		string scene = args.Length > 0 ? args[0] : BootScene.Name;
+		// The backend stand-in on a free port of this machine; the boot points the game's ApiUrl at it.
+		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);
+		var server = new GameServer(configuration.ApiKey, configuration.ApiSalt);
+		server.Start(0);
+		BootScene.ApiHost = server.Host;
 		Scenes.Register();
 		Application.LoadLevel(scene);
 		var session = new Session(Console.Out);
@@ -26,6 +32,7 @@ public static class Program
 				Console.WriteLine(e.Message);
 			}
 		}
+		server.Stop();
 		return 0;
 	}
 }

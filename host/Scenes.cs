@@ -7,11 +7,16 @@ public static class Scenes
 {
 	static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>
 	{
+		{ BootScene.Name, BootScene.Build },
+		{ BootScene.FrontendName, BootScene.BuildFrontend },
 		{ RangeScene.Name, RangeScene.Build },
 	};
 
+	/// <summary>The build list: the boot scene first (index 0, where the game's debug menu quits to), then the others.</summary>
 	public static void Register()
 	{
+		foreach (string mission in BootScene.MissionNames)
+			builders[mission] = () => BootScene.BuildMission(mission);
 		Engine.Scenes.Clear();
 		Engine.Scenes.AddRange(builders.Keys);
 		Engine.SceneBuilder = name =>

@@ -14,6 +14,7 @@ public class Session
 	string cameras = "";
 	string cursor = "";
 	string gui = "";
+	string panels = "";
 	int decals;
 
 	public Session(TextWriter output)
@@ -22,7 +23,7 @@ public class Session
 	}
 
 	public const string Help =
-		"commands: key K | hold K | release K | button B | click OBJECT | goto OBJECT | wait SECONDS | frames N | look | help | quit";
+		"commands: key K | hold K | release K | button B | click OBJECT | tap OBJECT | goto OBJECT | wait SECONDS | frames N | look | help | quit";
 
 	/// <summary>Runs one typed command; false when the session ends.</summary>
 	public bool Run(string line)
@@ -55,6 +56,10 @@ public class Session
 			break;
 		case "click":
 			Engine.MouseDown(Find(argument));
+			Step();
+			break;
+		case "tap":
+			UICamera.Tap(FindUI(argument));
 			Step();
 			break;
 		case "goto":
@@ -99,6 +104,38 @@ public class Session
 		if (found == null)
 			throw new ArgumentException("no object named " + name);
 		return found;
+	}
+
+	// A UI object by name (or path ending), among the active objects under the UI roots.
+	static GameObject FindUI(string name)
+	{
+		foreach (UIRoot root in UnityEngine.Object.FindObjectsOfType(typeof(UIRoot)))
+			foreach (Transform child in root.GetComponentsInChildren<Transform>())
+				if (child.gameObject.activeInHierarchy && (child.name == name || Path(child).EndsWith("/" + name)))
+					return child.gameObject;
+		throw new ArgumentException("no UI object named " + name);
+	}
+
+	static string Path(Transform t)
+	{
+		return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+	}
+
+	// The open panels under the UI roots, each with the texts of its labels.
+	static string Panels()
+	{
+		var lines = new List<string>();
+		foreach (UIRoot root in UnityEngine.Object.FindObjectsOfType(typeof(UIRoot)))
+			foreach (UIPanel panel in root.GetComponentsInChildren<UIPanel>())
+			{
+				if (!panel.gameObject.activeInHierarchy)
+					continue;
+				var texts = panel.GetComponentsInChildren<UILabel>()
+					.Where(l => l.gameObject.activeInHierarchy && !string.IsNullOrEmpty(l.text))
+					.Select(l => l.text.Replace("\n", " "));
+				lines.Add("panel " + panel.name + ": " + string.Join(" | ", texts));
+			}
+		return string.Join("\n", lines);
 	}
 
 	/// <summary>One frame, then what changed on screen and in the speakers.</summary>
@@ -149,5 +186,9 @@ public class Session
 		if (all || nowGui != gui)
 			output.WriteLine("gui: " + (nowGui == "" ? "(nothing)" : nowGui));
 		gui = nowGui;
+		string nowPanels = Panels();
+		if (all || nowPanels != panels)
+			output.WriteLine(nowPanels == "" ? "panels: (none)" : nowPanels);
+		panels = nowPanels;
 	}
 }

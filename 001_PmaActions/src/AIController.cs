@@ -860,7 +860,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
       }
     }
     // Normal maps to Unalerted; Surprised, Alert and Attacking all map to Alerted.
-    mCharacter.AlertState = (Character.AlertStates)((AlertState == AlertStates.Normal) ? Character.AlertStates.Unalerted : Character.AlertStates.Alerted);
+    mCharacter.AlertState = (Character.AlertStates)((AlertState == AlertStates.Normal) ? Character.AlertStates.Normal : Character.AlertStates.Alert);
 
     // In Alert the alert path replaces the current path only when one is set. Every other state
     // restores DefaultPatrolPath each frame.
@@ -1062,7 +1062,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
       PmaActions.RefBase<AIController> refAction = action as PmaActions.RefBase<AIController>;
       // Requires an exact type match, so subclasses of eventType receive nothing.
       if (refAction != null && refAction.GetType() == eventType) {
-        refAction.SendEvent();
+        refAction.SendEvent(0);
       }
     }
   }

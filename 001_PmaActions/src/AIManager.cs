@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Team;
-using VO;
+using static Team;
 
 /// <summary>
 /// Tracks data about all managed AI in the scene and disperses information between individual AI

@@ -128,7 +128,7 @@ public class AIPathFollow : AIController.AIFSM.AIState {
     private CSMovement.MoveTypes GetMoveTypeForAlertState() {
         // This relies on the enum order: Suspicious and anything below it use the normal move
         // type, and everything above uses the alert type.
-        if(mAIController.AlertState <= AIController.AlertStates.Suspicious) {
+        if(mAIController.AlertState <= AIController.AlertStates.Surprised) {
             return CurrentPath != null ? CurrentPath.NormalMoveType : DefaultNormalMoveType;
         }
         else {

@@ -119,7 +119,7 @@ public class AIRadio : AIController.AIFSM.AIState {
             }
 
             // Surprise-driven calls are considered only at IdleAlert or below.
-            if (mAIController.AlertState <= AIController.AlertStates.IdleAlert && SurprisedState != null && SurprisedState.TotalRadioTriggerValue >= SurpriseRadioTriggerThreshold) {
+            if (mAIController.AlertState <= AIController.AlertStates.Alert && SurprisedState != null && SurprisedState.TotalRadioTriggerValue >= SurpriseRadioTriggerThreshold) {
                 float lTimeSinceLastSurprise = Time.time - SurprisedState.LastSurpriseTime;
                 float lResurpriseThreshold = DelayAfterResurpriseMinorEvent;
 
@@ -199,7 +199,7 @@ public class AIRadio : AIController.AIFSM.AIState {
                 // vestibule that gives cover.
                 if (Mathf.Abs(mAIController.transform.position.z) > NearZPlaneDistAttackingPlayer) {
                     CSVestibule lCSVestibule = mCharacter.State<CSVestibule>();
-                    if (lCSVestibule != null && lCSVestibule.IsActive() && lCSVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside && lCSVestibule.VestibuleObject != null && lCSVestibule.VestibuleObject.CoverType != EVestibuleCoverType.None) {
+                    if (lCSVestibule != null && lCSVestibule.IsActive() && lCSVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside && lCSVestibule.VestibuleObject != null) {
                         // do nothing
                     } else {
                         // cannot radio since is not close to player and not in cover

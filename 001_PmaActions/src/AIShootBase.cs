@@ -231,7 +231,7 @@ public class AIShootBase : AIController.AIFSM.AIState {
             Gizmos.DrawSphere(mData.CoverVestibule.transform.position, 0.25f);
 
             if (mData.CSVestibule != null) {
-                var vestSync = mData.CSVestibule.CurrentFacing == CSVestibuleBase.Facing.Left ? mData.CoverVestibule.FaceLeftSync : mData.CoverVestibule.FaceRightSync;
+                var vestSync = mData.CSVestibule.CurrentFacing == Vestibule.Side.Left ? mData.CoverVestibule.FaceLeftSync : mData.CoverVestibule.FaceRightSync;
                 DMDebug.DrawTransform(vestSync, 0.25f, Color.green);
             }
         }

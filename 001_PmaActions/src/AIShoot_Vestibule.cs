@@ -135,7 +135,7 @@ public class AIShoot_Vestibule : AIShootBase
 		{
 			if (mData.CSVestibule.CanSwitch)
 			{
-				mData.CSVestibule.RequestedAction = ((mData.CSVestibule.CurrentFacing == Vestibule.Side.Right) ? CSVestibuleBase.Action.CrouchInvRight : CSVestibuleBase.Action.CrouchInvLeft);
+				mData.CSVestibule.RequestedAction = ((mData.CSVestibule.CurrentFacing == Vestibule.Side.Right) ? CSVestibuleBase.Action.SwitchLeft : CSVestibuleBase.Action.SwitchRight);
 			}
 			else
 			{

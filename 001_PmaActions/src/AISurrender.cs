@@ -21,12 +21,12 @@ public class AISurrender : AIController.AIFSM.AIState
 
 	private bool IsSurrendering()
 	{
-		return mCSSurrender != null && mCSSurrender.IsActive() && mCSSurrender.CurrentPhase < CSSurrender.Phase.Loop;
+		return mCSSurrender != null && mCSSurrender.IsActive() && mCSSurrender.CurrentPhase < CSSurrender.SurrenderPhase.Surrendered;
 	}
 
 	private bool HasSurrendered()
 	{
-		return mCSSurrender != null && mCSSurrender.IsActive() && mCSSurrender.CurrentPhase >= CSSurrender.Phase.Exit;
+		return mCSSurrender != null && mCSSurrender.IsActive() && mCSSurrender.CurrentPhase >= CSSurrender.SurrenderPhase.Surrendered;
 	}
 
 	private bool IsAlone()

@@ -180,7 +180,7 @@ public class AssemblyActivationTracker : MonoBehaviour {
 			AIController ai = mSpawnedChildAI[i];
 			
 			// Counts living tracked AI that reached at least Suspicious and can be respawned.
-			if (ai != null && ai.HighestPreviousAlertState >= AIController.AlertState.Suspicious
+			if (ai != null && ai.HighestPreviousAlertState >= AIController.AlertStates.Surprised
 			    && ai.CanBeRespawned) 
 			{
 				Health aiHealth = ai.GetComponent<Health>();
@@ -202,7 +202,7 @@ public class AssemblyActivationTracker : MonoBehaviour {
 			// Also counts points despawned while alert within the last 3 s. For example, despawned
 			// at 10.0 and deactivated at 12.5 counts, while 13.5 does not.
 			if (mSpawnPoints[i].HasDespawned &&
-			    mSpawnPoints[i].DespawnedAlertState >= AIController.AlertState.Suspicious)
+			    mSpawnPoints[i].DespawnedAlertState >= AIController.AlertStates.Surprised)
 			{
 				const float eventValidTime = 3;
 				float dt = Time.time - mSpawnPoints[i].DespawnedTime;

@@ -8,7 +8,10 @@ public enum AudioSetPlayMode
 
 public enum InstanceLimitModes
 {
-    KeepLast
+    KeepLast,
+    ReplaceOldest,
+    ReplaceNewest,
+    PreventNew
 }
 
 public class AudioSet : ScriptableObject

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using FSM = DM.FiniteStateMachine;
 
 /// <summary>
 /// Plays AnimationName on entry and completes once it finishes. Set the name through Push(string).

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using FSM = DM.FiniteStateMachine;
 
 /// <summary>
 /// Walks the character to a target spot, then turns it into the target rotation. Move runs in

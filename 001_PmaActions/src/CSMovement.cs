@@ -1,6 +1,6 @@
 using System;
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 // Movement state, changes animations based on player direction and speed
@@ -39,6 +39,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 		Walk,
 		Patrol,
 		Run,
+		WalkBackwards,
 	}
 
 	#endregion
@@ -54,6 +55,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 			"walk",			// MoveTypes.Walk
 			"walk",			// MoveTypes.Patrol
 			"run",			// MoveTypes.Run
+			"strafe_walk_backward",	// MoveTypes.WalkBackwards
 		},
 		{
 			// In alert
@@ -61,6 +63,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 			"alert_walk",	// MoveTypes.Walk
 			"alert_walk",	// MoveTypes.Patrol
 			"alert_run",	// MoveTypes.Run
+			"strafe_walk_backward",	// MoveTypes.WalkBackwards
 		}
 	};
 	
@@ -74,6 +77,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 			null,			// MoveTypes.Walk
 			null,			// MoveTypes.Patrol
 			"run_180_turn",	// MoveTypes.Run
+			null,			// MoveTypes.WalkBackwards
 		},
 		{
 			// In alert
@@ -81,6 +85,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 			null,			// MoveTypes.Walk
 			null,			// MoveTypes.Patrol
 			"run_180_turn",	// MoveTypes.Run
+			null,			// MoveTypes.WalkBackwards
 		}
 	};
 
@@ -88,7 +93,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 	/// Indexed by (int)MoveTypes, so its order must match the enum and the second dimension of both
 	/// name tables.
 	/// </summary>
-	private float[] mAnimationSpeeds = new float[4];		// {SNEAK, WALK, PATROL, RUN}
+	private float[] mAnimationSpeeds = new float[5];		// {SNEAK, WALK, PATROL, RUN, WALKBACKWARDS}
 
 	Config mConfig;
 
@@ -113,7 +118,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 	// Constructors
 	#region Constructors
 
-	public CSMovement(CharacterFSM fsm, Character.Character character, Config config) : base(fsm, character)
+	public CSMovement(CharacterFSM fsm, Character character, Config config) : base(fsm, character)
 	{
 		mConfig = config;
 		ApplySpeedMultipliers();
@@ -212,6 +217,7 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 		mAnimationSpeeds[(int)MoveTypes.Walk] = mConfig.WalkSpeedMultiplier;
 		mAnimationSpeeds[(int)MoveTypes.Patrol] = mConfig.PatrolSpeedMultiplier;
 		mAnimationSpeeds[(int)MoveTypes.Run] = mConfig.RunSpeedMultiplier;
+		mAnimationSpeeds[(int)MoveTypes.WalkBackwards] = mConfig.WalkSpeedMultiplier;
 	}
 
 	public void Activate(MoveTypes moveType, Vector3 destination)

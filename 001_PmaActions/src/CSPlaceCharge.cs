@@ -1,6 +1,6 @@
 using System;
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 /// <summary>
@@ -51,7 +51,7 @@ public class CSPlaceCharge : CSInteract
 		get { return mPhase; }
 	}
 
-	public CSPlaceCharge(CharacterFSM fsm, Character.Character Character, Config config) : base(fsm, Character)
+	public CSPlaceCharge(CharacterFSM fsm, Character Character, Config config) : base(fsm, Character)
 	{
 		mConfig = config;
 	}

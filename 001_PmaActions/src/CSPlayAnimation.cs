@@ -1,5 +1,5 @@
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 /// <summary>
@@ -10,7 +10,7 @@ public class CSPlayAnimation : CharacterFSM.CharState
 	private string mAnimationName;
 	private Transform mSyncTransform;
 	
-	public CSPlayAnimation(CharacterFSM fsm, Character.Character Character) : base(fsm, Character)
+	public CSPlayAnimation(CharacterFSM fsm, Character Character) : base(fsm, Character)
 	{
 	}
 	

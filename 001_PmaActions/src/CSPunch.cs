@@ -1,5 +1,5 @@
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 public class CSPunch : CharacterFSM.CharState
@@ -11,7 +11,7 @@ public class CSPunch : CharacterFSM.CharState
 	
 	private bool mDoneHits;
 
-	public CSPunch(CharacterFSM fsm, Character.Character Character) : base(fsm, Character)
+	public CSPunch(CharacterFSM fsm, Character Character) : base(fsm, Character)
 	{
 	}
 
@@ -34,9 +34,9 @@ public class CSPunch : CharacterFSM.CharState
 			mDoneHits = true;
 			
 			// Scans every character in the scene, so the cost grows with the number of characters.
-			Object[] characters = Object.FindObjectsOfType(typeof(Character.Character));
+			Object[] characters = Object.FindObjectsOfType(typeof(Character));
 			
-			foreach (Character.Character character in characters)
+			foreach (Character character in characters)
 			{
 				if (character != mCharacter)
 				{

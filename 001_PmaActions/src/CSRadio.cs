@@ -1,6 +1,6 @@
 using System;
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 /// <summary>
@@ -33,7 +33,7 @@ public class CSRadio : CharacterFSM.CharState
     private StatsModel mStats;
 	private AudioSetInstance mRadioTellSound;
 
-	public CSRadio (CharacterFSM fsm, Character.Character Character, Config config) : base(fsm, Character)
+	public CSRadio (CharacterFSM fsm, Character Character, Config config) : base(fsm, Character)
 	{
 		mConfig = config;
 	}

@@ -1,12 +1,12 @@
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 public class CSRethrowGrenade : CharacterFSM.CharState
 {
 	private Bullet mGrenade;
 	
-	public CSRethrowGrenade(CharacterFSM fsm, Character.Character character) : base(fsm, character)
+	public CSRethrowGrenade(CharacterFSM fsm, Character character) : base(fsm, character)
 	{
 	}
 	

@@ -1,6 +1,6 @@
 using System;
-using Character;
-using FSM;
+using static Character;
+using static FSM;
 using UnityEngine;
 
 // This is for the lunge-back that happens whenever the player exits from a
@@ -55,7 +55,7 @@ public class CSReturn : CharacterFSM.CharState
 		"run_relaxed",	// MoveTypes.Run
 	};
 
-    public CSReturn(CharacterFSM fsm, Character.Character Character, Config config) : base(fsm, Character)
+    public CSReturn(CharacterFSM fsm, Character Character, Config config) : base(fsm, Character)
     {
         mConfig = config;
     }

@@ -34,6 +34,7 @@ IReloadState {
 		Turn,
 		Exit,
 		Reload,
+		None,
 	};
 
 	public enum AimPose

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Character;
+using static Character;
 
 /// <summary>
 /// Attacker side of a synced hand-to-hand move. The victim runs CSStealthKill_Target, which this

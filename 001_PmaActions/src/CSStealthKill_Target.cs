@@ -1,5 +1,5 @@
 using UnityEngine;
-using Character;
+using static Character;
 
 /// <summary>
 /// Victim side of a hand-to-hand move. It never picks success or failure itself; the attacker

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Character;
+using static Character;
 
 public class CSStunned : CharacterFSM.CharState {
 	public float EndTime;

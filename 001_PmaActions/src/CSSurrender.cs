@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using Character;
+using static Character;
 
 /// <summary>
 /// Scared until aimed at continuously for TimeToSurrender seconds, then Surrendering, then the

@@ -109,11 +109,11 @@ public class CSVestibule_Aim : CSVestibuleBase
 
         if(mConfig.UseVestibulePopOffsets)
         {
-            Transform SyncTrans = mData.Facing == CSVestibuleBase.Side.Left ? VestibuleObject.FaceLeftSync : VestibuleObject.FaceRightSync;
+            Transform SyncTrans = mData.Facing == Vestibule.Side.Left ? VestibuleObject.FaceLeftSync : VestibuleObject.FaceRightSync;
 
             // Lateral offset along the sync transform's right axis, chosen once per entry in the
             // range [-OffsetLeft, OffsetRight]. A negative value shifts left.
-            float RightOffset = mData.Facing == CSVestibuleBase.Side.Left ? 
+            float RightOffset = mData.Facing == Vestibule.Side.Left ? 
                                 Random.Range(-VestibuleObject.FaceLeftOffsetLeft, VestibuleObject.FaceLeftOffsetRight) : Random.Range(-VestibuleObject.FaceRightOffsetLeft, VestibuleObject.FaceRightOffsetRight);
 
             mOriginalSyncPos = SyncTrans.position;
@@ -256,7 +256,7 @@ public class CSVestibule_Aim : CSVestibuleBase
 
         if(mConfig.UseVestibulePopOffsets)
         {
-            Transform SyncTrans = mData.Facing == CSVestibuleBase.Side.Left ? VestibuleObject.FaceLeftSync : VestibuleObject.FaceRightSync;
+            Transform SyncTrans = mData.Facing == Vestibule.Side.Left ? VestibuleObject.FaceLeftSync : VestibuleObject.FaceRightSync;
 
             //Sync back to 0 over the duration
             mCharacterAnim.StartWorldSync(SyncTrans, mConfig.ExitAimTime);
@@ -269,9 +269,9 @@ public class CSVestibule_Aim : CSVestibuleBase
 
     protected void InitAimCameraObj()
     {
-        if(this.Character.CompareTag("Player"))
+        if(mCharacter.CompareTag("Player"))
         { 
-            mPlayerController = Character.GetComponent<PlayerController>();
+            mPlayerController = mCharacter.GetComponent<PlayerController>();
             
             mCustomAimCameraObj = new GameObject("Custom Aim Camera");
             mCustomAimCameraProperties = mCustomAimCameraObj.AddComponent<CameraProperties>();
@@ -359,7 +359,7 @@ public class CSVestibule_Aim : CSVestibuleBase
             {
                 // The vestibule's camera for the current side. If it is null, nothing is pushed,
                 // and PopAimCamera then does nothing.
-                mCurrentAimCameraObj = CurrentFacing == CSVestibuleBase.Side.Left ? VestibuleObject.AimLeftCameraObject : VestibuleObject.AimRightCameraObject;
+                mCurrentAimCameraObj = CurrentFacing == Vestibule.Side.Left ? VestibuleObject.AimLeftCameraObject : VestibuleObject.AimRightCameraObject;
 
                 if(mCurrentAimCameraObj != null)
                 {

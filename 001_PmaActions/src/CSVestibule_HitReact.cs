@@ -33,7 +33,7 @@ public class CSVestibule_HitReact : CSVestibuleBase
         { 
             // AI switches to the light low-cover reaction for any non-high cover. Players get a
             // side-specific clip per cover type, and any other type keeps the default.
-            if(Character.GetComponent<AIController>())
+            if(mCharacter.GetComponent<AIController>())
             {
                 if(CoverType != Vestibule.Type.High)
                 {

@@ -40,7 +40,7 @@ public class CSVestibule_Switch : CSVestibuleBase
     public void Activate(Vestibule target)
     {
         mTargetVestibule		= target;
-        mTargetVestibule.Owner	= Character;
+        mTargetVestibule.Owner	= mCharacter;
 
         Activate();
 
@@ -55,7 +55,7 @@ public class CSVestibule_Switch : CSVestibuleBase
     {
         CurrentPhase				= CSVestibuleBase.Phase.Inside_Switching;
 
-        mTargetSide = mData.Facing == CSVestibuleBase.Side.Left ? Vestibule.Side.Right : Vestibule.Side.Left;
+        mTargetSide = mData.Facing == Vestibule.Side.Left ? Vestibule.Side.Right : Vestibule.Side.Left;
 
         mAnimationState = mCharacterAnim.Play(GetAnimName(), 0.0f);
 

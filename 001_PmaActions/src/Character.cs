@@ -709,7 +709,7 @@ public class Character : MonoBehaviour
 					&& vestState.VestibuleObject != null) {
 					switch(vestState.VestibuleObject.CoverType) {
 						case Vestibule.Type.Relaxed: {
-								Vector3 right = (vestState.CurrentFacing == FacingSign.Left)
+								Vector3 right = (vestState.CurrentFacing == Vestibule.Side.Left)
 									? -vestState.VestibuleObject.FaceLeftSync.right
 									: vestState.VestibuleObject.FaceRightSync.right;
 								// In relaxed cover the target moves half a unit sideways along the

@@ -426,7 +426,7 @@ public class CharacterSpawnManager : MonoBehaviour
 		}
 		foreach(CharacterSpawnPoint csp in FindObjectsOfType(typeof(CharacterSpawnPoint)))
 		{
-			if(csp.CharacterType == CharacterSpawnPoint.CharacterTypes.Civilian && !csp.BelongsToASpawnGroup)
+			if(csp.CharacterType == CharacterSpawnPoint.CharTypes.Civilian && !csp.BelongsToASpawnGroup)
 			{
 				csp.ManagedSpawn();
 			}

@@ -60,7 +60,8 @@ public class CharacterSpawnPoint : MonoBehaviour, PmaActions.IRefObject
 	public enum CharTypes
 	{
 		AI,
-		Player
+		Player,
+		Civilian
 	}
 
 	public int Priority = 0;

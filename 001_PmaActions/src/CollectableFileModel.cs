@@ -659,7 +659,7 @@ public class CollectableFileModel : MonoBehaviour
         CheckInitialized();
 
         // Unlike CompleteAllFiles, this does not call VerifySharedInventory afterwards.
-        foreach (SetData setData in mSets[(int)CollectableFileTypes.LaunchPlans])
+        foreach (SetData setData in mSets[(int)CollectableFileTypes.LaunchPlan])
             CompleteFile(setData);
     }
 

@@ -28,7 +28,7 @@ public class CollectablesMenuPanel : DraggableGridMenuPanel
 	{
 		base.OnPanelShown(reset);
 
-		if (fileType == CollectableFileTypes.Blueprints)
+		if (fileType == CollectableFileTypes.Blueprint)
 		{
 			// give the menu a half second to actually be shown before presenting the dialog
 			Invoke("ShowBlueprintsHelpEvent", 0.5f);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Analytics;
 
 [AddComponentMenu("Welvidex/Systems/Configuration/Configuration State")]
 public class ConfigurationState : ScriptableObject

@@ -390,6 +390,26 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 		return GetCurrentPanelReference(_topPanelStackDepth);
 	}
 
+	/// <summary>
+	/// Searches the stacks of every depth, top first, matching the element key, so
+	/// "Frontend/MainMenuPanel" and "MainMenuPanel" find the same panel.
+	/// </summary>
+	public DMUIPanel FindPanel(string panelName)
+	{
+		var key = DMUIReference.GetElementKey(panelName);
+		foreach (var depth in GetPanelStackDepths(false))
+		{
+			foreach (var reference in GetPanelStack(depth))
+			{
+				if (DMUIReference.GetElementKey(reference.name) == key)
+				{
+					return reference.panel;
+				}
+			}
+		}
+		return null;
+	}
+
 	public DMUIPanel FindPanel(string panelName, int depth)
 	{
 		var stack = GetPanelStack(depth);
@@ -655,7 +675,10 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 	public GameObject InstantiateElement(GameObject prefab)
 	{
 		GameObject parent = this.GetParent(prefab);
-		return DMGameObject.Instantiate(parent, prefab);
+		GameObject element = DMGameObject.Instantiate(parent, prefab);
+		// Elements keep their prefab's name: panels and element lookups go by it.
+		element.name = prefab.name;
+		return element;
 	}
 
 	public void InitReference(string elementName)

@@ -106,6 +106,14 @@ public class DamageTargets : MonoBehaviour
     #endregion
 
     /// <summary>
+    /// Raycast without an ignore list, as an array (a copy, not the shared list).
+    /// </summary>
+    public static RaycastHit[] Raycast(Vector3 origin, Vector3 direction, float range, GameObject source, int layerMask)
+    {
+        return Raycast(origin, direction, range, source, layerMask, null).ToArray();
+    }
+
+    /// <summary>
     /// Only colliders on the "Character" layer within range of the origin are considered, giving at
     /// most one entry per collider. The first target in array order whose bounds the ray crosses is
     /// taken, not the nearest. layerMask applies only to the blocking check.

@@ -22,6 +22,11 @@ public class DifficultySpawnDef : Definition {
         Grenade_04,
         Officer_01,
         Tutorial_01,
+        Boss_01,
+        FbiSupport_01,
+        FbiUnarmed_01,
+        Police_01,
+        Veteran_01,
     };
 
     /// <summary>

@@ -647,7 +647,7 @@ public class EquipMenuPanel : DraggableGridMenuPanel
 				var gun = equipItem.inventoryItem as GunDef;
 				// Guns with no ammo type go straight into slot 0. All others open the slot picker,
 				// which refreshes through OnEquipPopupFinished.
-				if (gun.AmmoType == Ammo.AmmoTypes.NONE)
+				if (gun.AmmoType == AmmoTypes.None)
 				{
 					inventoryModel.Equip(equipItem.inventoryItem, 0);
 				

@@ -133,7 +133,7 @@ public class FrontendManager : SingletonMonoBehaviour<FrontendManager>
         SingletonMonoBehaviour<DMUIManager>.instance.Play(audioSets.loadingEntrySound);
     }
 
-    public ConfirmDialog ShowDialog(string title, string message, ConfirmDialogDelegate okButtonCallback)
+    public ConfirmDialog ShowDialog(string title, string message, ConfirmDialogDelegate okButtonCallback = null)
     {
         ConfirmDialog dialog = SingletonMonoBehaviour<DMUIManager>.instance.ShowPopup("Frontend/ConfirmDialog") as ConfirmDialog;
         dialog.Show(title, message, okButtonCallback);

@@ -61,7 +61,7 @@ public class GA_HttpConnection : SingletonHttpConnection<GA_HttpConnection>
     public void Init()
     {	
         protocol = "http";
-        host = "api.gameanalytics.com";			
+        host = Configuration.Instance.InitialState.AnalyticsConfig.ServiceHost;
     }  
 	
 	/// <summary>Starts this instance and enables networking</summary>

@@ -37,7 +37,7 @@ public class GunDef : WeaponDef
     public int BulletsPerShot = 1;
 
     /// <summary> Ammo type the gun uses. </summary>
-    public AmmoTypes AmmoType = AmmoTypes.AmmoNone;
+    public AmmoTypes AmmoType = AmmoTypes.None;
 
     /// <summary> Number of shots contained in each clip. </summary>
     public int ClipSize = 8;

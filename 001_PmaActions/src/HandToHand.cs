@@ -104,12 +104,12 @@ public class HandToHand : MonoBehaviour, IAutoUpgradeable
 			{
 				AI = charShadow.GetComponent<AIController>();
 				// Alerted enemies that always block never get a shadow move.
-				if (AI != null && false == (AI.AlertState > Character.AlertStates.Normal && AI.AlwaysBlockHandToHand))
+				if (AI != null && false == (AI.AlertState > AIController.AlertStates.Normal && AI.AlwaysBlockHandToHand))
 				{
 					bShadowMoveFound = true;
 					// An aware shadow does not set bFoundValidMove. The kickback check still runs,
 					// and if it picks nothing, the shadow is returned with the default AwareKill.
-					if (AI != null && AI.AlertState > Character.AlertStates.Normal
+					if (AI != null && AI.AlertState > AIController.AlertStates.Normal
 						&& AI.Target == mCharacter.gameObject)
 					{
 						bCharAware = true;
@@ -200,7 +200,7 @@ public class HandToHand : MonoBehaviour, IAutoUpgradeable
 							// Example: Delay 1.5 and encounter at 10 allow a kickback after 11.5;
 							// alerted always-block enemies skip the delay.
 							if (Time.time > (EnemyEncounterTime + AI.KickBackConfig.Delay)
-							|| (AI.AlwaysBlockHandToHand && AI.AlertState > Character.AlertStates.Normal))
+							|| (AI.AlwaysBlockHandToHand && AI.AlertState > AIController.AlertStates.Normal))
 							{
 								eMove = HandToHandMoves.Kickback;
 								AI.LastKickTime = Time.time;

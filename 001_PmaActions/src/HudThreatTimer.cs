@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Fidelity;
 
 /// <summary>
 /// Shows the threat level as a fill meter and digit, then swaps to a countdown while the level

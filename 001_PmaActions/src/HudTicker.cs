@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Fidelity;
 
 /// <summary>
 /// Scrolls pooled icon-and-text labels from startPoint towards endPoint, queueing each new one

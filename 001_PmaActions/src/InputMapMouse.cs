@@ -41,5 +41,32 @@ public class InputMapMouse : InputMapBase
             NegativeButton = neg;
         }
     }
+
+    public override void Update()
+    {
+        mAnyButtonState = InputButtonStates.Up;
+
+        if (ButtonMappings != null)
+        {
+            foreach (ButtonData buttonData in ButtonMappings)
+            {
+                if (buttonData.RealButtons != null)
+                {
+                    // Any of the bound mouse buttons held holds the virtual button.
+                    bool anyDown = false;
+
+                    foreach (int value in buttonData.RealButtons)
+                    {
+                        InputMouseButtons button = (InputMouseButtons)value;
+                        anyDown = anyDown || mInput.GetKey(KeyCode.Mouse0 + (int)button);
+                    }
+
+                    int index = (int)buttonData.VirtualButton;
+                    mButtonState[index] = UpdateButtonState(mButtonState[index], anyDown);
+                    mAnyButtonState = InputMap.CombineButtons(mAnyButtonState, mButtonState[index]);
+                }
+            }
+        }
+    }
 }
 #endregion

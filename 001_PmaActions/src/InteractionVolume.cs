@@ -194,7 +194,7 @@ public class InteractionVolume : MonoBehaviour
 		// only while open. A vent that is interacting falls through to the later branches.
 		if (mVent != null && !mVent.IsInteracting) 
 		{
-			return mVent.State == Vent.VentState.Open && mVent.ValidateInteraction(character) != null;
+			return mVent.State == Vent.States.Open && mVent.ValidateInteraction(character) != null;
 		}
 		else if (mInteractable != null && !mInteractable.IsInteracting)
 		{
@@ -600,7 +600,7 @@ public class InteractionVolume : MonoBehaviour
 				var vestibule = vol.mVestibule;
 				if(vestibule)
 				{
-					if(vestibule.GetInteractionSide(mCharacter) == Vestibule.InteractionSide.Left)
+					if(vestibule.GetInteractionSide(mCharacter) == Vestibule.Side.Left)
 					{
 						vestibule.Highlight = Vestibule.HighlightSide.Left;
 					}
@@ -659,7 +659,7 @@ public class InteractionVolume : MonoBehaviour
 						ladder.GetClosestEndTransform(mCharacter.transform.position, out t, out isBottom);
 						// The prompt points up at the bottom end of the ladder and down at the top
 						// end.
-						pt = isBottom ? InteractPrompt.PromptType.Ladder_Up : InteractPrompt.PromptType.Ladder_Down;
+						pt = isBottom ? InteractPrompt.PromptType.Ladder : InteractPrompt.PromptType.LadderDown;
 					}
 				}
 				if(pt != InteractPrompt.PromptType.None)

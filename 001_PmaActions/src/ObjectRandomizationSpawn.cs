@@ -89,7 +89,7 @@ public class ObjectRandomizationSpawn : RandomizationSpawnBase
     {
         foreach (ProceduralLevelManager.SpawnedAssembly assembly in assemblies)
         {
-            GameObject spawnedAssembly = assembly.SpawnedGameObject;
+            GameObject spawnedAssembly = assembly.root;
 
             LevelGoalSearchable[] levelGoals = spawnedAssembly.GetComponentsInChildren<LevelGoalSearchable>(true);
             Searchable[] computers = spawnedAssembly.GetComponentsInChildren<Searchable>(true);

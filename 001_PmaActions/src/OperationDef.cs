@@ -7,7 +7,7 @@ public class OperationDef : Definition
     public int BaseReadinessChange;
     public int ThreatChangeOnSkip;
     public float RecoveryLevelTimer;
-    [DefinitionReferenceAttribute( typeof( EconomyDef ) )]
+    [DefinitionReference( typeof( EconomyDef ) )]
     public string EconomyDefinition;
 
     public override bool Validate()

@@ -188,7 +188,7 @@ public class PCCrouch : PlayerController.PlayerFSM.PlayerState
 				mInteractionLadder = mCharacter.InteractionVolumes.GetActiveComponent<Ladder>();
                 // If both directions are pressed, Down wins. The action is applied once crouch
                 // becomes interruptible, further down.
-                mLadderAction = ladderDown ? CSLadder.Actions.Down : CSLadder.Actions.Up;
+                mLadderAction = ladderDown ? CSLadder.Actions.ClimbDown : CSLadder.Actions.ClimbUp;
                 exiting = true;
 			}
 		}

@@ -205,7 +205,7 @@ public class PauseMenu : MonoBehaviour {
 
         foreach(var feature in enumValues) {
             // None is skipped here but still counted in the heights above.
-            if (feature != Configuration.Features.None) {
+            if (feature != Configuration.Features.Invalid) {
                 DMGui.Label(lineRect, feature.ToString() + ":");
                 if (DMGui.Button(viewRect, Configuration.IsEnabled(feature) ? "On" : "Off")) {
                     Configuration.SetEnabled(feature, !Configuration.IsEnabled(feature));

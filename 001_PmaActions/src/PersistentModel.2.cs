@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-public abstract class PersistentModel : MonoBehaviour
+public abstract partial class PersistentModel : MonoBehaviour
 {
     public PersistentModelUpdateHandler OnUpdated;
 

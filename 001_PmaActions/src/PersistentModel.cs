@@ -5,7 +5,7 @@ using UnityEngine;
 /// to pass during gameplay and subsequently need to be tracked
 /// and also saved and restored.
 /// </summary>
-public class PersistentModel : MonoBehaviour, IActivable {
+public partial class PersistentModel : MonoBehaviour, IActivable {
 	
 	/// <summary>
 	/// A type of state... Infinite state.  Retains its state ACROSS levels AND campaign.
@@ -26,52 +26,12 @@ public class PersistentModel : MonoBehaviour, IActivable {
     public bool Enabled { get; set; }
 
     /// <summary>
-    /// Called when the campaign starts.  Allows for campaign level initialization.
-    /// </summary>
-    /// <param name="difficulty"></param>
-    public virtual void OnCampaignStart( int difficulty, PersistenceDefaults campaignDefaults )
-    {
-    }
-    
-    /// <summary>
-    /// Called when a campaign session ends.  CampaignWide State should be reset in this method.
-    /// </summary>
-    public virtual void OnCampaignEnd( PersistenceDefaults persistenceDefaults )
-    {        
-    }
-
-    /// <summary>
-    /// Called right before a level starts up.
-    /// </summary>
-    public virtual void OnLevelStart()
-    {
-    }
-
-    /// <summary>
-    /// Called when a level ends.  Level dependent state should be reset in this method.
-    /// </summary>
-    public virtual void OnLevelEnd( LevelCompleteType completeType, bool stateIsValid )
-    {
-    }
-
-    /// <summary>
     /// Reports requests for additional storage for the serialized object if needed.
     /// </summary>
     public virtual int ReportStorageRequestSize()
     {
         // The base requests no extra storage.
         return 0;
-    }
-
-    /// <summary>
-    /// Called when a game needs to be serialized for saving.
-    /// </summary>
-    /// <returns></returns>
-    public virtual Persistence OnSaveGame()
-    {
-        // If the chunk data reads back as null, the manager logs it on load and calls
-        // OnMissingStateData for this model instead.
-        return null;
     }
 
     /// <summary>
@@ -83,34 +43,6 @@ public class PersistentModel : MonoBehaviour, IActivable {
         // Returning false aborts loading of the whole file this chunk came from, and the manager
         // then resets state; the base accepts anything.
         return true;
-    }
-
-    /// <summary>
-    /// Called at post load to tell the model state to take any post-load actions, if necessary.
-    /// </summary>
-    public virtual void OnPostLoadGame( GameStateResult result )
-    {
-    }
-    
-    /// <summary>
-    /// Called when a game is fully reset to it's default state.  Rely on defaults when present.
-    /// </summary>
-    public virtual void OnReset( PersistenceDefaults defaultsOverride )
-    {        
-    }
-
-    /// <summary>
-    /// Called when save data is found missing but required by a state model.
-    /// </summary>
-    public virtual void OnMissingStateData( PersistenceDefaults defaultsOverride )
-    {
-    }
-    
-    /// <summary>
-    /// Called just before the game data for  a scene containing the model is saved.
-    /// </summary>
-    public virtual void OnPreSaveGame()
-    {
     }
 
     /// <summary>

@@ -1056,7 +1056,7 @@ public partial class PlayerController : MonoBehaviour
 		if( mCSVestibule.IsActive() )
 		{
 			Vestibule v = mCSVestibule.VestibuleObject;
-			AimClamp clamp = mCSVestibule.CurrentFacing == DirectionHorizontal.Left ? v.FaceLeftAimClamp : v.FaceRightAimClamp;
+			AimClamp clamp = mCSVestibule.CurrentFacing == Vestibule.Side.Left ? v.FaceLeftAimClamp : v.FaceRightAimClamp;
 			m2DAimPosition = clamp.Clamp( m2DAimPosition );
 		}
 
@@ -2508,8 +2508,8 @@ public partial class PlayerController : MonoBehaviour
 
 			if( fullyOverlapping )
 			{
-				Vector3 intersectPoint1 = ( Vector3 )( reticuleCenter + reticuleRadius * reticuleToCircle );
-				Vector3 intersectPoint2 = ( Vector3 )( circleCenter - circleRadius * reticuleToCircle );
+				Vector3 intersectPoint1 = ( Vector3 )( reticuleCenter + reticuleRadius * ( Vector3 )reticuleToCircle );
+				Vector3 intersectPoint2 = ( Vector3 )( circleCenter - circleRadius * ( Vector3 )reticuleToCircle );
 				points.Add( intersectPoint1 );
 				points.Add( intersectPoint2 );
 
@@ -2539,8 +2539,8 @@ public partial class PlayerController : MonoBehaviour
 			else
 			{
 				// The smaller circle is inside the larger, so its four extreme points are sampled.
-				Vector3 i1 = maxCenter + minRadius * reticuleToCircle;
-				Vector3 i2 = maxCenter - minRadius * reticuleToCircle;
+				Vector3 i1 = maxCenter + minRadius * ( Vector3 )reticuleToCircle;
+				Vector3 i2 = maxCenter - minRadius * ( Vector3 )reticuleToCircle;
 				Vector3 i3 = maxCenter + minRadius * guideTangent;
 				Vector3 i4 = maxCenter - minRadius * guideTangent;
 				points.Add( i1 );

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Welvidex;
 using UnityEngine;
-using Welvidex.Analytics;
 
 [AddComponentMenu("Welvidex/Player/Player Inventory Model")]
 /// <summary>

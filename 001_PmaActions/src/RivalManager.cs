@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProMobile.Network;
 
 public class RivalManager : SingletonMonoBehaviour<RivalManager>
 {

@@ -118,7 +118,7 @@ public class ScoreModel : PersistentModel
 	/// stealth and streak combos. Example: value 10, count 1, ScoreBonus 1.5, skill 1 gives 15;
 	/// stealth combo 3 makes 45; streak 2 makes 90.
 	/// </summary>
-	public int GetScoreForEvent(StatsEventTypes type, int count, GameObject refObject, int level) {
+	public int GetScoreForEvent(StatsEventTypes type, int count = 1, GameObject refObject = null, int level = 0) {
 		int score = 0;
 		float multiplier = 1.0f;
 		ScoreDef pointValue = null;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 
 using PlayerState = PlayerController.PlayerFSM.PlayerState;
-using FSMState = FSM.FSMState<PlayerController.PlayerFSM>;
 
 #region Actual States
 

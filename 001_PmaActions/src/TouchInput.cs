@@ -167,7 +167,7 @@ public class TouchInput : MonoBehaviour
 		return mTouchPhase[touch] == Phases.None;
 	}
 
-	public bool IsPressed( int touch )
+	public bool IsPressed( int touch = 0 )
 	{
 		return mTouchPhase[touch] == Phases.Pressed;
 	}
@@ -194,7 +194,7 @@ public class TouchInput : MonoBehaviour
 		return mTouchPhase[touch] == Phases.Stationary;
 	}
 	
-	public bool IsDoubleTap( int touch )
+	public bool IsDoubleTap( int touch = 0 )
 	{
 		return mTapStates[touch] == TapStates.DoubleTap;
 	}

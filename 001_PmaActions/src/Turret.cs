@@ -156,7 +156,7 @@ public class Turret: MonoBehaviour, IRefObject
                 mGun.IsFiring = true;
                 if (mGun.CanFire)
                 {
-                    mGun.Fire(AimJoint.forward, 1f, 1f);
+                    mGun.Fire(AimJoint.forward, 1f, 1f, null);
                 }
             }
             else if (mGun)

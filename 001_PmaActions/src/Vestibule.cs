@@ -7,7 +7,8 @@ public class Vestibule : MonoBehaviour
 	{
 		High,
 		Low,
-		Standing
+		Standing,
+		Relaxed
 	}
 	
 	public Type CoverType = Type.Low;

@@ -23,7 +23,7 @@ namespace PmaActions
 
             // Depends on enum order: AiAlerted and every state declared after it also add the
             // Player-tagged object as a target of the AI's senses.
-            if (NewAlertState >= AIController.AlertStates.AiAlerted)
+            if (NewAlertState >= AIController.AlertStates.Alert)
             {
                 Senses senses = ai.GetComponent<Senses>();
                 if (senses != null)

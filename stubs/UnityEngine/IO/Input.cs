@@ -86,6 +86,12 @@ namespace UnityEngine
 		}
 
 		// The fed value when it is not 0, otherwise -1/0/+1 from the axis keys (no smoothing).
+		// No smoothing here, so the raw value is the same as GetAxis.
+		public static float GetAxisRaw(string axisName)
+		{
+			return GetAxis(axisName);
+		}
+
 		public static float GetAxis(string axisName)
 		{
 			float value;

@@ -1,0 +1,8 @@
+/// <summary>
+/// How CallsignFormatter writes a player's callsign.
+/// </summary>
+public enum CallsignFormat
+{
+	AsIs,
+	UpperCase,
+}

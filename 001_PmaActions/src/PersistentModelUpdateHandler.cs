@@ -1,0 +1,4 @@
+/// <summary>
+/// Called when a PersistentModel's state has changed.
+/// </summary>
+public delegate void PersistentModelUpdateHandler(PersistentModel model);

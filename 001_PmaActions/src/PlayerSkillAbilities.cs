@@ -1,0 +1,11 @@
+/// <summary>
+/// Abilities a PlayerAbility skill grants (PlayerSkillsModel.IsAbility).
+/// </summary>
+public enum PlayerSkillAbilities
+{
+	None,
+	NonLethalStealthKill,
+	InvisibleToCameras,
+	FlakJacket,
+	ComputerWhiz
+}

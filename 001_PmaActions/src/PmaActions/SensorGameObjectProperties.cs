@@ -1,0 +1,11 @@
+namespace PmaActions
+{
+	/// <summary>
+	/// The game object properties of a sensor that SensorGetProperty reads.
+	/// </summary>
+	public enum SensorGameObjectProperties
+	{
+		None,
+		SensedObject
+	}
+}

@@ -1,0 +1,14 @@
+namespace PmaActions
+{
+	/// <summary>
+	/// The game object properties of a spawn point (LastSpawn and LastSpawnAI are read only).
+	/// </summary>
+	public enum SpawnPointGameObjectProperties
+	{
+		None,
+		LastSpawn,
+		LastSpawnAI,
+		SpawnTemplate,
+		Target
+	}
+}

@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Builds the game's scenes (scenes are not written; the host makes their objects as the scenes
+// would hold them, with the game's own components and their inspector fields): the boot scene
+// the game starts in, the frontend it loads by name (SplashScreens.frontendSceneName, and
+// LevelFlow on the way back from a mission), and a mission's scene (LevelDef.SceneFile).
+// Object order is the order their Awake runs in (the script execution order of the project):
+// Configuration first, then the service registry, the services, and the objects that use them.
+public static class BootScene
+{
+	public const string Name = "Boot";
+	public const string FrontendName = "Frontend";
+
+	/// <summary>The configuration asset the boot scene's Configuration holds.</summary>
+	public const string ConfigurationPath = "Configuration/ConfigurationState";
+
+	/// <summary>The mission scenes of the level table (LevelDef.SceneFile without folder and extension).</summary>
+	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01" };
+
+	/// <summary>The backend's address (host:port) put in the configuration's ApiUrl at boot; null keeps the shipped one.</summary>
+	public static string ApiHost;
+
+	public static void Build()
+	{
+		ConfigurationState state = Resources.Load<ConfigurationState>(ConfigurationPath);
+		if (ApiHost != null)
+			state.ApiUrl = ApiHost;
+		Add("Configuration").AddComponent<Configuration>().InitialState = state;
+
+		Add("Services").AddComponent<Services>();
+		Add("GameStateManager").AddComponent<GameStateManager>().Frontend = true;
+		Add("SaveDataManager").AddComponent<SaveDataManager>();
+		Add("StringTable").AddComponent<StringTable>();
+		Add("DefinitionManager").AddComponent<DefinitionManager>().DefinitionTables = LoadAll<DefinitionTable>(
+			"Definitions/EconomyDefTable",
+			"Definitions/OperationDefTable",
+			"Definitions/GunDefTable",
+			"Definitions/CatalogEntryDefTable");
+		var input = Add("Input");
+		input.AddComponent<DMInput>();
+		input.AddComponent<InputMap>().Maps = LoadAll<InputMapBase>(
+			"Input/InputMapKeyboard",
+			"Input/InputMapMouse",
+			"Input/InputMapPS3");
+
+		Add("DMUIManager").AddComponent<DMUIManager>();
+		Add("DMUIDebugManager").AddComponent<DMUIDebugManager>();
+		Add("AudioSetManager").AddComponent<AudioSetManager>();
+		Add("ApiManager").AddComponent<CounterSpyApiManager>();
+		Add("GoogleAnalytics").AddComponent<GoogleAnalytics>();
+
+		var splash = Add("SplashScreens").AddComponent<SplashScreens>();
+		splash.splashScreens = new[]
+		{
+			new SplashScreens.SplashScreen { prefab = Load<GameObject>("UI/Elements/Splash/LogoSplashPanel") },
+			new SplashScreens.SplashScreen { prefab = Load<GameObject>("UI/Elements/Splash/ProceduralContentSplashPanel") },
+		};
+		splash.loadingPrefab = Resources.Load<GameObject>("UI/Elements/Frontend/LoadingPanel");
+		splash.frontendSceneName = FrontendName;
+	}
+
+	/// <summary>The frontend: its manager and layout, the menus' UI root and camera, and the backdrop behind them.</summary>
+	public static void BuildFrontend()
+	{
+		var layout = Add("FrontendLayout");
+		layout.AddComponent<FrontendLayout>();
+
+		var root = (GameObject)Object.Instantiate(Load<GameObject>("UI/Roots/GUIRoot"));
+		root.name = "GUIRoot";
+
+		var backdrop = Add("Background");
+		var background = Add("Background Camera");
+		background.transform.parent = backdrop.transform;
+		var camera = background.AddComponent<Camera>();
+		camera.clearFlags = CameraClearFlags.SolidColor;
+
+		var manager = Add("FrontendManager").AddComponent<FrontendManager>();
+		manager.backgroundObjects = new[] { backdrop };
+		manager.preloadedMenuPrefabs = new GameObject[0];
+		manager.backgroundColorCamera = camera;
+		manager.audioSets = new FrontendManager.FrontendAudioSets();
+	}
+
+	/// <summary>
+	/// A mission: the ground, the player's start, the camera, the UI root, and the HUD with its panels
+	/// and the loading panel the level shows until its start.
+	/// </summary>
+	public static void BuildMission(string name)
+	{
+		var level = Add(name);
+		var ground = Add("Ground");
+		ground.transform.parent = level.transform;
+		ground.transform.position = new Vector3(0, -0.5f, 0);
+		ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 20);
+		var start = Add("PlayerStart");
+		start.transform.parent = level.transform;
+
+		var camera = Add("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.transform.position = new Vector3(0, 2, -12);
+
+		var root = (GameObject)Object.Instantiate(Load<GameObject>("UI/Roots/GUIRoot"));
+		root.name = "GUIRoot";
+
+		var hud = Add("HudController").AddComponent<HudController>();
+		hud.root = root.GetComponent<UIRoot>();
+		hud.HudPanelPrefabs = LoadAll<GameObject>("UI/Elements/Mission/HUD/HudTopPanel");
+		hud.LoadingPanelPrefab = Resources.Load<GameObject>("UI/Elements/Frontend/LoadingPanel");
+		hud.PreloadPrefabs = new GameObject[0];
+		hud.AudioSets = new HudController.HudAudioSets();
+
+		Add("LoadingPanelSpawner").AddComponent<LoadingPanelSpawner>().SimpleLoadingPanelPrefab = hud.LoadingPanelPrefab;
+	}
+
+	static GameObject Add(string name)
+	{
+		return new GameObject(name);
+	}
+
+	static T Load<T>(string path) where T : Object
+	{
+		T asset = Resources.Load<T>(path);
+		if (asset == null)
+			throw new System.IO.FileNotFoundException("no resource " + path);
+		return asset;
+	}
+
+	// The assets among paths that ship with the game (a scene may name a prefab another area has not made yet).
+	static T[] LoadAll<T>(params string[] paths) where T : Object
+	{
+		var assets = new List<T>();
+		foreach (string path in paths)
+		{
+			T asset = Resources.Load<T>(path);
+			if (asset != null)
+				assets.Add(asset);
+			else
+				Debug.LogWarning("Boot: no resource " + path);
+		}
+		return assets.ToArray();
+	}
+}

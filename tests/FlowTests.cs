@@ -1,0 +1,436 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The level flow and the saved game state: a boot object with the game's DefinitionManager,
+// SaveDataManager and GameStateManager, a few levels defined here, and scenes that are only names.
+public class FlowTests
+{
+	readonly List<string> built = new List<string>();
+	readonly List<LevelFlowEventArgs> starts = new List<LevelFlowEventArgs>();
+	readonly GameStateManager states;
+	readonly LevelFlow flow;
+	readonly LevelDef east1, east2, west1, finalEast;
+
+	public FlowTests()
+	{
+		Engine.Reset();
+		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "FlowTests", Path.GetRandomFileName());
+		PlayerPrefs.DeleteAll();
+		Engine.Scenes.AddRange(new[] { "Frontend", "East1", "East2", "West1", "FinalEast" });
+		Engine.SceneBuilder = name => built.Add(name);
+
+		LevelDef frontend = Level("FRONTEND", LevelDef.LevelTypes.None, "Frontend");
+		frontend.InitialScene = true;
+		east1 = Level("EAST_1", LevelDef.LevelTypes.East, "Assets/Scenes/East1.unity", Goal("LevelGoalPlayerAction", "Jump"));
+		east2 = Level("EAST_2", LevelDef.LevelTypes.East, "East2");
+		east2.PreconditionLevel = "EAST_1";
+		west1 = Level("WEST_1", LevelDef.LevelTypes.West, "West1", Goal("LevelGoalPlayerAction", "Crouch"), Goal("LevelGoalTimer", null));
+		finalEast = Level("FINAL_EAST", LevelDef.LevelTypes.East, "FinalEast");
+		finalEast.IsFinal = true;
+		LevelDefTable levels = ScriptableObject.CreateInstance<LevelDefTable>();
+		levels.Definitions = new[] { frontend, east1, east2, west1, finalEast };
+		EconomyDefTable economy = ScriptableObject.CreateInstance<EconomyDefTable>();
+		economy.Definitions = new[] { new EconomyDef { Identifier = "ECONOMY_PRODUCTION", LevelScoreToReadinessReduction = 0.01f, MaxReadinessReduction = 30 } };
+
+		HelpDefTable help = ScriptableObject.CreateInstance<HelpDefTable>();
+		help.Definitions = new[] { new HelpDef { Identifier = "HELP_DIALOG_GAME_RADIO_01" } };
+		ScoreDefTable score = ScriptableObject.CreateInstance<ScoreDefTable>();
+		score.Definitions = new[]
+		{
+			new ScoreDef { Identifier = "SCORE_SABOTAGE", ScoreCategory = ScoreCategories.StatsEvent, ScoreEvent = StatsEventTypes.Sabotage, Value = 100 },
+			new ScoreDef { Identifier = "SCORE_CAMERA", ScoreCategory = ScoreCategories.StatsEvent, ScoreEvent = StatsEventTypes.CameraDestroyed, Value = 50 },
+			new ScoreDef { Identifier = "SCORE_HEADSHOT", ScoreCategory = ScoreCategories.StatsEvent, ScoreEvent = StatsEventTypes.HeadShot, Value = 30 },
+		};
+		AchievementDefTable achievements = ScriptableObject.CreateInstance<AchievementDefTable>();
+		achievements.Definitions = new[]
+		{
+			new AchievementDef { Identifier = "ACH_ON_TARGET", EventCount = 3, ShowProgress = true },
+			new AchievementDef { Identifier = "ACH_SABOTEUR" },
+		};
+		CollectableFileDefTable files = ScriptableObject.CreateInstance<CollectableFileDefTable>();
+		files.Definitions = new[]
+		{
+			File("BLUEPRINT_AK47", PickupDef.Types.CompletedFile),
+			File("BLUEPRINT_AK47_A", PickupDef.Types.CollectableFile),
+			File("BLUEPRINT_AK47_B", PickupDef.Types.CollectableFile),
+		};
+
+		GameObject boot = new GameObject("Boot");
+		boot.SetActive(false);
+		Configuration configuration = boot.AddComponent<Configuration>();
+		configuration.InitialState = ScriptableObject.CreateInstance<ConfigurationState>();
+		configuration.InitialState.LevelDefinitionTables = new[] { levels };
+		configuration.InitialState.NewGameDefaults = ScriptableObject.CreateInstance<PersistenceDefaults>();
+		DefinitionManager definitions = boot.AddComponent<DefinitionManager>();
+		definitions.DefinitionTables = new DefinitionTable[] { economy, help, score, achievements, files };
+		SaveDataManager saveData = boot.AddComponent<SaveDataManager>();
+		states = boot.AddComponent<GameStateManager>();
+		states.Testing = true;
+		boot.SetActive(true);
+		Object.DontDestroyOnLoad(boot);
+		definitions.SetInstance();
+		saveData.SetInstance();
+		states.SetInstance();
+
+		Application.LoadLevel("Frontend");
+		flow = LevelFlow.Instance;
+		flow.LevelStartEvent += (sender, args) => starts.Add(args);
+		Engine.Run(1f);
+	}
+
+	static LevelDef Level(string id, LevelDef.LevelTypes type, string scene, params LevelDef.GoalData[] goals)
+	{
+		return new LevelDef { Identifier = id, LevelType = type, SceneFile = scene, Goals = goals };
+	}
+
+	static CollectableFileDef File(string id, PickupDef.Types type)
+	{
+		return new CollectableFileDef { Identifier = id, Type = type, FileType = CollectableFileTypes.Blueprint, Category = "AK47" };
+	}
+
+	static LevelDef.GoalData Goal(string type, string parameter)
+	{
+		return new LevelDef.GoalData { GoalType = type, Parameter = parameter };
+	}
+
+	void Play(LevelDef level)
+	{
+		flow.LoadLevel(level);
+		Engine.Run(1f);
+	}
+
+	void EndLevel()
+	{
+		flow.EndLevel();
+		Engine.Run(1f);
+	}
+
+	[Fact]
+	public void LoadLevelLoadsItsSceneAndStartsTheLevelWithItsGoals()
+	{
+		Assert.Equal(LevelFlowModes.Frontend, flow.Mode);
+		Assert.True(flow.IsModeInitialized);
+
+		Play(east1);
+
+		Assert.Equal(new[] { "Frontend", "East1" }, built);
+		Assert.Equal("East1", Application.loadedLevelName);
+		Assert.Equal(LevelFlowModes.Level, flow.Mode);
+		Assert.Equal(LevelFlowStates.Active, flow.State);
+		Assert.Equal(LevelFlowModes.Level, starts[starts.Count - 1].CurrentMode);
+		Assert.Same(east1, flow.CurrentLevel);
+		Assert.Null(flow.NextLevel);
+		Assert.True(flow.IsLevelStarted(east1));
+		Assert.Equal(LevelFlowCampaignStates.Active, flow.CampaignState);
+		Assert.Equal(LevelGoalPlayerAction.Actions.Jump, LevelGoalManager.Instance.FindGoal<LevelGoalPlayerAction>().Action);
+	}
+
+	[Fact]
+	public void MeetingTheGoalsWinsAndEndLevelReturnsToTheFrontendWithTheResult()
+	{
+		Play(east1);
+		bool won = false;
+		flow.LevelSuccessEvent += (sender, args) => won = args.CompleteType == LevelCompleteType.Success;
+
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Crouch);
+		Assert.False(flow.IsCurrentLevelComplete);
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Jump);
+
+		Assert.True(won);
+		Assert.Equal(LevelFlowStates.Complete, flow.State);
+		Assert.True(flow.IsLevelCompleted(east1));
+		Assert.Equal(1, flow.LevelIndex);
+
+		EndLevel();
+
+		Assert.Equal("Frontend", Application.loadedLevelName);
+		Assert.Equal(LevelFlowModes.Frontend, flow.Mode);
+		Assert.Equal(LevelFlowStates.Active, flow.State);
+		Assert.Same(east1, flow.PreviousLevel);
+		Assert.Equal(LevelCompleteType.Success, flow.CurrentLevelCompleteType);
+		Assert.Equal(LevelFlowCampaignStates.Active, flow.CampaignState);
+		Assert.Same(east2, flow.GetNextCampaignLevel(LevelDef.LevelTypes.East));
+		Assert.False(flow.IsLevelAvailable(east1));
+		Assert.Equal(1, GameStateManager.statsModel.GetTotal(StatsEventTypes.LevelsCompleted));
+	}
+
+	[Fact]
+	public void TheCountdownRunningOutFailsTheLevelAndTheNextLoadStartsANewCampaign()
+	{
+		Play(east1);
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Jump);
+		EndLevel();
+		Play(west1);
+		bool failed = false;
+		flow.LevelFailEvent += (sender, args) => failed = true;
+
+		LevelTimer timer = LevelGoalManager.Instance.FindGoal<LevelGoalTimer>().Timer;
+		timer.SetTime(2f);
+		timer.Activate();
+		Engine.Run(1.5f);
+		Assert.False(failed);
+		Engine.Run(1f);
+
+		Assert.True(failed);
+		Assert.Equal(LevelCompleteType.Failure, flow.CurrentLevelCompleteType);
+		Assert.Equal(LevelFlowCampaignStates.Complete, flow.CampaignState);
+		Assert.False(flow.IsLevelAvailable(east2));
+
+		EndLevel();
+		Assert.Equal(LevelFlowModes.Frontend, flow.Mode);
+		Assert.Same(east1, flow.GetNextCampaignLevel(LevelDef.LevelTypes.East));
+
+		Play(east1);
+		Assert.Equal(LevelFlowCampaignStates.Active, flow.CampaignState);
+		Assert.Equal(0, flow.LevelIndex);
+		Assert.False(flow.IsLevelStarted(west1));
+		Assert.Null(flow.PreviousLevel);
+	}
+
+	[Fact]
+	public void QuitAbortsTheLevelAndTheCampaignAndAbortCampaignResetsIt()
+	{
+		Play(east1);
+		flow.QuitLevel();
+		Engine.Run(1f);
+
+		Assert.Equal("Frontend", Application.loadedLevelName);
+		Assert.Equal(LevelCompleteType.Abort, flow.CurrentLevelCompleteType);
+		Assert.Equal(LevelFlowCampaignStates.Complete, flow.CampaignState);
+		Assert.True(flow.IsLevelStarted(east1));
+		Assert.False(flow.IsLevelCompleted(east1));
+
+		flow.AbortCampaign();
+		Assert.Equal(LevelFlowCampaignStates.New, flow.CampaignState);
+		Assert.False(flow.IsLevelStarted(east1));
+		Assert.True(flow.IsLevelAvailable(east1));
+	}
+
+	[Fact]
+	public void TheFinalLevelOpensAtFullReadinessAndWinningItCompletesTheCampaign()
+	{
+		Assert.Null(flow.GetAvailableFinalCampaignLevel());
+		flow.GetOperationStatusForType(LevelDef.LevelTypes.East).Readiness = LevelOperation.MaxReadiness;
+		Assert.Same(finalEast, flow.GetAvailableFinalCampaignLevel());
+		Assert.Null(flow.GetOperationStatusForType(LevelDef.LevelTypes.Tutorial));
+
+		Play(finalEast);
+		flow.SetLevelSuccess(LevelCompleteType.Success);
+
+		Assert.True(flow.IsCampaignComplete);
+		Assert.Null(flow.GetAvailableFinalCampaignLevel());
+	}
+
+	[Fact]
+	public void TheLevelTimerCountsDownShowsOnTheHudExtendsAndExpires()
+	{
+		GameObject level = new GameObject("Level");
+		LevelTimer timer = level.AddComponent<LevelTimer>();
+		int expired = 0;
+		timer.TimerExpiredEvent += (sender, args) => expired++;
+		LevelTimerDisplay display = level.AddComponent<LevelTimerDisplay>();
+		display.textMesh = level.AddComponent<TextMesh>();
+		timer.SetTime(10.5f);
+		timer.Activate();
+		Engine.Run(2f);
+
+		Assert.Equal(8.5f, timer.TimeRemaining, 1);
+		Assert.Equal("00:08", display.textMesh.text);
+
+		timer.Delay(1f, false);
+		Engine.Run(0.5f);
+		Assert.True(timer.IsDelayed);
+		Assert.Equal(0.5f, timer.DelayProgress, 1);
+		Engine.Run(0.5f);
+		Assert.Equal(8.5f, timer.TimeRemaining, 1);
+
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		CharacterController body = player.AddComponent<CharacterController>();
+		LevelTimerExtender extender = new GameObject("Checkpoint").AddComponent<LevelTimerExtender>();
+		extender.SendMessage("OnTriggerEnter", body);
+		extender.SendMessage("OnTriggerEnter", body);
+		Assert.Equal(8.5f + extender.ExtraTime, timer.TimeRemaining, 1);
+
+		Engine.Run(30f);
+		Assert.Equal(1, expired);
+		Assert.True(timer.IsFinished);
+		Assert.False(timer.IsActive);
+	}
+
+	[Fact]
+	public void ACutsceneRunsItsStepsAndTheirActionsInOrder()
+	{
+		GameObject door = new GameObject("Door");
+		GameObject cutsceneObject = new GameObject("Cutscene");
+		cutsceneObject.SetActive(false);
+		LevelCutscene cutscene = cutsceneObject.AddComponent<LevelCutscene>();
+		AddStep(cutsceneObject, 1f, door, false, 0.5f);
+		AddStep(cutsceneObject, 1f, door, true, 0.5f);
+		cutsceneObject.SetActive(true);
+
+		Engine.Run(0.3f);
+		Assert.Same(cutscene, LevelCutscene.ActiveCutscene);
+		Assert.True(door.activeSelf);
+		Engine.Run(0.5f);
+		Assert.False(door.activeSelf);
+		Engine.Run(0.9f);
+		Assert.True(door.activeSelf);
+		Engine.Run(0.5f);
+		Assert.Null(LevelCutscene.ActiveCutscene);
+	}
+
+	static void AddStep(GameObject cutscene, float duration, GameObject target, bool active, float at)
+	{
+		GameObject stepObject = new GameObject("Step");
+		stepObject.transform.parent = cutscene.transform;
+		stepObject.AddComponent<LevelCutsceneStep>().Duration = duration;
+		LevelCutsceneAction_ActivateObjects action = stepObject.AddComponent<LevelCutsceneAction_ActivateObjects>();
+		action.objectsToTrigger = new[]
+		{
+			new LevelCutsceneAction_ActivateObjects.ActivateGameObject { gameObject = target, activationState = active, normalizedTime = at }
+		};
+	}
+
+	[Fact]
+	public void StatsCountEveryEventAndCampaignAndLevelCountsOnlyInALevel()
+	{
+		StatsModel stats = GameStateManager.statsModel;
+		List<StatsEventArgs> events = new List<StatsEventArgs>();
+		stats.StatsEvent += (sender, args) => events.Add(args);
+
+		stats.AddEvent(StatsEventTypes.ShotFired, 2);
+		Play(east1);
+		stats.AddEvent(StatsEventTypes.ShotFired, 1);
+		stats.AddEvent(StatsEventTypes.ShotHit, 1);
+
+		Assert.Equal(3, stats.GetTotal(StatsEventTypes.ShotFired));
+		Assert.Equal(1, stats.GetCurrentCampaign(StatsEventTypes.ShotFired));
+		Assert.Equal(1, stats.GetCurrentLevel(StatsEventTypes.ShotFired));
+		Assert.Equal(33, stats.TotalAccuracy);
+		Assert.Equal(new[] { 2, 3, 1 }, new[] { events[0].TotalEvents, events[1].TotalEvents, events[2].TotalEvents });
+	}
+
+	[Fact]
+	public void ScoreAddsEachEventByItsDefinitionAndTheLevelIntoTheCampaign()
+	{
+		Play(east1);
+		StatsModel stats = GameStateManager.statsModel;
+		ScoreModel score = GameStateManager.scoreModel;
+		stats.AddEvent(StatsEventTypes.Sabotage, 2);
+		stats.AddEvent(StatsEventTypes.CameraDestroyed, 1);
+		stats.AddEvent(StatsEventTypes.HeadShot, 1);
+		stats.AddEvent(StatsEventTypes.ShotFired, 5);
+
+		Assert.Equal(280, score.CurrentLevelScore);
+		Assert.Equal(30, score.CurrentLevelKillScore);
+		Assert.Equal(100, score.GetScoreForEvent(StatsEventTypes.Sabotage));
+
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Jump);
+		EndLevel();
+
+		Assert.Equal(280, score.LastLevelScore);
+		Assert.Equal(280, score.CurrentCampaignScore);
+		Assert.Equal(0, score.CurrentLevelScore);
+	}
+
+	[Fact]
+	public void AHelpEventIsRecordedWhenShownAndNotShownTwice()
+	{
+		HelpEventsModel help = GameStateManager.helpEventsModel;
+		Assert.False(HelpEventsModel.IsShown(HelpEvents.EnemyRadio));
+
+		HelpEventsModel.Show(HelpEvents.EnemyRadio);
+		Assert.True(HelpEventsModel.IsShown(HelpEvents.EnemyRadio));
+		HelpEventsModel.Show(HelpEvents.EnemyRadio);
+
+		HelpEventsPersistence shown = (HelpEventsPersistence)help.PersistenceState;
+		Assert.Equal(new[] { "EnemyRadio" }, shown.ShownEvents);
+	}
+
+	[Fact]
+	public void SavingWritesEveryModelToPlayerPrefsAndLoadingRestoresThem()
+	{
+		Play(east1);
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 4);
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Jump);
+		EndLevel();
+		HelpEventsModel.Show(HelpEvents.EnemyRadio);
+		GameStateManager.settingsStateModel.SoundVolume = 0.25f;
+		states.Save();
+		Engine.Run(0.5f);
+
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 10);
+		GameStateManager.helpEventsModel.ResetAllPerLevelEvents();
+		((HelpEventsPersistence)GameStateManager.helpEventsModel.PersistenceState).ShownEvents.Clear();
+		GameStateManager.settingsStateModel.SoundVolume = 1f;
+		flow.AbortCampaign();
+		GameStateResult loaded = GameStateResult.Fail;
+		states.LoadHandler += result => loaded = result;
+		states.LoadSettingsFromDisk(true);
+		Engine.Run(1f);
+
+		Assert.Equal(GameStateResult.Success, loaded);
+		Assert.Equal(4, GameStateManager.statsModel.GetTotal(StatsEventTypes.EnemyKilled));
+		Assert.True(HelpEventsModel.IsShown(HelpEvents.EnemyRadio));
+		Assert.Equal(0.25f, GameStateManager.settingsStateModel.SoundVolume);
+		Assert.Equal(LevelFlowCampaignStates.Active, flow.CampaignState);
+		Assert.Equal(1, flow.LevelIndex);
+		Assert.True(flow.IsLevelCompleted(east1));
+		Assert.Same(east1, flow.PreviousLevel);
+	}
+
+	[Fact]
+	public void ADamagedSaveLoadsAsFailedAndLeavesTheStateReset()
+	{
+		Play(east1);
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Jump);
+		EndLevel();
+		PlayerPrefs.SetString("SaveData1", "{\"Shared\": [1, 2");
+		GameStateResult loaded = GameStateResult.Success;
+		states.LoadHandler += result => loaded = result;
+
+		states.LoadGameStateFromDisk();
+		Engine.Run(1f);
+
+		Assert.Equal(GameStateResult.Fail, loaded);
+		Assert.Equal(LevelFlowCampaignStates.New, flow.CampaignState);
+		Assert.False(flow.IsLevelCompleted(east1));
+	}
+
+	[Fact]
+	public void AchievementsReportTheirProgressToTheSocialService()
+	{
+		AchievementManager manager = AchievementManager.instance;
+		Engine.Frame();
+		Play(east1);
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.Total, 2);
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.Sabotage, 2);
+		LevelGoalPlayerAction.ActionStarted(null, LevelGoalPlayerAction.Actions.Jump);
+		EndLevel();
+		AchievementManager.CompletedLevels(flow.LevelIndex);
+
+		SocialManager social = SocialManager.instance;
+		Assert.True(social.IsAchievementComplete("ACH_SABOTEUR"));
+		Assert.Equal(1f / 3f, social.GetAchievementProgress("ACH_ON_TARGET"), 3);
+	}
+
+	[Fact]
+	public void CollectingTheFilesOfASetMarksThemFoundAndTheSetComplete()
+	{
+		CollectableFileModel files = GameStateManager.collectableFileModel;
+		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
+		Assert.Equal(2, files.GetSetTotal(CollectableFileTypes.Blueprint, 0));
+
+		inventory.Possess(CollectableFileDef.Get("BLUEPRINT_AK47_B"));
+		Assert.False(files.IsPickupFound(CollectableFileTypes.Blueprint, 0, 0));
+		Assert.True(files.IsPickupFound(CollectableFileTypes.Blueprint, 0, 1));
+		Assert.False(files.IsSetComplete(CollectableFileTypes.Blueprint, 0));
+
+		inventory.Possess(CollectableFileDef.Get("BLUEPRINT_AK47_A"));
+		Assert.Equal(2, files.GetSetFound(CollectableFileTypes.Blueprint, 0));
+		Assert.True(files.IsSetComplete(CollectableFileTypes.Blueprint, 0));
+	}
+}
