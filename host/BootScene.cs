@@ -15,7 +15,7 @@ public static class BootScene
 	/// <summary>The configuration asset the boot scene's Configuration holds.</summary>
 	public const string ConfigurationPath = "Configuration/ConfigurationState";
 
-	/// <summary>The mission scenes of the level table (LevelDef.SceneFile without folder and extension).</summary>
+	/// <summary>The mission scenes in the build settings: those of the levels in Definitions/LevelDefTable but the frontend.</summary>
 	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01" };
 
 	/// <summary>The backend's address (host:port) put in the configuration's ApiUrl at boot; null keeps the shipped one.</summary>
@@ -53,8 +53,7 @@ public static class BootScene
 		var splash = Add("SplashScreens").AddComponent<SplashScreens>();
 		splash.splashScreens = new[]
 		{
-			new SplashScreens.SplashScreen { prefab = Load<GameObject>("UI/Elements/Splash/LogoSplashPanel") },
-			new SplashScreens.SplashScreen { prefab = Load<GameObject>("UI/Elements/Splash/ProceduralContentSplashPanel") },
+			new SplashScreens.SplashScreen { prefab = Resources.Load<GameObject>("UI/Elements/Splash/ProceduralContentSplashPanel") },
 		};
 		splash.loadingPrefab = Resources.Load<GameObject>("UI/Elements/Frontend/LoadingPanel");
 		splash.frontendSceneName = FrontendName;
@@ -66,8 +65,7 @@ public static class BootScene
 		var layout = Add("FrontendLayout");
 		layout.AddComponent<FrontendLayout>();
 
-		var root = (GameObject)Object.Instantiate(Load<GameObject>("UI/Roots/GUIRoot"));
-		root.name = "GUIRoot";
+		MenuRoot();
 
 		var backdrop = Add("Background");
 		var background = Add("Background Camera");
@@ -83,27 +81,17 @@ public static class BootScene
 	}
 
 	/// <summary>
-	/// A mission: the ground, the player's start, the camera, the UI root, and the HUD with its panels
-	/// and the loading panel the level shows until its start.
+	/// A mission: its camera, the UI root, and the HUD with its panels and the loading panel the
+	/// level shows until its start.
 	/// </summary>
-	public static void BuildMission(string name)
+	public static void BuildMission()
 	{
-		var level = Add(name);
-		var ground = Add("Ground");
-		ground.transform.parent = level.transform;
-		ground.transform.position = new Vector3(0, -0.5f, 0);
-		ground.AddComponent<BoxCollider>().size = new Vector3(100, 1, 20);
-		var start = Add("PlayerStart");
-		start.transform.parent = level.transform;
-
 		var camera = Add("Main Camera");
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 2, -12);
 
-		var root = (GameObject)Object.Instantiate(Load<GameObject>("UI/Roots/GUIRoot"));
-		root.name = "GUIRoot";
-
+		var root = MenuRoot();
 		var hud = Add("HudController").AddComponent<HudController>();
 		hud.root = root.GetComponent<UIRoot>();
 		hud.HudPanelPrefabs = LoadAll<GameObject>("UI/Elements/Mission/HUD/HudTopPanel");
@@ -119,12 +107,12 @@ public static class BootScene
 		return new GameObject(name);
 	}
 
-	static T Load<T>(string path) where T : Object
+	// The menus' layer: the UI root and its camera (a prefab the scenes hold).
+	static GameObject MenuRoot()
 	{
-		T asset = Resources.Load<T>(path);
-		if (asset == null)
-			throw new System.IO.FileNotFoundException("no resource " + path);
-		return asset;
+		var root = (GameObject)Object.Instantiate(Resources.Load<GameObject>("UI/Roots/GUIRoot"));
+		root.name = "GUIRoot";
+		return root;
 	}
 
 	// The assets among paths that ship with the game (a scene may name a prefab another area has not made yet).

@@ -16,7 +16,7 @@ public static class Scenes
 	public static void Register()
 	{
 		foreach (string mission in BootScene.MissionNames)
-			builders[mission] = () => BootScene.BuildMission(mission);
+			builders[mission] = BootScene.BuildMission;
 		Engine.Scenes.Clear();
 		Engine.Scenes.AddRange(builders.Keys);
 		Engine.SceneBuilder = name =>

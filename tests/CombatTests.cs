@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -96,8 +97,10 @@ public class CombatTests
 
 	static GameStateManager MakeGameState()
 	{
+		// The models only: its Start would connect to the game's server.
 		GameStateManager gameState = new GameObject("GameStateManager").AddComponent<GameStateManager>();
 		gameState.SetInstance();
+		gameState.enabled = false;
 		return gameState;
 	}
 
@@ -147,6 +150,123 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void GrenadeBlastHurtsWhatIsInItsRadiusLessWithDistance()
+	{
+		new GameObject("Definitions").AddComponent<DefinitionManager>().SetInstance();
+		new GameObject("AIManager").AddComponent<AIManager>().enabled = false;
+		Health near = MakeCrate(new Vector3(2, 0, 0));
+		Health far = MakeCrate(new Vector3(9, 0, 0));
+		Bullet grenade = new GameObject("Grenade").AddComponent<Bullet>();
+		grenade.DeathEffects = new GameObject[0];
+		grenade.Damage = new DamageInfo[] { new DamageInfo(DamageInfo.DamageTypes.Explosion, 50, 0, 5) };
+		Engine.Frame();
+
+		grenade.Detonate();
+		Engine.Frame();
+
+		// The crate's near face is 1.5 from the blast: 70% of 50.
+		Assert.Equal(65f, near.CurrentHealth, 3);
+		Assert.Equal(DamageInfo.DamageTypes.Explosion, near.LastDamageEvent.Damage.DamType);
+		Assert.Equal(100f, far.CurrentHealth);
+		Assert.True(grenade == null);
+	}
+
+	static Health MakeCrate(Vector3 position)
+	{
+		GameObject crate = new GameObject("Crate");
+		crate.transform.position = position;
+		crate.AddComponent<BoxCollider>();
+		return crate.AddComponent<Health>();
+	}
+
+	// The player of a mission scene: a character with its model and the death clips, and its
+	// PlayerController.
+	static void MakeMissionPlayer()
+	{
+		GameObject player = new GameObject("Player");
+		player.SetActive(false);
+		player.tag = "Player";
+		GameObject model = new GameObject("Model");
+		model.transform.parent = player.transform;
+		model.AddComponent<Animation>();
+		model.AddComponent<CharacterModelData>();
+		CharacterAnimSet clips = ScriptableObject.CreateInstance<CharacterAnimSet>();
+		clips.Name = "unarmed";
+		clips.Clips = new AnimationClip[]
+		{
+			new AnimationClip { name = "idle", length = 1f },
+			new AnimationClip { name = "death_bullet_front", length = 1f },
+			new AnimationClip { name = "death_bullet_back", length = 1f },
+			new AnimationClip { name = "hit_front", length = 0.5f },
+			new AnimationClip { name = "hit_back", length = 0.5f },
+		};
+		player.AddComponent<AnimationInfo>().RootTransform = model.transform;
+		player.AddComponent<RootMotion>();
+		player.AddComponent<CharacterController>();
+		player.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { clips };
+		player.AddComponent<Health>();
+		player.AddComponent<Inventory>();
+		player.AddComponent<CharacterAim>();
+		Character character = player.AddComponent<Character>();
+		character.DyingConfig.Animations = new CSFullBodyHitReactionBase.Variation[0];
+		character.DyingConfig.UseRagdoll = false;
+		character.HitReactionConfig.FrontAnimations = new AnimationClip[] { clips.Clips[3] };
+		character.HitReactionConfig.BackAnimations = new AnimationClip[] { clips.Clips[4] };
+		player.AddComponent<PlayerController>().RumbleConfig = new PlayerController.RumbleConfigData();
+		player.SetActive(true);
+		CharacterFixup.DoFixup(player);
+	}
+
+	[Fact]
+	public void ThePlayersDeathFailsTheMission()
+	{
+		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "CombatTests", Path.GetRandomFileName());
+		PlayerPrefs.DeleteAll();
+		Engine.Scenes.AddRange(new[] { "Frontend", "Mission" });
+		Engine.SceneBuilder = name =>
+		{
+			if (name == "Mission")
+			{
+				MakeMissionPlayer();
+			}
+		};
+		LevelDef frontend = new LevelDef { Identifier = "FRONTEND", SceneFile = "Frontend", InitialScene = true };
+		LevelDef mission = new LevelDef { Identifier = "MISSION_1", LevelType = LevelDef.LevelTypes.East, SceneFile = "Mission" };
+		LevelDefTable levels = ScriptableObject.CreateInstance<LevelDefTable>();
+		levels.Definitions = new LevelDef[] { frontend, mission };
+		GameObject boot = new GameObject("Boot");
+		boot.SetActive(false);
+		Configuration configuration = boot.AddComponent<Configuration>();
+		configuration.InitialState = ScriptableObject.CreateInstance<ConfigurationState>();
+		configuration.InitialState.LevelDefinitionTables = new LevelDefTable[] { levels };
+		configuration.InitialState.NewGameDefaults = ScriptableObject.CreateInstance<PersistenceDefaults>();
+		DefinitionManager definitions = boot.AddComponent<DefinitionManager>();
+		SaveDataManager saveData = boot.AddComponent<SaveDataManager>();
+		GameStateManager gameState = boot.AddComponent<GameStateManager>();
+		gameState.Testing = true;
+		boot.SetActive(true);
+		Object.DontDestroyOnLoad(boot);
+		definitions.SetInstance();
+		saveData.SetInstance();
+		gameState.SetInstance();
+		Application.LoadLevel("Frontend");
+		LevelFlow flow = LevelFlow.Instance;
+		Engine.Run(1f);
+		bool failed = false;
+		flow.LevelFailEvent += (sender, e) => failed = true;
+		flow.LoadLevel(mission);
+		Engine.Run(1f);
+		Assert.Equal(LevelFlowStates.Active, flow.State);
+
+		Health health = GameObject.FindGameObjectWithTag("Player").GetComponent<Health>();
+		health.ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 500), null);
+
+		Assert.True(failed);
+		Assert.Equal(LevelCompleteType.Failure, flow.CurrentLevelCompleteType);
+		Assert.Equal(LevelFlowStates.Complete, flow.State);
+	}
+
+	[Fact]
 	public void InvulnerabilityResistanceAndArmourLimitWhatAHitTakes()
 	{
 		Health health = new GameObject("Camera").AddComponent<Health>();
@@ -171,10 +291,9 @@ public class CombatTests
 		// Armour soaks up damage first; armour-piercing bullets go straight to health.
 		health.ModifyArmor(25);
 		Assert.Equal(15f, health.ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Explosion, 40), null));
-		Assert.Equal(0f, health.CurrentArmor);
 		health.ModifyArmor(50);
 		Assert.Equal(10f, health.ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.BulletArmorPiercing, 10), null));
-		Assert.Equal(50f, health.CurrentArmor);
+		Assert.Equal(0f, health.ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Explosion, 30), null));
 		Assert.Equal(75f, health.CurrentHealth);
 	}
 
@@ -228,8 +347,40 @@ public class CombatTests
 	}
 
 	[Fact]
+	public void AmmoPickupGoesToTheAmmoStoreAndLoadsTheSelectedGun()
+	{
+		GameObject player = MakePlayer();
+		GameObject model = new GameObject("Model");
+		model.transform.parent = player.transform;
+		model.AddComponent<Animation>();
+		model.AddComponent<CharacterModelData>();
+		player.AddComponent<CharacterAnim>();
+		Character character = player.AddComponent<Character>();
+		character.enabled = false;
+		Inventory inventory = player.GetComponent<Inventory>();
+		Gun gun = new GameObject("Pistol").AddComponent<Gun>();
+		gun.gameObject.AddComponent<InventoryItem>();
+		gun.AmmoType = AmmoTypes.Pistol;
+		gun.ClipSize = 8;
+		inventory.Add(gun.GetComponent<InventoryItem>(), Inventory.AddModes.Initial);
+		inventory.GetItemSet<WeaponSet>().Next();
+		AmmoPickup pickup = MakePickup<AmmoPickup>(new Vector3(5, 0, 0));
+		pickup.AmmoType = AmmoTypes.Pistol;
+		pickup.AmmoAmount = 12;
+
+		WalkTo(player, pickup.transform.position);
+		Engine.Frame();
+
+		Assert.True(pickup == null);
+		Assert.Equal(8, gun.CurrentAmmo);
+		Assert.Equal(4, character.AmmoStore.GetAmmoCount(AmmoTypes.Pistol));
+		Assert.Same(gun.GetComponent<InventoryItem>(), inventory.Single());
+	}
+
+	[Fact]
 	public void ThreatReducerPickupLowersTheThreat()
 	{
+		MakeDefinitions();
 		MakeGameState();
 		GameObject player = MakePlayer();
 		ThreatMeter threat = player.AddComponent<ThreatMeter>();

@@ -3,8 +3,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// The level flow and the saved game state: a boot object with the game's DefinitionManager,
-// SaveDataManager and GameStateManager, a few levels defined here, and scenes that are only names.
+// The level flow and the saved game state: a boot object with the game's Configuration,
+// DefinitionManager, SaveDataManager and GameStateManager, the definitions the jobs read (levels,
+// economy, score, help, achievements, files) made here, and scenes that are only names.
 public class FlowTests
 {
 	readonly List<string> built = new List<string>();

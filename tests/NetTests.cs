@@ -140,6 +140,11 @@ public class NetTests : IDisposable
 		manager.LoadAll();
 		Until(() => loaded != null && !manager.IsPending);
 
+		// A fresh install has no save file: a valid, empty load, which also asks the server for a
+		// copy to recover. Requests go out in order, so once a later one is answered that reply is in.
+		Assert.Equal(GameStateResult.FileDoesntExist, loaded);
+		Call(cb => api.LoadGameState(cb));
+
 		GameStateManager.scoreModel.SetHighScore(0, 4321);
 		manager.SaveToServer();
 		Until(() => saved != null && !manager.IsPending);

@@ -20,11 +20,6 @@ public class CameraFadeNGUI : MonoBehaviour
 	private bool _disableOnEnd;
 	private bool _fading;
 
-	public bool isFading
-	{
-		get { return _fading; }
-	}
-
 	private void Awake()
 	{
 		Instance = this;

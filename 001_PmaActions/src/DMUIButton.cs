@@ -27,8 +27,9 @@ public class DMUIButton : DMUIElement
 	public bool disabled { get; private set; }
 	public bool pressed { get; private set; }
 	public bool selected { get; private set; }
-	public bool hovered { get; private set; }
-	public bool highlighted { get; private set; }
+
+	private bool hovered;
+	private bool highlighted;
 
 	protected override void Awake()
 	{

@@ -28,7 +28,7 @@ public abstract class Definition
 	/// <returns>false if errors were found.</returns>
 	public virtual bool Validate()
 	{
-		if (DMString.IsUnspecified(Identifier))
+		if (DMString.IsUnspecified(DMString.Trim(Identifier)))
 		{
 			DMDebug.LogError("Definition: {0} has no Identifier.", GetType().Name);
 			return false;

@@ -130,6 +130,12 @@ public class FSM
 	public virtual void Update()
 	{
 		FSMState state = CurrentState;
+		// A state that completed while it entered leaves here, after the state that pushed it went on.
+		if (state != null && state.IsComplete())
+		{
+			state.Deactivate();
+			state = CurrentState;
+		}
 		if (state != null)
 		{
 			state.Update();
@@ -240,6 +246,7 @@ public class FSM
 
 		protected FSM mFSM;
 		protected Completion mCompletionState = Completion.Done;
+		bool mEntering;
 
 		public FSMState(FSM fsm)
 		{
@@ -281,7 +288,9 @@ public class FSM
 			}
 			mFSM.PushEntry(this);
 			mCompletionState = Completion.Active;
+			mEntering = true;
 			Enter(previous);
+			mEntering = false;
 		}
 
 		/// <summary>
@@ -301,14 +310,18 @@ public class FSM
 				}
 				mCompletionState = Completion.Active;
 				Exit(this);
+				mEntering = true;
 				Enter(this);
+				mEntering = false;
 				return;
 			}
 
 			FSMState previous = mFSM.CurrentState;
 			mFSM.PushEntry(this);
 			mCompletionState = Completion.Active;
+			mEntering = true;
 			Enter(previous);
+			mEntering = false;
 		}
 
 		/// <summary>
@@ -346,12 +359,13 @@ public class FSM
 		}
 
 		/// <summary>
-		/// Sets how far the state has got. Done takes it off the stack.
+		/// Sets how far the state has got. Done takes it off the stack (at the FSM's next Update when
+		/// it completes while it enters).
 		/// </summary>
 		public void SetComplete(Completion completion)
 		{
 			mCompletionState = completion;
-			if (completion == Completion.Done)
+			if (completion == Completion.Done && !mEntering)
 			{
 				Deactivate();
 			}

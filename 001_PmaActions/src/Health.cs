@@ -62,14 +62,13 @@ public class Health : MonoBehaviour
 	/// <summary> Damage types this object resists; types not listed get through whole. </summary>
 	public ArmorMultiplier[] ArmorMultipliers;
 
+	private float mArmor;
 	private float mDamageMultiplier = 1.0f;
 	private float mOxygen;
 	private bool mGainedHealth;
 	private bool mFullHealthWhenSearched;
 
 	public float CurrentHealth { get; private set; }
-
-	public float CurrentArmor { get; private set; }
 
 	/// <summary> Damage taken since creation (for the death animation). </summary>
 	public float AccumulatedDamage { get; private set; }
@@ -164,7 +163,7 @@ public class Health : MonoBehaviour
 	public void OnCreated()
 	{
 		CurrentHealth = InitialHealth > 0.0f ? Mathf.Min(InitialHealth, MaxHealth) : MaxHealth;
-		CurrentArmor = Mathf.Max(InitialArmor, 0.0f);
+		mArmor = Mathf.Max(InitialArmor, 0.0f);
 		AccumulatedDamage = 0.0f;
 		LastDamageEvent = null;
 		LastDamageTime = 0.0f;
@@ -226,10 +225,10 @@ public class Health : MonoBehaviour
 			amount = 0.0f;
 		}
 
-		if (CurrentArmor > 0.0f && amount > 0.0f && damage.DamType != DamageInfo.DamageTypes.BulletArmorPiercing)
+		if (mArmor > 0.0f && amount > 0.0f && damage.DamType != DamageInfo.DamageTypes.BulletArmorPiercing)
 		{
-			float absorbed = Mathf.Min(CurrentArmor, amount);
-			CurrentArmor -= absorbed;
+			float absorbed = Mathf.Min(mArmor, amount);
+			mArmor -= absorbed;
 			amount -= absorbed;
 		}
 
@@ -344,12 +343,13 @@ public class Health : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Adds armour (to the maximum and the current amount).
+	/// Adds armour (to the initial a respawn starts from, the maximum and the current amount).
 	/// </summary>
 	public void ModifyArmor(float change)
 	{
+		InitialArmor = Mathf.Max(InitialArmor + change, 0.0f);
 		MaxArmor = Mathf.Max(MaxArmor + change, 0.0f);
-		CurrentArmor = Mathf.Max(CurrentArmor + change, 0.0f);
+		mArmor = Mathf.Max(mArmor + change, 0.0f);
 	}
 
 	/// <summary>

@@ -94,15 +94,4 @@ public class InventoryItemDef : Definition
 			}
 		}
 	}
-
-	public override bool Validate()
-	{
-		bool valid = base.Validate();
-		if (PrefabTemplate != null && PrefabTemplate.GetComponent<InventoryItem>() == null)
-		{
-			Debug.LogError(string.Format("InventoryItemDef: Missing InventoryItem component in PrefabTemplate for Definition {0}.", Identifier));
-			valid = false;
-		}
-		return valid;
-	}
 }

@@ -98,29 +98,6 @@ public class LevelDef : Definition
 		manager.ApplyGoals(this);
 	}
 
-	public override bool Validate()
-	{
-		bool valid = base.Validate();
-		if (!InitialScene && !IsValidSceneFile())
-		{
-			Debug.LogError("LevelDef: No SceneFile for " + Identifier);
-			valid = false;
-		}
-		if (Goals != null)
-		{
-			foreach (GoalData goal in Goals)
-			{
-				Type type = goal != null ? Type.GetType(goal.GoalType ?? string.Empty) : null;
-				if (type == null || !typeof(LevelGoal).IsAssignableFrom(type))
-				{
-					Debug.LogError("LevelDef: Unknown goal type " + (goal != null ? goal.GoalType : null) + " in " + Identifier);
-					valid = false;
-				}
-			}
-		}
-		return valid;
-	}
-
 	public static LevelDef GetFromSceneName(string sceneName)
 	{
 		foreach (LevelDef level in DefinitionManager.GetDefinitions<LevelDef>())

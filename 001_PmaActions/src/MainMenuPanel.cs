@@ -12,11 +12,12 @@ public class MainMenuPanel : FrontendPanel
 	public const string MOBILE_MISSION_SELECT_PANEL = "Frontend/MobileMissionSelectMenuPanel";
 
 	/// <summary>
-	/// The entries that work on the save: disabled while it is not loaded, or failed to load.
+	/// The entries that work on the save: disabled until it has loaded, or the player has chosen
+	/// a way past a failed load (FrontendManager.EnableMainMenuOptions).
 	/// </summary>
 	public FrontendMenuItem[] saveMenuItems = new FrontendMenuItem[0];
 
-	private bool _menuItemsEnabled = true;
+	private bool _menuItemsEnabled = false;
 
 	public static bool IsTutorialNext()
 	{
@@ -31,9 +32,11 @@ public class MainMenuPanel : FrontendPanel
 		// The main menu has nothing of its own to save when it is left for a mission.
 		shouldSaveOnPanelHidden = false;
 
-		if (GameStateManager.IsInitialized)
+		// Once the save has loaded (or the player chose a way past a failed load) the entries stay
+		// on.
+		if (GameStateManager.IsInitialized && GameStateManager.Instance.IsValidSaveStateLoad)
 		{
-			_menuItemsEnabled = GameStateManager.Instance.IsValidSaveStateLoad;
+			_menuItemsEnabled = true;
 		}
 		ApplyMenuItemsEnabled();
 	}

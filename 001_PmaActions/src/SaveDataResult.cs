@@ -1,5 +1,6 @@
 /// <summary>
-/// Outcome of a SaveDataManager slot read or write. New is a slot that has never been written,
+/// Outcome of a SaveDataManager slot read or write. New is a slot that has never been written
+/// (SaveDataManager reports it as New, GameStateManager reads it as FileDoesntExist: one value),
 /// Pending a request still in progress, Invalid data that does not pass its check.
 /// </summary>
 public enum SaveDataResult
@@ -9,6 +10,6 @@ public enum SaveDataResult
 	Pending,
 	Invalid,
 	New,
-	FileDoesntExist,
+	FileDoesntExist = New,
 	OutOfFileSpace
 }

@@ -149,6 +149,44 @@ namespace UnityEngine
 			return fields;
 		}
 
+		/// <summary>
+		/// As Unity's serializer does for a new script or asset: null serialized fields of the game's classes get an
+		/// empty array or list, an empty string or a new [Serializable] object (to a depth of 7, as Unity).
+		/// </summary>
+		internal static void FillSerializedDefaults(object target, int depth = 0)
+		{
+			if (depth > 7)
+				return;
+			for (Type t = target.GetType(); t != null && !IsEngineBase(t); t = t.BaseType)
+			{
+				if (IsStandIn(t))
+					continue;
+				foreach (FieldInfo f in t.GetFields(Declared))
+				{
+					if (f.IsLiteral || f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+						|| !Serializable(f.FieldType) || f.GetValue(target) != null || typeof(Object).IsAssignableFrom(f.FieldType))
+						continue;
+					Type type = f.FieldType;
+					object value;
+					if (type == typeof(string))
+						value = "";
+					else if (type.IsArray)
+						value = Array.CreateInstance(type.GetElementType(), 0);
+					else if (type.IsValueType)
+						continue;
+					else if (type.GetConstructor(Type.EmptyTypes) == null && !type.IsGenericType)
+						continue;
+					else
+					{
+						value = Activator.CreateInstance(type, true);
+						if (!type.IsGenericType)
+							FillSerializedDefaults(value, depth + 1);
+					}
+					f.SetValue(target, value);
+				}
+			}
+		}
+
 		/// <summary>Whether Unity's serializer keeps a field of that type.</summary>
 		static bool Serializable(Type type)
 		{

@@ -122,6 +122,7 @@ namespace UnityEngine
 						AddComponent(required);
 			}
 			Component component = (Component)Activator.CreateInstance(componentType, true);
+			Cloner.FillSerializedDefaults(component);
 			Attach(component);
 			if (!isAsset && activeInHierarchy)
 				Scene.ActivateComponent(component);

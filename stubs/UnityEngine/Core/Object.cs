@@ -180,7 +180,10 @@ namespace UnityEngine
 					if (!so.destroyed && type.IsInstanceOfType(so))
 						found.Add(so);
 			}
-			return found.ToArray();
+			// As in Unity, the array has the element type asked for, so callers may cast it to T[].
+			Object[] result = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Count) : new Object[found.Count];
+			found.CopyTo(result);
+			return result;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

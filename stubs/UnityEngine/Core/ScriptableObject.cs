@@ -22,6 +22,7 @@ namespace UnityEngine
 		internal static ScriptableObject Construct(Type type)
 		{
 			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloner.FillSerializedDefaults(instance);
 			instance.name = "";
 			Scene.scriptableObjects.Add(instance);
 			return instance;

@@ -1,0 +1,570 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+// The menus as the frontend scene holds them: the boot objects (Configuration with the shipped
+// configuration and levels, DefinitionManager with the shipped tables, StringTable, SaveDataManager,
+// GameStateManager, AchievementManager, DMInput and InputMap with the shipped keyboard map),
+// DMUIManager loading the views from Resources, and the FrontendManager. Buttons are tapped through
+// NGUI's UICamera, keys typed through the engine's input.
+public class UiTests
+{
+	const string FrontendScene = "Frontend";
+	const string TutorialScene = "Tutorial";
+	const string PauseDialogPath = "Mission/HUD/PauseDialog";
+
+	readonly string dataPath = Path.Combine(Path.GetTempPath(), "ui-tests-" + System.Guid.NewGuid().ToString("N"));
+	readonly List<string> built = new List<string>();
+
+	public UiTests()
+	{
+		Engine.Reset();
+		Engine.DataRoot = DataRoot();
+		// A fresh start of the application: nothing launched from this frontend yet.
+		typeof(FrontendManager).GetField("_launching", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+		Directory.CreateDirectory(dataPath);
+		Engine.PersistentDataPath = dataPath;
+
+		ConfigurationState state = (ConfigurationState)Resources.Load("Configuration/ConfigurationState");
+		InputMapBase keyboard = (InputMapBase)Resources.Load("Input/InputMapKeyboard");
+
+		Engine.Scenes.Clear();
+		Engine.Scenes.Add(FrontendScene);
+		Engine.Scenes.Add(TutorialScene);
+		Engine.SceneBuilder = name =>
+		{
+			built.Add(name);
+			if (name != FrontendScene)
+			{
+				return;
+			}
+			if (built.Count == 1)
+			{
+				Boot(state, keyboard);
+			}
+			new GameObject("DMUIManager").AddComponent<DMUIManager>();
+			GameObject frontend = new GameObject("FrontendManager");
+			frontend.SetActive(false);
+			FrontendManager manager = frontend.AddComponent<FrontendManager>();
+			manager.backgroundObjects = new GameObject[0];
+			manager.audioSets = new FrontendManager.FrontendAudioSets();
+			frontend.SetActive(true);
+		};
+		Application.LoadLevel(FrontendScene);
+		Engine.Run(2f);
+
+		// No save file yet: a valid, empty load that also asks the backend for a copy. No backend
+		// answers here, and the game plays on offline once the refusal is in; until then it could
+		// land in the middle of a test (its load completion refreshes the open panel).
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (GameStateManager.Instance.CurrentSharedStateMode != SharedStateMode.Offline && clock.Elapsed < System.TimeSpan.FromSeconds(15))
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.Equal(SharedStateMode.Offline, GameStateManager.Instance.CurrentSharedStateMode);
+	}
+
+	// The boot scene's objects, kept for the whole run; the frontend scene adds its own.
+	static void Boot(ConfigurationState state, InputMapBase keyboard)
+	{
+		GameObject config = new GameObject("Configuration");
+		config.SetActive(false);
+		config.AddComponent<Configuration>().InitialState = state;
+		config.SetActive(true);
+		new GameObject("Services").AddComponent<Services>();
+		GameObject definitions = new GameObject("DefinitionManager");
+		definitions.SetActive(false);
+		definitions.AddComponent<DefinitionManager>().DefinitionTables = new DefinitionTable[]
+		{
+			(DefinitionTable)Resources.Load("Definitions/GunDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/CatalogEntryDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/EconomyDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/OperationDefTable"),
+		};
+		definitions.SetActive(true);
+		new GameObject("StringTable").AddComponent<StringTable>();
+		new GameObject("SaveDataManager").AddComponent<SaveDataManager>();
+		new GameObject("GameStateManager").AddComponent<GameStateManager>();
+		new GameObject("AchievementManager").AddComponent<AchievementManager>();
+		GameObject input = new GameObject("Input");
+		input.AddComponent<DMInput>();
+		input.AddComponent<InputMap>().Maps = new InputMapBase[] { keyboard };
+	}
+
+	// The game's data folder beside the tests, wherever the test project was built.
+	static string DataRoot([CallerFilePath] string testFile = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+	}
+
+	static DMUIPanel Top
+	{
+		get { return DMUIManager.instance.GetCurrentTopPanel(); }
+	}
+
+	static GameObject Child(Component panel, string name)
+	{
+		return DMGameObject.FindChildByName(panel, name);
+	}
+
+	static void Tap(Component panel, string name)
+	{
+		UICamera.Tap(Child(panel, name));
+		Engine.Frame();
+	}
+
+	// Game time passes until done, or a minute at most (the save before a scene change waits for
+	// the backend's answer).
+	static void RunUntil(System.Func<bool> done)
+	{
+		for (float waited = 0f; waited < 60f && !done(); waited += 0.5f)
+		{
+			Engine.Run(0.5f);
+		}
+	}
+
+	static void Press(KeyCode key)
+	{
+		Engine.SetKey(key, true);
+		Engine.Frame();
+		Engine.SetKey(key, false);
+		Engine.Frame();
+	}
+
+	[Fact]
+	public void FrontendBootsIntoTheMainMenuAndItsEntriesOpenTheOtherMenus()
+	{
+		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
+		Assert.True(menu.showing);
+
+		// Down moves the selection from Play to Options; Enter opens the options.
+		UICamera.selectedObject = Child(menu, "Play");
+		Press(KeyCode.DownArrow);
+		Assert.Equal("Options", UICamera.selectedObject.name);
+
+		Tap(menu, "Options");
+		OptionsMenuPanel options = Assert.IsType<OptionsMenuPanel>(Top);
+		Assert.True(options.showing);
+		Assert.Equal(FrontendPanelTransition.Right, options.transition);
+		// The campaign has not started, so there is nothing to abort.
+		Assert.True(options.abortCampaignButton.disabled);
+
+		// Back closes the options and brings the main menu back from the left.
+		Press(KeyCode.Backspace);
+		Assert.Same(menu, Top);
+		Assert.Equal(FrontendPanelTransition.Left, menu.transition);
+		Assert.False(options.showing);
+
+		// The profile works on the save: it opens once the save is usable.
+		FrontendManager.EnableMainMenuOptions(true);
+		Tap(menu, "Profile");
+		Assert.IsType<ProfileMenuPanel>(Top);
+	}
+
+	[Fact]
+	public void PlayOnANewCampaignLoadsTheTutorialStraightAway()
+	{
+		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
+		Assert.True(MainMenuPanel.IsTutorialNext());
+
+		Tap(menu, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+
+		Assert.Contains(TutorialScene, built);
+		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
+		Assert.Equal(LevelFlowCampaignStates.Active, LevelFlow.Instance.CampaignState);
+	}
+
+	[Fact]
+	public void ControlsChangeTheSettingsAndLeavingThemSavesToDisk()
+	{
+		Tap(Top, "Options");
+		Tap(Top, "Controls");
+		ControlsMenuPanel controls = Assert.IsType<ControlsMenuPanel>(Top);
+		SettingsStateModel settings = GameStateManager.settingsStateModel;
+		float sound = settings.SoundVolume;
+		bool invertY = settings.InvertYAxis;
+
+		// Right on the selected volume item raises the sound one step; a tap flips Inverted Y.
+		UICamera.selectedObject = Child(controls, "SFX");
+		Press(KeyCode.RightArrow);
+		Tap(controls, "Inverted Y");
+		Assert.Equal(Mathf.Min(1f, sound + 0.1f), settings.SoundVolume, 3);
+		Assert.Equal(!invertY, settings.InvertYAxis);
+
+		// Leaving the panel writes the settings; defaults and a reload from disk bring them back.
+		Press(KeyCode.Backspace);
+		Engine.Run(0.5f);
+		Assert.IsType<OptionsMenuPanel>(Top);
+		GameStateManager.Instance.ResetSettings();
+		Assert.Equal(invertY, settings.InvertYAxis);
+		GameStateManager.Instance.LoadSettingsFromDisk(false);
+		Engine.Run(0.5f);
+		Assert.Equal(!invertY, GameStateManager.settingsStateModel.InvertYAxis);
+		Assert.Equal(Mathf.Min(1f, sound + 0.1f), GameStateManager.settingsStateModel.SoundVolume, 3);
+	}
+
+	[Fact]
+	public void ConfirmDialogRunsTheChosenCallbackAndCancelWithoutOneJustCloses()
+	{
+		FrontendManager frontend = SingletonMonoBehaviour<FrontendManager>.instance;
+		int confirmed = 0;
+		ConfirmDialog dialog = frontend.ShowDialog("TITLE", "MESSAGE", (d, button) => { confirmed++; frontend.HideDialog(); }, null);
+		Engine.Frame();
+		Assert.True(ConfirmDialog.IsActive());
+		Assert.Equal("TITLE", dialog.titleLabel.text);
+		Assert.Same(dialog, DMUIManager.instance.currentPopupPanel);
+
+		// The panel below gets no input while the popup is up.
+		Tap(dialog, "Confirm Button");
+		Assert.Equal(1, confirmed);
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+		Assert.False(ConfirmDialog.IsActive());
+		Assert.IsType<MainMenuPanel>(Top);
+
+		// Disabled buttons ignore taps; cancel with no callback closes the dialog.
+		dialog = frontend.ShowDialog("TITLE", "MESSAGE", (d, button) => confirmed++, null);
+		dialog.DisableButtons();
+		Tap(dialog, "Confirm Button");
+		Assert.Equal(1, confirmed);
+		dialog.EnableButtons();
+		Tap(dialog, "Cancel Button");
+		Assert.Equal(1, confirmed);
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+	}
+
+	[Fact]
+	public void TooLittleMoneyShowsTheMoreMoneyDialog()
+	{
+		SingletonMonoBehaviour<FrontendManager>.instance.ShowMoreMoneyDialog();
+		Engine.Frame();
+		ConfirmDialog dialog = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(DMUIElement.GetUpperString("INSUFFICIENT_FUNDS"), dialog.titleLabel.text);
+		Assert.False(Child(dialog, "Cancel Button").activeSelf);
+		Tap(dialog, "Confirm Button");
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+	}
+
+	[Fact]
+	public void PauseStopsTimeResumeGoesOnAndAbortReturnsToTheMainMenu()
+	{
+		Tap(Top, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+		Engine.Run(1f);
+		Assert.Equal(LevelFlowModes.Level, LevelFlow.Instance.Mode);
+
+		PauseDialog pause = Assert.IsType<PauseDialog>(DMUIManager.instance.ShowPanel(PauseDialogPath));
+		Engine.Frame();
+		Assert.Equal(0f, Time.timeScale);
+		Tap(pause, "Resume");
+		Assert.False(DMUIManager.instance.IsShowing(PauseDialogPath));
+		Assert.Equal(1f, Time.timeScale);
+
+		DMUIManager.instance.ShowPanel(PauseDialogPath);
+		Tap(pause, "Abort");
+		ConfirmDialog confirm = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+		Tap(confirm, "Confirm Button");
+		RunUntil(() => built.Count == 3);
+		Engine.Run(2f);
+
+		Assert.Equal(FrontendScene, built[built.Count - 1]);
+		Assert.Equal(LevelCompleteType.Abort, LevelFlow.Instance.CurrentLevelCompleteType);
+		Assert.IsType<MainMenuPanel>(Top);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void MenuKeysSkipHiddenItemsAndDisabledItemsIgnoreTaps()
+	{
+		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
+		GameObject options = Child(menu, "Options");
+
+		// Down from Play names Options; while Options is hidden the selection stays on Play.
+		options.SetActive(false);
+		UICamera.selectedObject = Child(menu, "Play");
+		Press(KeyCode.DownArrow);
+		Assert.Equal("Play", UICamera.selectedObject.name);
+
+		// A disabled entry opens nothing, and opens again once enabled.
+		options.SetActive(true);
+		FrontendMenuItem item = options.GetComponent<FrontendMenuItem>();
+		item.SetDisabled(true);
+		Tap(menu, "Options");
+		Assert.Same(menu, Top);
+		item.SetDisabled(false);
+		Tap(menu, "Options");
+		Assert.IsType<OptionsMenuPanel>(Top);
+	}
+
+	[Fact]
+	public void TabulatingLabelCountsToItsTargetOverItsDuration()
+	{
+		GameObject go = new GameObject("Money");
+		BankMoneyLabel money = go.AddComponent<BankMoneyLabel>();
+		money.duration = 1f;
+		Engine.Frame();
+		money.SetValue(100);
+		UILabel label = go.GetComponent<UILabel>();
+		Assert.Equal(NumberFormatter.FormatSoftCurrency(100), label.text);
+
+		money.targetValue = 300;
+		Engine.Run(0.5f);
+		int shown = int.Parse(new string(label.text.Where(char.IsDigit).ToArray()));
+		Assert.InRange(shown, 150, 250);
+		Engine.Run(0.6f);
+		Assert.Equal(NumberFormatter.FormatSoftCurrency(300), label.text);
+
+		// SetValue stops a count where it is.
+		money.targetValue = 1000;
+		Engine.Frame();
+		money.SetValue(42);
+		Engine.Run(1.5f);
+		Assert.Equal(NumberFormatter.FormatSoftCurrency(42), label.text);
+	}
+
+	[Fact]
+	public void TimedElementHidesItselfAfterItsDuration()
+	{
+		GameObject go = new GameObject("Popup");
+		go.layer = LayerMask.NameToLayer("GUI");
+		TimedElement popup = go.AddComponent<TimedElement>();
+		popup.anchorSide = DMUIElementAnchorSide.Center;
+		popup.duration = 1f;
+		DMUIManager.instance.Show(popup);
+		Engine.Run(0.5f);
+		Assert.True(popup.showing);
+		Assert.True(go.activeSelf);
+		Engine.Run(0.7f);
+		Assert.False(popup.showing);
+		Assert.False(go.activeSelf);
+	}
+
+	[Fact]
+	public void InfiniteScrollListShowsRowsFromItsIndexAndStopsAtTheEnds()
+	{
+		const int rows = 20;
+		GameObject go = new GameObject("List");
+		InfiniteScrollList list = go.AddComponent<InfiniteScrollList>();
+		list.cellHeight = 10f;
+		list.cells = new GameObject[4];
+		for (int i = 0; i < list.cells.Length; i++)
+		{
+			list.cells[i] = new GameObject("Cell " + i);
+			list.cells[i].transform.parent = go.transform;
+		}
+		int[] shown = new int[4];
+		list.CellDataRequest += index => index >= 0 && index < rows;
+		list.CellDataUpdate += (index, cell) => shown[System.Array.IndexOf(list.cells, cell)] = index;
+
+		Assert.False(list.Scroll(-5f));
+		Assert.True(list.Scroll(25f));
+		Assert.Equal(2, list.VirtualIndex);
+		Assert.Equal(new[] { 2, 3, 4, 5 }, shown);
+
+		// The last rows fill the cells at most: 20 rows in 4 cells stop at row 16.
+		Assert.True(list.Scroll(1000f));
+		Assert.Equal(rows - list.cells.Length, list.VirtualIndex);
+		Assert.Equal(new[] { 16, 17, 18, 19 }, shown);
+		Assert.False(list.Scroll(10f));
+
+		list.SetVirtualIndex(0);
+		Assert.Equal(new[] { 0, 1, 2, 3 }, shown);
+	}
+
+	[Fact]
+	public void ScorePopupsShowNewestFirstAndExpire()
+	{
+		GameObject go = new GameObject("Score Popups");
+		go.SetActive(false);
+		ScorePopupManager popups = go.AddComponent<ScorePopupManager>();
+		popups.lineDuration = 1f;
+		popups.lineLabels = new UILabel[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject line = new GameObject("Line " + i);
+			line.transform.parent = go.transform;
+			popups.lineLabels[i] = line.AddComponent<UILabel>();
+		}
+		popups.streakComboLabel = new GameObject("Streak").AddComponent<UILabel>();
+		go.SetActive(true);
+
+		ScorePopupManager.ShowScorePopup("KILL", 100, false);
+		Engine.Run(0.5f);
+		ScorePopupManager.ShowScorePopup("HEADSHOT", 50, true);
+		ScorePopupManager.ShowScorePopup("STEALTH KILL", 200, true);
+		ScorePopupManager.UpdateStreakCombo(3);
+		Assert.StartsWith("* STEALTH KILL", popups.lineLabels[0].text);
+		Assert.StartsWith("* HEADSHOT", popups.lineLabels[1].text);
+		Assert.Equal("x3", popups.streakComboLabel.text);
+
+		Engine.Run(1.2f);
+		Assert.Equal(string.Empty, popups.lineLabels[0].text);
+		ScorePopupManager.UpdateStreakCombo(1);
+		Assert.Equal(string.Empty, popups.streakComboLabel.text);
+	}
+
+	[Fact]
+	public void SpatialElementFollowsItsTargetAndIsPinnedToTheScreenWhenItLeaves()
+	{
+		Camera world = new GameObject("Main Camera").AddComponent<Camera>();
+		world.tag = "MainCamera";
+		Transform target = new GameObject("Target").transform;
+		target.position = new Vector3(0f, 0f, 10f);
+		GameObject go = new GameObject("Marker");
+		go.layer = LayerMask.NameToLayer("GUI");
+		DMUISpatial marker = go.AddComponent<DMUISpatial>();
+		marker.target = target;
+		marker.keepOnScreen = true;
+		marker.screenBorder = 20f;
+		Engine.Frame();
+
+		Assert.False(marker.forcedOnScreen);
+		Assert.Equal(world.WorldToScreenPoint(target.position).x, marker.screenPosition.x, 2);
+
+		// Far to the right of the view: pinned to the right border.
+		target.position = new Vector3(1000f, 0f, 10f);
+		Engine.Frame();
+		Assert.True(marker.forcedOnScreen);
+		Assert.Equal(Screen.width - 20f, marker.screenPosition.x, 2);
+	}
+
+	[Fact]
+	public void LanguageListSwitchesTheStringTableToTheChosenLanguage()
+	{
+		LanguageDialog dialog = Assert.IsType<LanguageDialog>(DMUIManager.instance.ShowPopup("Frontend/LanguageDialog"));
+		Engine.Frame();
+		SystemLanguage[] languages = StringTable.Instance.GetSupportedLanguages();
+		Assert.Equal(languages.Length, dialog.gridCellCount);
+		int french = System.Array.IndexOf(languages, SystemLanguage.French);
+		DMUIGridCell cell = dialog.draggableGrid.GetGridCell(french);
+		Assert.Equal(DMUIElement.GetUpperString("LANGUAGE_FRENCH"), cell.GetLabel("NameLabel").text);
+
+		UICamera.Tap(cell.gameObject);
+		Engine.Frame();
+		Assert.Equal(french, dialog.selectedGridIndex);
+		Tap(dialog, "Confirm Button");
+
+		Assert.Equal(SystemLanguage.French, StringTable.Instance.Language);
+		Assert.Equal(SystemLanguage.French, GameStateManager.settingsStateModel.Language);
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+	}
+
+	[Fact]
+	public void LoadoutBuysAndEquipsWithTheCampaignMoneyAndRefusesWhatItCannotPay()
+	{
+		// A campaign started as the difficulty choice starts it: the economy's money to spend.
+		GameStateManager.Instance.StartCampaign(0, null);
+		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
+		EquipMenuPanel loadout = Assert.IsType<EquipMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/LoadoutMenuPanel", FrontendPanelTransition.Right));
+		Engine.Frame();
+		CatalogEntryDef[] catalog = DefinitionManager.GetDefinitions<CatalogEntryDef>();
+		Assert.Equal(catalog.Length, loadout.gridCellCount);
+		int money = inventory.Money;
+		CatalogEntryDef rifle = catalog.Single(entry => entry.Identifier == "CATALOG_ASSAULT_RIFLE");
+		CatalogEntryDef shotgun = catalog.Single(entry => entry.Identifier == "CATALOG_SHOTGUN");
+		Assert.InRange(money, rifle.Price, shotgun.Price - 1);
+
+		// Buy the rifle: the money goes, and the slot picker equips it in the slot chosen (Right).
+		UICamera.Tap(Cell(loadout, rifle).gameObject);
+		Engine.Frame();
+		Tap(loadout, "Action Button");
+		WeaponSelectorPanel slots = Assert.IsType<WeaponSelectorPanel>(DMUIManager.instance.currentPopupPanel);
+		Press(KeyCode.RightArrow);
+		Engine.Run(0.5f);
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(money - rifle.Price, inventory.Money);
+		Assert.Same(rifle.GetPrimaryItem(), inventory.GetEquippedInSlot(InventorySlot.Weapon, 1));
+
+		// The shotgun costs more than is left: its price is dimmed, the action is off, and a tap on
+		// it buys nothing.
+		UICamera.Tap(Cell(loadout, shotgun).gameObject);
+		Engine.Frame();
+		Assert.True(loadout.actionButton.disabled);
+		Assert.Equal(FrontendLayout.instance.GetColor(FrontendLayout.LayoutColor.Base5), loadout.priceLabel.color);
+		Tap(loadout, "Action Button");
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(money - rifle.Price, inventory.Money);
+		Assert.False(inventory.IsPossessed(shotgun.GetPrimaryItem()));
+	}
+
+	// The loadout's cell of a catalog entry.
+	static DMUIGridCell Cell(EquipMenuPanel loadout, CatalogEntryDef entry)
+	{
+		CatalogEntryDef[] weapons = DefinitionManager.GetDefinitions<CatalogEntryDef>()
+			.Where(e => GameStateManager.playerInventoryModel.IsEquippableInSlot(e.GetPrimaryItem(), InventorySlot.Weapon)).ToArray();
+		return loadout.draggableGrid.GetGridCell(System.Array.IndexOf(weapons, entry));
+	}
+
+	[Fact]
+	public void DebugPanelListsTheCheatsAndWinEndsTheLevelAsWon()
+	{
+		Tap(Top, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+		Engine.Run(1f);
+
+		DebugPanel debug = Assert.IsType<DebugPanel>(DMUIManager.instance.ShowPopup("Debug/DebugMenu"));
+		Engine.Frame();
+		Assert.Equal(0f, Time.timeScale);
+		DMUIGridCell win = Enumerable.Range(0, debug.gridCellCount)
+			.Select(index => debug.draggableGrid.GetGridCell(index))
+			.Single(cell => cell.GetComponent<DebugButtonControl>() != null && cell.GetComponent<DebugButtonControl>().label.text == "Win");
+
+		UICamera.Tap(win.gameObject);
+		Engine.Frame();
+		Assert.True(LevelFlow.Instance.IsCurrentLevelComplete);
+		Assert.Equal(LevelCompleteType.Success, LevelFlow.Instance.CurrentLevelCompleteType);
+
+		DMUIManager.instance.HidePopup();
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void ScreenSizeScalesTheMenusWithinItsLimits()
+	{
+		UIRoot root = Object.FindObjectOfType<UIRoot>();
+		int height = root.manualHeight;
+		Tap(Top, "Options");
+		Tap(Top, "Controls");
+		Tap(Top, "Screen Size");
+		Assert.IsType<ScreenResizeMenuPanel>(Top);
+		SettingsStateModel settings = GameStateManager.settingsStateModel;
+
+		// Down grows the picture one step: the root then spans fewer virtual pixels.
+		Press(KeyCode.DownArrow);
+		Assert.Equal(1f + ScreenResizeMenuPanel.DELTA_SCREEN_SCALE, settings.ScreenScale, 3);
+		Assert.Equal(Mathf.RoundToInt(height / settings.ScreenScale), root.manualHeight);
+
+		// Far past the largest scale it stops there.
+		for (int i = 0; i < 20; i++)
+		{
+			Press(KeyCode.DownArrow);
+		}
+		Assert.Equal(SettingsStateModel.MAX_SCREEN_SCALE, settings.ScreenScale, 3);
+		Assert.Equal(Mathf.RoundToInt(height / SettingsStateModel.MAX_SCREEN_SCALE), root.manualHeight);
+	}
+
+	[Fact]
+	public void PlayContinuesARunningCampaignAtTheMissionSelectAndStartGoesToTheLoadout()
+	{
+		// The tutorial is won: the campaign runs, and its next missions are on both sides.
+		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
+		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		Assert.False(MainMenuPanel.IsTutorialNext());
+
+		Tap(Top, "Play");
+		MissionSelectMenuPanel missions = Assert.IsType<MissionSelectMenuPanel>(Top);
+		Assert.Null(SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission());
+
+		// Right picks the east side's mission; START opens the loadout for it.
+		Press(KeyCode.RightArrow);
+		LevelDef selected = SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission();
+		Assert.Equal(LevelDef.LevelTypes.East, selected.LevelType);
+		Assert.False(missions.startMenuItem.disabled);
+		Tap(missions, "Start");
+		Assert.IsType<EquipMenuPanel>(Top);
+	}
+}

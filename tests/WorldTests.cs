@@ -1,0 +1,464 @@
+using UnityEngine;
+using Xunit;
+
+// The world: effect pools, camera shake, screen effects, device FX, excluder volumes, nested prefabs, audio layers.
+public class WorldTests
+{
+	public WorldTests()
+	{
+		Engine.Reset();
+	}
+
+	static GameObject Prefab(string name)
+	{
+		GameObject prefab = new GameObject(name);
+		prefab.SetActive(false);
+		return prefab;
+	}
+
+	[Fact]
+	public void GunEffectsPoolCapsItsInstancesAndReusesTheOldest()
+	{
+		GameObject flash = Prefab("Muzzle Flash");
+		GunVFXPool.InitPool(flash, 2, 2);
+
+		GameObject first = GunVFXPool.Spawn(flash, new Vector3(1, 0, 0), Quaternion.identity);
+		GameObject second = GunVFXPool.Spawn(flash, new Vector3(2, 0, 0), Quaternion.identity);
+		Assert.True(first.activeSelf);
+		Assert.Equal(new Vector3(2, 0, 0), second.transform.position);
+
+		// FIFO: the third spawn takes the first instance back.
+		GameObject third = GunVFXPool.Spawn(flash, new Vector3(3, 0, 0), Quaternion.identity);
+		Assert.Same(first, third);
+		Assert.Equal(new Vector3(3, 0, 0), third.transform.position);
+		Assert.Equal(2, GunVFXPool.GetPool(GunVFXPool.PoolName).GetSpawnedCount(flash));
+
+		GunVFXPool.Despawn(second);
+		Assert.False(GunVFXPool.IsSpawned(second));
+		Assert.False(second.activeSelf);
+	}
+
+	[Fact]
+	public void HardLimitPoolRefusesAndStrayObjectsAreDestroyed()
+	{
+		GameObject crate = Prefab("Crate");
+		VFXPool.InitPool("Crates", crate, 1, 2, PoolLimitType.HardLimit);
+		Assert.NotNull(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
+		Assert.NotNull(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
+		Assert.Null(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
+
+		// An object the pool did not make is destroyed instead of pooled.
+		GameObject stray = new GameObject("Stray");
+		VFXPool.Despawn("Crates", stray);
+		Engine.Frame();
+		Assert.True(stray == null);
+		Assert.Null(VFXPool.GetPool("Nothing"));
+	}
+
+	static Transform Rig(out GameObject rig)
+	{
+		rig = new GameObject("Camera Rig");
+		GameObject camera = new GameObject("Live Camera", typeof(Camera));
+		camera.transform.parent = rig.transform;
+		camera.transform.localPosition = new Vector3(0, 1, 0);
+		return camera.transform;
+	}
+
+	[Fact]
+	public void ShakeMovesTheLiveCameraAndSettlesBack()
+	{
+		GameObject rig;
+		Transform camera = Rig(out rig);
+
+		CameraShake.Activate(rig, CameraShake.Types.ExplosionSafe, 1f);
+		Engine.Frame();
+		Engine.Frame();
+		Assert.True(Vector3.Distance(new Vector3(0, 1, 0), camera.localPosition) > 0.01f);
+
+		Engine.Run(1.5f);
+		Assert.True(camera.localPosition == new Vector3(0, 1, 0));
+
+		// No rig (no CameraManager yet), None, or no scale: nothing to shake.
+		CameraShake.Activate(null, CameraShake.Types.PlayerHit, 1f);
+		GameObject other = new GameObject("Other Rig");
+		CameraShake.Activate(other, CameraShake.Types.None, 1f);
+		CameraShake.Activate(other, CameraShake.Types.PlayerHit, 0f);
+		Assert.Null(other.GetComponent<CameraShake>());
+	}
+
+	[Fact]
+	public void LightShakeDoesNotCutAHeavyOneShort()
+	{
+		GameObject rig;
+		Transform camera = Rig(out rig);
+
+		CameraShake.Activate(rig, CameraShake.Types.ExplosionSafe, 1f);
+		Engine.Frame();
+		CameraShake.Activate(rig, CameraShake.Types.PlayerHitLight, 1f);
+		Engine.Run(0.3f);
+		Assert.True(Vector3.Distance(new Vector3(0, 1, 0), camera.localPosition) > 0.01f);
+	}
+
+	[Fact]
+	public void ScreenEffectsAreMadeUnderThePostCameraOnceEach()
+	{
+		// The game's CRT effect is internal to the game assembly.
+		System.Type crtType = typeof(ScreenEffect).Assembly.GetType("ScreenEffectCRT_Tweak");
+		GameObject crtPrefab = new GameObject("CRT Tweak");
+		ScreenEffect crt = (ScreenEffect)crtPrefab.AddComponent(crtType);
+		GameObject postCamera = new GameObject("Post Effect Camera(Clone)", typeof(Camera));
+		ScreenEffectManager manager = postCamera.AddComponent<ScreenEffectManager>();
+
+		Assert.True(manager.AddScreenEffect(crt));
+		Assert.NotNull(postCamera.transform.Find("CRT Tweak(Clone)").GetComponent(crtType));
+		Assert.False(manager.AddScreenEffect(crt));
+		Assert.False(manager.AddScreenEffect(null));
+
+		// As FX_DragDropCRT does: the array is changed while the camera is off and takes effect
+		// when it comes back on.
+		GameObject secondPrefab = new GameObject("Second CRT");
+		ScreenEffect second = (ScreenEffect)secondPrefab.AddComponent(crtType);
+		postCamera.SetActive(false);
+		manager.ScreenEffects = new ScreenEffect[] { crt, second };
+		Assert.Null(postCamera.transform.Find("Second CRT(Clone)"));
+		postCamera.SetActive(true);
+		Assert.NotNull(postCamera.transform.Find("Second CRT(Clone)"));
+		Assert.Equal(2, postCamera.transform.childCount);
+	}
+
+	[Fact]
+	public void DyingScreenFlickersThenSwitchesItselfOff()
+	{
+		GameObject device = new GameObject("Computer");
+		GameObject screen = new GameObject("Screen", typeof(MeshRenderer));
+		screen.transform.parent = device.transform;
+		FX_ScreenController controller = screen.AddComponent<FX_ScreenController>();
+		controller.deactivateOnFinish = true;
+
+		controller.DeactivateScreen(true);
+		Assert.True(controller.IsDeactivationInProgress);
+		Engine.Run(0.5f);
+		Assert.True(screen.activeSelf);
+
+		Engine.Run(0.6f);
+		Assert.False(controller.IsDeactivationInProgress);
+		Assert.False(screen.GetComponent<MeshRenderer>().enabled);
+		Assert.False(screen.activeSelf);
+
+		// Without the animation the screen goes dark at once, and stays on as an object.
+		GameObject plain = new GameObject("Plain Screen", typeof(MeshRenderer));
+		FX_ScreenController plainController = plain.AddComponent<FX_ScreenController>();
+		plainController.DeactivateScreen(false);
+		Assert.False(plain.GetComponent<MeshRenderer>().enabled);
+		Assert.False(plainController.IsDeactivationInProgress);
+		Assert.True(plain.activeSelf);
+	}
+
+	[Fact]
+	public void LedsBlinkInTurnAndGoOutWhenTheDeviceDies()
+	{
+		GameObject device = new GameObject("Safe");
+		GameObject a = new GameObject("LED A");
+		GameObject b = new GameObject("LED B");
+		FX_LightBlinkController leds = device.AddComponent<FX_LightBlinkController>();
+		leds.Lights = new GameObject[] { a, b };
+
+		Engine.Run(0.2f);
+		Assert.NotEqual(a.activeSelf, b.activeSelf);
+		bool aBefore = a.activeSelf;
+		Engine.Run(0.5f);
+		Assert.NotEqual(aBefore, a.activeSelf);
+
+		leds.DeactivateLights(true);
+		Engine.Run(0.5f);
+		Assert.NotEqual(a.activeSelf, b.activeSelf);
+		Engine.Run(0.6f);
+		Assert.False(a.activeSelf);
+		Assert.False(b.activeSelf);
+		Engine.Run(1f);
+		Assert.False(a.activeSelf || b.activeSelf);
+	}
+
+	[Fact]
+	public void FlickeringLightFadesOutToDark()
+	{
+		GameObject card = new GameObject("Light Card", typeof(MeshRenderer));
+		card.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Glow"));
+		card.GetComponent<MeshRenderer>().sharedMaterial.color = Color.white;
+		FX_LightFlicker flicker = card.AddComponent<FX_LightFlicker>();
+
+		Engine.Run(0.5f);
+		float level = card.GetComponent<MeshRenderer>().material.color.r;
+		Assert.InRange(level, flicker.MinIntensity, flicker.MaxIntensity);
+
+		flicker.FadeOut();
+		Engine.Run(0.7f);
+		Assert.False(card.GetComponent<MeshRenderer>().enabled);
+		Assert.Equal(0f, card.GetComponent<MeshRenderer>().material.color.r);
+	}
+
+	[Fact]
+	public void PlayerInTheExcluderKeepsTheVolumesObjectsOff()
+	{
+		GameObject fx = new GameObject("Steam");
+		GameObject volumeObject = new GameObject("FX Volume", typeof(BoxCollider));
+		volumeObject.GetComponent<BoxCollider>().size = new Vector3(10, 10, 10);
+		volumeObject.GetComponent<BoxCollider>().isTrigger = true;
+		GameObject excluderObject = new GameObject("Excluder", typeof(BoxCollider));
+		excluderObject.transform.position = new Vector3(3, 0, 0);
+		excluderObject.GetComponent<BoxCollider>().size = new Vector3(2, 10, 10);
+		excluderObject.GetComponent<BoxCollider>().isTrigger = true;
+		FX_ExcluderVolume excluder = excluderObject.AddComponent<FX_ExcluderVolume>();
+		FX_ActivationVolumeExcluder volume = volumeObject.AddComponent<FX_ActivationVolumeExcluder>();
+		volume.objectsToActivate = new GameObject[] { fx };
+		volume.excluder = excluder;
+
+		GameObject player = new GameObject("Player", typeof(BoxCollider));
+		player.transform.position = new Vector3(20, 0, 0);
+		player.GetComponent<BoxCollider>().size = new Vector3(0.5f, 0.5f, 0.5f);
+		// Only marks the player; the controller itself needs a whole character.
+		player.AddComponent<PlayerController>().enabled = false;
+
+		Engine.Frame();
+		Assert.False(fx.activeSelf);
+
+		player.transform.position = new Vector3(-2, 0, 0);
+		Engine.Frame();
+		Assert.True(fx.activeSelf);
+
+		player.transform.position = new Vector3(3, 0, 0);
+		Engine.Frame();
+		Assert.True(excluder.IsActive);
+		Assert.False(fx.activeSelf);
+
+		player.transform.position = new Vector3(-2, 0, 0);
+		Engine.Frame();
+		Assert.False(excluder.IsActive);
+		Assert.True(fx.activeSelf);
+	}
+
+	[Fact]
+	public void NestedPrefabsAreBuiltUnderAnUncompiledPrefab()
+	{
+		GameObject lamp = Prefab("Lamp");
+		GameObject room = Prefab("Room");
+		HierarchicalPrefabInstance hpi = room.AddComponent<HierarchicalPrefabInstance>();
+		HierarchicalPrefabInstance.NestedPrefab nested = new HierarchicalPrefabInstance.NestedPrefab();
+		nested.Prefab = lamp;
+		nested.LocalPosition = new Vector3(1, 2, 0);
+		hpi.NestedPrefabs = new HierarchicalPrefabInstance.NestedPrefab[] { nested };
+
+		GameObject built = HierarchicalPrefabUtility.Instantiate(room, new Vector3(10, 0, 0), Quaternion.identity);
+		Transform child = built.transform.Find("Lamp(Clone)");
+		Assert.NotNull(child);
+		Assert.Equal(new Vector3(11, 2, 0), child.position);
+		Assert.False(hpi.IsCompiledPrefabValid);
+
+		// A compiled prefab holds its pieces already; one for the tools only is not built.
+		hpi.IsCompiled = true;
+		Assert.True(hpi.IsCompiledPrefabValid);
+		Assert.Equal(0, HierarchicalPrefabUtility.Instantiate(room, Vector3.zero, Quaternion.identity).transform.childCount);
+		hpi.CanBeInstantiatedAtRuntime = false;
+		Assert.Null(HierarchicalPrefabUtility.Instantiate(room, Vector3.zero, Quaternion.identity));
+		Assert.Null(HierarchicalPrefabUtility.Instantiate(null, Vector3.zero, Quaternion.identity));
+	}
+
+	[Fact]
+	public void AudioLayerNamesOfEachSchemeFallInTheSameVolumeGroup()
+	{
+		AudioLevelsData levels = ScriptableObject.CreateInstance<AudioLevelsData>();
+		levels.UpdateVolumeArrays();
+		Assert.Equal(10, levels.SFXVolumes.Length);
+		Assert.Equal(3, levels.VoiceVolumes.Length);
+		Assert.Equal(3, levels.MusicVolumes.Length);
+
+		Assert.Same(levels.SFXVolumes, levels.GetLayerVolumeArray(AudioSetLayers.SFX_9));
+		Assert.Same(levels.SFXVolumes, levels.GetLayerVolumeArray(AudioSetLayers.UISFX_1));
+		Assert.Same(levels.VoiceVolumes, levels.GetLayerVolumeArray(AudioSetLayers.Voice03));
+		Assert.Same(levels.MusicVolumes, levels.GetLayerVolumeArray(AudioSetLayers.Music_1));
+		Assert.Equal(AudioSetLayers.SfxElevator, levels.SFXVolumes[levels.GetLayerVolumeArrayIndex(AudioSetLayers.SFX10)].Layer);
+		Assert.Equal(AudioSetLayers.VoiceNarrator, levels.VoiceVolumes[levels.GetLayerVolumeArrayIndex(AudioSetLayers.Voice03)].Layer);
+
+		// A resize keeps the volumes of the layers that stay.
+		levels.MusicVolumes[2].Volume = 0.25f;
+		levels.MusicVolumes = new AudioLayerVolume[] { levels.MusicVolumes[2] };
+		levels.UpdateVolumeArrays();
+		Assert.Equal(0.25f, levels.MusicVolumes[levels.GetLayerVolumeArrayIndex(AudioSetLayers.MusicAmbience)].Volume);
+		Assert.Equal(1f, levels.MusicVolumes[0].Volume);
+	}
+
+	internal static GameObject MakeCamera(string name, Vector3 position)
+	{
+		GameObject camera = new GameObject(name, typeof(Camera));
+		camera.transform.position = position;
+		return camera;
+	}
+
+	// A camera manager as a level has one: made inactive so its prefabs are set before Awake.
+	internal static CameraManager CameraManagerWithRig()
+	{
+		GameObject rigPrefab = Prefab("Camera Rig");
+		MakeCamera("Live Camera", Vector3.zero).transform.parent = rigPrefab.transform;
+		GameObject postPrefab = Prefab("Post Effect Camera");
+		postPrefab.AddComponent<Camera>();
+		postPrefab.AddComponent<ScreenEffectManager>();
+
+		GameObject managerObject = new GameObject("Camera Manager");
+		managerObject.SetActive(false);
+		CameraManager manager = managerObject.AddComponent<CameraManager>();
+		manager.MobileCameraPrefab = rigPrefab;
+		manager.MobilePostEffectCameraPrefab = postPrefab;
+		managerObject.SetActive(true);
+		CameraManager.LiveCameraRig.SetActive(true);
+		return manager;
+	}
+
+	[Fact]
+	public void CameraManagerPushesBlendsPopsSwitchesAndResets()
+	{
+		CameraManagerWithRig();
+		GameObject onFoot = MakeCamera("On Foot", new Vector3(0, 0, -10));
+		GameObject cutscene = MakeCamera("Cutscene", new Vector3(10, 0, -10));
+		GameObject other = MakeCamera("Other", new Vector3(-4, 3, -10));
+		Transform rig = CameraManager.LiveCameraRig.transform;
+
+		CameraManager.Push(onFoot, CameraManager.BlendLayers.Base, CameraManager.BlendModes.Cut, 0f);
+		Engine.Frame();
+		Assert.True(rig.position == onFoot.transform.position);
+		Assert.False(onFoot.GetComponent<Camera>().enabled);
+
+		// A Script camera blends in over the duration, then holds.
+		CameraManager.Push(cutscene, CameraManager.BlendLayers.Script, CameraManager.BlendModes.Slerp, 1f);
+		Engine.Run(0.5f);
+		Assert.True(CameraManager.IsBlending);
+		Assert.InRange(rig.position.x, 0.5f, 9.5f);
+		Engine.Run(0.7f);
+		Assert.True(rig.position == cutscene.transform.position);
+		Assert.Same(cutscene, CameraManager.ActiveCameraObject);
+
+		// Popping the Script layer goes back to the Base camera.
+		CameraManager.Pop(CameraManager.BlendLayers.Script, CameraManager.BlendModes.Cut, 0f);
+		Engine.Frame();
+		Assert.True(rig.position == onFoot.transform.position);
+
+		CameraManager.Switch(other, CameraManager.BlendLayers.Base, CameraManager.BlendModes.Cut, 0f);
+		Engine.Frame();
+		Assert.True(rig.position == other.transform.position);
+
+		CameraManager.Reset(CameraManager.BlendLayers.Base, CameraManager.BlendModes.Cut, 0f);
+		Engine.Frame();
+		Assert.Null(CameraManager.ActiveCameraObject);
+	}
+
+	[Fact]
+	public void DramaTimeRampsTheTimeScaleAndAPauseHoldsItsQueue()
+	{
+		DramaTime drama = DramaTime.instance;
+		Engine.Frame();
+
+		drama.ShiftTimeScale(0.5f, 1f);
+		Engine.Frame(0.5f);
+		Assert.Equal(0.75f, Time.timeScale, 2);
+		Engine.Frame(0.6f);
+		Assert.Equal(0.5f, Time.timeScale);
+
+		// A moment queued for 1 s later waits out a pause of 2 s.
+		drama.QueueShiftTimeScale(1f, 1f, 0f);
+		drama.Pause();
+		Assert.Equal(0f, Time.timeScale);
+		Engine.Frame(2f);
+		drama.Unpause();
+		Assert.Equal(0.5f, Time.timeScale);
+		Engine.Frame(0.5f);
+		Assert.Equal(0.5f, Time.timeScale);
+		Engine.Frame(0.6f);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void SoundSetPlaysOnItsEmitterWithinItsInstanceLimit()
+	{
+		new GameObject("Audio Set Manager").AddComponent<AudioSetManager>();
+		AudioClip clip = AudioClip.Create("Gunshot", 44100, 1, 44100, true, false);
+		AudioSet shot = ScriptableObject.CreateInstance<AudioSet>();
+		shot.name = "Gunshot";
+		shot.Clips = new AudioClip[] { clip };
+		shot.Layer = AudioSetLayers.SfxWeapons;
+		shot.InstanceLimit = 1;
+		shot.InstanceLimitMode = InstanceLimitModes.PreventNew;
+		GameObject guard = new GameObject("Guard");
+
+		AudioSetInstance first = shot.Play(guard);
+		Assert.Same(clip, first.Source.clip);
+		Assert.True(first.Source.isPlaying);
+		Assert.True(shot.IsPlaying);
+		Assert.Null(shot.Play(guard));
+
+		// Replacing the oldest stops it and plays again.
+		shot.InstanceLimitMode = InstanceLimitModes.ReplaceOldest;
+		AudioSetInstance second = shot.Play(guard);
+		Assert.NotNull(second);
+		Assert.True(second.Source.isPlaying);
+		Engine.Frame();
+		Assert.Equal(1, AudioSetManager.Instance.GetActiveCount(shot));
+	}
+
+	[Fact]
+	public void SparkSetsOffAStuckExplosiveItLandsIn()
+	{
+		GameObject gel = new GameObject("Explosive Gel", typeof(SphereCollider));
+		Bullet bullet = gel.AddComponent<Bullet>();
+		bullet.Damage = new DamageInfo[0];
+		bullet.DeathEffects = new GameObject[0];
+		SparksIgnite ignite = gel.AddComponent<SparksIgnite>();
+		ignite.enabled = false;
+		GameObject shooter = new GameObject("Shooter");
+		Engine.Frame();
+
+		// Flying (not stuck) gel does not listen; a stuck one only to sparks inside it.
+		Sparks.Spark(Vector3.zero, shooter);
+		ignite.enabled = true;
+		Sparks.Spark(new Vector3(3, 0, 0), shooter);
+		Engine.Frame();
+		Assert.False(gel == null);
+
+		Sparks.Spark(new Vector3(0.2f, 0, 0), shooter);
+		Assert.Same(shooter, bullet.Instigator);
+		Engine.Frame();
+		Assert.True(gel == null);
+	}
+
+	[Fact]
+	public void ActivationVolumeSwitchesItsRoomOffWhenThePlayerLeavesAndOnWhenBack()
+	{
+		PmaActionTests.BootToFrontend();
+		GameObject room = new GameObject("Room", typeof(BoxCollider));
+		room.GetComponent<BoxCollider>().size = new Vector3(10, 10, 10);
+		room.GetComponent<BoxCollider>().isTrigger = true;
+		room.AddComponent<ActivationVolume>();
+		GameObject lamp = new GameObject("Lamp", typeof(MeshRenderer));
+		lamp.isStatic = true;
+		lamp.transform.position = new Vector3(2, 0, 0);
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.AddComponent<PlayerController>().enabled = false;
+		new GameObject("Activation").AddComponent<ActivationVolumeManager>();
+		Engine.Frame();
+		MeshRenderer lampRenderer = lamp.GetComponent<MeshRenderer>();
+		Assert.True(lampRenderer.enabled);
+
+		// The exit waits for four frames outside, so a short step out does nothing.
+		player.transform.position = new Vector3(30, 0, 0);
+		Engine.Frame();
+		Engine.Frame();
+		Assert.True(lampRenderer.enabled);
+		Engine.Frame();
+		Engine.Frame();
+		Engine.Frame();
+		Assert.False(lampRenderer.enabled);
+
+		player.transform.position = Vector3.zero;
+		Engine.Frame();
+		Assert.True(lampRenderer.enabled);
+	}
+}
