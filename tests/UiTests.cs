@@ -55,6 +55,8 @@ public class UiTests
 		};
 		Application.LoadLevel(FrontendScene);
 		Engine.Run(2f);
+		// The current economy is cached in a static that outlives Engine.Reset: taken from these tables.
+		EconomyDef.ForceUpdateCurrentEconomy();
 
 		// No save file yet: a valid, empty load that also asks the backend for a copy. No backend
 		// answers here, and the game plays on offline once the refusal is in; until then it could
