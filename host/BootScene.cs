@@ -29,14 +29,18 @@ public static class BootScene
 		Add("Configuration").AddComponent<Configuration>().InitialState = state;
 
 		Add("Services").AddComponent<Services>();
-		Add("GameStateManager").AddComponent<GameStateManager>().Frontend = true;
-		Add("SaveDataManager").AddComponent<SaveDataManager>();
-		Add("StringTable").AddComponent<StringTable>();
+		// The definitions come before the game state: its collectables model reads them when it starts.
 		Add("DefinitionManager").AddComponent<DefinitionManager>().DefinitionTables = LoadAll<DefinitionTable>(
 			"Definitions/EconomyDefTable",
 			"Definitions/OperationDefTable",
 			"Definitions/GunDefTable",
-			"Definitions/CatalogEntryDefTable");
+			"Definitions/CatalogEntryDefTable",
+			"Definitions/PlayerSkillDefTable",
+			"Definitions/HelpDefTable",
+			"Definitions/CollectableFileDefTable");
+		Add("GameStateManager").AddComponent<GameStateManager>().Frontend = true;
+		Add("SaveDataManager").AddComponent<SaveDataManager>();
+		Add("StringTable").AddComponent<StringTable>();
 		var input = Add("Input");
 		input.AddComponent<DMInput>();
 		input.AddComponent<InputMap>().Maps = LoadAll<InputMapBase>(
@@ -94,7 +98,7 @@ public static class BootScene
 		var root = MenuRoot();
 		var hud = Add("HudController").AddComponent<HudController>();
 		hud.root = root.GetComponent<UIRoot>();
-		hud.HudPanelPrefabs = LoadAll<GameObject>("UI/Elements/Mission/HUD/HudTopPanel");
+		hud.HudPanelPrefabs = LoadAll<GameObject>("UI/Elements/Mission/HUD/HUDTopPanel");
 		hud.LoadingPanelPrefab = Resources.Load<GameObject>("UI/Elements/Frontend/LoadingPanel");
 		hud.PreloadPrefabs = new GameObject[0];
 		hud.AudioSets = new HudController.HudAudioSets();

@@ -70,8 +70,11 @@ public class Session
 			break;
 		case "wait":
 			float seconds = float.Parse(argument, CultureInfo.InvariantCulture);
-			float end = Time.time + seconds;
-			while (Time.time < end - 0.0001f)
+			// Game time, as Engine.Run: real time while the game is paused (its time stands still).
+			float start = Time.time;
+			float realStart = Time.realtimeSinceStartup;
+			while (Time.time - start < seconds - 0.0001f
+				&& !(Time.timeScale <= 0f && Time.realtimeSinceStartup - realStart >= seconds - 0.0001f))
 				Step();
 			break;
 		case "frames":

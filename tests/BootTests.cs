@@ -58,4 +58,49 @@ public class BootTests : IDisposable
 		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.GetNextCampaignLevel().Identifier);
 	}
+
+	// The save finishes loading while a first banner is up, before the frontend waits on the sign-in.
+	[Fact]
+	public void TheMainMenuFollowsSplashBannersThatOutlastTheSaveLoad()
+	{
+		var splash = (SplashScreens)UnityEngine.Object.FindObjectOfType(typeof(SplashScreens));
+		splash.splashScreens = new[] { splash.splashScreens[0], splash.splashScreens[0] };
+		splash.CurrentBanner.duration = 4;
+		session.Run("wait 4");
+		Assert.True(GameStateManager.Instance.IsLoaded);
+		Assert.DoesNotContain("panel MainMenuPanel", shown.ToString());
+
+		session.Run("wait 6");
+		Assert.Contains("panel MainMenuPanel: PLAY | OPTIONS", shown.ToString());
+	}
+
+	[Fact]
+	public void PlayStartsTheTutorialWithItsHudAndAbortingFromPauseReturnsToTheMainMenu()
+	{
+		session.Run("wait 6");
+		session.Run("tap Play");
+		session.Run("wait 5");
+		Assert.Equal(LevelFlowModes.Level, LevelFlow.Instance.Mode);
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
+		Assert.Contains("panel MissionStartPanel: CAMPAIGN START", shown.ToString());
+		Assert.Contains("panel HUDTopPanel: 0 | PAUSE", shown.ToString());
+		Assert.Null(GameObject.Find("LoadingPanel"));
+		Assert.NotNull(HudTopPanel.FindInstance());
+
+		session.Run("tap Pause");
+		Assert.Contains("panel PauseDialog: PAUSED", shown.ToString());
+		Assert.Equal(0f, Time.timeScale);
+		session.Run("tap Abort");
+		Assert.Contains("panel ConfirmDialog2Choice: ABORT | ABORT THIS MISSION?", shown.ToString());
+
+		int aborted = shown.ToString().Length;
+		session.Run("tap Confirm Button");
+		session.Run("wait 5");
+		Assert.Contains("panel MainMenuPanel: PLAY", shown.ToString().Substring(aborted));
+		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
+		Assert.Null(GameObject.Find("HUDTopPanel"));
+		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.PreviousLevel.Identifier);
+		Assert.Equal(1f, Time.timeScale);
+	}
 }

@@ -420,6 +420,9 @@ public class CharacterTests
 		Assert.False(desk.IsInteracting);
 		Assert.NotNull(pockets.GetItem("Money"));
 		Assert.Null(drawer.GetItem("Money"));
+		// The loot handed over, the searcher steps back and leaves the search.
+		Assert.False(thief.State<CSSearch>().IsActive());
+		Assert.IsType<CSIdle>(thief.CurrentState);
 	}
 
 	[Fact]
@@ -573,5 +576,484 @@ public class CharacterTests
 		Assert.Same(spawned, again);
 		Assert.False(again.GetComponent<Helmet>().enabled);
 		Assert.Contains("Cap", hero.Hat.name);
+	}
+
+	// The boot scene's objects player input goes through (the service registry, DMInput and
+	// InputMap with the shipped maps, the game state's models), then a level holding TouchInput and
+	// the player: a character with its inventory, aim and PlayerController, loaded after the boot
+	// scene as the game loads a mission.
+	static PlayerController MakePlayer(Vector3 position, params string[] clips)
+	{
+		PlayerController controller = null;
+		Engine.DataRoot = DataRoot();
+		Engine.Scenes.Clear();
+		Engine.Scenes.Add("Boot");
+		Engine.Scenes.Add("Level");
+		Engine.SceneBuilder = name =>
+		{
+			if (name == "Boot")
+			{
+				GameObject config = new GameObject("Configuration");
+				config.SetActive(false);
+				config.AddComponent<Configuration>().InitialState = (ConfigurationState)Resources.Load("Configuration/ConfigurationState");
+				config.SetActive(true);
+				new GameObject("Services").AddComponent<Services>();
+				GameObject defs = new GameObject("DefinitionManager");
+				defs.SetActive(false);
+				defs.AddComponent<DefinitionManager>().DefinitionTables = new DefinitionTable[] { (DefinitionTable)Resources.Load("Definitions/OperationDefTable") };
+				defs.SetActive(true);
+				GameObject input = new GameObject("Input");
+				input.AddComponent<DMInput>();
+				input.AddComponent<InputMap>().Maps = new InputMapBase[]
+				{
+					(InputMapBase)Resources.Load("Input/InputMapKeyboard"), (InputMapBase)Resources.Load("Input/InputMapMouse"), (InputMapBase)Resources.Load("Input/InputMapPS3"),
+				};
+				// The models only: its Start would connect to the game's server.
+				new GameObject("GameStateManager").AddComponent<GameStateManager>().enabled = false;
+				return;
+			}
+			new GameObject("Touch").AddComponent<TouchInput>();
+			MakeFloor();
+			Character player = MakeCharacter("Player", position, clips);
+			player.gameObject.tag = "Player";
+			player.gameObject.AddComponent<Team>();
+			player.gameObject.AddComponent<Inventory>();
+			player.gameObject.AddComponent<CharacterAim>();
+			player.gameObject.AddComponent<CharacterProximity>();
+			GameObject reach = new GameObject("MeleeReach");
+			reach.transform.parent = player.transform;
+			reach.transform.localPosition = new Vector3(0f, 0f, 1f);
+			DMBoundsSphere sphere = reach.AddComponent<DMBoundsSphere>();
+			sphere.BoundsRadius = 1f;
+			player.gameObject.AddComponent<HandToHand>().HandToHandBounds.Bounds = sphere;
+			controller = Serialized<PlayerController>(player.gameObject);
+		};
+		Application.LoadLevel("Boot");
+		Engine.Frame();
+		Application.LoadLevel("Level");
+		Engine.Frame();
+		return controller;
+	}
+
+	static void Tap(KeyCode key)
+	{
+		Engine.SetKey(key, true);
+		Engine.Frame();
+		Engine.SetKey(key, false);
+	}
+
+	// The game's data folder beside the tests, wherever the test project was built.
+	static string DataRoot([System.Runtime.CompilerServices.CallerFilePath] string testFile = "")
+	{
+		return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+	}
+
+	[Fact]
+	public void HeldKeysMoveThePlayerAlongItsPlaneAndSpaceJumps()
+	{
+		PlayerController controller = MakePlayer(Vector3.zero, "walk", "run", "sneak", "run_180_turn", "walk_180_turn", "crouch_down", "crouch_idle", "crouch_up", "jump_up", "jump_forward", "jump_up_land", "jump_forward_land");
+		Character player = controller.GetComponent<Character>();
+		Engine.Run(0.2f);
+		Assert.IsType<PCDefault>(controller.GetFSM().CurrentState);
+
+		Engine.SetKey(KeyCode.D, true);
+		Engine.Run(0.5f);
+		CSMovement move = player.State<CSMovement>();
+		Assert.True(move.IsActive());
+		Assert.Equal(CSMovement.MoveTypes.Run, move.MoveType);
+		Assert.Equal(player.GetComponent<CharacterAnim>().MovementPlaneRight, move.Direction);
+		Engine.SetKey(KeyCode.D, false);
+		Engine.Run(0.5f);
+		Assert.IsType<CSIdle>(player.CurrentState);
+
+		// Without auto-crouch, S crouches; W stands back up.
+		Configuration.SetEnabled(Configuration.Features.AutoCrouch, false);
+		Tap(KeyCode.S);
+		Engine.Run(0.5f);
+		Assert.IsType<PCCrouch>(controller.GetFSM().CurrentState);
+		Assert.IsType<CSCrouch>(player.CurrentState);
+		Tap(KeyCode.W);
+		Engine.Run(0.5f);
+		Assert.IsType<PCDefault>(controller.GetFSM().CurrentState);
+		Assert.IsType<CSIdle>(player.CurrentState);
+
+		// Space jumps straight up and lands back where it left.
+		Tap(KeyCode.Space);
+		Assert.IsType<CSJump>(player.CurrentState);
+		Engine.Run(0.3f);
+		Assert.IsType<PCJump>(controller.GetFSM().CurrentState);
+		Assert.True(player.transform.position.y > 0.5f);
+		Engine.Run(1.5f);
+		Assert.IsType<PCDefault>(controller.GetFSM().CurrentState);
+		Assert.Equal(0f, player.transform.position.y, 1);
+	}
+
+	[Fact]
+	public void InteractKeyUsesTheSwitchWhoseVolumeThePlayerStandsInAndRightMouseAims()
+	{
+		PlayerController controller = MakePlayer(Vector3.zero, "stand_aim_enter", "stand_aim", "stand_aim_exit");
+		Character player = controller.GetComponent<Character>();
+		GameObject switchObject = new GameObject("Switch");
+		switchObject.transform.position = new Vector3(0f, 1f, 0.5f);
+		BoxCollider zone = switchObject.AddComponent<BoxCollider>();
+		zone.size = new Vector3(3f, 3f, 3f);
+		zone.isTrigger = true;
+		LevelSwitch levelSwitch = switchObject.AddComponent<LevelSwitch>();
+		switchObject.AddComponent<InteractionVolume>();
+		Engine.Run(0.2f);
+		Assert.Same(levelSwitch, player.InteractionVolumes.GetActiveComponent<Interactable>());
+
+		Tap(KeyCode.E);
+		Assert.IsType<CSInteract>(player.CurrentState);
+		Engine.Run(0.2f);
+		Assert.Equal(1, levelSwitch.StateIndex);
+		Assert.IsType<CSIdle>(player.CurrentState);
+
+		// Held, the right mouse button aims standing.
+		Engine.SetMouseButton(1, true);
+		Engine.Run(0.3f);
+		Assert.IsType<PCStandAim>(controller.GetFSM().CurrentState);
+		Assert.IsType<CSStandAim>(player.CurrentState);
+		Assert.True(player.GetComponent<CharacterAim>().AimRequested);
+	}
+
+	[Fact]
+	public void SpaceUnderALedgeJumpsUpToItAndGrabsIt_AndLettingGoDropsBackToDefaultControl()
+	{
+		PlayerController controller = MakePlayer(Vector3.zero, "jump_up", "jump_forward", "jump_up_land", "jump_forward_land", "ledge_grab", "ledge_hang", "ledge_climb", "ledge_drop", "jump_fall");
+		Character player = controller.GetComponent<Character>();
+		GameObject ledgeObject = new GameObject("Ledge");
+		ledgeObject.transform.position = new Vector3(0f, 3f, 0.5f);
+		ledgeObject.AddComponent<Ledge>();
+		GameObject pelvis = new GameObject("pelvis");
+		pelvis.transform.parent = player.transform.Find("Model");
+		player.JumpConfig.PelvisTransform = pelvis.transform;
+		Engine.Run(0.2f);
+
+		Tap(KeyCode.Space);
+		Engine.Run(1.2f);
+		Assert.Equal("PCLedgeGrab", controller.GetFSM().CurrentState.GetType().Name);
+		Assert.Same(ledgeObject.GetComponent<Ledge>(), player.State<CSLedgeGrab>().CurrentLedge);
+		// Hanging with the hands at the ledge.
+		Assert.Equal(1f, player.transform.position.y, 1);
+		// S lets go: the player drops, lands and is back under the default control.
+		Tap(KeyCode.S);
+		Engine.Run(1.5f);
+		Assert.IsType<CSIdle>(player.CurrentState);
+		Assert.IsType<PCDefault>(controller.GetFSM().CurrentState);
+		Assert.Equal(0f, player.transform.position.y, 1);
+	}
+
+	[Fact]
+	public void UpKeyAtTheFootOfALadderClimbsIt()
+	{
+		PlayerController controller = MakePlayer(Vector3.zero, "ladder_idle", "ladder_on_bottom", "ladder_on_top", "ladder_off_bottom", "ladder_off_top", "ladder_climb_up", "ladder_climb_down");
+		Character player = controller.GetComponent<Character>();
+		GameObject ladderObject = new GameObject("Ladder");
+		ladderObject.transform.position = new Vector3(0f, 0f, 0.5f);
+		new GameObject("Bottom").transform.parent = ladderObject.transform;
+		GameObject top = new GameObject("Top");
+		top.transform.parent = ladderObject.transform;
+		top.transform.localPosition = new Vector3(0f, 4f, 0f);
+		BoxCollider zone = ladderObject.AddComponent<BoxCollider>();
+		zone.center = new Vector3(0f, 2f, 0f);
+		zone.size = new Vector3(2f, 4.5f, 2f);
+		zone.isTrigger = true;
+		Ladder ladder = ladderObject.AddComponent<Ladder>();
+		ladder.Center = new Vector3(0f, 2f, 0f);
+		ladder.Extents = new Vector3(0.5f, 2f, 0f);
+		ladderObject.AddComponent<InteractionVolume>();
+		Engine.Run(0.2f);
+
+		Engine.SetKey(KeyCode.W, true);
+		Engine.Run(0.3f);
+		Assert.IsType<PCLadder>(controller.GetFSM().CurrentState);
+		Assert.IsType<CSLadder>(player.CurrentState);
+		Assert.Same(ladder, player.State<CSLadder>().LadderObject);
+	}
+
+	[Fact]
+	public void CoverKeyAtAVestibuleTakesCover()
+	{
+		PlayerController controller = MakePlayer(Vector3.zero, "high_cover_left_enter", "high_cover_left_idle", "high_cover_left", "high_cover_right_enter", "high_cover_right_idle", "high_cover_right",
+			"low_cover_left_enter", "low_cover_left_idle", "low_cover_left", "low_cover_right_enter", "low_cover_right_idle", "low_cover_right");
+		Character player = controller.GetComponent<Character>();
+		GameObject coverObject = new GameObject("Cover");
+		coverObject.transform.position = new Vector3(0f, 0f, 1f);
+		GameObject sync = new GameObject("FaceRightSync");
+		sync.transform.parent = coverObject.transform;
+		sync.transform.localPosition = new Vector3(0f, 0f, -0.5f);
+		BoxCollider zone = coverObject.AddComponent<BoxCollider>();
+		zone.center = new Vector3(0f, 1f, -1f);
+		zone.size = new Vector3(3f, 2f, 3f);
+		zone.isTrigger = true;
+		coverObject.SetActive(false);
+		Vestibule cover = Serialized<Vestibule>(coverObject);
+		cover.FaceRightSync = sync.transform;
+		coverObject.AddComponent<InteractionVolume>();
+		coverObject.SetActive(true);
+		Engine.Run(0.2f);
+		Assert.Same(cover, player.InteractionVolumes.GetActiveComponent<Vestibule>());
+
+		Engine.SetKey(KeyCode.C, true);
+		Engine.Run(0.3f);
+		Engine.SetKey(KeyCode.C, false);
+		Engine.Run(1f);
+		Assert.IsType<PCVestibule>(controller.GetFSM().CurrentState);
+		Assert.IsType<CSVestibule>(player.CurrentState);
+		Assert.Same(player, cover.Owner);
+	}
+
+	[Fact]
+	public void StealthKillFromBehindHoldsTheGuardThenPutsItDown()
+	{
+		MakeLevelServices();
+		Character player = MakeCharacter("Player", Vector3.zero, "stealth_kill_grab", "stealth_kill_hold", "stealth_kill_death", "stealth_kill_escape");
+		player.gameObject.tag = "Player";
+		player.gameObject.AddComponent<Team>();
+		GameObject reach = new GameObject("MeleeReach");
+		reach.transform.parent = player.transform;
+		reach.transform.localPosition = new Vector3(0f, 0f, 1f);
+		DMBoundsSphere sphere = reach.AddComponent<DMBoundsSphere>();
+		sphere.BoundsRadius = 1f;
+		player.gameObject.AddComponent<CharacterProximity>();
+		HandToHand melee = player.gameObject.AddComponent<HandToHand>();
+		melee.HandToHandBounds.Bounds = sphere;
+		HandToHand.Move stealthKill = melee.Moves[(int)HandToHandMoves.StealthKill];
+		stealthKill.SuccessDamage = new DamageInfo(DamageInfo.DamageTypes.Melee, 500f);
+		Character guard = MakeGuard("Guard", new Vector3(0f, 0f, 1.2f)).GetComponent<Character>();
+		foreach (string clip in new[] { "stealth_kill_grab_extra1", "stealth_kill_hold_extra1", "stealth_kill_death_extra1", "stealth_kill_escape_extra1" })
+		{
+			ModelAnimation(guard).AddClip(Clip(clip, 0.5f), clip);
+		}
+		guard.DyingConfig.Animations = new CSFullBodyHitReactionBase.Variation[0];
+		guard.DyingConfig.UseRagdoll = false;
+		Engine.Frame();
+
+		// As HandToHand starts the selected move: its state takes the victim.
+		HandToHand.Move move = melee.SelectMove();
+		CSStealthKill kill = (CSStealthKill)move.State;
+		kill.Push(move.Victim, move);
+		Assert.Same(guard, kill.Target);
+		Assert.True(guard.State<CSStealthKill_Target>().IsActive());
+		Assert.True(ModelAnimation(player).IsPlaying("stealth_kill_grab"));
+		Assert.True(ModelAnimation(guard).IsPlaying("stealth_kill_grab_extra1"));
+		Engine.Run(0.7f);
+		Assert.Equal(CSStealthKill.Phase.Hold, kill.CurrentPhase);
+		Assert.Equal(100f, guard.GetComponent<Health>().CurrentHealth);
+
+		// The move succeeds (HandToHand calls this on a press in its window): the guard is marked
+		// the victim of a stealth kill, takes the move's damage and goes down; the player is free.
+		kill.Success();
+		Engine.Run(1.5f);
+		Assert.True(guard.GetComponent<AIController>().IsVictimOfStealthKill);
+		Assert.Equal(0f, guard.GetComponent<Health>().CurrentHealth);
+		Assert.IsType<CSDying>(guard.TopState);
+		Assert.False(kill.IsActive());
+		Assert.IsType<CSIdle>(player.TopState);
+	}
+
+	[Fact]
+	public void TurretWakesOnThePlayerTracksAndShootsItUntilDestroyed()
+	{
+		MakeLevelServices();
+		// The player, whose body the turret's instant-hit raycast can hit.
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.layer = LayerMask.NameToLayer("Character");
+		player.transform.position = new Vector3(0f, 0f, 10f);
+		player.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+		player.AddComponent<Team>();
+		Health playerHealth = player.AddComponent<Health>();
+		GameObject body = new GameObject("Body");
+		body.transform.parent = player.transform;
+		body.transform.localPosition = Vector3.zero;
+		DMBoundsCube cube = body.AddComponent<DMBoundsCube>();
+		cube.BoundsSize = new Vector3(1f, 2f, 1f);
+		DamageTargets.TargetData data = new DamageTargets.TargetData();
+		data.TargetName = "Body";
+		data.TargetBounds = cube;
+		player.AddComponent<DamageTargets>().Targets = new DamageTargets.TargetData[] { data };
+
+		// The turret: its senses, an aim joint holding its gun, its health.
+		GameObject turretObject = new GameObject("Turret");
+		turretObject.SetActive(false);
+		turretObject.AddComponent<Team>().TeamNumber = 1;
+		Health turretHealth = turretObject.AddComponent<Health>();
+		Serialized<Senses>(turretObject).SenseConfig.ListenForSenseEvents = true;
+		GameObject joint = new GameObject("AimJoint");
+		joint.transform.parent = turretObject.transform;
+		joint.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+		Gun gun = new GameObject("Gun").AddComponent<Gun>();
+		gun.transform.parent = joint.transform;
+		gun.transform.localPosition = Vector3.zero;
+		gun.IsInstantHit = true;
+		gun.IsSilenced = true;
+		gun.RateOfFire = 0;
+		gun.ClipSize = 10;
+		gun.ReloadTime = 0.1f;
+		gun.AmmoType = AmmoTypes.Pistol;
+		gun.Accuracy.Accuracy = 1;
+		gun.Damage = new DamageInfo[] { new DamageInfo(DamageInfo.DamageTypes.Bullet, 10f) };
+		Turret turret = turretObject.AddComponent<Turret>();
+		turret.AimJoint = joint.transform;
+		turret.ActivationTime = 0.5f;
+		turret.LostTargetTime = 1f;
+		turret.DeactivationTime = 0.5f;
+		turret.AmmoStore = new AmmoStore();
+		turret.AmmoStore.AddAmmo(AmmoTypes.Pistol, 100);
+		turretObject.SetActive(true);
+		Engine.Run(0.2f);
+		Assert.False(turret.Active);
+
+		// It feels the player: it wakes, and shoots only once it has finished activating.
+		Senses.SendTouchEvent(player, Vector3.zero, 2f, StealthDef.StealthReactionType.Attack);
+		Engine.Run(0.3f);
+		Assert.True(turret.Active);
+		Assert.True(turret.HasTarget);
+		Assert.Equal(100f, playerHealth.CurrentHealth);
+		Engine.Run(1f);
+		Assert.True(playerHealth.CurrentHealth < 100f);
+		Assert.True(Vector3.Angle(player.transform.position - joint.transform.position, joint.transform.forward) < 1f);
+
+		// Destroyed, it holds fire for good.
+		turretHealth.ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Explosion, 500f), player);
+		float left = playerHealth.CurrentHealth;
+		Engine.Run(1f);
+		Assert.Equal(left, playerHealth.CurrentHealth);
+	}
+
+	[Fact]
+	public void ChargeLockNeedsACharge_ThenBlowsAndAlertsTheGuardsInEarshot()
+	{
+		MakeLevelServices();
+		MakeFloor();
+		Character saboteur = MakeCharacter("Player", Vector3.zero, "place_charge_safe", "run_relaxed", "walk", "run");
+		saboteur.gameObject.tag = "Player";
+		Inventory pockets = saboteur.gameObject.AddComponent<Inventory>();
+		AIController guard = MakeGuard("Guard", new Vector3(10f, 0f, 0f));
+		new GameObject("Events").AddComponent(typeof(Door).Assembly.GetType("EventsMenuController"));
+		GameObject lockObject = new GameObject("Safe");
+		lockObject.transform.position = new Vector3(0f, 0f, 1f);
+		GameObject align = new GameObject("SearchAlign");
+		align.transform.parent = lockObject.transform;
+		align.transform.localPosition = new Vector3(0f, 0f, -0.95f);
+		GameObject blast = new GameObject("Blast");
+		blast.SetActive(false);
+		lockObject.SetActive(false);
+		ChargeLock chargeLock = lockObject.AddComponent<ChargeLock>();
+		chargeLock.SearchAlign = align.transform;
+		chargeLock.ExplosionAlign = lockObject.transform;
+		chargeLock.ExplosionEffectPrefab = blast;
+		lockObject.SetActive(true);
+		Engine.Frame();
+
+		// No charge in the pockets: nothing happens.
+		CSInteract interact = chargeLock.GetInteractState(saboteur);
+		Assert.IsType<CSPlaceCharge>(interact);
+		chargeLock.Interact(saboteur.gameObject);
+		Assert.Equal(1, chargeLock.ChargesRequired);
+		Assert.False(chargeLock.IsInteracting);
+
+		pockets.AddCharges(1);
+		interact.Activate(chargeLock);
+		Engine.Run(2f);
+		Assert.Equal(0, chargeLock.ChargesRequired);
+		Assert.Equal(0, pockets.NumCharges);
+		Assert.False(chargeLock.IsInteracting);
+		Assert.False(saboteur.State<CSPlaceCharge>().IsActive());
+		Assert.IsType<CSIdle>(saboteur.CurrentState);
+		// The blast was heard.
+		Assert.True(guard.HighestPreviousAlertState >= AIController.AlertStates.Surprised);
+		Assert.False(chargeLock.ShouldInteract());
+	}
+
+	[Fact]
+	public void ElevatorCarriesTheRiderToItsExitElevatorAndLetsItOut()
+	{
+		MakeLevelServices();
+		MakeFloor();
+		new GameObject("LevelFlow").AddComponent<LevelFlow>();
+		Character rider = MakeCharacter("Player", Vector3.zero, "elevator_enter", "elevator_exit", "walk", "run", "run_relaxed");
+		Elevator lower = MakeElevator("Lower", new Vector3(0f, 0f, 1f));
+		// Farther along the movement plane (x = 0).
+		Elevator upper = MakeElevator("Upper", new Vector3(0f, 0f, 21f));
+		lower.ExitElevator = upper;
+		Engine.Frame();
+
+		lower.GetInteractState(rider).Activate(lower);
+		Assert.IsType<CSElevator>(rider.CurrentState);
+		Engine.Run(1f);
+		// Through the closed doors, the rider is at the exit elevator, which arrives.
+		Assert.IsType<CSElevator>(rider.CurrentState);
+		Assert.True(rider.transform.position == new Vector3(0f, 0f, 20f));
+		Assert.Equal(Elevator.States.Arriving, upper.State);
+
+		// Its doors open, the rider steps out, and they close behind it.
+		Engine.Run(3f);
+		Assert.IsType<CSIdle>(rider.CurrentState);
+		Assert.True(rider.transform.position == new Vector3(0f, 0f, 20f));
+		Assert.Equal(Elevator.States.Closed, upper.State);
+		Assert.Equal(Elevator.States.Closed, lower.State);
+		Assert.False(lower.IsInteracting);
+	}
+
+	static Elevator MakeElevator(string name, Vector3 position)
+	{
+		GameObject elevatorObject = new GameObject(name);
+		elevatorObject.transform.position = position;
+		GameObject enter = new GameObject("EnterSync");
+		enter.transform.parent = elevatorObject.transform;
+		enter.transform.localPosition = new Vector3(0f, 0f, -0.95f);
+		GameObject exit = new GameObject("ExitSync");
+		exit.transform.parent = elevatorObject.transform;
+		exit.transform.localPosition = new Vector3(0f, 0f, -1f);
+		elevatorObject.SetActive(false);
+		Elevator elevator = elevatorObject.AddComponent<Elevator>();
+		elevator.EnterSync = enter.transform;
+		elevator.ExitSync = exit.transform;
+		elevatorObject.SetActive(true);
+		return elevator;
+	}
+
+	[Fact]
+	public void GuardThatLostTrackOfThePlayerRadiosForHelpOnceOutOfTheJammer()
+	{
+		MakeLevelServices();
+		MakeFloor();
+		Character player = MakeCharacter("Player", new Vector3(0f, 0f, 6f));
+		player.gameObject.tag = "Player";
+		player.gameObject.AddComponent<Team>();
+		AIController guard = MakeGuard("Guard", new Vector3(0f, 0f, 4f));
+		GameObject jammer = new GameObject("Jammer");
+		jammer.transform.position = new Vector3(0f, 0f, 4f);
+		BoxCollider zone = jammer.AddComponent<BoxCollider>();
+		zone.size = new Vector3(2f, 4f, 2f);
+		zone.isTrigger = true;
+		jammer.AddComponent<AIRadioJammer>();
+		Engine.Run(0.2f);
+
+		// Touched once, the guard attacks; having lost track of the player for some seconds it
+		// wants to call for help, but the jammer keeps it off the radio.
+		Senses.SendTouchEvent(player.gameObject, new Vector3(0f, 0f, 4f), 2f, StealthDef.StealthReactionType.Attack);
+		Assert.False(RadiosWithin(guard, 12f));
+		Assert.Equal(AIController.AlertStates.Attacking, guard.AlertState);
+
+		jammer.SetActive(false);
+		Assert.True(RadiosWithin(guard, 2f));
+		Assert.IsType<CSRadio>(guard.GetComponent<Character>().CurrentState);
+	}
+
+	static bool RadiosWithin(AIController guard, float seconds)
+	{
+		for (float t = 0f; t < seconds; t += 1f / 30f)
+		{
+			Engine.Frame();
+			if (guard.CurrentState is AIRadio)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 }

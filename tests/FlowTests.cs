@@ -435,3 +435,164 @@ public class FlowTests
 		Assert.True(files.IsSetComplete(CollectableFileTypes.Blueprint, 0));
 	}
 }
+
+// The game's persistence integration check (Persistence_Integration.RunTests) played through the
+// level flow: the boot object as in FlowTests, the check's levels, items, blueprints and AI made
+// here, and a game level scene holding the player.
+public class PersistenceIntegrationFlowTests
+{
+	readonly List<string> log = new List<string>();
+
+	public PersistenceIntegrationFlowTests()
+	{
+		Engine.Reset();
+		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "FlowTests", Path.GetRandomFileName());
+		PlayerPrefs.DeleteAll();
+		Engine.Log = line => log.Add(line);
+		Engine.Scenes.AddRange(new[] { "Frontend", "IntegGame", "IntegGame2" });
+		Engine.SceneBuilder = BuildScene;
+
+		LevelDef frontend = new LevelDef { Identifier = "FRONTEND", SceneFile = "Frontend", InitialScene = true };
+		LevelDef game = new LevelDef { Identifier = "INTEG_LEVELFLOW_GAME", LevelType = LevelDef.LevelTypes.East, SceneFile = "IntegGame", Hidden = true };
+		LevelDef game2 = new LevelDef { Identifier = "INTEG_LEVELFLOW_GAME_2", LevelType = LevelDef.LevelTypes.East, SceneFile = "IntegGame2", PreconditionLevel = "INTEG_LEVELFLOW_GAME" };
+		LevelDefTable levels = ScriptableObject.CreateInstance<LevelDefTable>();
+		levels.Definitions = new[] { frontend, game, game2 };
+		EconomyDefTable economy = ScriptableObject.CreateInstance<EconomyDefTable>();
+		economy.Definitions = new[] { new EconomyDef { Identifier = "ECONOMY_PRODUCTION", InitialMoney = 0, MissionSuccessMoneyBonus = 250 } };
+		ScoreDefTable score = ScriptableObject.CreateInstance<ScoreDefTable>();
+		score.Definitions = new[] { new ScoreDef { Identifier = "SCORE_KILL", ScoreCategory = ScoreCategories.StatsEvent, ScoreEvent = StatsEventTypes.EnemyKilled, Value = 20 } };
+		GunDefTable guns = ScriptableObject.CreateInstance<GunDefTable>();
+		guns.Definitions = new[]
+		{
+			Gun("PLAYER_PISTOL_02", AmmoTypes.Pistol, true, false),
+			Gun("PLAYER_PISTOL_03", AmmoTypes.Pistol, true, false),
+			Gun("GUARD_AK1", AmmoTypes.AK47, false, false),
+			Gun("PLAYER_AK1", AmmoTypes.AK47, true, true),
+			Gun("PLAYER_AK47", AmmoTypes.AK47, true, false),
+		};
+		GameObject filePrefab = new GameObject("FilePickup");
+		filePrefab.SetActive(false);
+		filePrefab.AddComponent<CollectableFilePickup>();
+		Object.DontDestroyOnLoad(filePrefab);
+		CollectableFileDefTable files = ScriptableObject.CreateInstance<CollectableFileDefTable>();
+		files.Definitions = new[]
+		{
+			Blueprint("BLUEPRINT_AK47_TEST_A", PickupDef.Types.CompletedFile, filePrefab),
+			Blueprint("BLUEPRINT_AK47_TEST_A_01", PickupDef.Types.CollectableFile, filePrefab),
+			Blueprint("BLUEPRINT_AK47_TEST_A_02", PickupDef.Types.CollectableFile, filePrefab),
+			new CollectableFileDef { Identifier = "RESEARCH_AK47_TEST_A", Type = PickupDef.Types.CompletedFile, FileType = CollectableFileTypes.Dossier, Category = "RESEARCH_AK47_TEST_A" },
+		};
+
+		GameObject boot = new GameObject("Boot");
+		boot.SetActive(false);
+		Configuration configuration = boot.AddComponent<Configuration>();
+		configuration.InitialState = ScriptableObject.CreateInstance<ConfigurationState>();
+		configuration.InitialState.LevelDefinitionTables = new[] { levels };
+		configuration.InitialState.NewGameDefaults = ScriptableObject.CreateInstance<PersistenceDefaults>();
+		configuration.InitialState.NewGameDefaults.Ammo = new[] { new AmmoStore.Slot(AmmoTypes.Pistol, -1, -1), new AmmoStore.Slot(AmmoTypes.AK47, 0, 60) };
+		configuration.InitialState.NewGameDefaults.Inventory = new[] { "PLAYER_AK47" };
+		DefinitionManager definitions = boot.AddComponent<DefinitionManager>();
+		definitions.DefinitionTables = new DefinitionTable[] { economy, score, guns, files };
+		SaveDataManager saveData = boot.AddComponent<SaveDataManager>();
+		GameStateManager states = boot.AddComponent<GameStateManager>();
+		states.Testing = true;
+		boot.SetActive(true);
+		Object.DontDestroyOnLoad(boot);
+		definitions.SetInstance();
+		saveData.SetInstance();
+		states.SetInstance();
+		EconomyDef.ForceUpdateCurrentEconomy();
+
+		Application.LoadLevel("Frontend");
+		// The frontend's objects ask for the level flow as the scene starts.
+		Assert.NotNull(LevelFlow.Instance);
+		Engine.Run(1f);
+	}
+
+	static GunDef Gun(string id, AmmoTypes ammo, bool persistent, bool locked)
+	{
+		return new GunDef { Identifier = id, AmmoType = ammo, IsPersistent = persistent, IsLocked = locked, IsSelectable = true, Slot = InventorySlot.Weapon };
+	}
+
+	static CollectableFileDef Blueprint(string id, PickupDef.Types type, GameObject prefab)
+	{
+		return new CollectableFileDef
+		{
+			Identifier = id, Type = type, FileType = CollectableFileTypes.Blueprint, Category = "AK47_TEST_A",
+			PrefabTemplate = prefab, ItemUnlocks = new[] { "PLAYER_AK1" }, ItemPossesseds = new[] { "RESEARCH_AK47_TEST_A" }, IsResearchRequired = true
+		};
+	}
+
+	static void BuildScene(string name)
+	{
+		if (name != "Frontend")
+		{
+			GameObject player = new GameObject("Player");
+			player.tag = "Player";
+			player.AddComponent<Inventory>();
+			player.AddComponent<PlayerController>();
+		}
+	}
+
+	// The check runs to its end. What it reports wrong is only what the first-commit code it checks
+	// cannot give (each line below, with the first-commit code that decides it):
+	// - "Money in PlayerInventoryModel" (the ValidateLocalBank_* phases) reads the same
+	//   PlayerInventoryModel.Money as ValidatePlayerMoney in the same phase, expecting 1000/1350 where
+	//   ValidatePlayerMoney expects 0/100: one of the two fails in every phase (ValidateMoney,
+	//   Persistence_Integration.cs:1077); no model keeps a bank of money in the level flow (AgencyBankModel has no caller).
+	// - LastScore inside a level: ScoreModel sets LastLevelScore only in OnLevelEnd (ScoreModel.cs:496),
+	//   and a level not won keeps none of its score (:480-484).
+	// - AK47 ammo: 60 at a new campaign's level start, but 0 after ResetState, cannot come from the
+	//   defaults' ammo (AmmoStore.Reset gives both the same count); it comes from the default gun filling
+	//   the store to its maximum (PlayerInventoryModel.OnPossessed), and AmmoStore.AddAmmo clamps to that
+	//   maximum, so 60 + 30 stays 60 (level 2's 75 and the end's 90 miss by the same 30).
+	// - Player money after a win: PlayerInventoryModel.OnLevelEnd keeps the level's money and adds the
+	//   economy's MissionSuccessMoneyBonus (:806, :831).
+	// - After the loss: PlayerInventoryModel.OnLevelEnd reconciles every end but Abort (:806), so item 2,
+	//   the equip, the money and the research file of level 2 stay, the bank takes the file
+	//   (LocalBankModel.UpdateFromPlayer) and the set researched again unlocks the item.
+	static readonly string[] firstCommitContradictions =
+	{
+		"Money in PlayerInventoryModel. Got 0 expected 1000.",
+		"LastScore. Got 0 expected 40.",
+		"AmmoCount for AK47. Got 60 expected 90.",
+		"Money in PlayerInventoryModel. Got 100 expected 1000.",
+		"LastScore. Got 0 expected 40.",
+		"Money in PlayerInventoryModel. Got 0 expected 1000.",
+		"LastScore. Got 0 expected 20.",
+		"AmmoCount for AK47. Got 60 expected 90.",
+		"Money in PlayerInventoryModel. Got 100 expected 1000.",
+		"Player Money. Got 350 expected 0.",
+		"AmmoCount for AK47. Got 60 expected 90.",
+		"Money in PlayerInventoryModel. Got 350 expected 1350.",
+		"LastScore. Got 20 expected 60.",
+		"Player Money. Got 450 expected 100.",
+		"AmmoCount for AK47. Got 45 expected 75.",
+		"Money in PlayerInventoryModel. Got 450 expected 1350.",
+		"LastScore. Got 0 expected 60.",
+		"IsItemPossessed state for GunDef. Got True expected False.",
+		"IsEquipped state for GunDef. Got True expected False.",
+		"Player Money. Got 450 expected 0.",
+		"IsUnlocked state for GunDef. Got True expected False.",
+		"AmmoCount for AK47. Got 60 expected 90.",
+		"IsCollected state in LocalBank. Got True expected False.",
+		"Money in PlayerInventoryModel. Got 450 expected 1350.",
+	};
+
+	[Fact]
+	public void ThePersistenceIntegrationCheckPlaysThroughTwoLevels()
+	{
+		GameObject testObject = new GameObject("PersistenceIntegration");
+		testObject.SetActive(false);
+		Persistence_Integration check = testObject.AddComponent<Persistence_Integration>();
+		check.AIPrefab = new GameObject("Guard");
+		Object.DontDestroyOnLoad(check.AIPrefab);
+		testObject.SetActive(true);
+		Engine.Run(10f);
+
+		Assert.Contains("Persistence_Integration: All tests complete.", log);
+		List<string> failed = log.FindAll(line => line.StartsWith("Error: Persistence_Integration: Invalid "))
+			.ConvertAll(line => line.Substring("Error: Persistence_Integration: Invalid ".Length));
+		Assert.Equal(firstCommitContradictions, failed);
+	}
+}

@@ -371,4 +371,520 @@ public class PmaActionTests
 		Engine.Run(2f);
 		Assert.InRange(timer.TimeRemaining, 42f, 43.1f);
 	}
+
+	[Fact]
+	public void InventoryActionsGiveAndTakeThePlayersItemAndItsEventsFollow()
+	{
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		Inventory inventory = player.AddComponent<Inventory>();
+		GameObject keycard = new GameObject("Keycard");
+		keycard.AddComponent<InventoryItem>();
+
+		InventoryEvent watch = new InventoryEvent();
+		watch.AddItemEvent = FsmEvent.GetFsmEvent("GOT");
+		watch.RemoveItemEvent = FsmEvent.GetFsmEvent("LOST");
+		InventoryAction give = new InventoryAction();
+		give.Action = InventoryAction.Actions.AddItem;
+		give.InvItem = new FsmGameObject();
+		give.InvItem.Value = keycard;
+		InventoryEvent watchAgain = new InventoryEvent();
+		watchAgain.RemoveItemEvent = FsmEvent.GetFsmEvent("LOST");
+		InventoryAction take = new InventoryAction();
+		take.Action = InventoryAction.Actions.RemoveItem;
+		take.InvItem = give.InvItem;
+
+		PlayMakerFSM fsm = Fsm("Quartermaster");
+		fsm.AddState("Give", watch, give);
+		fsm.AddState("Take", watchAgain, take);
+		fsm.AddState("Done");
+		fsm.AddTransition("Give", "GOT", "Take");
+		fsm.AddTransition("Take", "LOST", "Done");
+		Engine.Frame();
+		Engine.Frame();
+
+		// A copy of the prefab was given, then taken back and destroyed; the prefab stays.
+		Assert.Equal("Done", fsm.ActiveStateName);
+		Assert.Null(inventory.GetItem("Keycard"));
+		Assert.False(keycard == null);
+		Assert.Equal(0, player.transform.childCount);
+	}
+
+	[Fact]
+	public void SearchFinishedEventSwitchesTheSearchableOff()
+	{
+		GameObject deskObject = new GameObject("Desk");
+		Searchable desk = deskObject.AddComponent<Searchable>();
+		GameObject thief = new GameObject("Thief");
+		Engine.Frame();
+
+		SearchableEvent watch = new SearchableEvent();
+		watch.SearchableObject = Target(deskObject);
+		watch.SearchFinishedEvent = FsmEvent.GetFsmEvent("SEARCHED");
+		SearchableAction switchOff = new SearchableAction();
+		switchOff.SearchableObject = Target(deskObject);
+		switchOff.Action = SearchableAction.Actions.Deactivate;
+		FsmBool active = new FsmBool();
+		active.Value = true;
+		SearchableGetProperty read = new SearchableGetProperty();
+		read.SearchableObject = Target(deskObject);
+		read.BoolProperty = SearchableBoolProperties.IsActive;
+		read.BoolResult = active;
+
+		PlayMakerFSM fsm = Fsm("Desk Script");
+		fsm.AddState("Wait", watch);
+		fsm.AddState("Searched", switchOff, read);
+		fsm.AddTransition("Wait", "SEARCHED", "Searched");
+		Engine.Frame();
+		Assert.True(desk.IsActive);
+
+		desk.SearchSuccess(thief);
+		Engine.Frame();
+		Assert.Equal("Searched", fsm.ActiveStateName);
+		Assert.False(desk.IsActive);
+		Assert.False(active.Value);
+	}
+
+	[Fact]
+	public void SelfDestructActionStartsTheCountdown()
+	{
+		GameObject computer = new GameObject("Computer");
+		SelfDestruct selfDestruct = computer.AddComponent<SelfDestruct>();
+		selfDestruct.Countdown = 3;
+		GameObject saboteur = new GameObject("Saboteur");
+
+		SelfDestructAction action = new SelfDestructAction();
+		action.Target = selfDestruct;
+		action.Instigator = saboteur;
+		PlayMakerFSM fsm = Fsm("Sabotage");
+		fsm.AddState("Blow", action);
+		Engine.Frame();
+		Assert.Equal(3, selfDestruct.Count);
+		Engine.Run(1.5f);
+		Assert.Equal(2, selfDestruct.Count);
+
+		// Without a target the action does nothing.
+		SelfDestructAction empty = new SelfDestructAction();
+		PlayMakerFSM other = Fsm("Empty");
+		other.AddState("Blow", empty);
+		Engine.Frame();
+		Assert.Equal(2, selfDestruct.Count);
+	}
+
+	[Fact]
+	public void ThumbActionsPlayAGestureOnOneSideThenStopIt()
+	{
+		GameObject overlay = new GameObject("Thumbs");
+		overlay.SetActive(false);
+		ThumbOverlay thumbs = overlay.AddComponent<ThumbOverlay>();
+		thumbs.leftThumb = new GameObject("Left Thumb");
+		thumbs.rightThumb = new GameObject("Right Thumb");
+		Animation animation = thumbs.leftThumb.AddComponent<Animation>();
+		animation.AddClip(new AnimationClip { name = "Tap", length = 1f, wrapMode = WrapMode.Loop }, "Tap");
+		overlay.SetActive(true);
+		Assert.False(thumbs.leftThumb.activeSelf);
+
+		ThumbPlayAnimation play = new ThumbPlayAnimation();
+		play.ThumbSide = ThumbOverlay.Side.Left;
+		play.Gesture = ThumbOverlay.Gesture.Tap;
+		ThumbStopAnimation stop = new ThumbStopAnimation();
+		stop.ThumbSide = ThumbOverlay.Side.Left;
+		PlayMakerFSM fsm = Fsm("Tutorial");
+		fsm.AddState("Show", play);
+		fsm.AddState("Hide", stop);
+		fsm.AddTransition("Show", "TAPPED", "Hide");
+		Engine.Frame();
+		Assert.True(thumbs.leftThumb.activeSelf);
+		Assert.True(animation.IsPlaying("Tap"));
+		Assert.False(thumbs.rightThumb.activeSelf);
+
+		fsm.SendEvent("TAPPED");
+		Engine.Frame();
+		Assert.False(thumbs.leftThumb.activeSelf);
+		Assert.False(animation.IsPlaying("Tap"));
+	}
+
+	[Fact]
+	public void CameraFadeActionFadesTheWidgetOnRealTimeAndSwitchesItOff()
+	{
+		GameObject fader = new GameObject("Fade");
+		fader.SetActive(false);
+		CameraFadeNGUI fade = fader.AddComponent<CameraFadeNGUI>();
+		fade.fadeWidget = new GameObject("Fade Widget").AddComponent<UIWidget>();
+		fade.fadeWidget.gameObject.SetActive(false);
+		fader.SetActive(true);
+
+		CameraFadeNGUIAction action = new CameraFadeNGUIAction();
+		action.StartColor = Color.black;
+		action.EndColor = new Color(0f, 0f, 0f, 0f);
+		action.Duration = 1f;
+		action.DisableOnEnd = true;
+		PlayMakerFSM fsm = Fsm("Intro");
+		fsm.AddState("Fade In", action);
+		Engine.Frame();
+		Assert.True(fade.fadeWidget.gameObject.activeSelf);
+
+		// A paused game does not hold the fade.
+		Time.timeScale = 0f;
+		Engine.Run(0.5f);
+		Assert.InRange(fade.fadeWidget.color.a, 0.3f, 0.7f);
+		Engine.Run(0.6f);
+		Assert.False(fade.fadeWidget.gameObject.activeSelf);
+		Assert.Equal(0f, fade.fadeWidget.color.a);
+	}
+
+	// A component added to an inactive object, given the objects of its [Serializable] class fields
+	// (and empty arrays) as the prefab holds them before it wakes.
+	static T Serialized<T>(GameObject obj) where T : Component
+	{
+		T component = obj.AddComponent<T>();
+		foreach (System.Reflection.FieldInfo field in typeof(T).GetFields())
+		{
+			if (field.GetValue(component) != null || field.IsInitOnly)
+			{
+				continue;
+			}
+			if (field.FieldType.IsArray)
+			{
+				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+			}
+			else if (field.FieldType.IsClass && !typeof(Object).IsAssignableFrom(field.FieldType)
+				&& field.FieldType.IsDefined(typeof(System.SerializableAttribute), false) && field.FieldType.GetConstructor(System.Type.EmptyTypes) != null)
+			{
+				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
+			}
+		}
+		return component;
+	}
+
+	// A guard as the level holds one (built as tests/CharacterTests.cs builds it): the level's AI
+	// services, a character with its model, Senses listening for sense events and AIController, on team 1.
+	static AIController MakeGuard(Vector3 position)
+	{
+		new GameObject("Configuration").AddComponent<Configuration>();
+		VOSettingsDefTable vo = ScriptableObject.CreateInstance<VOSettingsDefTable>();
+		vo.Definitions = new VOSettingsDef[] { new VOSettingsDef { Identifier = "VO_SETTINGS", SenseNearMaxDistance = 5f, SenseMinorMaxRadius = 5f } };
+		FightScalingDefTable fights = ScriptableObject.CreateInstance<FightScalingDefTable>();
+		fights.Definitions = new FightScalingDef[] { new FightScalingDef { Identifier = "FIGHT_1", AttackPhaseMinAttackers = 1, AttackPhaseMaxAttackers = 2, PausePhaseLengthMin = 1f, PausePhaseLengthMax = 2f } };
+		GameObject defs = new GameObject("Definitions");
+		defs.SetActive(false);
+		defs.AddComponent<DefinitionManager>().DefinitionTables = new DefinitionTable[] { vo, fights };
+		defs.SetActive(true);
+		new GameObject("Services").AddComponent<Services>();
+		new GameObject("AIManager").AddComponent<AIManager>();
+
+		GameObject root = new GameObject("Guard");
+		root.transform.position = position;
+		GameObject model = new GameObject("Model");
+		model.transform.parent = root.transform;
+		model.transform.localPosition = Vector3.zero;
+		model.AddComponent<Animation>();
+		model.AddComponent<CharacterModelData>();
+		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
+		set.Name = "unarmed";
+		System.Collections.Generic.List<AnimationClip> clips = new System.Collections.Generic.List<AnimationClip>();
+		clips.Add(new AnimationClip { name = "idle", length = 1f, wrapMode = WrapMode.Loop });
+		foreach (string clip in new string[] { "hit_bullet_front", "hit_bullet_back", "hit_heavy_front", "hit_heavy_back", "walk", "run", "alert_walk", "alert_run", "alert_sight", "stand_aim" })
+		{
+			clips.Add(new AnimationClip { name = clip, length = 0.5f });
+		}
+		set.Clips = clips.ToArray();
+		AnimationInfo info = root.AddComponent<AnimationInfo>();
+		info.RootTransform = model.transform;
+		GameObject driver = new GameObject("driver");
+		driver.transform.parent = model.transform;
+		info.DriverTransform = driver.transform;
+		root.AddComponent<RootMotion>();
+		CharacterController controller = root.AddComponent<CharacterController>();
+		controller.center = new Vector3(0f, 1f, 0f);
+		controller.height = 2f;
+		controller.radius = 0.4f;
+		root.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
+		root.AddComponent<Health>();
+		root.AddComponent<Character>();
+		CharacterFixup.DoFixup(root);
+
+		root.AddComponent<Team>().TeamNumber = 1;
+		root.SetActive(false);
+		Senses senses = root.AddComponent<Senses>();
+		senses.SenseConfig = new Senses.Config { ListenForSenseEvents = true };
+		AIController ai = Serialized<AIController>(root);
+		root.SetActive(true);
+		return ai;
+	}
+
+	static T AIEvent<T>(AIController ai, string name) where T : AIEventBase, new()
+	{
+		T watch = new T();
+		watch.AIObject = Target(ai.gameObject);
+		watch.TheEvent = FsmEvent.GetFsmEvent(name);
+		return watch;
+	}
+
+	[Fact]
+	public void SetAlertStateRaisesTheGuardAndItsEnterAlertAndEnterAttackEventsFollow()
+	{
+		AIController ai = MakeGuard(Vector3.zero);
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.AddComponent<Team>();
+		player.transform.position = new Vector3(0f, 0f, 30f);
+		Engine.Frame();
+
+		PlayMakerFSM watch = Fsm("Guard Script");
+		watch.AddState("Patrol", AIEvent<AIEventEnterAlert>(ai, "ALERTED"));
+		watch.AddState("Alerted", AIEvent<AIEventEnterAttack>(ai, "ATTACKING"));
+		watch.AddState("Attacking");
+		watch.AddTransition("Patrol", "ALERTED", "Alerted");
+		watch.AddTransition("Alerted", "ATTACKING", "Attacking");
+
+		AISetAlertState alert = new AISetAlertState();
+		alert.AIObject = Target(ai.gameObject);
+		alert.NewAlertState = AIController.AlertStates.Alert;
+		AISetSensesEnabled deaf = new AISetSensesEnabled();
+		deaf.AIObject = Target(ai.gameObject);
+		deaf.Enable = false;
+		AISetAlertState attack = new AISetAlertState();
+		attack.AIObject = Target(ai.gameObject);
+		attack.NewAlertState = AIController.AlertStates.Attacking;
+		PlayMakerFSM director = Fsm("Director");
+		director.AddState("Alert", alert, deaf);
+		director.AddState("Attack", attack);
+		director.AddTransition("Alert", "GO", "Attack");
+		Engine.Frame();
+
+		// Alert gives the guard the player as its target (it then reacts on its own); the senses are off.
+		Assert.Equal(AIController.AlertStates.Alert, ai.HighestPreviousAlertState);
+		Assert.Same(player, ai.GetComponent<Senses>().Target);
+		Assert.False(ai.GetComponent<Senses>().enabled);
+		Assert.Equal("Alerted", watch.ActiveStateName);
+
+		director.SendEvent("GO");
+		Engine.Frame();
+		Assert.Equal("Attacking", watch.ActiveStateName);
+		Assert.True(AIManager.Instance.IsAttacking(ai));
+	}
+
+	[Fact]
+	public void ForceRadioAndSetPatrolPathActionsDriveTheAlertedGuard()
+	{
+		AIController ai = MakeGuard(Vector3.zero);
+		AIMovementPath path = new GameObject("Patrol").AddComponent<AIMovementPath>();
+		Engine.Frame();
+		Assert.False(ai.State<AIRadio>().ShouldActivate());
+
+		// The AI puts its default path back every frame unless alerted (with no alert path of its
+		// own), so the new path is given to an alerted guard.
+		AISetAlertState alert = new AISetAlertState();
+		alert.AIObject = Target(ai.gameObject);
+		alert.NewAlertState = AIController.AlertStates.Alert;
+		AIForceRadio radio = new AIForceRadio();
+		radio.AIObject = Target(ai.gameObject);
+		AISetPatrolPath patrol = new AISetPatrolPath();
+		patrol.AIObject = Target(ai.gameObject);
+		patrol.NewPatrolPath = path;
+		patrol.ForcePathFollow = true;
+		PlayMakerFSM fsm = Fsm("Director");
+		fsm.AddState("Orders", alert, radio, patrol);
+		Engine.Frame();
+		Engine.Frame();
+
+		Assert.Same(path, ai.State<AIPathFollow>().CurrentPath);
+		Assert.True(ai.ForcePathFollow);
+		Assert.True(ai.State<AIRadio>().ShouldActivate());
+	}
+
+	[Fact]
+	public void CharacterSpawnPointActionSpawnsItsGuardAndTheEventAndPropertyFollow()
+	{
+		BootToFrontend();
+		new GameObject("Services").AddComponent<Services>();
+		new GameObject("AIManager").AddComponent<AIManager>();
+		new GameObject("Difficulty").AddComponent<DifficultyManager>();
+		new GameObject("Character Spawn Manager").AddComponent<CharacterSpawnManager>().SpawnCaps = new int[0];
+		// The pool's count of spawned characters is static; a level's spawn manager clears it first.
+		CharacterSpawnPool.Reset();
+
+		// The guard's definition and its pool template, as its CharacterModelDef names it.
+		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
+		set.Name = "unarmed";
+		set.Clips = new AnimationClip[] { new AnimationClip { name = "idle", length = 1f, wrapMode = WrapMode.Loop } };
+		GameObject model = new GameObject("GuardModel");
+		model.SetActive(false);
+		model.AddComponent<Animation>();
+		model.AddComponent<CharacterModelData>().AnimationSets = new CharacterAnimSet[] { set };
+		new GameObject("head").transform.parent = model.transform;
+		GameObject template = new GameObject("GuardTemplate");
+		template.SetActive(false);
+		template.AddComponent<AnimationInfo>();
+		template.AddComponent<RootMotion>();
+		template.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+		template.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
+		template.AddComponent<Health>();
+		Serialized<Inventory>(template);
+		template.AddComponent<Team>().TeamNumber = 1;
+		template.AddComponent<Character>().IsSpawnerOnlyCharacter = true;
+		Serialized<Senses>(template);
+		Serialized<AIController>(template);
+		CharacterModelDefTable models = ScriptableObject.CreateInstance<CharacterModelDefTable>();
+		models.Definitions = new[] { new CharacterModelDef { Identifier = "GUARD_MODEL", CharacterTemplate = template, CharacterModel = model } };
+		AIDefTable guards = ScriptableObject.CreateInstance<AIDefTable>();
+		guards.Definitions = new[] { new AIDef { Identifier = "SOV_Guard_01", Name = "Guard", CharacterModelId = "GUARD_MODEL", InitialHealth = 100 } };
+		DifficultyDefTable difficulty = ScriptableObject.CreateInstance<DifficultyDefTable>();
+		difficulty.Definitions = new[] { new DifficultyDef { Identifier = "DIFF_SPAWN", DifficultyAttribute = DifficultyDef.DifficultyDefType.EnemySpawnPercent, InitialValue = 1, LevelIncrements = new float[1] } };
+		VOSettingsDefTable vo = ScriptableObject.CreateInstance<VOSettingsDefTable>();
+		vo.Definitions = new VOSettingsDef[] { new VOSettingsDef { Identifier = "VO_SETTINGS" } };
+		FightScalingDefTable fights = ScriptableObject.CreateInstance<FightScalingDefTable>();
+		fights.Definitions = new FightScalingDef[] { new FightScalingDef { Identifier = "FIGHT_1", AttackPhaseMinAttackers = 1, AttackPhaseMaxAttackers = 2, PausePhaseLengthMin = 1f, PausePhaseLengthMax = 2f } };
+		foreach (DefinitionTable table in new DefinitionTable[] { models, guards, difficulty, vo, fights })
+		{
+			DefinitionManager.Instance.AddTable(table);
+		}
+		AIDef guard = AIDef.Get("SOV_Guard_01");
+		AnimationInfo host = new GameObject("Pool Host").AddComponent<AnimationInfo>();
+		host.StartCoroutine(CharacterSpawnPool.InitPool(host, guard, 1, 1));
+		Engine.Run(0.5f);
+
+		GameObject floor = new GameObject("Floor");
+		floor.transform.position = new Vector3(0f, -0.5f, 0f);
+		floor.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+		GameObject pointObject = new GameObject("Spawner");
+		pointObject.SetActive(false);
+		pointObject.transform.position = new Vector3(3f, 0f, 0f);
+		CharacterSpawnPoint point = Serialized<CharacterSpawnPoint>(pointObject);
+		point.OverrideDefaultSpawnSelection = true;
+		point.SpawnDefinitions = new[] { new CharacterSpawnPoint.SpawnData { SpawnDefinitionId = "SOV_Guard_01", Ratio = 1 } };
+		pointObject.SetActive(true);
+		Engine.Frame();
+
+		CharacterSpawnPointEvent watch = new CharacterSpawnPointEvent();
+		watch.SpawnPointObject = Target(pointObject);
+		watch.SpawnedEvent = FsmEvent.GetFsmEvent("SPAWNED");
+		CharacterSpawnPointAction spawn = new CharacterSpawnPointAction();
+		spawn.SpawnPointObject = Target(pointObject);
+		spawn.Action = CharacterSpawnPointAction.Actions.Spawn;
+		FsmGameObject spawned = new FsmGameObject();
+		CharacterSpawnPointGetProperty read = new CharacterSpawnPointGetProperty();
+		read.SpawnPointObject = Target(pointObject);
+		read.GameObjectProperty = CharacterSpawnPointGameObjectProperties.LastSpawnAI;
+		read.GameObjectResult = spawned;
+		PlayMakerFSM fsm = Fsm("Ambush");
+		fsm.AddState("Spawn", watch, spawn);
+		fsm.AddState("Spawned", read);
+		fsm.AddTransition("Spawn", "SPAWNED", "Spawned");
+		Engine.Run(0.5f);
+
+		Assert.Equal("Spawned", fsm.ActiveStateName);
+		Assert.NotNull(spawned.Value);
+		Assert.Same(point.LastSpawn, spawned.Value);
+		Assert.Same(guard, spawned.Value.GetComponent<Character>().CharacterDef);
+		Assert.True(spawned.Value.transform.position == new Vector3(3f, 0f, 0f));
+
+		// The guard goes back to the pool, so the next test starts with none out.
+		CharacterSpawnPool.Despawn(spawned.Value);
+		Assert.Equal(0, CharacterSpawnPool.NumCurrentlySpawnedCharacters);
+	}
+
+	static ElevatorAction Elevator(GameObject elevatorObject, ElevatorAction.Actions what)
+	{
+		ElevatorAction action = new ElevatorAction();
+		action.ElevatorObject = Target(elevatorObject);
+		action.Action = what;
+		return action;
+	}
+
+	[Fact]
+	public void ElevatorActionsKeepALockedElevatorShutUntilUnlocked()
+	{
+		BootToFrontend();
+		GameObject elevatorObject = new GameObject("Elevator");
+		Elevator elevator = elevatorObject.AddComponent<Elevator>();
+		FsmBool locked = new FsmBool();
+		ElevatorGetProperty read = new ElevatorGetProperty();
+		read.ElevatorObject = Target(elevatorObject);
+		read.BoolProperty = ElevatorBoolProperties.IsLocked;
+		read.BoolResult = locked;
+
+		PlayMakerFSM fsm = Fsm("Lift");
+		fsm.AddState("Locked", Elevator(elevatorObject, ElevatorAction.Actions.Lock), Elevator(elevatorObject, ElevatorAction.Actions.Open), read);
+		fsm.AddState("Open", Elevator(elevatorObject, ElevatorAction.Actions.Unlock), Elevator(elevatorObject, ElevatorAction.Actions.Open));
+		fsm.AddTransition("Locked", "KEY", "Open");
+		Engine.Frame();
+		Engine.Frame();
+		Assert.True(locked.Value);
+		Assert.False(elevator.IsOpen);
+
+		fsm.SendEvent("KEY");
+		Engine.Frame();
+		Engine.Frame();
+		Assert.False(elevator.IsLocked);
+		Assert.True(elevator.IsOpen);
+	}
+
+	[Fact]
+	public void VentOpenedEventMovesTheFsmOnceTheGrateIsOff()
+	{
+		GameObject ventObject = new GameObject("Vent");
+		GameObject grate = new GameObject("Grate");
+		grate.transform.parent = ventObject.transform;
+		ventObject.SetActive(false);
+		Vent vent = ventObject.AddComponent<Vent>();
+		vent.Moveable = grate;
+		ventObject.SetActive(true);
+
+		VentEvent watch = new VentEvent();
+		watch.VentObject = Target(ventObject);
+		watch.OpenedEvent = FsmEvent.GetFsmEvent("OPENED");
+		PlayMakerFSM fsm = Fsm("Vent Script");
+		fsm.AddState("Shut", watch);
+		fsm.AddState("Opened");
+		fsm.AddTransition("Shut", "OPENED", "Opened");
+		Engine.Frame();
+		Assert.Equal("Shut", fsm.ActiveStateName);
+
+		vent.Open();
+		Engine.Run(0.2f);
+		Assert.Equal("Opened", fsm.ActiveStateName);
+		Assert.True(grate == null);
+	}
+
+	[Fact]
+	public void TrapEventsFollowTheDefuseMenuFromStartToCancel()
+	{
+		new GameObject("Touch").AddComponent<TouchInput>();
+		TrapMenu menu = new GameObject("Trap Menu").AddComponent<TrapMenu>();
+		GameObject safe = new GameObject("Safe");
+		Trap trap = safe.AddComponent<Trap>();
+		trap.IsTrapActive = true;
+		GameObject thief = new GameObject("Thief");
+		Engine.Frame();
+
+		TrapEvent watch = new TrapEvent();
+		watch.TrapObject = Target(safe);
+		watch.TrapStartedEvent = FsmEvent.GetFsmEvent("STARTED");
+		watch.TrapCanceledEvent = FsmEvent.GetFsmEvent("CANCELED");
+		TrapEvent watchAgain = new TrapEvent();
+		watchAgain.TrapObject = Target(safe);
+		watchAgain.TrapCanceledEvent = FsmEvent.GetFsmEvent("CANCELED");
+		PlayMakerFSM fsm = Fsm("Safe Script");
+		fsm.AddState("Armed", watch);
+		fsm.AddState("Defusing", watchAgain);
+		fsm.AddState("Left");
+		fsm.AddTransition("Armed", "STARTED", "Defusing");
+		fsm.AddTransition("Defusing", "CANCELED", "Left");
+		Engine.Frame();
+
+		trap.Interact(thief);
+		Engine.Frame();
+		Assert.Equal("Defusing", fsm.ActiveStateName);
+		Assert.True(menu.IsDisplayed);
+
+		// Backing out of the menu leaves the trap armed.
+		menu.OnCancelButton();
+		Engine.Frame();
+		Engine.Frame();
+		Assert.Equal("Left", fsm.ActiveStateName);
+		Assert.False(trap.IsInteracting);
+		Assert.True(trap.IsTrapActive);
+	}
 }

@@ -86,6 +86,9 @@ public class UiTests
 			(DefinitionTable)Resources.Load("Definitions/CatalogEntryDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/EconomyDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/OperationDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/PlayerSkillDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/HelpDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/CollectableFileDefTable"),
 		};
 		definitions.SetActive(true);
 		new GameObject("StringTable").AddComponent<StringTable>();
@@ -127,6 +130,18 @@ public class UiTests
 		{
 			Engine.Run(0.5f);
 		}
+	}
+
+	// Frames run, in real time, until the backend's replies are in (20 seconds at most).
+	static void WaitFor(System.Func<bool> done)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && clock.Elapsed < System.TimeSpan.FromSeconds(20))
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.True(done(), "timed out waiting for the backend");
 	}
 
 	static void Press(KeyCode key)
@@ -568,5 +583,269 @@ public class UiTests
 		Assert.False(missions.startMenuItem.disabled);
 		Tap(missions, "Start");
 		Assert.IsType<EquipMenuPanel>(Top);
+	}
+
+	[Fact]
+	public void StartOnTheLoadoutLoadsTheSelectedMissionBehindTheLoadingScreen()
+	{
+		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
+		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		Tap(Top, "Play");
+		Press(KeyCode.RightArrow);
+		LevelDef selected = SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission();
+		Tap(Top, "Start");
+		EquipMenuPanel loadout = Assert.IsType<EquipMenuPanel>(Top);
+
+		// Start hides the menus, shows the loading screen and loads the mission's scene (in the build
+		// list, as the host puts every level's scene).
+		Engine.Scenes.Add(selected.SceneName);
+		Tap(loadout, "Start");
+		Assert.False(loadout.showing);
+		MissionLoadingScreen loading = Assert.IsType<MissionLoadingScreen>(Top);
+		Assert.True(loading.showing);
+		Assert.Same(selected, LevelFlow.Instance.NextLevel);
+		RunUntil(() => built.Contains(selected.SceneName));
+		Assert.Contains(selected.SceneName, built);
+	}
+
+	[Fact]
+	public void SkillsBuyIntoTheSlotsWithTheCampaignMoneyAndATapAgainRefunds()
+	{
+		GameStateManager.Instance.StartCampaign(0, null);
+		PlayerSkillsModel skills = GameStateManager.playerSkillsModel;
+		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
+		PlayerSkillDef[] defs = DefinitionManager.GetDefinitions<PlayerSkillDef>();
+		// All but the last are unlocked, as their formulas would unlock them.
+		for (int i = 0; i < defs.Length - 1; i++)
+		{
+			skills.Unlock(defs[i]);
+		}
+		SkillsMenuPanel panel = Assert.IsType<SkillsMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/SkillsMenuPanel", FrontendPanelTransition.Right));
+		Engine.Frame();
+		Assert.Equal(defs.Length, panel.gridCellCount);
+		int money = inventory.Money;
+
+		// Buy the first: the money goes and the action turns to a refund; a second tap refunds it.
+		UICamera.Tap(panel.draggableGrid.GetGridCell(0).gameObject);
+		Engine.Frame();
+		Assert.Equal(DMUIElement.GetUpperString(defs[0].Name), panel.nameLabel.text);
+		Tap(panel, "Purchase Button");
+		Assert.True(skills.IsPurchased(defs[0]));
+		Assert.Equal(money - defs[0].Cost, inventory.Money);
+		Assert.Equal(DMUIElement.GetUpperString("BUTTON_REFUND"), panel.purchaseButton.GetLabel().text);
+		Tap(panel, "Purchase Button");
+		Assert.False(skills.IsPurchased(defs[0]));
+		Assert.Equal(money, inventory.Money);
+
+		// The locked one shows its lock and cannot be bought.
+		UICamera.Tap(panel.draggableGrid.GetGridCell(defs.Length - 1).gameObject);
+		Engine.Frame();
+		Assert.True(panel.lockedIcon.activeSelf);
+		Assert.True(panel.purchaseButton.disabled);
+		Tap(panel, "Purchase Button");
+		Assert.Equal(0, skills.GetPurchasedSkillCount());
+	}
+
+	[Fact]
+	public void NarrativeStepsOnAndBackAndTheBriefingsEndStartsTheTutorial()
+	{
+		HelpDef first = DefinitionManager.Get<HelpDef>("HELP_DIALOG_TUTORIAL_START_01A");
+		SingletonMonoBehaviour<FrontendManager>.instance.SetSelectedMission(LevelFlow.Instance.GetNextCampaignLevel());
+		NarrativeDialog dialog = NarrativeDialog.ShowDialog(first);
+		Engine.Frame();
+		Assert.True(Child(dialog, "IconLeft").activeSelf);
+		Assert.False(Child(dialog, "IconRight").activeSelf);
+		Assert.Equal(StringTable.GetEntry(first.Message), DMGameObject.FindChildComponentByName<UILabel>(Child(dialog, "IconLeft"), "Narrative Label").text);
+		// The first step of the tutorial's briefing may go back to the main menu.
+		Assert.True(Child(dialog, "BackButton").activeSelf);
+
+		// Continue shows the next step (B, on the right); back returns to A.
+		Tap(dialog, "ContinueButton");
+		dialog = Assert.IsType<NarrativeDialog>(Top);
+		Assert.Equal("HELP_DIALOG_TUTORIAL_START_01B", dialog._helpDef.Identifier);
+		Assert.True(Child(dialog, "IconRight").activeSelf);
+		Tap(dialog, "BackButton");
+		dialog = Assert.IsType<NarrativeDialog>(Top);
+		Assert.Same(first, dialog._helpDef);
+
+		// Skip runs to the end of the briefing, which starts the tutorial.
+		Tap(dialog, "SkipButton");
+		RunUntil(() => built.Contains(TutorialScene));
+		Assert.Contains(TutorialScene, built);
+	}
+
+	[Fact]
+	public void StatsListTheTotalsOfEveryCampaign()
+	{
+		StatsModel stats = GameStateManager.statsModel;
+		stats.AddEvent(StatsEventTypes.EnemyKilled, 12);
+		stats.AddEvent(StatsEventTypes.LevelPlayTime, 3600 + 2 * 60);
+		StatsMenuPanel panel = Assert.IsType<StatsMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/StatsMenuPanel", FrontendPanelTransition.Right));
+		Engine.Frame();
+
+		Assert.Equal(10, panel.gridCellCount);
+		DMUIGridCell time = panel.draggableGrid.GetGridCell(0);
+		Assert.Equal(DMUIElement.GetUpperString("STAT_TIME_IN_FIELD"), time.GetLabel("Stat Name").text);
+		Assert.Equal("1 " + DMUIElement.GetUpperString("STAT_HOURS_SINGULAR") + ", 2 " + DMUIElement.GetUpperString("STAT_MINUTES_PLURAL"), time.GetLabel("Stat Value").text);
+		Assert.Equal(NumberFormatter.FormatNumber(12), panel.draggableGrid.GetGridCell(1).GetLabel("Stat Value").text);
+	}
+
+	[Fact]
+	public void FormulasAndDossiersCountTheirPiecesAndACompleteDossierOpens()
+	{
+		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
+		CollectableFileDef formulaPart1 = DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_1");
+		CollectableFileDef formulaPart2 = DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_2");
+		inventory.Possess(formulaPart1);
+		FrontendManager.EnableMainMenuOptions(true);
+		Tap(Top, "Collectables");
+		Tap(Top, "Formulas");
+		FormulasMenuPanel formulas = Assert.IsType<FormulasMenuPanel>(Top);
+		Assert.Equal(1, formulas.gridCellCount);
+		DMUIGridCell formula = formulas.draggableGrid.GetGridCell(0);
+		Assert.Equal("1/2", formula.GetLabel().text);
+		Assert.True(formula.GetWidget("Lock").gameObject.activeSelf);
+
+		// The last piece completes the set: its skill is unlocked and the cell shows the formula.
+		inventory.Possess(formulaPart2);
+		GameStateManager.collectableFileModel.CheckComplete(formulaPart2);
+		Assert.True(GameStateManager.playerSkillsModel.IsUnlocked(PlayerSkillDef.Get("SKILL_COMPUTER_WHIZ")));
+		formulas.UpdateGridCells();
+		Assert.Equal(DMUIElement.GetUpperString("FORMULA_COMPUTER_WHIZ_NAME"), formula.GetLabel().text);
+		Assert.False(formula.GetWidget("Lock").gameObject.activeSelf);
+		Press(KeyCode.Backspace);
+
+		// Dossiers: the handler's is complete, the rival's has no piece found.
+		inventory.Possess(DefinitionManager.Get<CollectableFileDef>("DOSSIER_HANDLER_PART_1"));
+		inventory.Possess(DefinitionManager.Get<CollectableFileDef>("DOSSIER_HANDLER_PART_2"));
+		Tap(Top, "Dossiers");
+		DossiersMenuPanel dossiers = Assert.IsType<DossiersMenuPanel>(Top);
+		Assert.Equal(2, dossiers.gridCellCount);
+		DMUIGridCell handler = dossiers.draggableGrid.GetGridCell(0);
+		DMUIGridCell rival = dossiers.draggableGrid.GetGridCell(1);
+		Assert.Equal(DMUIElement.GetUpperString("DOSSIERS_COMPLETE"), handler.GetLabel("Dossier Parts").text);
+		Assert.Equal(dossiers.GetUndiscoveredString(), rival.GetLabel("Dossier Name").text);
+
+		// The rival's does not open; the handler's opens on its report.
+		UICamera.Tap(rival.gameObject);
+		Engine.Frame();
+		Assert.Same(dossiers, Top);
+		UICamera.Tap(handler.gameObject);
+		Engine.Frame();
+		ShowDossierMenuPanel report = Assert.IsType<ShowDossierMenuPanel>(Top);
+		Assert.Equal(DMUIElement.GetUpperString("DOSSIER_HANDLER_NAME"), report.GetLabel("Report Name").text);
+	}
+
+	[Fact]
+	public void InstructionsListTheRecordWithThePlayTimeAsADuration()
+	{
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.LevelPlayTime, 3 * 60 + 59);
+		InstructionsMenuPanel panel = Assert.IsType<InstructionsMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/InstructionsMenuPanel", FrontendPanelTransition.Right));
+		Engine.Frame();
+		Assert.Equal(10, panel.gridCellCount);
+		DMUIGridCell time = panel.draggableGrid.GetGridCell(2);
+		Assert.Equal(DMUIElement.GetUpperString("STAT_TIME_IN_FIELD"), time.GetLabel("Stat Name").text);
+		Assert.Equal("3 MIN", time.GetLabel("Stat Value").text);
+	}
+
+	[Fact]
+	public void CreditsScrollTheirBlocksAndCloseAfterTheLast()
+	{
+		Tap(Top, "Options");
+		Tap(Top, "Credits");
+		CreditsNewMenuPanel credits = Assert.IsType<CreditsNewMenuPanel>(Top);
+		Engine.Frame();
+		Transform header = credits.CreditsRoot.transform.GetChild(0);
+		string primary = ((Color32)FrontendLayout.instance.GetColor(FrontendLayout.LayoutColor.Primary1)).r.ToString("X2");
+		Assert.StartsWith("[" + primary, header.Find("Text0").GetComponent<UILabel>().text);
+		Assert.EndsWith("]CREDITS", header.Find("Text0").GetComponent<UILabel>().text);
+		float y = header.position.y;
+		Engine.Run(1f);
+		Assert.True(header.position.y > y);
+
+		// Every block has left the top of the screen: back to the options.
+		RunUntil(() => !(Top is CreditsNewMenuPanel));
+		Assert.IsType<OptionsMenuPanel>(Top);
+	}
+
+	[Fact]
+	public void AccountShowsTheCallsignAndUnlinkAsksFirstAndReportsAFailure()
+	{
+		Tap(Top, "Options");
+		Tap(Top, "Online Account");
+		AccountMenuPanel account = Assert.IsType<AccountMenuPanel>(Top);
+		Assert.Equal(CounterSpyApiManager.instance.displayName ?? string.Empty, account.GetLabel("Callsign Label").text ?? string.Empty);
+
+		// Unlink asks first; cancel leaves things as they were.
+		Tap(account, "Unlink");
+		ConfirmDialog confirm = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(DMUIElement.GetUpperString("MENU_ACCOUNT_UNLINK"), confirm.titleLabel.text);
+		Tap(confirm, "Cancel Button");
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
+
+		// Confirmed with no backend to answer: the failure is reported.
+		Tap(account, "Unlink");
+		Tap(DMUIManager.instance.currentPopupPanel, "Confirm Button");
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (DMUIManager.instance.currentPopupPanel == null && clock.Elapsed < System.TimeSpan.FromSeconds(15))
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		ConfirmDialog failed = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(DMUIElement.GetUpperString("ACCOUNT_UNLINK_FAILED_MESSAGE"), failed.messageLabel.text);
+	}
+
+	[Fact]
+	public void LeaderboardsWithNoBackendCloseOnTheNetworkError()
+	{
+		FrontendManager.EnableMainMenuOptions(true);
+		Tap(Top, "Leaderboards");
+
+		// Signed in, the board asks the backend for its first window of scores; offline, the
+		// refusal closes the board and the network error shows over the main menu.
+		Assert.IsType<MainMenuPanel>(Top);
+		ConfirmDialog error = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(DMUIElement.GetUpperString("NETWORK_DISCONNECTED"), error.titleLabel.text);
+	}
+
+	[Fact]
+	public void LeaderboardsListTheBackendsScoresInRankOrder()
+	{
+		// The backend comes up where the configuration points the client; it finds it again.
+		ConfigurationState config = Configuration.Instance.InitialState;
+		Server.GameServer server = new Server.GameServer(config.ApiKey, config.ApiSalt);
+		server.Start(0);
+		try
+		{
+			string board = ScoreModel.GetLeaderboardIdForDifficulty(0);
+			server.PostScore(server.AddPlayer("psn", "1", "Alpha"), board, 900);
+			server.PostScore(server.AddPlayer("psn", "2", "Bravo"), board, 700);
+			CounterSpyApiManager api = CounterSpyApiManager.instance;
+			api.host = server.Host;
+			WaitFor(() => api.authenticated);
+
+			// The board opens on the player's friends: with none, it finds no scores.
+			FrontendManager.EnableMainMenuOptions(true);
+			Tap(Top, "Leaderboards");
+			LeaderboardsMenuPanel leaderboards = Assert.IsType<LeaderboardsMenuPanel>(Top);
+			string noScores = DMUIElement.GetUpperString("NO_SCORES_FOUND");
+			WaitFor(() => leaderboards.LoadingLabel.text == noScores);
+			Assert.True(leaderboards.LoadingPanel.showing);
+
+			// The global board lists every player's best, highest first.
+			Tap(leaderboards, "Switch");
+			UILabel firstName = DMGameObject.FindChildComponentByName<UILabel>(leaderboards.ScrollList.cells[0], "NameLabel");
+			UILabel secondName = DMGameObject.FindChildComponentByName<UILabel>(leaderboards.ScrollList.cells[1], "NameLabel");
+			WaitFor(() => !leaderboards.LoadingPanel.showing);
+			Assert.Equal("Alpha", firstName.text);
+			Assert.Equal("1.", DMGameObject.FindChildComponentByName<UILabel>(leaderboards.ScrollList.cells[0], "RankLabel").text);
+			Assert.Equal("Bravo", secondName.text);
+			Assert.Equal(string.Empty, DMGameObject.FindChildComponentByName<UILabel>(leaderboards.ScrollList.cells[3], "NameLabel").text);
+		}
+		finally
+		{
+			server.Stop();
+		}
 	}
 }

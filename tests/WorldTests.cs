@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -460,5 +461,271 @@ public class WorldTests
 		player.transform.position = Vector3.zero;
 		Engine.Frame();
 		Assert.True(lampRenderer.enabled);
+	}
+
+	static AssemblyMetadata Metadata(string name, Bounds bounds, params AssemblyMetadata.Door[] doors)
+	{
+		AssemblyMetadata metadata = ScriptableObject.CreateInstance<AssemblyMetadata>();
+		metadata.name = name;
+		metadata.LocalBounds = bounds;
+		metadata.InternalBounds = bounds;
+		metadata.Doors = doors;
+		return metadata;
+	}
+
+	// A baked room: art of the given width from x = 0 and one design variant with its doors.
+	static BakedAssemblyDef Room(string id, string assemblyId, float width, AssemblyTag tag, params AssemblyMetadata.Door[] doors)
+	{
+		Bounds bounds = new Bounds(new Vector3(width / 2, 2, 0), new Vector3(width, 4, 6));
+		BakedAssemblyDef def = new BakedAssemblyDef { Identifier = id, ArtMetadata = Metadata(id + "_Art", bounds), BakedLevelPath = "Assets/Baked/" + id + ".unity" };
+		def.BakedResources = ScriptableObject.CreateInstance<BakedAssemblyResources>();
+		def.Variants = new[] { new BakedAssemblyDef.DesignVariant { Name = "Main", AssemblyId = assemblyId, TagSet = new[] { tag }, DesMetadata = Metadata(id + "_Des", bounds, doors) } };
+		return def;
+	}
+
+	// The baked level of a room: a reference to its baked prefab, which holds the art and the design
+	// parts (as the bake makes them).
+	static void BuildBakedLevel(BakedAssemblyDef def)
+	{
+		GameObject prefab = Prefab(def.Identifier + "_Baked");
+		GameObject artChild = new GameObject("Art");
+		artChild.AddComponent<AssemblyInstance>().Assembly = def.ArtMetadata;
+		artChild.transform.parent = prefab.transform;
+		GameObject designChild = new GameObject("Design");
+		designChild.AddComponent<AssemblyInstance>().Assembly = def.Variants[0].DesMetadata;
+		designChild.transform.parent = prefab.transform;
+		BakedAssemblyPrefabReference reference = new GameObject("Prefab Reference").AddComponent<BakedAssemblyPrefabReference>();
+		reference.BakedIdentifier = def.Identifier;
+		reference.BakedPrefab = prefab;
+	}
+
+	static AssemblyMetadata.Door Door(float x, float facing)
+	{
+		return new AssemblyMetadata.Door { Position = new Vector3(x, 0, 0), Forwards = new Vector3(facing, 0, 0) };
+	}
+
+	[Fact]
+	public void ProceduralLevelPlacesTheRecipesRoomsDoorToDoorAndStartsTheLevel()
+	{
+		LevelDef mission = new LevelDef
+		{
+			Identifier = "PROC_1", SceneFile = "Procedural",
+			Goals = new[] { new LevelDef.GoalData { GoalType = "LevelGoalPlayerAction", Parameter = "Jump" } },
+		};
+		PmaActionTests.BootToFrontend(mission);
+		BakedAssemblyDefTable baked = ScriptableObject.CreateInstance<BakedAssemblyDefTable>();
+		baked.Definitions = new[]
+		{
+			Room("ROOM_START_A", "AA", 10, AssemblyTag.Start, Door(10, -1)),
+			Room("ROOM_START_B", "AB", 6, AssemblyTag.Start, Door(6, -1)),
+			Room("ROOM_END", "AC", 8, AssemblyTag.End, Door(0, 1)),
+		};
+		RecipeDefTable recipes = ScriptableObject.CreateInstance<RecipeDefTable>();
+		recipes.Definitions = new[]
+		{
+			new RecipeDef { Identifier = "RECIPE_SHORT", Rules = new[] { new RecipeDef.Rule { RequiredTags = new[] { AssemblyTag.Start } }, new RecipeDef.Rule { RequiredTags = new[] { AssemblyTag.End } } } },
+		};
+		DefinitionManager.Instance.AddTable(recipes);
+		foreach (BakedAssemblyDef def in baked.Definitions)
+		{
+			Engine.Scenes.Add(System.IO.Path.GetFileNameWithoutExtension(def.BakedLevelPath));
+		}
+		Engine.Scenes.AddRange(CharacterSpawnManager.CharacterAssetLevels);
+		List<string> built = new List<string>();
+		Engine.SceneBuilder = name =>
+		{
+			built.Add(name);
+			if (name == "Procedural")
+			{
+				new GameObject("A*").AddComponent<AstarPath>();
+				new GameObject("Audio Set Manager").AddComponent<AudioSetManager>();
+				new GameObject("Activation").AddComponent<ActivationVolumeManager>();
+				GameObject director = new GameObject("Procedural Level Manager");
+				director.SetActive(false);
+				ProceduralLevelManager manager = director.AddComponent<ProceduralLevelManager>();
+				manager.AssemblyDefinitions = baked;
+				manager.RecipeIdentifier = "RECIPE_SHORT";
+				// The seed kept (0) and no memory of rooms seen in earlier levels: the layout is the seed's.
+				manager.RandomizeSeed = false;
+				manager.UseSeenAssemblies = false;
+				director.SetActive(true);
+			}
+			else if (baked.LookupDefinition(name) != null)
+			{
+				BuildBakedLevel(baked.LookupDefinition(name));
+			}
+		};
+		List<LevelFlowEventArgs> starts = new List<LevelFlowEventArgs>();
+		LevelFlow.Instance.LevelStartEvent += (sender, args) => starts.Add(args);
+
+		LevelFlow.Instance.LoadLevel(mission);
+		Engine.Run(5f);
+
+		ProceduralLevelManager level = ProceduralLevelManager.instance;
+		Assert.True(level.IsLevelSpawned);
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+		Assert.Single(starts);
+		Assert.Equal(LevelGoalPlayerAction.Actions.Jump, LevelGoalManager.Instance.FindGoal<LevelGoalPlayerAction>().Action);
+
+		// A start room, then the end room with its left door on the start room's right door.
+		ProceduralLevelManager.SpawnedAssembly[] rooms = level.GetSpawnedAssemblies();
+		Assert.Equal(2, rooms.Length);
+		Assert.Equal("ROOM_END", rooms[1].definition.Identifier);
+		float startWidth = rooms[0].definition.Identifier == "ROOM_START_A" ? 10 : 6;
+		Assert.Equal(new Vector3(startWidth, 0, 0), rooms[1].location);
+		Assert.Equal(new Vector3(startWidth, 0, 0), rooms[1].root.transform.position);
+		Assert.True(rooms[1].root.activeSelf);
+		Assert.NotNull(rooms[1].root.transform.Find("Design(Clone)"));
+		Assert.Contains(rooms[0].definition.Identifier, built);
+		Assert.Contains(rooms[1].activation[0].GetComponent<ActivationVolume>(), rooms[0].activation[0].GetComponent<ActivationVolume>().ChildVolumes);
+
+		// The same seed builds the same level again.
+		string levelId = level.CurrentLevelId;
+		LevelFlow.Instance.LoadLevel(mission);
+		Engine.Run(5f);
+		Assert.Equal(levelId, ProceduralLevelManager.instance.CurrentLevelId);
+		Assert.True(ProceduralLevelManager.instance.IsLevelSpawned);
+	}
+
+	// Unity's serializer gives a component's [Serializable] class fields their objects before it
+	// wakes; the engine stand-in leaves them null, so they are made here.
+	static T Serialized<T>(GameObject obj) where T : Component
+	{
+		T component = obj.AddComponent<T>();
+		foreach (System.Reflection.FieldInfo field in typeof(T).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+		{
+			if (field.GetValue(component) == null && field.FieldType.IsArray)
+			{
+				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+			}
+			else if (field.GetValue(component) == null && field.FieldType.IsClass && field.FieldType.IsDefined(typeof(System.SerializableAttribute), false)
+				&& !typeof(Object).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(System.Type.EmptyTypes) != null)
+			{
+				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
+			}
+		}
+		return component;
+	}
+
+	// A guard's pool template as its CharacterModelDef names it: the character with its Senses and AIController.
+	static AIDef GuardDefinition()
+	{
+		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
+		set.Name = "unarmed";
+		set.Clips = new AnimationClip[] { new AnimationClip { name = "idle", length = 1f, wrapMode = WrapMode.Loop } };
+		GameObject model = Prefab("GuardModel");
+		model.AddComponent<Animation>();
+		model.AddComponent<CharacterModelData>().AnimationSets = new CharacterAnimSet[] { set };
+		new GameObject("head").transform.parent = model.transform;
+		GameObject template = Prefab("GuardTemplate");
+		template.AddComponent<AnimationInfo>();
+		template.AddComponent<RootMotion>();
+		template.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+		template.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
+		template.AddComponent<Health>();
+		Serialized<Inventory>(template);
+		template.AddComponent<Team>().TeamNumber = 1;
+		template.AddComponent<Character>().IsSpawnerOnlyCharacter = true;
+		Serialized<Senses>(template);
+		Serialized<AIController>(template);
+
+		CharacterModelDefTable models = ScriptableObject.CreateInstance<CharacterModelDefTable>();
+		models.Definitions = new[] { new CharacterModelDef { Identifier = "GUARD_MODEL", CharacterTemplate = template, CharacterModel = model } };
+		AIDefTable guards = ScriptableObject.CreateInstance<AIDefTable>();
+		guards.Definitions = new[] { new AIDef { Identifier = "SOV_Guard_01", Name = "Guard", CharacterModelId = "GUARD_MODEL", InitialHealth = 100 } };
+		DifficultyDefTable difficulty = ScriptableObject.CreateInstance<DifficultyDefTable>();
+		difficulty.Definitions = new[] { new DifficultyDef { Identifier = "DIFF_SPAWN", DifficultyAttribute = DifficultyDef.DifficultyDefType.EnemySpawnPercent, InitialValue = 1, LevelIncrements = new float[1] } };
+		VOSettingsDefTable vo = ScriptableObject.CreateInstance<VOSettingsDefTable>();
+		vo.Definitions = new VOSettingsDef[] { new VOSettingsDef { Identifier = "VO_SETTINGS" } };
+		FightScalingDefTable fights = ScriptableObject.CreateInstance<FightScalingDefTable>();
+		fights.Definitions = new FightScalingDef[] { new FightScalingDef { Identifier = "FIGHT_1", AttackPhaseMinAttackers = 1, AttackPhaseMaxAttackers = 2, PausePhaseLengthMin = 1f, PausePhaseLengthMax = 2f } };
+		foreach (DefinitionTable table in new DefinitionTable[] { models, guards, difficulty, vo, fights })
+		{
+			DefinitionManager.Instance.AddTable(table);
+		}
+		return AIDef.Get("SOV_Guard_01");
+	}
+
+	[Fact]
+	public void SpawnGroupSpawnsGuardsFromThePoolThatLeaveWithThePlayerAndComeBackWhereTheyWere()
+	{
+		// The pool's spawned count is static; the game clears it at level start.
+		CharacterSpawnPool.Reset();
+		PmaActionTests.BootToFrontend();
+		new GameObject("Services").AddComponent<Services>();
+		new GameObject("AIManager").AddComponent<AIManager>();
+		AIDef guard = GuardDefinition();
+		new GameObject("Difficulty").AddComponent<DifficultyManager>();
+		new GameObject("Character Spawn Manager").AddComponent<CharacterSpawnManager>().SpawnCaps = new int[0];
+		AnimationInfo host = new GameObject("Pool Host").AddComponent<AnimationInfo>();
+		host.StartCoroutine(CharacterSpawnPool.InitPool(host, guard, 2, 2));
+		Engine.Run(0.5f);
+
+		GameObject floor = new GameObject("Floor");
+		floor.transform.position = new Vector3(0, -0.5f, 0);
+		floor.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+
+		// A room with a group of two enemy clusters, one spawn point each.
+		GameObject room = new GameObject("Room", typeof(BoxCollider));
+		room.GetComponent<BoxCollider>().size = new Vector3(20, 10, 10);
+		room.GetComponent<BoxCollider>().isTrigger = true;
+		room.AddComponent<ActivationVolume>();
+		GameObject groupObject = new GameObject("Group 1");
+		groupObject.isStatic = true;
+		groupObject.SetActive(false);
+		CharacterSpawnPoint[] points = new CharacterSpawnPoint[2];
+		for (int i = 0; i < 2; ++i)
+		{
+			GameObject enemy = new GameObject("Enemy " + i);
+			enemy.transform.parent = groupObject.transform;
+			GameObject pointObject = new GameObject("Spawner " + i);
+			pointObject.transform.parent = enemy.transform;
+			pointObject.transform.position = new Vector3(-4 + 8 * i, 0, 0);
+			// Facing along the level, so the guard moves in its plane.
+			pointObject.transform.rotation = Quaternion.Euler(0, 90, 0);
+			pointObject.isStatic = true;
+			points[i] = Serialized<CharacterSpawnPoint>(pointObject);
+			points[i].OverrideDefaultSpawnSelection = true;
+			points[i].SpawnDefinitions = new[] { new CharacterSpawnPoint.SpawnData { SpawnDefinitionId = "SOV_Guard_01", Ratio = 1 } };
+		}
+		SpawnPointGroup group = groupObject.AddComponent<SpawnPointGroup>();
+		group.OverrideMinMax = true;
+		group.MinNumToSpawn = 2;
+		group.MaxNumToSpawn = 2;
+		groupObject.SetActive(true);
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.AddComponent<PlayerController>().enabled = false;
+		new GameObject("Activation").AddComponent<ActivationVolumeManager>();
+		Engine.Frame();
+
+		// The level's first spawn: each cluster's point is queued and spawned a little apart.
+		group.Spawn();
+		Engine.Run(0.5f);
+		Assert.Equal(2, group.NumSpawned);
+		Assert.Equal(2, CharacterSpawnPool.NumCurrentlySpawnedCharacters);
+		GameObject first = points[0].LastSpawn;
+		Assert.Same(guard, first.GetComponent<Character>().CharacterDef);
+		Assert.Same(points[0], first.GetComponent<AIController>().SourceSpawnPoint);
+		Assert.True(first.transform.position == new Vector3(-4, 0, 0));
+
+		// The guard walks along the level; the player leaves: the guards go back to the pool, the
+		// points keep where they were.
+		first.transform.position = new Vector3(-2, 0, 0);
+		player.transform.position = new Vector3(40, 0, 0);
+		Engine.Run(0.3f);
+		Assert.Equal(0, CharacterSpawnPool.NumCurrentlySpawnedCharacters);
+		Assert.True(points[0].HasDespawned);
+		Assert.False(points[0].gameObject.activeSelf);
+
+		// Back in: each point respawns the guard it recorded, where it was.
+		player.transform.position = Vector3.zero;
+		Engine.Run(0.5f);
+		Assert.Equal(2, CharacterSpawnPool.NumCurrentlySpawnedCharacters);
+		Assert.False(points[0].HasDespawned);
+		Assert.True(points[0].LastSpawn.activeInHierarchy);
+		Assert.Same(points[0], points[0].LastSpawn.GetComponent<AIController>().SourceSpawnPoint);
+		Assert.True(points[0].LastSpawn.transform.position == new Vector3(-2, 0, 0));
+		Assert.True(points[1].LastSpawn.transform.position == new Vector3(4, 0, 0));
 	}
 }

@@ -284,6 +284,7 @@ public class FSM
 			{
 				FSMState leaving = mFSM.mStack[mFSM.mStackPointer].CurrentState;
 				mFSM.PopEntry();
+				leaving.mCompletionState = Completion.Done;
 				leaving.Exit(this);
 			}
 			mFSM.PushEntry(this);
@@ -306,6 +307,7 @@ public class FSM
 				{
 					FSMState leaving = mFSM.mStack[mFSM.mStackPointer].CurrentState;
 					mFSM.PopEntry();
+					leaving.mCompletionState = Completion.Done;
 					leaving.Exit(this);
 				}
 				mCompletionState = Completion.Active;
@@ -340,9 +342,11 @@ public class FSM
 			{
 				FSMState leaving = mFSM.mStack[mFSM.mStackPointer].CurrentState;
 				mFSM.PopEntry();
+				leaving.mCompletionState = Completion.Done;
 				leaving.Exit(next);
 			}
 			mFSM.PopEntry();
+			mCompletionState = Completion.Done;
 			Exit(next);
 			if (next != null)
 			{

@@ -25,9 +25,11 @@ public class FrontendMenuItem : DMUIButton
 		public InputVirtualButtons key = InputVirtualButtons.Enter;
 		public ActionType type = ActionType.Select;
 		/// <summary>
-		/// Select: the item selected. SendMessage: the receiver, or the item's panel when unset.
+		/// Select: the item selected. SendMessage: the receiver; unset, the scene object named
+		/// targetName (a view cannot point at the scene), else the item's panel.
 		/// </summary>
 		public GameObject targetObject;
+		public string targetName;
 		public string functionName;
 		public string panelName;
 		public FrontendPanelTransition transition = FrontendPanelTransition.Right;
@@ -105,6 +107,10 @@ public class FrontendMenuItem : DMUIButton
 
 			case ActionType.SendMessage:
 				GameObject receiver = action.targetObject;
+				if (receiver == null && string.IsNullOrEmpty(action.targetName) == false)
+				{
+					receiver = GameObject.Find(action.targetName);
+				}
 				if (receiver == null)
 				{
 					DMUIPanel panel = NGUITools.FindInParents<DMUIPanel>(gameObject);
