@@ -37,7 +37,10 @@ public static class BootScene
 			"Definitions/CatalogEntryDefTable",
 			"Definitions/PlayerSkillDefTable",
 			"Definitions/HelpDefTable",
-			"Definitions/CollectableFileDefTable");
+			"Definitions/CollectableFileDefTable",
+			"Definitions/CharacterModelDefTable",
+			"Definitions/PlayerDefTable",
+			"Definitions/DifficultySpawnDefTable");
 		Add("GameStateManager").AddComponent<GameStateManager>().Frontend = true;
 		Add("SaveDataManager").AddComponent<SaveDataManager>();
 		Add("StringTable").AddComponent<StringTable>();
@@ -85,8 +88,9 @@ public static class BootScene
 	}
 
 	/// <summary>
-	/// A mission: its camera, the UI root, and the HUD with its panels and the loading panel the
-	/// level shows until its start.
+	/// A mission: its camera, the floor, the player's spawn point with the character spawn manager
+	/// that spawns the player there once the level is spawned, the UI root, and the HUD with its
+	/// panels and the loading panel the level shows until its start.
 	/// </summary>
 	public static void BuildMission()
 	{
@@ -94,6 +98,30 @@ public static class BootScene
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 2, -12);
+
+		Add("TouchInput").AddComponent<TouchInput>();
+
+		var floor = Add("Floor");
+		floor.transform.position = new Vector3(0, -0.5f, 0);
+		floor.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+
+		// The player's point faces along the level, so the player moves in its plane.
+		// (Made inactive so that its fields are in before its Awake, as a scene's are.)
+		var point = Add("PlayerSpawnPoint");
+		point.SetActive(false);
+		point.transform.rotation = Quaternion.Euler(0, 90, 0);
+		var spawn = point.AddComponent<CharacterSpawnPoint>();
+		spawn.CharacterType = CharacterSpawnPoint.CharTypes.Player;
+		spawn.SpawnDefinitions = new[] { new CharacterSpawnPoint.SpawnData { SpawnDefinitionId = "PLAYER" } };
+		point.SetActive(true);
+		// No enemies in this scene yet: the spawn definition's one enemy type (pistol guards) names
+		// no character and has no room in the pools.
+		var spawner = Add("CharacterSpawnManager").AddComponent<CharacterSpawnManager>();
+		spawner.EnemySpawnTypes = new[]
+		{
+			new CharacterSpawnManager.EnemySpawnType { Name = "Pistol", EnemyType = DifficultySpawnDef.EnemyType.Pistol_01, SpawnDefID = "" },
+		};
+		spawner.SpawnCaps = new int[1];
 
 		var root = MenuRoot();
 		var hud = Add("HudController").AddComponent<HudController>();

@@ -75,7 +75,7 @@ public class BootTests : IDisposable
 	}
 
 	[Fact]
-	public void PlayStartsTheTutorialWithItsHudAndAbortingFromPauseReturnsToTheMainMenu()
+	public void PlayStartsTheTutorialWithItsHudAndPlayerAndAbortingFromPauseReturnsToTheMainMenu()
 	{
 		session.Run("wait 6");
 		session.Run("tap Play");
@@ -87,6 +87,25 @@ public class BootTests : IDisposable
 		Assert.Contains("panel HUDTopPanel: 0 | PAUSE", shown.ToString());
 		Assert.Null(GameObject.Find("LoadingPanel"));
 		Assert.NotNull(HudTopPanel.FindInstance());
+
+		// The player, spawned at the level's player spawn point, runs along the level while D is held
+		// (the distance run comes from the clips' root motion, which the engine's animation does not play).
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		Assert.Same(CharacterSpawnPoint.PlayerSpawnPoint.LastSpawn, player);
+		Assert.Same(PlayerDef.Get("PLAYER"), player.GetComponent<Character>().CharacterDef);
+		Assert.True(player.GetComponent<Health>().CurrentHealth > 0);
+		Character character = player.GetComponent<Character>();
+		Assert.IsType<CSIdle>(character.CurrentState);
+		session.Run("hold D");
+		session.Run("wait 0.5");
+		CSMovement move = character.State<CSMovement>();
+		Assert.True(move.IsActive());
+		Assert.Equal(CSMovement.MoveTypes.Run, move.MoveType);
+		Assert.Equal(Vector3.right, move.Direction);
+		Assert.Contains("animation: PlayerModel plays run", shown.ToString());
+		session.Run("release D");
+		session.Run("wait 0.5");
+		Assert.IsType<CSIdle>(character.CurrentState);
 
 		session.Run("tap Pause");
 		Assert.Contains("panel PauseDialog: PAUSED", shown.ToString());

@@ -234,7 +234,7 @@ public class CharacterTests
 
 	// What a level scene holds for its AI: the build configuration, the definitions the AI reads
 	// (voice-over settings, fight sizes, how far an explosion is heard), the service registry and the AI manager.
-	static void MakeLevelServices()
+	static void MakeLevelServices(params StealthDef[] events)
 	{
 		new GameObject("Configuration").AddComponent<Configuration>();
 		VOSettingsDefTable vo = ScriptableObject.CreateInstance<VOSettingsDefTable>();
@@ -252,6 +252,7 @@ public class CharacterTests
 				ReactionType = StealthDef.StealthReactionType.Alert, SenseType = Senses.SenseEventType.Sound, Radius = 15f,
 			},
 		};
+		stealth.Definitions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(stealth.Definitions, events));
 		defs.AddComponent<DefinitionManager>().DefinitionTables = new DefinitionTable[] { vo, fights, stealth };
 		defs.SetActive(true);
 		new GameObject("Services").AddComponent<Services>();
@@ -423,6 +424,37 @@ public class CharacterTests
 		// The loot handed over, the searcher steps back and leaves the search.
 		Assert.False(thief.State<CSSearch>().IsActive());
 		Assert.IsType<CSIdle>(thief.CurrentState);
+	}
+
+	[Fact]
+	public void TimedSearchShowsTheSearchingIndicatorDrainingOverTheDeskUntilItEnds()
+	{
+		Engine.DataRoot = DataRoot();
+		MakeFloor();
+		Character thief = MakeCharacter("Thief", Vector3.zero, "run_relaxed", "walk", "run",
+			"search_furniture_in", "search_furniture", "search_furniture_out");
+		GameObject deskObject = new GameObject("Desk");
+		deskObject.transform.position = new Vector3(0f, 0f, 1f);
+		deskObject.AddComponent<InteractionVolume>();
+		Searchable desk = deskObject.AddComponent<Searchable>();
+		desk.SearchAlignPosition = new GameObject("SearchHere");
+		desk.SearchAlignPosition.transform.position = new Vector3(0f, 0f, 0.05f);
+		desk.SearchType = SearchableTypes.Desk;
+		desk.SearchTime = 2f;
+		Engine.Frame();
+		SearchingIndicator indicator = DMUIManager.instance.GetElementObject("Mission/Indicators/SearchingIndicator").GetComponent<SearchingIndicator>();
+		Assert.False(indicator.showing);
+
+		desk.GetInteractState(thief).Activate(desk);
+		Engine.Run(1f);
+		Assert.True(desk.IsInteracting);
+		Assert.True(indicator.showing);
+		Assert.Same(deskObject.transform, indicator.target);
+		Assert.InRange(indicator.filledSprite.fillAmount, 0.01f, 0.99f);
+
+		Engine.Run(3f);
+		Assert.True(desk.IsSearched());
+		Assert.False(indicator.showing);
 	}
 
 	[Fact]
@@ -643,7 +675,7 @@ public class CharacterTests
 	}
 
 	// The game's data folder beside the tests, wherever the test project was built.
-	static string DataRoot([System.Runtime.CompilerServices.CallerFilePath] string testFile = "")
+	internal static string DataRoot([System.Runtime.CompilerServices.CallerFilePath] string testFile = "")
 	{
 		return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
 	}
@@ -1055,5 +1087,67 @@ public class CharacterTests
 			}
 		}
 		return false;
+	}
+
+	[Fact]
+	public void ArmedTrapThenChargeLockTakeTheSafesInteractionBeforeItsSearch()
+	{
+		Character thief = MakeCharacter("Thief", Vector3.zero);
+		GameObject safeObject = new GameObject("Safe");
+		safeObject.AddComponent<Inventory>();
+		Searchable safe = safeObject.AddComponent<Searchable>();
+		Trap trap = safeObject.AddComponent<Trap>();
+		trap.IsTrapActive = true;
+		ChargeLock chargeLock = safeObject.AddComponent<ChargeLock>();
+		Engine.Frame();
+
+		Assert.Same(trap, safe.ValidateInteraction(thief));
+		// Defused (the trap menu's result), the trap steps aside for the lock, and the blown lock
+		// for the search.
+		trap.IsTrapActive = false;
+		Assert.Same(chargeLock, safe.ValidateInteraction(thief));
+		chargeLock.ChargesRequired = 0;
+		Assert.Same(safe, safe.ValidateInteraction(thief));
+		Assert.IsType<CSSearch>(safe.GetInteractState(thief));
+	}
+
+	[Fact]
+	public void SecurityCameraThatSensesThePlayerRaisesTheAlarmForTheGuardsAround()
+	{
+		MakeLevelServices(new StealthDef
+		{
+			Identifier = "AI_WARN_OF_PLAYER", EventType = StealthDef.StealthEventType.AIWarnOfPlayer,
+			ReactionType = StealthDef.StealthReactionType.Attack, SenseType = Senses.SenseEventType.Sound, Radius = 12f,
+		});
+		MakeFloor();
+		Character player = MakeCharacter("Player", new Vector3(0f, 0f, 3f));
+		player.gameObject.tag = "Player";
+		player.gameObject.AddComponent<Team>();
+		AIController guard = MakeGuard("Guard", new Vector3(8f, 0f, 0f));
+		AIController farGuard = MakeGuard("Far", new Vector3(30f, 0f, 0f));
+
+		// The camera: its senses with their vision bounds, the swivel model and the sensor.
+		GameObject cameraObject = new GameObject("SecurityCamera");
+		cameraObject.transform.position = new Vector3(0f, 3f, 0f);
+		cameraObject.SetActive(false);
+		cameraObject.AddComponent<Team>().TeamNumber = 1;
+		cameraObject.AddComponent<Animation>();
+		GameObject vision = new GameObject("Vision");
+		vision.transform.parent = cameraObject.transform;
+		vision.transform.localPosition = Vector3.zero;
+		vision.AddComponent<DMBoundsCone>();
+		vision.AddComponent<SenseBounds>();
+		Serialized<Senses>(cameraObject).SenseConfig.ListenForSenseEvents = true;
+		SecurityCamera securityCamera = cameraObject.AddComponent<SecurityCamera>();
+		cameraObject.SetActive(true);
+		Engine.Run(0.2f);
+
+		Senses.SendTouchEvent(player.gameObject, cameraObject.transform.position, 1f, StealthDef.StealthReactionType.Attack);
+		Engine.Run(0.5f);
+		// The camera fixes on the player and, after its short delay, warns the guards within reach.
+		Assert.Same(player.gameObject, securityCamera.Target);
+		Assert.Same(player.gameObject, guard.Target);
+		Assert.True(guard.HighestPreviousAlertState >= AIController.AlertStates.Surprised);
+		Assert.Equal(AIController.AlertStates.Normal, farGuard.HighestPreviousAlertState);
 	}
 }

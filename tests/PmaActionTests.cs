@@ -601,7 +601,12 @@ public class PmaActionTests
 		controller.radius = 0.4f;
 		root.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
 		root.AddComponent<Health>();
-		root.AddComponent<Character>();
+		// The prefab's dying state (no ragdoll, no death animations) is set before the character wakes.
+		root.SetActive(false);
+		CSDying.Config dying = root.AddComponent<Character>().DyingConfig;
+		dying.UseRagdoll = false;
+		dying.Animations = new CSFullBodyHitReactionBase.Variation[0];
+		root.SetActive(true);
 		CharacterFixup.DoFixup(root);
 
 		root.AddComponent<Team>().TeamNumber = 1;
@@ -692,6 +697,35 @@ public class PmaActionTests
 		Assert.Same(path, ai.State<AIPathFollow>().CurrentPath);
 		Assert.True(ai.ForcePathFollow);
 		Assert.True(ai.State<AIRadio>().ShouldActivate());
+	}
+
+	[Fact]
+	public void AIDamageThenDeathEventsMoveTheFsmAndTheGuardsMarkerShowsItDead()
+	{
+		Engine.DataRoot = CharacterTests.DataRoot();
+		BootToFrontend();
+		AIController ai = MakeGuard(Vector3.zero);
+		GameObject player = new GameObject("Player");
+		player.tag = "Player";
+		player.AddComponent<Team>();
+		player.transform.position = new Vector3(0f, 0f, 30f);
+		PlayMakerFSM watch = Fsm("Guard Script");
+		watch.AddState("Guarding", AIEvent<AIEventDamage>(ai, "HURT"));
+		watch.AddState("Hurt", AIEvent<AIEventDeath>(ai, "DIED"));
+		watch.AddState("Dead");
+		watch.AddTransition("Guarding", "HURT", "Hurt");
+		watch.AddTransition("Hurt", "DIED", "Dead");
+		Engine.Frame();
+
+		Health health = ai.GetComponent<Health>();
+		health.ReceiveDamage(new DamageInfo { DamAmount = 10f }, player);
+		Engine.Frame();
+		Assert.Equal("Hurt", watch.ActiveStateName);
+
+		health.ReceiveDamage(new DamageInfo { DamAmount = 1000f }, player);
+		Engine.Frame();
+		Assert.Equal("Dead", watch.ActiveStateName);
+		Assert.Equal(CharacterIndicatorState.Dead, ai.Indicator.State);
 	}
 
 	[Fact]
