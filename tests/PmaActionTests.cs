@@ -839,10 +839,16 @@ public class PmaActionTests
 		read.BoolProperty = ElevatorBoolProperties.IsLocked;
 		read.BoolResult = locked;
 
+		ElevatorEvent watch = new ElevatorEvent();
+		watch.ElevatorObject = Target(elevatorObject);
+		watch.OpenedEvent = FsmEvent.GetFsmEvent("OPENED");
+
 		PlayMakerFSM fsm = Fsm("Lift");
 		fsm.AddState("Locked", Elevator(elevatorObject, ElevatorAction.Actions.Lock), Elevator(elevatorObject, ElevatorAction.Actions.Open), read);
-		fsm.AddState("Open", Elevator(elevatorObject, ElevatorAction.Actions.Unlock), Elevator(elevatorObject, ElevatorAction.Actions.Open));
+		fsm.AddState("Open", Elevator(elevatorObject, ElevatorAction.Actions.Unlock), Elevator(elevatorObject, ElevatorAction.Actions.Open), watch);
+		fsm.AddState("Ready");
 		fsm.AddTransition("Locked", "KEY", "Open");
+		fsm.AddTransition("Open", "OPENED", "Ready");
 		Engine.Frame();
 		Engine.Frame();
 		Assert.True(locked.Value);
@@ -853,6 +859,7 @@ public class PmaActionTests
 		Engine.Frame();
 		Assert.False(elevator.IsLocked);
 		Assert.True(elevator.IsOpen);
+		Assert.Equal("Ready", fsm.ActiveStateName);
 	}
 
 	[Fact]

@@ -134,6 +134,7 @@ public class Elevator : Interactable
 		{
 			IsLocked = true;
 			PlaySound(UnlockSound);
+			SendPmaEvent<Elevator>((int)PmaActions.ElevatorEvent.Events.Locked);
 		}
 	}
 
@@ -143,6 +144,7 @@ public class Elevator : Interactable
 		{
 			IsLocked = false;
 			PlaySound(UnlockSound);
+			SendPmaEvent<Elevator>((int)PmaActions.ElevatorEvent.Events.Unlocked);
 		}
 	}
 
@@ -242,7 +244,8 @@ public class Elevator : Interactable
 				//If our animation completed then we are open
 				if (IsAnimationFinished())
 				{
-					State = States.Open;		
+					State = States.Open;
+					SendPmaEvent<Elevator>((int)PmaActions.ElevatorEvent.Events.Opened);
 				}
 			}
 			break;
@@ -253,6 +256,7 @@ public class Elevator : Interactable
 				if (IsAnimationFinished())
 				{
 					State = States.Closed;
+					SendPmaEvent<Elevator>((int)PmaActions.ElevatorEvent.Events.Closed);
 				}
 			}
 			break;
