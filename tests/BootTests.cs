@@ -122,4 +122,47 @@ public class BootTests : IDisposable
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.PreviousLevel.Identifier);
 		Assert.Equal(1f, Time.timeScale);
 	}
+
+	// The tutorial's HUD shows the player's health bars and the pistol the campaign starts with, its
+	// rounds in the clip and in reserve, and follows damage: the health bar drops at once, the hit bar
+	// after its delay.
+	[Fact]
+	public void TheHudShowsThePlayersHealthWeaponAndAmmoAndFollowsDamage()
+	{
+		session.Run("wait 6");
+		session.Run("tap Play");
+		session.Run("wait 5");
+		Transform hud = GameObject.Find("HUDTopPanel").transform;
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		UISlider current = hud.Find("Health/Current").GetComponent<UISlider>();
+		UISlider hit = hud.Find("Health/Hit").GetComponent<UISlider>();
+		Assert.Equal(1f, current.sliderValue);
+		Assert.Equal(1f, hit.sliderValue);
+
+		// The player is armed as the game applies its loadout, with a template for the pistol (the
+		// definitions give the guns no prefab yet) and a pistol magazine in reserve.
+		GameObject template = new GameObject("Pistol template");
+		template.SetActive(false);
+		template.AddComponent<Gun>();
+		template.AddComponent<InventoryItem>();
+		GunDef pistol = (GunDef)GameStateManager.playerInventoryModel.GetEquippedInSlot(InventorySlot.Weapon, 0);
+		pistol.PrefabTemplate = template;
+		player.GetComponent<PlayerController>().ApplyGameState();
+		Character character = player.GetComponent<Character>();
+		character.AmmoStore.AddAmmo(AmmoTypes.Pistol, 16);
+		Gun gun = player.GetComponent<Inventory>().GetItemSet<WeaponSet>().SelectedGun;
+		gun.LoadInitialAmmo(character.AmmoStore);
+		session.Run("wait 0.1");
+		Assert.Equal("Weapon_weapon_pistol", hud.Find("Weapon/Sprite").GetComponent<UISprite>().spriteName);
+		Assert.Equal("16", hud.Find("Weapon/Ammo").GetComponent<UILabel>().text);
+		Assert.Equal(8, hud.Find("Weapon/Bullets").GetComponentsInChildren<UISprite>().Length);
+		Assert.Contains("panel HUDTopPanel: 0 | 16 | LOW AMMO | PAUSE", shown.ToString());
+
+		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 30), null);
+		session.Run("wait 0.1");
+		Assert.Equal(0.7f, current.sliderValue, 3);
+		Assert.Equal(1f, hit.sliderValue);
+		session.Run("wait 2");
+		Assert.Equal(0.7f, hit.sliderValue, 3);
+	}
 }

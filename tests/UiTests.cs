@@ -737,6 +737,39 @@ public class UiTests
 	}
 
 	[Fact]
+	public void AFormulaOpensOnItsImageCoveredWhereAPieceIsMissingAndNamedOnceComplete()
+	{
+		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
+		CollectableFileDef formulaPart2 = DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_2");
+		inventory.Possess(DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_1"));
+		FrontendManager.EnableMainMenuOptions(true);
+		Tap(Top, "Collectables");
+		Tap(Top, "Formulas");
+		FormulasMenuPanel formulas = Assert.IsType<FormulasMenuPanel>(Top);
+
+		// One of two pieces found: the image shows, with a cover piece over the second only.
+		UICamera.Tap(formulas.draggableGrid.GetGridCell(0).gameObject);
+		Engine.Frame();
+		ShowCollectableProgressMenuPanel view = Assert.IsType<ShowCollectableProgressMenuPanel>(Top);
+		Assert.Equal("FORMULA_COMPUTER_WHIZ", view.File.renderer.material.mainTexture.name);
+		Assert.Equal(view.GetUndiscoveredString(), view.GetLabel("File Name").text);
+		bool[] covered = view.Cover.transform.parent.Cast<Transform>().Where(t => t.name == "Cover(Clone)").Select(t => t.gameObject.activeSelf).ToArray();
+		Assert.Equal(new[] { false, true }, covered);
+		Press(KeyCode.Backspace);
+		Assert.Same(formulas, Top);
+
+		// Complete: named, with no cover left.
+		inventory.Possess(formulaPart2);
+		GameStateManager.collectableFileModel.CheckComplete(formulaPart2);
+		UICamera.Tap(formulas.draggableGrid.GetGridCell(0).gameObject);
+		Engine.Frame();
+		view = Assert.IsType<ShowCollectableProgressMenuPanel>(Top);
+		Assert.Equal(DMUIElement.GetUpperString("FORMULA_COMPUTER_WHIZ_NAME"), view.GetLabel("File Name").text);
+		Assert.Equal("FORMULA_COMPUTER_WHIZ", view.File.renderer.material.mainTexture.name);
+		Assert.DoesNotContain(view.Cover.transform.parent.Cast<Transform>(), t => t.name == "Cover(Clone)" && t.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
 	public void InstructionsListTheRecordWithThePlayTimeAsADuration()
 	{
 		GameStateManager.statsModel.AddEvent(StatsEventTypes.LevelPlayTime, 3 * 60 + 59);
