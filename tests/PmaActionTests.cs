@@ -740,41 +740,7 @@ public class PmaActionTests
 		CharacterSpawnPool.Reset();
 
 		// The guard's definition and its pool template, as its CharacterModelDef names it.
-		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
-		set.Name = "unarmed";
-		set.Clips = new AnimationClip[] { new AnimationClip { name = "idle", length = 1f, wrapMode = WrapMode.Loop } };
-		GameObject model = new GameObject("GuardModel");
-		model.SetActive(false);
-		model.AddComponent<Animation>();
-		model.AddComponent<CharacterModelData>().AnimationSets = new CharacterAnimSet[] { set };
-		new GameObject("head").transform.parent = model.transform;
-		GameObject template = new GameObject("GuardTemplate");
-		template.SetActive(false);
-		template.AddComponent<AnimationInfo>();
-		template.AddComponent<RootMotion>();
-		template.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
-		template.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
-		template.AddComponent<Health>();
-		Serialized<Inventory>(template);
-		template.AddComponent<Team>().TeamNumber = 1;
-		template.AddComponent<Character>().IsSpawnerOnlyCharacter = true;
-		Serialized<Senses>(template);
-		Serialized<AIController>(template);
-		CharacterModelDefTable models = ScriptableObject.CreateInstance<CharacterModelDefTable>();
-		models.Definitions = new[] { new CharacterModelDef { Identifier = "GUARD_MODEL", CharacterTemplate = template, CharacterModel = model } };
-		AIDefTable guards = ScriptableObject.CreateInstance<AIDefTable>();
-		guards.Definitions = new[] { new AIDef { Identifier = "SOV_Guard_01", Name = "Guard", CharacterModelId = "GUARD_MODEL", InitialHealth = 100 } };
-		DifficultyDefTable difficulty = ScriptableObject.CreateInstance<DifficultyDefTable>();
-		difficulty.Definitions = new[] { new DifficultyDef { Identifier = "DIFF_SPAWN", DifficultyAttribute = DifficultyDef.DifficultyDefType.EnemySpawnPercent, InitialValue = 1, LevelIncrements = new float[1] } };
-		VOSettingsDefTable vo = ScriptableObject.CreateInstance<VOSettingsDefTable>();
-		vo.Definitions = new VOSettingsDef[] { new VOSettingsDef { Identifier = "VO_SETTINGS" } };
-		FightScalingDefTable fights = ScriptableObject.CreateInstance<FightScalingDefTable>();
-		fights.Definitions = new FightScalingDef[] { new FightScalingDef { Identifier = "FIGHT_1", AttackPhaseMinAttackers = 1, AttackPhaseMaxAttackers = 2, PausePhaseLengthMin = 1f, PausePhaseLengthMax = 2f } };
-		foreach (DefinitionTable table in new DefinitionTable[] { models, guards, difficulty, vo, fights })
-		{
-			DefinitionManager.Instance.AddTable(table);
-		}
-		AIDef guard = AIDef.Get("SOV_Guard_01");
+		AIDef guard = WorldTests.GuardDefinition();
 		AnimationInfo host = new GameObject("Pool Host").AddComponent<AnimationInfo>();
 		host.StartCoroutine(CharacterSpawnPool.InitPool(host, guard, 1, 1));
 		Engine.Run(0.5f);

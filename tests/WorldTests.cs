@@ -608,7 +608,7 @@ public class WorldTests
 	}
 
 	// A guard's pool template as its CharacterModelDef names it: the character with its Senses and AIController.
-	static AIDef GuardDefinition()
+	internal static AIDef GuardDefinition()
 	{
 		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
 		set.Name = "unarmed";
