@@ -77,38 +77,6 @@ public class CharacterTests
 		floor.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
 	}
 
-	// Unity's serializer gives a component's [Serializable] class fields (and arrays) their objects
-	// before it wakes, as the prefab holds them; the engine stand-in leaves them null, so they are
-	// made here for a component added to an inactive object.
-	static T Serialized<T>(GameObject obj) where T : Component
-	{
-		T component = obj.AddComponent<T>();
-		Fill(component, 0);
-		return component;
-	}
-
-	static void Fill(object target, int depth)
-	{
-		foreach (System.Reflection.FieldInfo field in target.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
-		{
-			System.Type type = field.FieldType;
-			if (field.GetValue(target) != null || field.IsInitOnly)
-			{
-				continue;
-			}
-			if (type.IsArray)
-			{
-				field.SetValue(target, System.Array.CreateInstance(type.GetElementType(), 0));
-			}
-			else if (type.IsClass && type.IsDefined(typeof(System.SerializableAttribute), false)
-				&& !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(System.Type.EmptyTypes) != null && depth < 4)
-			{
-				object value = System.Activator.CreateInstance(type);
-				Fill(value, depth + 1);
-				field.SetValue(target, value);
-			}
-		}
-	}
 
 	static Animation ModelAnimation(Character character)
 	{
@@ -317,8 +285,8 @@ public class CharacterTests
 		Character guard = MakeCharacter(name, position, "walk", "run", "alert_walk", "alert_run", "alert_sight", "stand_aim");
 		guard.gameObject.AddComponent<Team>().TeamNumber = 1;
 		guard.gameObject.SetActive(false);
-		Serialized<Senses>(guard.gameObject).SenseConfig.ListenForSenseEvents = true;
-		AIController ai = Serialized<AIController>(guard.gameObject);
+		guard.gameObject.AddComponent<Senses>().SenseConfig.ListenForSenseEvents = true;
+		AIController ai = guard.gameObject.AddComponent<AIController>();
 		guard.gameObject.SetActive(true);
 		return ai;
 	}
@@ -567,7 +535,7 @@ public class CharacterTests
 		template.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
 		template.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
 		template.AddComponent<Health>();
-		Serialized<Inventory>(template);
+		template.AddComponent<Inventory>();
 		template.AddComponent<Helmet>();
 		template.AddComponent<Character>().IsSpawnerOnlyCharacter = true;
 
@@ -658,7 +626,7 @@ public class CharacterTests
 			DMBoundsSphere sphere = reach.AddComponent<DMBoundsSphere>();
 			sphere.BoundsRadius = 1f;
 			player.gameObject.AddComponent<HandToHand>().HandToHandBounds.Bounds = sphere;
-			controller = Serialized<PlayerController>(player.gameObject);
+			controller = player.gameObject.AddComponent<PlayerController>();
 		};
 		Application.LoadLevel("Boot");
 		Engine.Frame();
@@ -820,7 +788,7 @@ public class CharacterTests
 		zone.size = new Vector3(3f, 2f, 3f);
 		zone.isTrigger = true;
 		coverObject.SetActive(false);
-		Vestibule cover = Serialized<Vestibule>(coverObject);
+		Vestibule cover = coverObject.AddComponent<Vestibule>();
 		cover.FaceRightSync = sync.transform;
 		coverObject.AddComponent<InteractionVolume>();
 		coverObject.SetActive(true);
@@ -912,7 +880,7 @@ public class CharacterTests
 		turretObject.SetActive(false);
 		turretObject.AddComponent<Team>().TeamNumber = 1;
 		Health turretHealth = turretObject.AddComponent<Health>();
-		Serialized<Senses>(turretObject).SenseConfig.ListenForSenseEvents = true;
+		turretObject.AddComponent<Senses>().SenseConfig.ListenForSenseEvents = true;
 		GameObject joint = new GameObject("AimJoint");
 		joint.transform.parent = turretObject.transform;
 		joint.transform.localPosition = new Vector3(0f, 0.5f, 0f);
@@ -1137,7 +1105,7 @@ public class CharacterTests
 		vision.transform.localPosition = Vector3.zero;
 		vision.AddComponent<DMBoundsCone>();
 		vision.AddComponent<SenseBounds>();
-		Serialized<Senses>(cameraObject).SenseConfig.ListenForSenseEvents = true;
+		cameraObject.AddComponent<Senses>().SenseConfig.ListenForSenseEvents = true;
 		SecurityCamera securityCamera = cameraObject.AddComponent<SecurityCamera>();
 		cameraObject.SetActive(true);
 		Engine.Run(0.2f);

@@ -533,30 +533,6 @@ public class PmaActionTests
 		Assert.Equal(0f, fade.fadeWidget.color.a);
 	}
 
-	// A component added to an inactive object, given the objects of its [Serializable] class fields
-	// (and empty arrays) as the prefab holds them before it wakes.
-	static T Serialized<T>(GameObject obj) where T : Component
-	{
-		T component = obj.AddComponent<T>();
-		foreach (System.Reflection.FieldInfo field in typeof(T).GetFields())
-		{
-			if (field.GetValue(component) != null || field.IsInitOnly)
-			{
-				continue;
-			}
-			if (field.FieldType.IsArray)
-			{
-				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
-			}
-			else if (field.FieldType.IsClass && !typeof(Object).IsAssignableFrom(field.FieldType)
-				&& field.FieldType.IsDefined(typeof(System.SerializableAttribute), false) && field.FieldType.GetConstructor(System.Type.EmptyTypes) != null)
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
-		return component;
-	}
-
 	// A guard as the level holds one (built as tests/CharacterTests.cs builds it): the level's AI
 	// services, a character with its model, Senses listening for sense events and AIController, on team 1.
 	static AIController MakeGuard(Vector3 position)
@@ -613,7 +589,7 @@ public class PmaActionTests
 		root.SetActive(false);
 		Senses senses = root.AddComponent<Senses>();
 		senses.SenseConfig = new Senses.Config { ListenForSenseEvents = true };
-		AIController ai = Serialized<AIController>(root);
+		AIController ai = root.AddComponent<AIController>();
 		root.SetActive(true);
 		return ai;
 	}
@@ -751,7 +727,7 @@ public class PmaActionTests
 		GameObject pointObject = new GameObject("Spawner");
 		pointObject.SetActive(false);
 		pointObject.transform.position = new Vector3(3f, 0f, 0f);
-		CharacterSpawnPoint point = Serialized<CharacterSpawnPoint>(pointObject);
+		CharacterSpawnPoint point = pointObject.AddComponent<CharacterSpawnPoint>();
 		point.OverrideDefaultSpawnSelection = true;
 		point.SpawnDefinitions = new[] { new CharacterSpawnPoint.SpawnData { SpawnDefinitionId = "SOV_Guard_01", Ratio = 1 } };
 		pointObject.SetActive(true);

@@ -587,26 +587,6 @@ public class WorldTests
 		Assert.True(ProceduralLevelManager.instance.IsLevelSpawned);
 	}
 
-	// Unity's serializer gives a component's [Serializable] class fields their objects before it
-	// wakes; the engine stand-in leaves them null, so they are made here.
-	static T Serialized<T>(GameObject obj) where T : Component
-	{
-		T component = obj.AddComponent<T>();
-		foreach (System.Reflection.FieldInfo field in typeof(T).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
-		{
-			if (field.GetValue(component) == null && field.FieldType.IsArray)
-			{
-				field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
-			}
-			else if (field.GetValue(component) == null && field.FieldType.IsClass && field.FieldType.IsDefined(typeof(System.SerializableAttribute), false)
-				&& !typeof(Object).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(System.Type.EmptyTypes) != null)
-			{
-				field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
-			}
-		}
-		return component;
-	}
-
 	// A guard's pool template as its CharacterModelDef names it: the character with its Senses and AIController.
 	internal static AIDef GuardDefinition()
 	{
@@ -623,11 +603,11 @@ public class WorldTests
 		template.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
 		template.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
 		template.AddComponent<Health>();
-		Serialized<Inventory>(template);
+		template.AddComponent<Inventory>();
 		template.AddComponent<Team>().TeamNumber = 1;
 		template.AddComponent<Character>().IsSpawnerOnlyCharacter = true;
-		Serialized<Senses>(template);
-		Serialized<AIController>(template);
+		template.AddComponent<Senses>();
+		template.AddComponent<AIController>();
 
 		CharacterModelDefTable models = ScriptableObject.CreateInstance<CharacterModelDefTable>();
 		models.Definitions = new[] { new CharacterModelDef { Identifier = "GUARD_MODEL", CharacterTemplate = template, CharacterModel = model } };
@@ -684,7 +664,7 @@ public class WorldTests
 			// Facing along the level, so the guard moves in its plane.
 			pointObject.transform.rotation = Quaternion.Euler(0, 90, 0);
 			pointObject.isStatic = true;
-			points[i] = Serialized<CharacterSpawnPoint>(pointObject);
+			points[i] = pointObject.AddComponent<CharacterSpawnPoint>();
 			points[i].OverrideDefaultSpawnSelection = true;
 			points[i].SpawnDefinitions = new[] { new CharacterSpawnPoint.SpawnData { SpawnDefinitionId = "SOV_Guard_01", Ratio = 1 } };
 		}
