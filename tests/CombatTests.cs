@@ -220,9 +220,8 @@ public class CombatTests
 	[Fact]
 	public void ThePlayersDeathFailsTheMission()
 	{
-		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "CombatTests", Path.GetRandomFileName());
-		PlayerPrefs.DeleteAll();
-		Engine.Scenes.AddRange(new[] { "Frontend", "Mission" });
+		LevelDef mission = new LevelDef { Identifier = "MISSION_1", LevelType = LevelDef.LevelTypes.East, SceneFile = "Mission" };
+		PmaActionTests.BootToFrontend(mission);
 		Engine.SceneBuilder = name =>
 		{
 			if (name == "Mission")
@@ -230,28 +229,7 @@ public class CombatTests
 				MakeMissionPlayer();
 			}
 		};
-		LevelDef frontend = new LevelDef { Identifier = "FRONTEND", SceneFile = "Frontend", InitialScene = true };
-		LevelDef mission = new LevelDef { Identifier = "MISSION_1", LevelType = LevelDef.LevelTypes.East, SceneFile = "Mission" };
-		LevelDefTable levels = ScriptableObject.CreateInstance<LevelDefTable>();
-		levels.Definitions = new LevelDef[] { frontend, mission };
-		GameObject boot = new GameObject("Boot");
-		boot.SetActive(false);
-		Configuration configuration = boot.AddComponent<Configuration>();
-		configuration.InitialState = ScriptableObject.CreateInstance<ConfigurationState>();
-		configuration.InitialState.LevelDefinitionTables = new LevelDefTable[] { levels };
-		configuration.InitialState.NewGameDefaults = ScriptableObject.CreateInstance<PersistenceDefaults>();
-		DefinitionManager definitions = boot.AddComponent<DefinitionManager>();
-		SaveDataManager saveData = boot.AddComponent<SaveDataManager>();
-		GameStateManager gameState = boot.AddComponent<GameStateManager>();
-		gameState.Testing = true;
-		boot.SetActive(true);
-		Object.DontDestroyOnLoad(boot);
-		definitions.SetInstance();
-		saveData.SetInstance();
-		gameState.SetInstance();
-		Application.LoadLevel("Frontend");
 		LevelFlow flow = LevelFlow.Instance;
-		Engine.Run(1f);
 		bool failed = false;
 		flow.LevelFailEvent += (sender, e) => failed = true;
 		flow.LoadLevel(mission);
