@@ -88,9 +88,10 @@ public static class BootScene
 	}
 
 	/// <summary>
-	/// A mission: its camera, the floor, the player's spawn point with the character spawn manager
-	/// that spawns the player there once the level is spawned, the UI root, and the HUD with its
-	/// panels and the loading panel the level shows until its start.
+	/// A mission: its camera and the camera manager that shows it, the floor, the player's spawn
+	/// point with the character spawn manager that spawns the player there once the level is
+	/// spawned, the UI root, and the HUD with its panels and the loading panel the level shows
+	/// until its start.
 	/// </summary>
 	public static void BuildMission()
 	{
@@ -98,6 +99,9 @@ public static class BootScene
 		camera.tag = "MainCamera";
 		camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 2, -12);
+		var cameras = Add("CameraManager").AddComponent<CameraManager>();
+		cameras.MobileCameraPrefab = Resources.Load<GameObject>("Cameras/LiveCamera");
+		cameras.MobilePostEffectCameraPrefab = Resources.Load<GameObject>("Cameras/PostEffectCamera");
 
 		Add("TouchInput").AddComponent<TouchInput>();
 

@@ -139,24 +139,17 @@ public class BootTests : IDisposable
 		Assert.Equal(1f, current.sliderValue);
 		Assert.Equal(1f, hit.sliderValue);
 
-		// The player is armed as the game applies its loadout, with a template for the pistol (the
-		// definitions give the guns no prefab yet) and a pistol magazine in reserve.
-		GameObject template = new GameObject("Pistol template");
-		template.SetActive(false);
-		template.AddComponent<Gun>();
-		template.AddComponent<InventoryItem>();
-		GunDef pistol = (GunDef)GameStateManager.playerInventoryModel.GetEquippedInSlot(InventorySlot.Weapon, 0);
-		pistol.PrefabTemplate = template;
-		player.GetComponent<PlayerController>().ApplyGameState();
-		Character character = player.GetComponent<Character>();
-		character.AmmoStore.AddAmmo(AmmoTypes.Pistol, 16);
+		// The player is armed with the campaign's pistol, loaded from the new campaign's rounds kept
+		// in the level's copy of the state.
 		Gun gun = player.GetComponent<Inventory>().GetItemSet<WeaponSet>().SelectedGun;
-		gun.LoadInitialAmmo(character.AmmoStore);
+		Assert.Equal("WEAPON_PISTOL", gun.name);
+		Assert.Equal(8, gun.CurrentAmmo);
+		Assert.Same(GameStateManager.ammoStoreModel.PersistenceState, player.GetComponent<Character>().AmmoStore);
 		session.Run("wait 0.1");
 		Assert.Equal("Weapon_weapon_pistol", hud.Find("Weapon/Sprite").GetComponent<UISprite>().spriteName);
-		Assert.Equal("16", hud.Find("Weapon/Ammo").GetComponent<UILabel>().text);
+		Assert.Equal("32", hud.Find("Weapon/Ammo").GetComponent<UILabel>().text);
 		Assert.Equal(8, hud.Find("Weapon/Bullets").GetComponentsInChildren<UISprite>().Length);
-		Assert.Contains("panel HUDTopPanel: 0 | 16 | LOW AMMO | PAUSE", shown.ToString());
+		Assert.Contains("panel HUDTopPanel: 0 | 32 |", shown.ToString());
 
 		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 30), null);
 		session.Run("wait 0.1");

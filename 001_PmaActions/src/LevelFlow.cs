@@ -367,10 +367,17 @@ public class LevelFlow : PersistentModel
 		{
 			mPersistence.CurrentLevel.ApplyGoals();
 		}
+		// The level plays on its own copy of the loaded state; the characters spawned now, and the
+		// player takes its loadout, skills and ammo from that copy once it has started.
+		GameStateManager.Instance.StartLevel();
 		Raise(LevelSpawnedEvent);
 		yield return null;
 
-		GameStateManager.Instance.StartLevel();
+		PlayerController player = FindObjectOfType(typeof(PlayerController)) as PlayerController;
+		if (player != null)
+		{
+			player.ApplyGameState();
+		}
 		LevelDef level = mPersistence.CurrentLevel;
 		if (level != null && !mPersistence.StartedLevels.Contains(level.Identifier))
 		{
