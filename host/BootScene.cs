@@ -90,8 +90,8 @@ public static class BootScene
 	/// <summary>
 	/// A mission: its camera and the camera manager that shows it, the floor, the player's spawn
 	/// point with the character spawn manager that spawns the player there once the level is
-	/// spawned, the UI root, and the HUD with its panels and the loading panel the level shows
-	/// until its start.
+	/// spawned, the UI root, the HUD with its panels and the loading panel the level shows until
+	/// its start, and the menu that ends the level once it is won or lost.
 	/// </summary>
 	public static void BuildMission()
 	{
@@ -136,6 +136,7 @@ public static class BootScene
 		hud.AudioSets = new HudController.HudAudioSets();
 
 		Add("LoadingPanelSpawner").AddComponent<LoadingPanelSpawner>().SimpleLoadingPanelPrefab = hud.LoadingPanelPrefab;
+		Add("LevelCompleteMenu").AddComponent<LevelCompleteMenu>();
 	}
 
 	static GameObject Add(string name)

@@ -158,4 +158,27 @@ public class BootTests : IDisposable
 		session.Run("wait 2");
 		Assert.Equal(0.7f, hit.sliderValue, 3);
 	}
+
+	// The tutorial is won by its goals, running and then jumping: the won banner shows, and the level
+	// ends in the frontend with the tutorial completed.
+	[Fact]
+	public void RunningAndJumpingWinTheTutorialAndTheLevelEndsInTheFrontend()
+	{
+		session.Run("wait 6");
+		session.Run("tap Play");
+		session.Run("wait 5");
+		session.Run("hold D");
+		session.Run("wait 1");
+		session.Run("release D");
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+
+		session.Run("key Space");
+		session.Run("wait 2");
+		Assert.Contains("panel MissionCompletePanel: MISSION COMPLETE", shown.ToString());
+		Assert.Equal(LevelCompleteType.Success, LevelFlow.Instance.CurrentLevelCompleteType);
+		session.Run("wait 6");
+		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
+		Assert.True(LevelFlow.Instance.IsLevelCompleted(LevelFlow.Instance.PreviousLevel));
+		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.PreviousLevel.Identifier);
+	}
 }
