@@ -34,16 +34,19 @@ public static class BootScene
 			"Definitions/EconomyDefTable",
 			"Definitions/OperationDefTable",
 			"Definitions/GunDefTable",
+			"Definitions/PickupDefTable",
 			"Definitions/CatalogEntryDefTable",
 			"Definitions/PlayerSkillDefTable",
 			"Definitions/HelpDefTable",
 			"Definitions/CollectableFileDefTable",
 			"Definitions/CharacterModelDefTable",
 			"Definitions/PlayerDefTable",
-			"Definitions/DifficultySpawnDefTable");
+			"Definitions/DifficultySpawnDefTable",
+			"Definitions/ScoreDefTable");
 		Add("GameStateManager").AddComponent<GameStateManager>().Frontend = true;
 		Add("SaveDataManager").AddComponent<SaveDataManager>();
 		Add("StringTable").AddComponent<StringTable>();
+		Add("AchievementManager").AddComponent<AchievementManager>();
 		var input = Add("Input");
 		input.AddComponent<DMInput>();
 		input.AddComponent<InputMap>().Maps = LoadAll<InputMapBase>(

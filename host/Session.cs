@@ -164,10 +164,8 @@ public class Session
 		}
 		foreach (Animation animation in UnityEngine.Object.FindObjectsOfType(typeof(Animation)))
 		{
-			string clip = "";
-			foreach (AnimationState state in animation)
-				if (animation.IsPlaying(state.name))
-					clip = state.name;
+			// The clips playing together: the base clip and the additive ones over it (aim poses, reload).
+			string clip = string.Join(" + ", animation.Cast<AnimationState>().Where(state => animation.IsPlaying(state.name)).Select(state => state.name));
 			clips.TryGetValue(animation, out string before);
 			if (clip != (before ?? "") && clip != "")
 				output.WriteLine("animation: " + animation.name + " plays " + clip);

@@ -29,6 +29,8 @@ public class BootTests : IDisposable
 		Application.LoadLevel(BootScene.Name);
 		session = new Session(shown);
 		session.Step();
+		// The economy a test before this one cached.
+		EconomyDef.ForceUpdateCurrentEconomy();
 	}
 
 	public void Dispose()
@@ -124,10 +126,10 @@ public class BootTests : IDisposable
 	}
 
 	// The tutorial's HUD shows the player's health bars and the pistol the campaign starts with, its
-	// rounds in the clip and in reserve, and follows damage: the health bar drops at once, the hit bar
-	// after its delay.
+	// rounds in the clip and in reserve, and follows shots and damage: the health bar drops at once,
+	// the hit bar after its delay.
 	[Fact]
-	public void TheHudShowsThePlayersHealthWeaponAndAmmoAndFollowsDamage()
+	public void TheHudShowsThePlayersHealthWeaponAndAmmoAndFollowsShotsAndDamage()
 	{
 		session.Run("wait 6");
 		session.Run("tap Play");
@@ -151,6 +153,15 @@ public class BootTests : IDisposable
 		Assert.Equal(8, hud.Find("Weapon/Bullets").GetComponentsInChildren<UISprite>().Length);
 		Assert.Contains("panel HUDTopPanel: 0 | 32 |", shown.ToString());
 
+		// Aiming (the right mouse button) and firing (the left) spends a round of the clip.
+		session.Run("hold Mouse1");
+		session.Run("wait 1");
+		session.Run("key Mouse0");
+		session.Run("wait 0.1");
+		Assert.Equal(7, gun.CurrentAmmo);
+		Assert.Equal("31", hud.Find("Weapon/Ammo").GetComponent<UILabel>().text);
+		session.Run("release Mouse1");
+
 		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 30), null);
 		session.Run("wait 0.1");
 		Assert.Equal(0.7f, current.sliderValue, 3);
@@ -160,9 +171,10 @@ public class BootTests : IDisposable
 	}
 
 	// The tutorial is won by its goals, running and then jumping: the won banner shows, and the level
-	// ends in the frontend with the tutorial completed.
+	// ends in the frontend with the tutorial completed and its results. From the main menu, Play then
+	// goes through the mission select and the loadout to the next mission.
 	[Fact]
-	public void RunningAndJumpingWinTheTutorialAndTheLevelEndsInTheFrontend()
+	public void WinningTheTutorialShowsItsResultsAndPlayGoesThroughMissionSelectAndLoadoutToTheNextMission()
 	{
 		session.Run("wait 6");
 		session.Run("tap Play");
@@ -176,9 +188,33 @@ public class BootTests : IDisposable
 		session.Run("wait 2");
 		Assert.Contains("panel MissionCompletePanel: MISSION COMPLETE", shown.ToString());
 		Assert.Equal(LevelCompleteType.Success, LevelFlow.Instance.CurrentLevelCompleteType);
-		session.Run("wait 6");
+		session.Run("wait 10");
 		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
-		Assert.True(LevelFlow.Instance.IsLevelCompleted(LevelFlow.Instance.PreviousLevel));
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.PreviousLevel.Identifier);
+		Assert.True(LevelFlow.Instance.IsLevelCompleted(LevelFlow.Instance.PreviousLevel));
+		Assert.Contains("panel MissionCompleteNewMenuPanel: MISSION SUCCESSFUL | LocalPlayer", shown.ToString());
+
+		// Continue skips the count to the mission's reward, then steps on to the main menu.
+		session.Run("tap Continue");
+		session.Run("wait 2");
+		Assert.Contains("panel MissionCompleteNewMenuPanel: MISSION SUCCESSFUL | LocalPlayer | 0 | $1,000", shown.ToString());
+		session.Run("tap Continue");
+		session.Run("wait 3");
+		session.Run("tap Continue");
+		session.Run("wait 3");
+		Assert.Contains("panel MainMenuPanel: PLAY", shown.ToString());
+		session.Run("tap Play");
+		session.Run("wait 2");
+		Assert.Contains("panel MissionSelectMenuPanel: CHOOSE YOUR NEXT MISSION", shown.ToString());
+		session.Run("tap West");
+		session.Run("wait 1");
+		session.Run("tap Start");
+		session.Run("wait 2");
+		Assert.Contains("panel LoadoutMenuPanel: SILENCED PISTOL", shown.ToString());
+		session.Run("tap Start");
+		session.Run("wait 6");
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+		Assert.Equal("LEVEL_WEST_01", LevelFlow.Instance.CurrentLevel.Identifier);
+		Assert.NotNull(HudTopPanel.FindInstance());
 	}
 }

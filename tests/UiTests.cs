@@ -83,12 +83,14 @@ public class UiTests
 		definitions.AddComponent<DefinitionManager>().DefinitionTables = new DefinitionTable[]
 		{
 			(DefinitionTable)Resources.Load("Definitions/GunDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/PickupDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/CatalogEntryDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/EconomyDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/OperationDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/PlayerSkillDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/HelpDefTable"),
 			(DefinitionTable)Resources.Load("Definitions/CollectableFileDefTable"),
+			(DefinitionTable)Resources.Load("Definitions/ScoreDefTable"),
 		};
 		definitions.SetActive(true);
 		new GameObject("StringTable").AddComponent<StringTable>();
@@ -424,6 +426,28 @@ public class UiTests
 		Assert.Equal(string.Empty, popups.streakComboLabel.text);
 	}
 
+	// A kill in a mission scores what the shipped score table gives it, and the HUD's score lines name it
+	// with its points.
+	[Fact]
+	public void AKillInAMissionShowsItsPointsInTheHudsScoreLines()
+	{
+		Tap(Top, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+		Engine.Run(1f);
+		HudTopPanel hud = Assert.IsType<HudTopPanel>(DMUIManager.instance.ShowPanel("Mission/HUD/HUDTopPanel"));
+		Engine.Frame();
+
+		GameObject guard = new GameObject("Guard");
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 1, guard);
+		Engine.Frame();
+
+		// The first kill unseen starts the stealth combo: the line is starred and counts it.
+		string line = Child(hud, "Line1").GetComponent<UILabel>().text;
+		Assert.StartsWith("* Kill - Guard", line);
+		Assert.EndsWith(" +100", line);
+		Assert.Equal(100, GameStateManager.scoreModel.CurrentLevelScore);
+	}
+
 	[Fact]
 	public void SpatialElementFollowsItsTargetAndIsPinnedToTheScreenWhenItLeaves()
 	{
@@ -479,7 +503,7 @@ public class UiTests
 		EquipMenuPanel loadout = Assert.IsType<EquipMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/LoadoutMenuPanel", FrontendPanelTransition.Right));
 		Engine.Frame();
 		CatalogEntryDef[] catalog = DefinitionManager.GetDefinitions<CatalogEntryDef>();
-		Assert.Equal(catalog.Length, loadout.gridCellCount);
+		Assert.Equal(catalog.Count(entry => entry.GetPrimaryItem() is GunDef), loadout.gridCellCount);
 		int money = inventory.Money;
 		CatalogEntryDef rifle = catalog.Single(entry => entry.Identifier == "CATALOG_ASSAULT_RIFLE");
 		CatalogEntryDef shotgun = catalog.Single(entry => entry.Identifier == "CATALOG_SHOTGUN");
@@ -506,6 +530,18 @@ public class UiTests
 		Assert.Null(DMUIManager.instance.currentPopupPanel);
 		Assert.Equal(money - rifle.Price, inventory.Money);
 		Assert.False(inventory.IsPossessed(shotgun.GetPrimaryItem()));
+
+		// The pistol carried from the start restocks its rounds instead: a clip's worth for its price.
+		CatalogEntryDef pistolAmmo = catalog.Single(entry => entry.Identifier == "CATALOG_AMMO_PISTOL");
+		AmmoStore ammo = (AmmoStore)GameStateManager.ammoStoreModel.PersistenceState;
+		int rounds = ammo.GetAmmoCount(AmmoTypes.Pistol);
+		money = inventory.Money;
+		UICamera.Tap(Cell(loadout, catalog.Single(entry => entry.Identifier == "CATALOG_PISTOL")).gameObject);
+		Engine.Frame();
+		Tap(loadout, "Action Button");
+		Engine.Frame();
+		Assert.Equal(money - pistolAmmo.Price, inventory.Money);
+		Assert.Equal(rounds + 8, ammo.GetAmmoCount(AmmoTypes.Pistol));
 	}
 
 	// The loadout's cell of a catalog entry.

@@ -145,6 +145,7 @@ public class InteractPrompt : DMUIElement
 			{
 				if(newElement)
 				{
+					element.element.SetActive(true);
 					SetupButton(element.button);
 					SetupGesture(element.gesture);
 					

@@ -44,7 +44,8 @@ public class TabulatingLabel : MonoBehaviour
 		}
 	}
 
-	private void Start()
+	// On waking, before a row that shows the label can set its target.
+	private void Awake()
 	{
 		SetValue(initialValue);
 	}

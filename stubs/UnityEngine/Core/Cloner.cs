@@ -99,15 +99,18 @@ namespace UnityEngine
 			return copy;
 		}
 
-		/// <summary>A new instance of the same type, made by its constructor when it has one without parameters.</summary>
+		/// <summary>A new instance of the type, made by its constructor when it has one without parameters (as Unity's serializer does).</summary>
+		internal static object Construct(Type type)
+		{
+			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				return Activator.CreateInstance(type, true);
+			return RuntimeHelpers.GetUninitializedObject(type);
+		}
+
+		/// <summary>A new instance of the same type.</summary>
 		object CloneInstance(object source)
 		{
-			Type type = source.GetType();
-			object copy;
-			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
-				copy = Activator.CreateInstance(type, true);
-			else
-				copy = RuntimeHelpers.GetUninitializedObject(type);
+			object copy = Construct(source.GetType());
 			Object o = copy as Object;
 			if ((object)o != null && o.GetInstanceID() == 0)
 				o.NewIdentity();

@@ -275,7 +275,7 @@ namespace UnityEngine
 				}
 				return FromNumbers(Numbers(value), type, file);
 			}
-			object instance = Activator.CreateInstance(type, true);
+			object instance = Cloner.Construct(type);
 			SetMembers(instance, value, prefab, file);
 			return instance;
 		}

@@ -1,6 +1,7 @@
 // Stand-in for Unity's WWW (UnityEngine): file:// URLs are read from disk; http(s) URLs on this machine
 // (127.0.0.1, localhost) are fetched in the background; any other host fails with "network unreachable",
-// no request sent. Coroutines wait on it through isDone.
+// no request sent. Coroutines wait on it through isDone. Frames here run faster than a device's, so a request
+// to this machine is answered by the frame after it was sent, as a local round trip is on a device.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +26,8 @@ namespace UnityEngine
 		private Dictionary<string, string> mHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private AssetBundle mAssetBundle;
 		private bool mAssetBundleMade;
+		private Task mSending;
+		private int mSentFrame;
 
 		// A GET request.
 		public WWW(string url)
@@ -65,7 +68,8 @@ namespace UnityEngine
 						AddHeader(request, header.Key.ToString(), header.Value != null ? header.Value.ToString() : string.Empty);
 					}
 				}
-				Task.Run(() => Send(request));
+				mSentFrame = Time.frameCount;
+				mSending = Task.Run(() => Send(request));
 			}
 			else
 			{
@@ -86,7 +90,14 @@ namespace UnityEngine
 
 		public bool isDone
 		{
-			get { return mDone; }
+			get
+			{
+				if (!mDone && mSending != null && Time.frameCount > mSentFrame)
+				{
+					mSending.Wait(TimeSpan.FromSeconds(10));
+				}
+				return mDone;
+			}
 		}
 
 		public float progress
