@@ -107,6 +107,8 @@ public static class BootScene
 		cameras.MobilePostEffectCameraPrefab = Resources.Load<GameObject>("Cameras/PostEffectCamera");
 
 		Add("TouchInput").AddComponent<TouchInput>();
+		// The menu a trap's wires are cut in (a scene object; traps find it through InteractableMenu.MenuDict).
+		Object.Instantiate(Resources.Load<GameObject>("UI/Elements/Mission/TrapMenu")).name = "TrapMenu";
 
 		var floor = Add("Floor");
 		floor.transform.position = new Vector3(0, -0.5f, 0);

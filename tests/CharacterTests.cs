@@ -19,7 +19,14 @@ public class CharacterTests
 	// with the clips it plays.
 	static Character MakeCharacter(string name, Vector3 position, params string[] clips)
 	{
+		return MakeCharacter(name, position, null, clips);
+	}
+
+	// The same, with parts added before the Character wakes (fit is given the root).
+	static Character MakeCharacter(string name, Vector3 position, System.Action<GameObject> fit, params string[] clips)
+	{
 		GameObject root = new GameObject(name);
+		root.SetActive(false);
 		root.transform.position = position;
 
 		GameObject model = new GameObject("Model");
@@ -57,6 +64,10 @@ public class CharacterTests
 		CharacterAnim anim = root.AddComponent<CharacterAnim>();
 		anim.AnimationSets = new CharacterAnimSet[] { set };
 		root.AddComponent<Health>();
+		if (fit != null)
+		{
+			fit(root);
+		}
 		Character character = root.AddComponent<Character>();
 
 		CSHitReaction.Config hit = character.HitReactionConfig;
@@ -65,6 +76,7 @@ public class CharacterTests
 		hit.TriggerOnTotalDamage = 30f;
 		hit.HeavyDamage = 30f;
 
+		root.SetActive(true);
 		CharacterFixup.DoFixup(root);
 		return character;
 	}
@@ -282,7 +294,12 @@ public class CharacterTests
 	// A guard as its prefab has it: Senses listening for sense events and AIController, on team 1.
 	static AIController MakeGuard(string name, Vector3 position)
 	{
-		Character guard = MakeCharacter(name, position, "walk", "run", "alert_walk", "alert_run", "alert_sight", "stand_aim");
+		return MakeGuard(name, position, null);
+	}
+
+	static AIController MakeGuard(string name, Vector3 position, System.Action<GameObject> fit)
+	{
+		Character guard = MakeCharacter(name, position, fit, "walk", "run", "alert_walk", "alert_run", "alert_sight", "stand_aim", "throw_grenade");
 		guard.gameObject.AddComponent<Team>().TeamNumber = 1;
 		guard.gameObject.SetActive(false);
 		guard.gameObject.AddComponent<Senses>().SenseConfig.ListenForSenseEvents = true;
@@ -325,6 +342,89 @@ public class CharacterTests
 		Assert.False(AIManager.Instance.RequestPermissionToInvestigate());
 		AIManager.Instance.ReportStopInvestigating(ai);
 		Assert.True(AIManager.Instance.RequestPermissionToInvestigate());
+	}
+
+	// An armed guard as its prefab has it: its aim, a navigation agent, an inventory holding a
+	// three-round pistol it attaches to its hand and the given grenade, and its firing pattern.
+	static AIController MakeArmedGuard(Vector3 position, GameObject grenade)
+	{
+		AIController ai = MakeGuard("Guard", position, root =>
+		{
+			root.AddComponent<CharacterAim>();
+			root.AddComponent<NavMeshAgent>();
+			root.AddComponent<Attachments>();
+			Inventory inventory = root.AddComponent<Inventory>();
+			Gun gun = new GameObject("Pistol").AddComponent<Gun>();
+			gun.gameObject.AddComponent<InventoryItem>();
+			gun.gameObject.AddComponent<Attachable>();
+			gun.IsInstantHit = true;
+			gun.RateOfFire = 0;
+			gun.ClipSize = 3;
+			gun.AmmoType = AmmoTypes.Pistol;
+			gun.Damage = new DamageInfo[] { new DamageInfo(DamageInfo.DamageTypes.Bullet, 1f) };
+			inventory.Add(gun.GetComponent<InventoryItem>(), Inventory.AddModes.Initial);
+			inventory.Add(grenade.GetComponent<InventoryItem>(), Inventory.AddModes.Initial);
+		});
+		ai.gameObject.AddComponent<AIFiringPattern>();
+		WeaponSet weapons = ai.GetComponent<Inventory>().GetItemSet<WeaponSet>();
+		weapons.Next();
+		Character guard = ai.GetComponent<Character>();
+		guard.AmmoStore.AddAmmo(AmmoTypes.Pistol, 30);
+		weapons.SelectedGun.LoadInitialAmmo(guard.AmmoStore);
+		return ai;
+	}
+
+	[Fact]
+	public void GuardThrowsItsGrenadeInTheFightsPauseAtAPlayerLongInCover()
+	{
+		Engine.DataRoot = DataRoot();
+		MakeLevelServices();
+		MakeFloor();
+		Character player = MakeCharacter("Player", new Vector3(0f, 0f, 12f), root => { root.AddComponent<CharacterAim>(); root.AddComponent<Inventory>(); },
+			"high_cover_left_enter", "high_cover_left_idle", "high_cover_left", "high_cover_right_enter", "high_cover_right_idle", "high_cover_right");
+		player.gameObject.tag = "Player";
+		player.gameObject.AddComponent<Team>();
+		GameObject coverObject = new GameObject("Cover");
+		coverObject.transform.position = new Vector3(0f, 0f, 11.5f);
+		coverObject.SetActive(false);
+		Vestibule cover = coverObject.AddComponent<Vestibule>();
+		cover.FaceLeftSync = cover.FaceRightSync = coverObject.transform;
+		coverObject.AddComponent<InteractionVolume>();
+		coverObject.SetActive(true);
+		player.State<CSVestibule>().Activate(cover);
+
+		GameObject grenade = new GameObject("Grenade");
+		grenade.AddComponent<InventoryItem>();
+		grenade.AddComponent<Throwable>();
+		grenade.AddComponent<Rigidbody>();
+		grenade.AddComponent<SphereCollider>();
+		grenade.AddComponent<Bullet>().Damage = new DamageInfo[] { new DamageInfo(DamageInfo.DamageTypes.Explosion, 50, 0, 5) };
+		grenade.SetActive(false);
+		AIController ai = MakeArmedGuard(Vector3.zero, grenade);
+		ai.CanSurrender = false;
+		ai.CanAdvance = false;
+		Character guard = ai.GetComponent<Character>();
+		guard.AmmoStore.AddAmmo(AmmoTypes.Grenade, 1);
+		guard.ThrowConfig.PrepareTime = guard.ThrowConfig.ThrowTime = guard.ThrowConfig.FinishTime = 0.3f;
+		Engine.Frame();
+
+		// Touched, the guard attacks: it shoots its clip empty, and between bursts (the fight's pause)
+		// it throws once the player has sat in cover long enough.
+		Senses.SendTouchEvent(player.gameObject, new Vector3(0f, 0f, 1f), 2f, StealthDef.StealthReactionType.Attack);
+		while (!guard.State<CSThrow>().IsActive() && Time.time < 40f)
+		{
+			Engine.Frame();
+		}
+		Assert.True(ai.State<AIThrowProjectile>().IsActive());
+		Assert.True(Time.time > 10f);
+		Assert.Equal(0, guard.AmmoStore.GetAmmoCount(AmmoTypes.Grenade));
+		Assert.DoesNotContain(grenade.GetComponent<InventoryItem>(), guard.GetComponent<Inventory>());
+
+		// It leaves the hand and lands at the player's cover.
+		Engine.Run(2f);
+		Assert.False(ai.State<AIThrowProjectile>().IsActive());
+		Assert.Null(grenade.transform.parent);
+		Assert.InRange(grenade.transform.position.z, 9f, 12f);
 	}
 
 	[Fact]
@@ -582,7 +682,7 @@ public class CharacterTests
 	// InputMap with the shipped maps, the game state's models), then a level holding TouchInput and
 	// the player: a character with its inventory, aim and PlayerController, loaded after the boot
 	// scene as the game loads a mission.
-	static PlayerController MakePlayer(Vector3 position, params string[] clips)
+	internal static PlayerController MakePlayer(Vector3 position, params string[] clips)
 	{
 		PlayerController controller = null;
 		Engine.DataRoot = DataRoot();
@@ -614,11 +714,9 @@ public class CharacterTests
 			}
 			new GameObject("Touch").AddComponent<TouchInput>();
 			MakeFloor();
-			Character player = MakeCharacter("Player", position, clips);
+			Character player = MakeCharacter("Player", position, root => { root.AddComponent<Inventory>(); root.AddComponent<CharacterAim>(); }, clips);
 			player.gameObject.tag = "Player";
 			player.gameObject.AddComponent<Team>();
-			player.gameObject.AddComponent<Inventory>();
-			player.gameObject.AddComponent<CharacterAim>();
 			player.gameObject.AddComponent<CharacterProximity>();
 			GameObject reach = new GameObject("MeleeReach");
 			reach.transform.parent = player.transform;
@@ -635,7 +733,7 @@ public class CharacterTests
 		return controller;
 	}
 
-	static void Tap(KeyCode key)
+	internal static void Tap(KeyCode key)
 	{
 		Engine.SetKey(key, true);
 		Engine.Frame();
@@ -715,6 +813,12 @@ public class CharacterTests
 		Assert.IsType<PCStandAim>(controller.GetFSM().CurrentState);
 		Assert.IsType<CSStandAim>(player.CurrentState);
 		Assert.True(player.GetComponent<CharacterAim>().AimRequested);
+
+		// Let go, it leaves the aim at once.
+		Engine.SetMouseButton(1, false);
+		Engine.Run(0.1f);
+		Assert.IsType<PCDefault>(controller.GetFSM().CurrentState);
+		Assert.IsType<CSIdle>(player.CurrentState);
 	}
 
 	[Fact]

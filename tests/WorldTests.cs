@@ -708,4 +708,42 @@ public class WorldTests
 		Assert.True(points[0].LastSpawn.transform.position == new Vector3(-2, 0, 0));
 		Assert.True(points[1].LastSpawn.transform.position == new Vector3(4, 0, 0));
 	}
+
+	[Fact]
+	public void PlayerInteractsWithATrappedSafe_CuttingAGoodWireDefusesItAndHandsTheLoot()
+	{
+		PlayerController controller = CharacterTests.MakePlayer(Vector3.zero);
+		Character player = controller.GetComponent<Character>();
+		TrapMenu menu = ((GameObject)Object.Instantiate(Resources.Load<GameObject>("UI/Elements/Mission/TrapMenu"))).GetComponent<TrapMenu>();
+		GameObject safe = new GameObject("Safe");
+		safe.transform.position = new Vector3(0f, 1f, 0.5f);
+		BoxCollider zone = safe.AddComponent<BoxCollider>();
+		zone.size = new Vector3(3f, 3f, 3f);
+		zone.isTrigger = true;
+		Inventory drawer = safe.AddComponent<Inventory>();
+		drawer.Add(new GameObject("Money").AddComponent<InventoryItem>(), Inventory.AddModes.Initial);
+		safe.AddComponent<Searchable>();
+		Trap trap = safe.AddComponent<Trap>();
+		trap.IsTrapActive = true;
+		safe.AddComponent<InteractionVolume>();
+		Engine.Run(0.2f);
+
+		// The interact key opens the defuse menu instead of searching.
+		CharacterTests.Tap(KeyCode.E);
+		Engine.Frame();
+		Assert.True(trap.IsInteracting);
+		Assert.True(menu.IsDisplayed);
+		Assert.NotNull(drawer.GetItem("Money"));
+
+		// Any wire but the bad one defuses: the trap is off and the safe's loot goes to the player.
+		int bad = (int)typeof(TrapMenu).GetField("mBadWire", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+		UICamera.Tap(menu.transform.Find(bad == 0 ? "GreenButton" : "RedButton").gameObject);
+		Engine.Run(0.3f);
+		Assert.True(trap.IsDefused);
+		Assert.False(trap.IsTrapActive);
+		Assert.False(trap.IsInteracting);
+		Assert.False(menu.IsDisplayed);
+		Assert.NotNull(player.GetComponent<Inventory>().GetItem("Money"));
+		Assert.Null(drawer.GetItem("Money"));
+	}
 }
