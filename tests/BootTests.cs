@@ -217,4 +217,25 @@ public class BootTests : IDisposable
 		Assert.Equal("LEVEL_WEST_01", LevelFlow.Instance.CurrentLevel.Identifier);
 		Assert.NotNull(HudTopPanel.FindInstance());
 	}
+
+	// A searchable the player stands at (as a level places one): the player outlines it and the HUD
+	// prompts for the search.
+	[Fact]
+	public void StandingAtASearchableTheHudPromptsForTheSearch()
+	{
+		session.Run("wait 6");
+		session.Run("tap Play");
+		session.Run("wait 5");
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		GameObject desk = new GameObject("Desk");
+		desk.transform.position = player.transform.position + new Vector3(0f, 1f, 0.5f);
+		BoxCollider zone = desk.AddComponent<BoxCollider>();
+		zone.size = new Vector3(3f, 3f, 3f);
+		zone.isTrigger = true;
+		desk.AddComponent<Inventory>();
+		desk.AddComponent<Searchable>().SearchAlignPosition = desk;
+		desk.AddComponent<InteractionVolume>();
+		session.Run("wait 1");
+		Assert.Contains("panel InteractPrompt: SEARCH", shown.ToString());
+	}
 }

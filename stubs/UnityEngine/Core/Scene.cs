@@ -292,9 +292,14 @@ namespace UnityEngine
 		/// <summary>Destroys everything (Engine.Reset).</summary>
 		internal static void Clear()
 		{
-			foreach (GameObject go in gameObjects.ToArray())
-				if (!go.destroyed && (object)go.transform.parentTransform == null)
-					DestroyNow(go);
+			// Objects made while the others are destroyed (a singleton asked for in an OnDestroy) go too.
+			for (int count = 0; count != gameObjects.Count; )
+			{
+				count = gameObjects.Count;
+				foreach (GameObject go in gameObjects.ToArray())
+					if (!go.destroyed && (object)go.transform.parentTransform == null)
+						DestroyNow(go);
+			}
 			gameObjects.Clear();
 			behaviours.Clear();
 			scriptableObjects.Clear();

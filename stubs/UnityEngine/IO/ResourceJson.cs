@@ -22,6 +22,7 @@
 //
 // An asset (a ScriptableObject or another Object such as a Material):
 //   { "type": "ConfigurationState", "name": "Config", "fields": { ... } }      ("name" optional, default: the file name)
+//   A "Shader" asset is the shader of its name (Shader.Find).
 //
 // "type" is a type name as written in C#, with its namespace when it has one ("HutongGames.PlayMaker.FsmBool",
 // "AIDef", "Outer+Nested"); UnityEngine types may omit "UnityEngine.". Types are looked up in all loaded assemblies.
@@ -88,9 +89,12 @@ namespace UnityEngine
 		private static Object LoadAsset(JsonElement root, Type type, string defaultName, Action<Object> register, string file)
 		{
 			bool scriptable = typeof(ScriptableObject).IsAssignableFrom(type);
-			Object asset = scriptable ? ScriptableObject.Construct(type) : (Object)Activator.CreateInstance(type, true);
 			JsonElement name;
-			asset.name = root.TryGetProperty("name", out name) ? name.GetString() : defaultName;
+			string assetName = root.TryGetProperty("name", out name) ? name.GetString() : defaultName;
+			// A shader is the one of that name, as Shader.Find gives it.
+			Object asset = type == typeof(Shader) ? Shader.Find(assetName)
+				: scriptable ? ScriptableObject.Construct(type) : (Object)Activator.CreateInstance(type, true);
+			asset.name = assetName;
 			register(asset);
 			JsonElement fields;
 			if (root.TryGetProperty("fields", out fields))
