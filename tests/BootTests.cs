@@ -238,4 +238,21 @@ public class BootTests : IDisposable
 		session.Run("wait 1");
 		Assert.Contains("panel InteractPrompt: SEARCH", shown.ToString());
 	}
+
+	// A scored event shows its points where it happened, rising for a second, and more points for the
+	// same object meanwhile add to them.
+	[Fact]
+	public void AKillShowsItsPointsOverTheGuardAndAHeadshotAddsToThem()
+	{
+		session.Run("wait 6");
+		session.Run("tap Play");
+		session.Run("wait 5");
+		GameObject guard = new GameObject("Guard");
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 1, guard);
+		session.Run("wait 0.5");
+		Assert.Contains("panel ScoreIndicator(Clone): +100", shown.ToString());
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.HeadShot, 1, guard);
+		session.Run("wait 0.1");
+		Assert.Contains("panel ScoreIndicator(Clone): +150", shown.ToString());
+	}
 }
