@@ -409,9 +409,10 @@ public class CharacterTests
 		Engine.Frame();
 
 		// Touched, the guard attacks: it shoots its clip empty, and between bursts (the fight's pause)
-		// it throws once the player has sat in cover long enough.
+		// it throws once the player has sat in cover long enough (its rolled delay can miss a pause;
+		// a later one comes).
 		Senses.SendTouchEvent(player.gameObject, new Vector3(0f, 0f, 1f), 2f, StealthDef.StealthReactionType.Attack);
-		while (!guard.State<CSThrow>().IsActive() && Time.time < 40f)
+		while (!guard.State<CSThrow>().IsActive() && Time.time < 60f)
 		{
 			Engine.Frame();
 		}

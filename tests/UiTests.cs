@@ -297,6 +297,33 @@ public class UiTests
 	}
 
 	[Fact]
+	public void HelpDialogsOfAnEventShowInTurnPauseTheMissionAndContinueClosesEach()
+	{
+		Tap(Top, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+		Engine.Run(1f);
+
+		// What a player carrying more than one weapon shows: two dialogs, one after the other.
+		Assert.True(HelpEventsModel.Show(HelpEvents.PlayerMultipleWeapons));
+		foreach (string id in new[] { "HELP_DIALOG_GAME_WEAPONS_01", "HELP_DIALOG_GAME_WEAPONS_02" })
+		{
+			Engine.Run(1f);
+			HelpDialog dialog = SingletonMonoBehaviour<HelpManager>.instance.CurrentHelpDialog;
+			Assert.Equal(id, dialog.helpDef.Identifier);
+			Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/HelpDialogTutorial"));
+			Assert.Equal(StringTable.GetEntry(dialog.helpDef.Message), dialog.GetLabel().text);
+			Assert.Equal(0f, Time.timeScale);
+			// Continue shows once the input delay has passed (in real time: the game time stands still).
+			Assert.False(Child(dialog, "ContinueButton").activeSelf);
+			Engine.Run(dialog.inputDelay);
+			Tap(dialog, "ContinueButton");
+			Assert.False(dialog.showing);
+			Assert.Equal(1f, Time.timeScale);
+		}
+		Assert.True(HelpEventsModel.IsShown(HelpEvents.PlayerMultipleWeapons));
+	}
+
+	[Fact]
 	public void MenuKeysSkipHiddenItemsAndDisabledItemsIgnoreTaps()
 	{
 		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
@@ -607,6 +634,8 @@ public class UiTests
 		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
 		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
 		Assert.False(MainMenuPanel.IsTutorialNext());
+		// The mission select's help on the threat levels was seen before.
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
 
 		Tap(Top, "Play");
 		MissionSelectMenuPanel missions = Assert.IsType<MissionSelectMenuPanel>(Top);
@@ -626,6 +655,7 @@ public class UiTests
 	{
 		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
 		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
 		Tap(Top, "Play");
 		Press(KeyCode.RightArrow);
 		LevelDef selected = SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission();
