@@ -367,8 +367,8 @@ public class LevelFlow : PersistentModel
 		{
 			mPersistence.CurrentLevel.ApplyGoals();
 		}
-		// The level plays on its own copy of the loaded state; the characters spawned now, and the
-		// player takes its loadout, skills and ammo from that copy once it has started.
+		// The level plays on its own copy of the loaded state: the characters are spawned, and the
+		// player, once it has started, takes its loadout, skills and ammo from that copy.
 		GameStateManager.Instance.StartLevel();
 		Raise(LevelSpawnedEvent);
 		yield return null;
