@@ -42,7 +42,8 @@ public static class BootScene
 			"Definitions/CharacterModelDefTable",
 			"Definitions/PlayerDefTable",
 			"Definitions/DifficultySpawnDefTable",
-			"Definitions/ScoreDefTable");
+			"Definitions/ScoreDefTable",
+			"Definitions/AchievementDefTable");
 		Add("GameStateManager").AddComponent<GameStateManager>().Frontend = true;
 		Add("SaveDataManager").AddComponent<SaveDataManager>();
 		Add("StringTable").AddComponent<StringTable>();

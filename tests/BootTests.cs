@@ -193,6 +193,12 @@ public class BootTests : IDisposable
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.PreviousLevel.Identifier);
 		Assert.True(LevelFlow.Instance.IsLevelCompleted(LevelFlow.Instance.PreviousLevel));
 		Assert.Contains("panel MissionCompleteNewMenuPanel: MISSION SUCCESSFUL | LocalPlayer", shown.ToString());
+		// The tutorial's trophy is won and one mission of ten counts; the first mission's trophy waits
+		// for a mission after the tutorial.
+		SocialManager social = SingletonMonoBehaviour<SocialManager>.instance;
+		Assert.True(social.IsAchievementComplete("ACH_TUTORIAL"));
+		Assert.Equal(0.1f, social.GetAchievementProgress("ACH_ON_TARGET"), 3);
+		Assert.False(social.IsAchievementComplete("ACH_FIRST_STRIKE"));
 
 		// Continue skips the count to the mission's reward, then steps on to the main menu.
 		session.Run("tap Continue");
