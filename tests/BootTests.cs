@@ -233,11 +233,7 @@ public class BootTests : IDisposable
 		session.Run("tap Play");
 		session.Run("wait 5");
 		GameObject player = GameObject.FindGameObjectWithTag("Player");
-		GameObject desk = new GameObject("Desk");
-		desk.transform.position = player.transform.position + new Vector3(0f, 1f, 0.5f);
-		BoxCollider zone = desk.AddComponent<BoxCollider>();
-		zone.size = new Vector3(3f, 3f, 3f);
-		zone.isTrigger = true;
+		GameObject desk = CharacterTests.InteractionZone("Desk", player.transform.position + new Vector3(0f, 1f, 0.5f));
 		desk.AddComponent<Inventory>();
 		desk.AddComponent<Searchable>().SearchAlignPosition = desk;
 		desk.AddComponent<InteractionVolume>();

@@ -787,16 +787,23 @@ public class CharacterTests
 		Assert.Equal(0f, player.transform.position.y, 1);
 	}
 
+	// An object the player uses where it stands: its trigger volume around the spot.
+	internal static GameObject InteractionZone(string name, Vector3 position)
+	{
+		GameObject zoneObject = new GameObject(name);
+		zoneObject.transform.position = position;
+		BoxCollider zone = zoneObject.AddComponent<BoxCollider>();
+		zone.size = new Vector3(3f, 3f, 3f);
+		zone.isTrigger = true;
+		return zoneObject;
+	}
+
 	[Fact]
 	public void InteractKeyUsesTheSwitchWhoseVolumeThePlayerStandsInAndRightMouseAims()
 	{
 		PlayerController controller = MakePlayer(Vector3.zero, "stand_aim_enter", "stand_aim", "stand_aim_exit");
 		Character player = controller.GetComponent<Character>();
-		GameObject switchObject = new GameObject("Switch");
-		switchObject.transform.position = new Vector3(0f, 1f, 0.5f);
-		BoxCollider zone = switchObject.AddComponent<BoxCollider>();
-		zone.size = new Vector3(3f, 3f, 3f);
-		zone.isTrigger = true;
+		GameObject switchObject = InteractionZone("Switch", new Vector3(0f, 1f, 0.5f));
 		LevelSwitch levelSwitch = switchObject.AddComponent<LevelSwitch>();
 		switchObject.AddComponent<InteractionVolume>();
 		Engine.Run(0.2f);

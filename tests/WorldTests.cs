@@ -715,11 +715,7 @@ public class WorldTests
 		PlayerController controller = CharacterTests.MakePlayer(Vector3.zero);
 		Character player = controller.GetComponent<Character>();
 		TrapMenu menu = ((GameObject)Object.Instantiate(Resources.Load<GameObject>("UI/Elements/Mission/TrapMenu"))).GetComponent<TrapMenu>();
-		GameObject safe = new GameObject("Safe");
-		safe.transform.position = new Vector3(0f, 1f, 0.5f);
-		BoxCollider zone = safe.AddComponent<BoxCollider>();
-		zone.size = new Vector3(3f, 3f, 3f);
-		zone.isTrigger = true;
+		GameObject safe = CharacterTests.InteractionZone("Safe", new Vector3(0f, 1f, 0.5f));
 		Inventory drawer = safe.AddComponent<Inventory>();
 		drawer.Add(new GameObject("Money").AddComponent<InventoryItem>(), Inventory.AddModes.Initial);
 		safe.AddComponent<Searchable>();
