@@ -18,8 +18,8 @@ namespace UnityEngine
 		[SerializeField]
 		private AnimationClip defaultClip;
 
-		// Unity plays the default clip when the component wakes (here: its first use, or the first frame, once
-		// it is enabled on an active object outside a scene build or copy, and again after being put away).
+		// Unity plays the default clip when the component wakes: when it is enabled on an active object outside
+		// a scene build, and again after being put away.
 		[SerializeField]
 		private bool playAutomatically = true;
 
@@ -27,7 +27,6 @@ namespace UnityEngine
 		private int mAwakeId;
 		private static readonly List<Animation> sAwake = new List<Animation>();
 
-		private AnimationCullingType mCullingType = AnimationCullingType.AlwaysAnimate;
 		private readonly List<AnimationState> mStates = new List<AnimationState>();
 
 		// The default clip, played by Play() (and at start when the object is set up with one).
@@ -35,30 +34,16 @@ namespace UnityEngine
 		{
 			get
 			{
-				Wake();
 				return defaultClip;
 			}
 			set
 			{
-				Wake();
 				defaultClip = value;
 				SyncStates();
 			}
 		}
 
-		public AnimationCullingType cullingType
-		{
-			get
-			{
-				Wake();
-				return mCullingType;
-			}
-			set
-			{
-				Wake();
-				mCullingType = value;
-			}
-		}
+		public AnimationCullingType cullingType { get; set; } = AnimationCullingType.AlwaysAnimate;
 
 		public AnimationState this[string name]
 		{
@@ -283,7 +268,7 @@ namespace UnityEngine
 			sAwake.Clear();
 		}
 
-		private void Wake()
+		internal override void Wake()
 		{
 			if (mAwakeId == GetInstanceID() || !enabled || Scene.deferDepth > 0 || gameObject.isAsset || !gameObject.activeInHierarchy)
 			{
@@ -297,10 +282,9 @@ namespace UnityEngine
 			}
 		}
 
-		// A state for each saved clip and for the default clip that has none yet (after waking).
+		// A state for each saved clip and for the default clip that has none yet.
 		private void SyncStates()
 		{
-			Wake();
 			if (animations != null)
 			{
 				foreach (AnimationClip saved in animations)

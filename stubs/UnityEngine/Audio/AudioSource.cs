@@ -5,9 +5,7 @@ namespace UnityEngine
 {
 	public sealed class AudioSource : Behaviour
 	{
-		private AudioClip mClip;
 		private bool mPlaying;
-		private float mTime;
 		private double mScheduledEnd;
 		// Seconds left of each sound started with PlayOneShot.
 		private readonly List<float> mOneShots = new List<float>();
@@ -17,324 +15,85 @@ namespace UnityEngine
 		private static readonly List<AudioSource> sAwake = new List<AudioSource>();
 
 		private float mVolume = 1f;
-		private float mPitch = 1f;
-		private bool mLoop;
-		private bool mMute;
-		private bool mPlayOnAwake = true;
-		private float mMinDistance = 1f;
-		private float mMaxDistance = 500f;
-		private AudioRolloffMode mRolloffMode = AudioRolloffMode.Logarithmic;
-		private float mSpread;
-		private float mDopplerLevel = 1f;
-		private int mPriority = 128;
-		private float mPan;
-		private float mPanLevel = 1f;
-		private bool mBypassEffects;
-		private bool mIgnoreListenerVolume;
-		private bool mIgnoreListenerPause;
-		private AudioVelocityUpdateMode mVelocityUpdateMode = AudioVelocityUpdateMode.Auto;
 
-		public AudioClip clip
-		{
-			get
-			{
-				Wake();
-				return mClip;
-			}
-			set
-			{
-				Wake();
-				mClip = value;
-			}
-		}
+		public AudioClip clip { get; set; }
 
 		// True from Play until the clip has run out (never for a looping clip), and while a one-shot sounds.
 		public bool isPlaying
 		{
 			get
 			{
-				Wake();
 				return mPlaying || mOneShots.Count > 0;
 			}
 		}
 
 		// The playback position in the clip, in seconds; Play starts from it and Stop puts it back to 0.
-		public float time
-		{
-			get
-			{
-				Wake();
-				return mTime;
-			}
-			set
-			{
-				Wake();
-				mTime = value;
-			}
-		}
+		public float time { get; set; }
 
 		public float volume
 		{
 			get
 			{
-				Wake();
 				return mVolume;
 			}
 			set
 			{
-				Wake();
 				mVolume = Mathf.Clamp01(value);
 			}
 		}
 
-		public float pitch
-		{
-			get
-			{
-				Wake();
-				return mPitch;
-			}
-			set
-			{
-				Wake();
-				mPitch = value;
-			}
-		}
+		public float pitch { get; set; } = 1f;
 
-		public bool loop
-		{
-			get
-			{
-				Wake();
-				return mLoop;
-			}
-			set
-			{
-				Wake();
-				mLoop = value;
-			}
-		}
+		public bool loop { get; set; }
 
-		public bool mute
-		{
-			get
-			{
-				Wake();
-				return mMute;
-			}
-			set
-			{
-				Wake();
-				mMute = value;
-			}
-		}
+		public bool mute { get; set; }
 
-		public bool playOnAwake
-		{
-			get
-			{
-				Wake();
-				return mPlayOnAwake;
-			}
-			set
-			{
-				Wake();
-				mPlayOnAwake = value;
-			}
-		}
+		public bool playOnAwake { get; set; } = true;
 
-		public float minDistance
-		{
-			get
-			{
-				Wake();
-				return mMinDistance;
-			}
-			set
-			{
-				Wake();
-				mMinDistance = value;
-			}
-		}
+		public float minDistance { get; set; } = 1f;
 
-		public float maxDistance
-		{
-			get
-			{
-				Wake();
-				return mMaxDistance;
-			}
-			set
-			{
-				Wake();
-				mMaxDistance = value;
-			}
-		}
+		public float maxDistance { get; set; } = 500f;
 
-		public AudioRolloffMode rolloffMode
-		{
-			get
-			{
-				Wake();
-				return mRolloffMode;
-			}
-			set
-			{
-				Wake();
-				mRolloffMode = value;
-			}
-		}
+		public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
 
-		public float spread
-		{
-			get
-			{
-				Wake();
-				return mSpread;
-			}
-			set
-			{
-				Wake();
-				mSpread = value;
-			}
-		}
+		public float spread { get; set; }
 
-		public float dopplerLevel
-		{
-			get
-			{
-				Wake();
-				return mDopplerLevel;
-			}
-			set
-			{
-				Wake();
-				mDopplerLevel = value;
-			}
-		}
+		public float dopplerLevel { get; set; } = 1f;
 
-		public int priority
-		{
-			get
-			{
-				Wake();
-				return mPriority;
-			}
-			set
-			{
-				Wake();
-				mPriority = value;
-			}
-		}
+		public int priority { get; set; } = 128;
 
-		public float pan
-		{
-			get
-			{
-				Wake();
-				return mPan;
-			}
-			set
-			{
-				Wake();
-				mPan = value;
-			}
-		}
+		public float pan { get; set; }
 
-		public float panLevel
-		{
-			get
-			{
-				Wake();
-				return mPanLevel;
-			}
-			set
-			{
-				Wake();
-				mPanLevel = value;
-			}
-		}
+		public float panLevel { get; set; } = 1f;
 
-		public bool bypassEffects
-		{
-			get
-			{
-				Wake();
-				return mBypassEffects;
-			}
-			set
-			{
-				Wake();
-				mBypassEffects = value;
-			}
-		}
+		public bool bypassEffects { get; set; }
 
-		public bool ignoreListenerVolume
-		{
-			get
-			{
-				Wake();
-				return mIgnoreListenerVolume;
-			}
-			set
-			{
-				Wake();
-				mIgnoreListenerVolume = value;
-			}
-		}
+		public bool ignoreListenerVolume { get; set; }
 
-		public bool ignoreListenerPause
-		{
-			get
-			{
-				Wake();
-				return mIgnoreListenerPause;
-			}
-			set
-			{
-				Wake();
-				mIgnoreListenerPause = value;
-			}
-		}
+		public bool ignoreListenerPause { get; set; }
 
-		public AudioVelocityUpdateMode velocityUpdateMode
-		{
-			get
-			{
-				Wake();
-				return mVelocityUpdateMode;
-			}
-			set
-			{
-				Wake();
-				mVelocityUpdateMode = value;
-			}
-		}
+		public AudioVelocityUpdateMode velocityUpdateMode { get; set; } = AudioVelocityUpdateMode.Auto;
 
 		// Starts the clip from time, or goes on after Pause. Without a clip nothing plays.
 		public void Play()
 		{
-			Wake();
-			mPlaying = mClip != null;
+			mPlaying = clip != null;
 		}
 
 		public void Stop()
 		{
-			Wake();
 			StopPlayback();
 		}
 
 		// Stops where it is; Play goes on from there.
 		public void Pause()
 		{
-			Wake();
 			mPlaying = false;
 		}
 
 		// Another sound over whatever plays, for the clip's length.
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
 		{
-			Wake();
 			if (clip != null)
 			{
 				mOneShots.Add(clip.length);
@@ -345,7 +104,6 @@ namespace UnityEngine
 		// at once), so the time is only kept.
 		public void SetScheduledEndTime(double time)
 		{
-			Wake();
 			mScheduledEnd = time;
 		}
 
@@ -372,7 +130,6 @@ namespace UnityEngine
 				AudioSource source = found as AudioSource;
 				if (source != null && source.enabled)
 				{
-					source.Wake();
 					source.Advance(dt);
 				}
 			}
@@ -383,9 +140,9 @@ namespace UnityEngine
 			sAwake.Clear();
 		}
 
-		// Unity plays a playOnAwake source with a clip when it wakes: here on its first use, or the first frame,
-		// once it is enabled on an active object outside a scene build or copy, and again after being put away.
-		private void Wake()
+		// Unity plays a playOnAwake source with a clip when it wakes: when it is enabled on an active object
+		// outside a scene build, and again after being put away.
+		internal override void Wake()
 		{
 			if (mAwakeId == GetInstanceID() || !enabled || Scene.deferDepth > 0 || gameObject.isAsset || !gameObject.activeInHierarchy)
 			{
@@ -393,7 +150,7 @@ namespace UnityEngine
 			}
 			mAwakeId = GetInstanceID();
 			sAwake.Add(this);
-			if (mPlayOnAwake && mClip != null)
+			if (playOnAwake && clip != null)
 			{
 				Play();
 			}
@@ -402,7 +159,7 @@ namespace UnityEngine
 		private void StopPlayback()
 		{
 			mPlaying = false;
-			mTime = 0f;
+			time = 0f;
 			mOneShots.Clear();
 		}
 
@@ -420,23 +177,23 @@ namespace UnityEngine
 			{
 				return;
 			}
-			if (mClip == null)
+			if (clip == null)
 			{
 				StopPlayback();
 				return;
 			}
-			float length = mClip.length;
-			mTime += dt * System.Math.Abs(mPitch);
-			if (mTime >= length)
+			float length = clip.length;
+			time += dt * System.Math.Abs(pitch);
+			if (time >= length)
 			{
-				if (mLoop && length > 0f)
+				if (loop && length > 0f)
 				{
-					mTime %= length;
+					time %= length;
 				}
 				else
 				{
 					mPlaying = false;
-					mTime = 0f;
+					time = 0f;
 				}
 			}
 		}

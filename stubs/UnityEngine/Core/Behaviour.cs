@@ -16,7 +16,14 @@ namespace UnityEngine
 				MonoBehaviour behaviour = this as MonoBehaviour;
 				if ((object)behaviour != null)
 					Scene.EnabledChanged(behaviour);
+				else if (value)
+					Scene.ActivateComponent(this);
 			}
+		}
+
+		/// <summary>An engine component (not a script) waking on an active object: Animation and AudioSource start to play.</summary>
+		internal virtual void Wake()
+		{
 		}
 	}
 }

@@ -133,11 +133,18 @@ namespace UnityEngine
 					ActivateTree(child.gameObject);
 		}
 
-		/// <summary>Awake once, then OnEnable if enabled, for a script on an active object.</summary>
+		/// <summary>Awake once, then OnEnable if enabled, for a script on an active object; an engine component wakes.</summary>
 		internal static void ActivateComponent(Component c)
 		{
 			MonoBehaviour behaviour = c as MonoBehaviour;
-			if ((object)behaviour == null || behaviour.destroyed || deferDepth > 0 || behaviour.owner.isAsset)
+			if ((object)behaviour == null)
+			{
+				Behaviour engine = c as Behaviour;
+				if ((object)engine != null && !engine.destroyed)
+					engine.Wake();
+				return;
+			}
+			if (behaviour.destroyed || deferDepth > 0 || behaviour.owner.isAsset)
 				return;
 			MessageTable table = Messages.Table(behaviour);
 			if (!behaviour.awoken)
