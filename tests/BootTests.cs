@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Server;
@@ -256,5 +257,23 @@ public class BootTests : IDisposable
 		GameStateManager.statsModel.AddEvent(StatsEventTypes.HeadShot, 1, guard);
 		session.Run("wait 0.1");
 		Assert.Contains("panel ScoreIndicator(Clone): +150", shown.ToString());
+	}
+
+	// The debug menu lists the overlays the level's managers registered; the camera's names the
+	// camera the camera manager shows.
+	[Fact]
+	public void TheDebugMenusCameraOverlayNamesTheActiveCamera()
+	{
+		session.Run("wait 6");
+		session.Run("tap Play");
+		session.Run("wait 5");
+		DebugPanel debug = Assert.IsType<DebugPanel>(DMUIManager.instance.ShowPopup("Debug/DebugMenu"));
+		session.Run("frames 1");
+		DebugToggleControl camera = Enumerable.Range(0, debug.gridCellCount)
+			.Select(index => debug.draggableGrid.GetGridCell(index).GetComponent<DebugToggleControl>())
+			.Single(toggle => toggle != null && toggle.debugElementLabel == "Camera");
+		UICamera.Tap(camera.gameObject);
+		session.Run("frames 2");
+		Assert.Contains("[Main Camera][Active]", GameObject.Find("CameraDebug").GetComponentInChildren<UILabel>().text);
 	}
 }
