@@ -277,4 +277,34 @@ public class FrameworkTests
 		Assert.Same(low, fsm.CurrentState);
 		Assert.Same(high, fsm.PreviousBaseState);
 	}
+
+	// A test scene's menu of levels: a submenu entry opens its menu (with Back), and a level entry
+	// loads its scene.
+	[Fact]
+	public void TestLevelsMenuOpensItsSubmenuAndLoadsTheChosenScene()
+	{
+		List<string> built = new List<string>();
+		Engine.Scenes.Add("Level1");
+		Engine.SceneBuilder = built.Add;
+		GameObject subObject = new GameObject("Tests");
+		TestLevelsMenu sub = subObject.AddComponent<TestLevelsMenu>();
+		sub.LevelInfos = new[] { new TestLevelsMenu.TestLevelInfo { DisplayName = "Level 1", ScenePath = "Test/Level1" } };
+		TestLevelsMenu root = new GameObject("Menu").AddComponent<TestLevelsMenu>();
+		root.IsRootMenu = true;
+		root.LevelInfos = new[] { new TestLevelsMenu.TestLevelInfo { DisplayName = "Tests", ScenePath = "", SubMenu = subObject } };
+		Engine.Frame();
+		Assert.Contains(Engine.GuiDrawn, line => line.StartsWith("Box") && line.EndsWith("Main Menu"));
+		Assert.Contains(Engine.GuiDrawn, line => line.EndsWith("Quit"));
+		Assert.False(subObject.activeSelf);
+
+		Engine.ClickGui("Tests");
+		Engine.Frame();
+		Engine.Frame();
+		Assert.True(subObject.activeSelf);
+		Assert.Contains(Engine.GuiDrawn, line => line.EndsWith("Back"));
+
+		Engine.ClickGui("Level 1");
+		Engine.Frame();
+		Assert.Equal(new[] { "Level1" }, built);
+	}
 }
