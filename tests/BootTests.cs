@@ -18,23 +18,45 @@ public class BootTests : IDisposable
 	public BootTests()
 	{
 		Engine.Reset();
-		Engine.DataRoot = DataRoot();
-		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "boot-tests-" + Guid.NewGuid().ToString("N"));
-		// A fresh start of the application: no mission launched from the frontend yet.
-		typeof(FrontendManager).GetField("_launching", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);
-		server = new GameServer(configuration.ApiKey, configuration.ApiSalt);
-		server.Start(0);
-		BootScene.ApiHost = server.Host;
-		Scenes.Register();
-		Application.LoadLevel(BootScene.Name);
-		session = new Session(shown);
-		session.Step();
-		// The economy a test before this one cached.
-		EconomyDef.ForceUpdateCurrentEconomy();
+		server = StartServer();
+		session = BootHost(server, shown);
 	}
 
 	public void Dispose()
+	{
+		StopHost(server);
+	}
+
+	// The backend stand-in with the shipped configuration's key and salt, on a free port.
+	internal static GameServer StartServer()
+	{
+		Engine.DataRoot = DataRoot();
+		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);
+		GameServer server = new GameServer(configuration.ApiKey, configuration.ApiSalt);
+		server.Start(0);
+		return server;
+	}
+
+	// The application started from the host's boot scene against the given backend, with a fresh save
+	// folder; its first frame run. shown gets what the session prints.
+	internal static Session BootHost(GameServer server, TextWriter shown)
+	{
+		Engine.DataRoot = DataRoot();
+		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "host-tests-" + Guid.NewGuid().ToString("N"));
+		// A fresh start of the application: no mission launched from the frontend yet.
+		typeof(FrontendManager).GetField("_launching", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+		BootScene.ApiHost = server.Host;
+		Scenes.Register();
+		Application.LoadLevel(BootScene.Name);
+		Session session = new Session(shown);
+		session.Step();
+		// The economy a test before this one cached.
+		EconomyDef.ForceUpdateCurrentEconomy();
+		return session;
+	}
+
+	// The world, the backend and the save folder go.
+	internal static void StopHost(GameServer server)
 	{
 		Engine.Reset();
 		server.Stop();

@@ -526,6 +526,151 @@ public class CharacterTests
 		Assert.False(indicator.showing);
 	}
 
+	// A searchable with loot in it where the player stands, its parts (a safe's ChargeLock, a computer's
+	// SelfDestruct) on it before it wakes, as a level's prefab has them.
+	static Searchable SearchableZone(string name, System.Action<GameObject> fit)
+	{
+		GameObject zone = InteractionZone(name, new Vector3(0f, 1f, 0.5f));
+		zone.SetActive(false);
+		GameObject loot = new GameObject("Money");
+		loot.AddComponent<InventoryItem>();
+		zone.AddComponent<Inventory>().InitialInventory = new GameObject[] { loot };
+		zone.AddComponent<InteractionVolume>();
+		Searchable searchable = zone.AddComponent<Searchable>();
+		fit(zone);
+		searchable.SearchAlignPosition = new GameObject("SearchHere");
+		searchable.SearchAlignPosition.transform.parent = zone.transform;
+		searchable.SearchAlignPosition.transform.position = new Vector3(0f, 0f, 0.05f);
+		zone.SetActive(true);
+		return searchable;
+	}
+
+	// The safe's lock already blown, the interact key searches it.
+	[Fact]
+	public void PlayerSearchingABlownSafeShowsTheSafeSearchIndicatorOverItUntilTheSearchEnds()
+	{
+		MakePlayer(Vector3.zero, "run_relaxed", "walk", "run", "search_furniture_in", "search_furniture", "search_furniture_out");
+		Searchable safe = SearchableZone("Safe", zone => zone.AddComponent<ChargeLock>().ChargesRequired = 0);
+		Engine.Run(0.2f);
+		SearchingIndicator indicator = DMUIManager.instance.GetElementObject("Mission/Indicators/SearchingSafeIndicator").GetComponent<SearchingIndicator>();
+		Assert.False(indicator.showing);
+
+		Tap(KeyCode.E);
+		Engine.Run(1f);
+		Assert.True(safe.IsInteracting);
+		Assert.True(indicator.showing);
+		Assert.Same(safe.transform, indicator.target);
+		Engine.Run(3f);
+		Assert.True(safe.IsSearched());
+		Assert.False(indicator.showing);
+	}
+
+	// A computer that self-destructs is sabotaged by searching it: the search done, its countdown starts.
+	[Fact]
+	public void PlayerSabotagingAComputerShowsTheSabotageIndicatorOverItUntilTheCountdownStarts()
+	{
+		MakePlayer(Vector3.zero, "run_relaxed", "walk", "run", "search_computer_in", "search_computer", "search_computer_out");
+		SelfDestruct selfDestruct = null;
+		Searchable computer = SearchableZone("Computer", zone => selfDestruct = zone.AddComponent<SelfDestruct>());
+		computer.SearchType = SearchableTypes.Computer;
+		selfDestruct.Countdown = 10;
+		Engine.Run(0.2f);
+		SearchingIndicator indicator = DMUIManager.instance.GetElementObject("Mission/Indicators/SabotagingIndicator").GetComponent<SearchingIndicator>();
+
+		Tap(KeyCode.E);
+		Engine.Run(1f);
+		Assert.True(computer.IsInteracting);
+		Assert.True(indicator.showing);
+		Assert.Same(computer.transform, indicator.target);
+		Assert.Equal(0, selfDestruct.Count);
+		Engine.Run(3f);
+		Assert.True(computer.IsSearched());
+		Assert.False(indicator.showing);
+		Assert.InRange(selfDestruct.Count, 1, 10);
+	}
+
+	// A procedural mission: the start room, whose design has two doors, then the end room. The mission
+	// scene holds the HUD's level progress bar and the level's timer; the player starts in the first room.
+	[Fact]
+	public void WhileTheLevelTimerRunsTheExitDoorIndicatorMarksTheRightmostDoorOfThePlayersRoom()
+	{
+		Engine.DataRoot = DataRoot();
+		LevelDef mission = new LevelDef { Identifier = "PROC_EXIT", SceneFile = "Procedural" };
+		PmaActionTests.BootToFrontend(mission);
+		System.Action<GameObject> doors = design =>
+		{
+			foreach (float x in new[] { 3f, 6f })
+			{
+				GameObject door = new GameObject("Door " + x);
+				door.transform.parent = design.transform;
+				door.transform.localPosition = new Vector3(x, 0f, 0f);
+				door.AddComponent<Door>();
+			}
+		};
+		BakedAssemblyDefTable baked = ScriptableObject.CreateInstance<BakedAssemblyDefTable>();
+		baked.Definitions = new[]
+		{
+			WorldTests.Room("ROOM_START", "AA", 10f, AssemblyTag.Start, WorldTests.Door(10f, -1f)),
+			WorldTests.Room("ROOM_END", "AB", 10f, AssemblyTag.End, WorldTests.Door(0f, 1f)),
+		};
+		RecipeDefTable recipes = ScriptableObject.CreateInstance<RecipeDefTable>();
+		recipes.Definitions = new[]
+		{
+			new RecipeDef { Identifier = "RECIPE_EXIT", Rules = new[] { new RecipeDef.Rule { RequiredTags = new[] { AssemblyTag.Start } }, new RecipeDef.Rule { RequiredTags = new[] { AssemblyTag.End } } } },
+		};
+		DefinitionManager.Instance.AddTable(recipes);
+		Engine.Scenes.Add("ROOM_START");
+		Engine.Scenes.Add("ROOM_END");
+		CharacterLevelProgress progress = null;
+		LevelTimer timer = null;
+		Engine.SceneBuilder = name =>
+		{
+			if (name == "Procedural")
+			{
+				new GameObject("A*").AddComponent<AstarPath>();
+				new GameObject("Audio Set Manager").AddComponent<AudioSetManager>();
+				new GameObject("Activation").AddComponent<ActivationVolumeManager>();
+				new GameObject("Camera Manager").AddComponent<CameraManager>();
+				GameObject director = new GameObject("Procedural Level Manager");
+				director.SetActive(false);
+				ProceduralLevelManager manager = director.AddComponent<ProceduralLevelManager>();
+				manager.AssemblyDefinitions = baked;
+				manager.RecipeIdentifier = "RECIPE_EXIT";
+				manager.UseSeenAssemblies = false;
+				director.SetActive(true);
+				MakeFloor();
+				GameObject bar = new GameObject("LevelProgress");
+				bar.layer = 10;
+				progress = bar.AddComponent<CharacterLevelProgress>();
+				progress.markerPrefab = new GameObject("Marker");
+				progress.markerPrefab.AddComponent<DMUIElement>();
+				timer = new GameObject("Level Timer").AddComponent<LevelTimer>();
+			}
+			else
+			{
+				WorldTests.BuildBakedLevel(baked.LookupDefinition(name), name == "ROOM_START" ? doors : null);
+			}
+		};
+		// The player comes in as the level starts, its rooms spawned.
+		LevelFlow.Instance.LevelStartEvent += (sender, args) =>
+			MakeCharacter("Player", new Vector3(2f, 0f, 0f), root => root.AddComponent<PlayerController>().enabled = false).gameObject.tag = "Player";
+		LevelFlow.Instance.LoadLevel(mission);
+		Engine.Run(5f);
+		Assert.True(ProceduralLevelManager.instance.IsLevelSpawned);
+		ExitDoorIndicator indicator = progress.exitDoorIndicator;
+		Assert.False(indicator.showing);
+
+		timer.SetTime(1f);
+		timer.Activate();
+		Engine.Run(0.5f);
+		Assert.True(indicator.showing);
+		Assert.Equal("Door 6", indicator.target.name);
+		Assert.Equal(new Vector3(6f, 0f, 0f), indicator.target.position);
+		Engine.Run(1f);
+		Assert.True(timer.IsFinished);
+		Assert.False(indicator.showing);
+	}
+
 	[Fact]
 	public void SabotagedComputerCountsDownThenBlowsUpAndAlertsTheGuardsInEarshot()
 	{

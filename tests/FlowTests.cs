@@ -596,3 +596,109 @@ public class PersistenceIntegrationFlowTests
 		Assert.Equal(firstCommitContradictions, failed);
 	}
 }
+
+// The results after a mission, as the game shows them: the host's boot scene (with the backend
+// stand-in on 127.0.0.1) run to the main menu, the tutorial done, the west mission started from
+// the mission select and the loadout, won, and its results shown in the frontend.
+public class MissionResultsTests : System.IDisposable
+{
+	readonly StringWriter shown = new StringWriter();
+	readonly Server.GameServer server;
+	readonly Session session;
+
+	public MissionResultsTests()
+	{
+		Engine.Reset();
+		server = BootTests.StartServer();
+		session = BootTests.BootHost(server, shown);
+		session.Run("wait 8");
+	}
+
+	public void Dispose()
+	{
+		BootTests.StopHost(server);
+	}
+
+	// From the main menu, with the tutorial won, to the west mission.
+	void StartWestMission()
+	{
+		LevelDef tutorial = System.Array.Find(DefinitionManager.GetDefinitions<LevelDef>(), level => level.LevelType == LevelDef.LevelTypes.Tutorial);
+		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
+		session.Run("tap Play");
+		// The mission select asks the backend for a rival first; its spinner shows until the reply (real time).
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (GameObject.Find("LoadingIndicator") != null && clock.Elapsed < System.TimeSpan.FromSeconds(15))
+		{
+			session.Run("frames 1");
+			System.Threading.Thread.Sleep(1);
+		}
+		session.Run("wait 3");
+		session.Run("tap West");
+		session.Run("tap Start");
+		session.Run("wait 2");
+		session.Run("tap Start");
+		session.Run("wait 6");
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+	}
+
+	// The mission is won; the level ends in the frontend's results.
+	void WinMission()
+	{
+		LevelFlow.Instance.SetLevelSuccess(LevelCompleteType.Success);
+		session.Run("wait 10");
+		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
+	}
+
+	[Fact]
+	public void BeatingTheRivalsScoreShowsItsBannerWithTheResults()
+	{
+		// A friend a little above the player: the mission select makes them the rival.
+		server.PostScore(server.AddPlayer("psn", "Near", "Near Friend"), ScoreModel.GetLeaderboardIdForDifficulty(CampaignDifficulty.Normal), 50);
+		SocialServicePSN.instance.friends.Add("Near");
+		StartWestMission();
+		Assert.True(GameStateManager.scoreModel.HasRival);
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 1, new GameObject("Guard"));
+		WinMission();
+		Assert.True(GameStateManager.passportsModel.HasRivalPassport());
+
+		// Continue skips the count to its end, where the banner names the rival; it shows once, and
+		// Continue then moves on.
+		session.Run("tap Continue");
+		Assert.Contains("panel RivalBeatBannerPanel: YOU BEAT YOUR RIVAL Near Friend", shown.ToString());
+		session.Run("wait 3");
+		Assert.Null(GameObject.Find("RivalBeatBannerPanel"));
+		int banner = shown.ToString().Length;
+		session.Run("wait 3");
+		Assert.DoesNotContain("panel RivalBeatBannerPanel", shown.ToString().Substring(banner));
+	}
+
+	[Fact]
+	public void PiecesThatCompleteALaunchPlanDocumentShowItsBannerWithTheResults()
+	{
+		// The first document's five pieces (a mission's loot), all found in this mission.
+		CollectableFileDefTable plans = ScriptableObject.CreateInstance<CollectableFileDefTable>();
+		plans.Definitions = System.Array.ConvertAll(new[] { "A", "B", "C", "D", "E" }, piece => new CollectableFileDef
+		{
+			Identifier = "LAUNCHPLAN_1_" + piece,
+			Type = PickupDef.Types.CollectableFile,
+			FileType = CollectableFileTypes.LaunchPlan,
+		});
+		DefinitionManager.Instance.AddTable(plans);
+		StartWestMission();
+		foreach (CollectableFileDef piece in plans.Definitions)
+		{
+			GameStateManager.playerInventoryModel.Possess(piece);
+		}
+		WinMission();
+
+		// Continue skips the count, then shows the launch data: the pieces fill the document in
+		// turn, and the banner names it.
+		session.Run("tap Continue");
+		session.Run("tap Continue");
+		session.Run("wait 5");
+		Assert.Contains("panel LaunchDataCompleteBannerPanel: LAUNCH PLAN DOCUMENT 1 COMPLETE", shown.ToString());
+		session.Run("wait 3");
+		Assert.Null(GameObject.Find("LaunchDataCompleteBannerPanel"));
+	}
+}

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Server;
 using UnityEngine;
@@ -16,6 +19,7 @@ public class NetTests : IDisposable
 	readonly GameServer server = new GameServer(ApiKey, ApiSalt);
 	AnalyticsCollector collector;
 	ConfigurationState state;
+	string dataPath;
 
 	public NetTests()
 	{
@@ -28,6 +32,9 @@ public class NetTests : IDisposable
 	{
 		Engine.Reset();
 		server.Stop();
+		BootScene.ApiHost = null;
+		if (dataPath != null)
+			Directory.Delete(dataPath, true);
 		if (collector != null)
 			collector.Stop();
 	}
@@ -78,6 +85,21 @@ public class NetTests : IDisposable
 		CounterSpyApiManager api = new GameObject("Api").AddComponent<CounterSpyApiManager>();
 		Until(() => api.authenticated);
 		return api;
+	}
+
+	// The game as the host starts it (its boot scene, then the frontend), its backend this test's
+	// server, run to the main menu; shown gets what the session prints.
+	Session BootToMainMenu(StringWriter shown, [CallerFilePath] string testFile = "")
+	{
+		Engine.DataRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);
+		configuration.ApiKey = ApiKey;
+		configuration.ApiSalt = ApiSalt;
+		Session session = BootTests.BootHost(server, shown);
+		dataPath = Engine.PersistentDataPath;
+		session.Run("wait 8");
+		Until(() => GameStateManager.Instance.IsLoaded && !GameStateManager.Instance.IsPending);
+		return session;
 	}
 
 	[Fact]
@@ -290,5 +312,84 @@ public class NetTests : IDisposable
 		Analytics.HeatmapEvent("Jump", Vector3.zero);
 		Engine.Run(6f);
 		Assert.Equal(2, collector.Events.Count);
+	}
+
+	// A save the server refuses because another console of the player saved since: the frontend asks
+	// which to keep. The online save brings the server's game back; this console's keeps the local
+	// game and replaces the server's copy.
+	[Fact]
+	public void ASaveThatConflictsWithTheServersAsksWhichToKeepAndKeepsTheChosenOne()
+	{
+		StringWriter shown = new StringWriter();
+		Session session = BootToMainMenu(shown);
+		CounterSpyApiManager api = CounterSpyApiManager.instance;
+		GameStateManager manager = GameStateManager.Instance;
+		ScoreModel scores = GameStateManager.scoreModel;
+		session.Run("tap Options");
+
+		// Options' Save uploads the game; another console then saves on top of it.
+		scores.SetHighScore(0, 4321);
+		session.Run("tap Save");
+		session.Run("tap Confirm Button");
+		Until(() => !manager.IsPending && GameStateManager.sharedStateModel.GameStateUploaded);
+		Call(cb => api.LoadGameState(cb));
+		string uploaded = api.downloadedGameStateJson;
+		server.UploadGameState(api.userId, "other-console", uploaded.Replace("\"Description\":\"", "\"Description\":\"Other console "));
+
+		// The next save conflicts: the dialog names both saves and waits for a choice.
+		scores.SetHighScore(0, 5000);
+		session.Run("tap Save");
+		session.Run("tap Confirm Button");
+		Until(() => manager.IsConflicted && !manager.IsPending);
+		session.Run("frames 2");
+		Assert.True(GameStateReconciliationDialogPanel.IsActive);
+		Assert.Contains("panel GameStateReconciliationDialog: THE ONLINE SAVE DIFFERS FROM THE SAVE ON THIS CONSOLE. CHOOSE THE ONE TO KEEP. | ONLINE SAVE | OTHER CONSOLE", shown.ToString());
+		session.Run("tap Select Button");
+		Assert.True(manager.IsConflicted);
+
+		// The online save: the server's game is loaded back.
+		session.Run("tap Server Save");
+		Assert.Contains("USE ONLINE SAVE", shown.ToString());
+		session.Run("tap Select Button");
+		Until(() => !manager.IsPending && scores.GetHighScore(0) == 4321);
+		Assert.False(manager.IsConflicted);
+
+		// Again, and this console's save: it replaces the server's.
+		server.UploadGameState(api.userId, "other-console", uploaded.Replace("\"Description\":\"", "\"Description\":\"Third console "));
+		scores.SetHighScore(0, 6000);
+		session.Run("tap Save");
+		session.Run("tap Confirm Button");
+		Until(() => manager.IsConflicted && !manager.IsPending);
+		session.Run("frames 2");
+		session.Run("tap Local Save");
+		Assert.Contains("USE THIS CONSOLE'S SAVE", shown.ToString());
+		session.Run("tap Select Button");
+		Until(() => !manager.IsConflicted && !manager.IsPending && GameStateManager.sharedStateModel.GameStateUploaded);
+		Assert.Equal(6000, scores.GetHighScore(0));
+		Call(cb => api.LoadGameState(cb));
+		Assert.Contains("6000", api.downloadedGameStateJson);
+	}
+
+	// The mission select asks the backend for a rival: a friend just above the player is a new one,
+	// kept, and announced by a banner with the name and score for two seconds.
+	[Fact]
+	public void ANewRivalShowsItsBannerAtTheMissionSelect()
+	{
+		StringWriter shown = new StringWriter();
+		Session session = BootToMainMenu(shown);
+		string board = ScoreModel.GetLeaderboardIdForDifficulty(CampaignDifficulty.Normal);
+		server.PostScore(server.AddPlayer("psn", "Near", "Near Friend"), board, 1200);
+		SocialServicePSN.instance.friends.Add("Near");
+		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
+		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
+
+		session.Run("tap Play");
+		Until(() => shown.ToString().Contains("panel NewRivalBannerPanel"));
+		Assert.Contains("panel NewRivalBannerPanel: NEW RIVAL | Near Friend      1,200", shown.ToString());
+		Assert.Equal("Near Friend", GameStateManager.scoreModel.Rival.displayName);
+		session.Run("wait 3");
+		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
+		Assert.IsType<MissionSelectMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
 	}
 }

@@ -16,20 +16,43 @@ public class UiTests
 	const string TutorialScene = "Tutorial";
 	const string PauseDialogPath = "Mission/HUD/PauseDialog";
 
-	readonly string dataPath = Path.Combine(Path.GetTempPath(), "ui-tests-" + System.Guid.NewGuid().ToString("N"));
 	readonly List<string> built = new List<string>();
 
 	public UiTests()
 	{
+		Launch(null);
+
+		// No save file yet: a valid, empty load that also asks the backend for a copy. No backend
+		// answers here, and the game plays on offline once the refusal is in; until then it could
+		// land in the middle of a test (its load completion refreshes the open panel).
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (GameStateManager.Instance.CurrentSharedStateMode != SharedStateMode.Offline && clock.Elapsed < System.TimeSpan.FromSeconds(15))
+		{
+			Engine.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
+		Assert.Equal(SharedStateMode.Offline, GameStateManager.Instance.CurrentSharedStateMode);
+	}
+
+	// The application starts into the frontend with the shipped configuration, changed first by
+	// configure when given (as another build's configuration would be).
+	void Launch(System.Action<ConfigurationState> configure)
+	{
 		Engine.Reset();
+		built.Clear();
 		Engine.DataRoot = DataRoot();
 		// A fresh start of the application: nothing launched from this frontend yet.
 		typeof(FrontendManager).GetField("_launching", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+		string dataPath = Path.Combine(Path.GetTempPath(), "ui-tests-" + System.Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Engine.PersistentDataPath = dataPath;
 
 		ConfigurationState state = (ConfigurationState)Resources.Load("Configuration/ConfigurationState");
 		InputMapBase keyboard = (InputMapBase)Resources.Load("Input/InputMapKeyboard");
+		if (configure != null)
+		{
+			configure(state);
+		}
 
 		Engine.Scenes.Clear();
 		Engine.Scenes.Add(FrontendScene);
@@ -57,17 +80,6 @@ public class UiTests
 		Engine.Run(2f);
 		// The current economy is cached in a static that outlives Engine.Reset: taken from these tables.
 		EconomyDef.ForceUpdateCurrentEconomy();
-
-		// No save file yet: a valid, empty load that also asks the backend for a copy. No backend
-		// answers here, and the game plays on offline once the refusal is in; until then it could
-		// land in the middle of a test (its load completion refreshes the open panel).
-		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-		while (GameStateManager.Instance.CurrentSharedStateMode != SharedStateMode.Offline && clock.Elapsed < System.TimeSpan.FromSeconds(15))
-		{
-			Engine.Frame();
-			System.Threading.Thread.Sleep(1);
-		}
-		Assert.Equal(SharedStateMode.Offline, GameStateManager.Instance.CurrentSharedStateMode);
 	}
 
 	// The boot scene's objects, kept for the whole run; the frontend scene adds its own.
@@ -648,6 +660,66 @@ public class UiTests
 		Assert.False(missions.startMenuItem.disabled);
 		Tap(missions, "Start");
 		Assert.IsType<EquipMenuPanel>(Top);
+	}
+
+	[Fact]
+	public void OnMobilePlayOpensTheMobileMissionSelectOnTheNextMissionWithItsThreatAndTheMissionsHudPreloadsTheMobilePauseControls()
+	{
+		// A mobile build: its campaign is one side, the Mobile levels (the shipped east mission here).
+		Launch(state =>
+		{
+			state.GameplayPlatform = Configuration.GameplayPlatforms.Mobile;
+			state.LevelDefinitionTables[0].Definitions.Single(level => level.LevelType == LevelDef.LevelTypes.East).LevelType = LevelDef.LevelTypes.Mobile;
+		});
+		// On mobile a new campaign goes straight into the tutorial; it is quit, back to the main menu.
+		RunUntil(() => built.Contains(TutorialScene));
+		Assert.Contains(TutorialScene, built);
+		Engine.Run(1f);
+		LevelFlow.Instance.QuitLevel();
+		RunUntil(() => built.Count == 3);
+		Engine.Run(2f);
+		Assert.IsType<MainMenuPanel>(Top);
+
+		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
+		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
+		LevelFlow.Instance.GetOperationStatusForType(LevelDef.LevelTypes.Mobile).Threat = 3;
+
+		// Play picks the campaign's next mission as the mission select opens: named on the map, START on.
+		Tap(Top, "Play");
+		MobileMissionSelectMenuPanel missions = Assert.IsType<MobileMissionSelectMenuPanel>(Top);
+		LevelDef selected = SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission();
+		Assert.Equal(LevelDef.LevelTypes.Mobile, selected.LevelType);
+		Assert.Equal(StringTable.GetEntry(selected.Identifier), Child(missions, "Base Name").GetComponent<UILabel>().text);
+		Assert.False(missions.startMenuItem.disabled);
+
+		// Its threat: threat 3 lights DEFCON 3 (the assumed maximum 6 less 3), the others are grey.
+		GameObject defcon = Child(missions, "Defcon");
+		for (int i = 1; i <= 5; i++)
+		{
+			GameObject level = DMGameObject.FindChildByName(defcon, "Level " + i);
+			UIWidget circle = DMGameObject.FindChildComponentByName<UIWidget>(level, "Inner Circle");
+			Assert.Equal(i == 3, DMGameObject.FindChildByName(level, "Inner Circle Glow").activeSelf);
+			Assert.Equal(i == 3, circle.GetComponent<TweenColor>().enabled);
+			if (i != 3)
+			{
+				Assert.Equal(missions.DefconColorsGray[i - 1], circle.color);
+			}
+		}
+
+		Tap(missions, "Start");
+		EquipMenuPanel loadout = Assert.IsType<EquipMenuPanel>(Top);
+
+		// In the mission the HUD preloads the mobile pause controls, hidden until asked for.
+		Engine.Scenes.Add(selected.SceneName);
+		Tap(loadout, "Start");
+		RunUntil(() => built.Contains(selected.SceneName));
+		Engine.Run(1f);
+		DMUIManager.instance.ShowPanel("Mission/HUD/HUDTopPanel");
+		Engine.Frame();
+		ControlsMenuPanel controls = Assert.IsType<ControlsMenuPanel>(DMUIManager.instance.GetPanel("Mission/HUD/PauseControlsDialogMobile"));
+		Assert.Equal("PauseControlsDialogMobile", controls.name);
+		Assert.False(controls.gameObject.activeSelf);
 	}
 
 	[Fact]

@@ -474,7 +474,7 @@ public class WorldTests
 	}
 
 	// A baked room: art of the given width from x = 0 and one design variant with its doors.
-	static BakedAssemblyDef Room(string id, string assemblyId, float width, AssemblyTag tag, params AssemblyMetadata.Door[] doors)
+	internal static BakedAssemblyDef Room(string id, string assemblyId, float width, AssemblyTag tag, params AssemblyMetadata.Door[] doors)
 	{
 		Bounds bounds = new Bounds(new Vector3(width / 2, 2, 0), new Vector3(width, 4, 6));
 		BakedAssemblyDef def = new BakedAssemblyDef { Identifier = id, ArtMetadata = Metadata(id + "_Art", bounds), BakedLevelPath = "Assets/Baked/" + id + ".unity" };
@@ -484,8 +484,8 @@ public class WorldTests
 	}
 
 	// The baked level of a room: a reference to its baked prefab, which holds the art and the design
-	// parts (as the bake makes them).
-	static void BuildBakedLevel(BakedAssemblyDef def)
+	// parts (as the bake makes them); fit, when given, adds to the design part.
+	internal static void BuildBakedLevel(BakedAssemblyDef def, System.Action<GameObject> fit = null)
 	{
 		GameObject prefab = Prefab(def.Identifier + "_Baked");
 		GameObject artChild = new GameObject("Art");
@@ -494,12 +494,16 @@ public class WorldTests
 		GameObject designChild = new GameObject("Design");
 		designChild.AddComponent<AssemblyInstance>().Assembly = def.Variants[0].DesMetadata;
 		designChild.transform.parent = prefab.transform;
+		if (fit != null)
+		{
+			fit(designChild);
+		}
 		BakedAssemblyPrefabReference reference = new GameObject("Prefab Reference").AddComponent<BakedAssemblyPrefabReference>();
 		reference.BakedIdentifier = def.Identifier;
 		reference.BakedPrefab = prefab;
 	}
 
-	static AssemblyMetadata.Door Door(float x, float facing)
+	internal static AssemblyMetadata.Door Door(float x, float facing)
 	{
 		return new AssemblyMetadata.Door { Position = new Vector3(x, 0, 0), Forwards = new Vector3(facing, 0, 0) };
 	}
@@ -741,5 +745,216 @@ public class WorldTests
 		Assert.False(menu.IsDisplayed);
 		Assert.NotNull(player.GetComponent<Inventory>().GetItem("Money"));
 		Assert.Null(drawer.GetItem("Money"));
+	}
+
+	// A mission as the game reaches one: the host's boot scene, run to the main menu with the backend
+	// stand-in on 127.0.0.1, then Play into the tutorial. The HUD's event list (an internal class) is
+	// added to the scene. Printed on the screen: session's output.
+	sealed class HostMission : System.IDisposable
+	{
+		public readonly System.IO.StringWriter Shown = new System.IO.StringWriter();
+		public readonly Session Session;
+		readonly Server.GameServer server;
+
+		public HostMission(System.Action beforePlay = null, System.Action beforeBoot = null)
+		{
+			server = BootTests.StartServer();
+			if (beforeBoot != null)
+			{
+				beforeBoot();
+			}
+			Session = BootTests.BootHost(server, Shown);
+			Session.Run("wait 6");
+			if (beforePlay != null)
+			{
+				beforePlay();
+			}
+			Session.Run("tap Play");
+			Session.Run("wait 5");
+			new GameObject("EventsMenuController").AddComponent(typeof(Door).Assembly.GetType("EventsMenuController"));
+			Player = GameObject.FindGameObjectWithTag("Player").GetComponent<Inventory>();
+		}
+
+		public Inventory Player { get; private set; }
+
+		// What the screen showed since the mark.
+		public string Since(int mark)
+		{
+			return Shown.ToString().Substring(mark);
+		}
+
+		public void Dispose()
+		{
+			BootTests.StopHost(server);
+		}
+	}
+
+	static T Item<T>(string name) where T : InventoryItem
+	{
+		return new GameObject(name).AddComponent<T>();
+	}
+
+	// Something picked up in a mission shows its name on one line (money with the sum it adds).
+	[Fact]
+	public void AnItemThePlayerPicksUpInAMissionShowsThePickupPopupWithItsName()
+	{
+		using (HostMission mission = new HostMission())
+		{
+			InventoryItem item = Item<InventoryItem>("Shotgun");
+			item.StringIdDisplayName = "ITEM_SHOTGUN_NAME";
+			mission.Player.Add(item);
+			mission.Session.Run("wait 0.5");
+			Assert.Contains("panel PickupPopup: SHOTGUN\n", mission.Shown.ToString());
+			Assert.True(GameObject.Find("PickupPopup/Layout 1 Line").activeSelf);
+
+			// It goes after its time, and the next one follows.
+			int mark = mission.Shown.ToString().Length;
+			MoneyPickup cash = Item<MoneyPickup>("Cash");
+			cash.StringIdDisplayName = "ITEM_MONEY_NAME";
+			cash.CollectableCount = 250;
+			mission.Player.Add(cash);
+			mission.Session.Run("wait 1");
+			Assert.DoesNotContain("CASH", mission.Since(mark));
+			mission.Session.Run("wait 3.5");
+			Assert.Contains("panel PickupPopup: CASH | +$250 | ", mission.Since(mark));
+		}
+	}
+
+	static void AddFiles(params CollectableFileDef[] files)
+	{
+		CollectableFileDefTable table = Resources.Load<CollectableFileDefTable>("Definitions/CollectableFileDefTable");
+		table.Definitions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(table.Definitions, files));
+	}
+
+	// The last piece of a file: the popup names the piece and counts the set up to complete, then
+	// turns to the completed set.
+	[Fact]
+	public void TheLastPieceOfAFileThePlayerPicksUpCountsItsSetThenShowsTheSetComplete()
+	{
+		// The shipped files carry no pickup messages: the rival's dossier (one piece) is given some.
+		System.Action messages = () =>
+		{
+			CollectableFileDefTable table = Resources.Load<CollectableFileDefTable>("Definitions/CollectableFileDefTable");
+			foreach (CollectableFileDef file in table.Definitions)
+			{
+				if (file.Identifier == "DOSSIER_RIVAL_PART_1")
+				{
+					file.PickupMessage = "MENU_DOSSIERS";
+				}
+				else if (file.Identifier == "DOSSIER_RIVAL")
+				{
+					file.PickupMessage = "DOSSIERS_COMPLETE";
+				}
+			}
+		};
+		using (HostMission mission = new HostMission(null, messages))
+		{
+			CollectableFilePickup piece = Item<CollectableFilePickup>("File");
+			piece.DefaultDefinitionId = "DOSSIER_RIVAL_PART_1";
+			piece.StringIdDisplayName = "DOSSIER_RIVAL_NAME";
+			mission.Player.Add(piece);
+			mission.Session.Run("wait 0.3");
+			Assert.Contains("panel PickupPopup: DOSSIERS | The Rival | 0/1", mission.Shown.ToString());
+			mission.Session.Run("wait 0.6");
+			Assert.Contains("panel PickupPopup: DOSSIERS | The Rival | 1/1", mission.Shown.ToString());
+			mission.Session.Run("wait 1.5");
+			Assert.Contains("panel PickupPopup: COMPLETE | The Rival", mission.Shown.ToString());
+			Transform popup = DMUIManager.instance.GetElement("Mission/HUD/PickupPopup").transform;
+			Assert.False(popup.Find("Layout 2 Lines").gameObject.activeSelf);
+			Assert.True(popup.Find("Layout 2 Lines Complete").gameObject.activeSelf);
+			mission.Session.Run("wait 3.5");
+			Assert.False(popup.gameObject.activeSelf);
+		}
+	}
+
+	// A launch data piece goes past the queue: its banner opens at once.
+	[Fact]
+	public void ALaunchDataPieceThePlayerPicksUpShowsTheLaunchPlanBanner()
+	{
+		// The shipped files hold no launch data: a document of two pieces is added to them.
+		using (HostMission mission = new HostMission(null, () => AddFiles(
+			new CollectableFileDef { Identifier = "LAUNCH_DATA_1", Type = PickupDef.Types.CompletedFile, FileType = CollectableFileTypes.LaunchPlan, Category = "LAUNCH_DATA_1" },
+			new CollectableFileDef { Identifier = "LAUNCH_DATA_1_PART_1", Type = PickupDef.Types.CollectableFile, FileType = CollectableFileTypes.LaunchPlan, Category = "LAUNCH_DATA_1" },
+			new CollectableFileDef { Identifier = "LAUNCH_DATA_1_PART_2", Type = PickupDef.Types.CollectableFile, FileType = CollectableFileTypes.LaunchPlan, Category = "LAUNCH_DATA_1" })))
+		{
+			CollectableFilePickup piece = Item<CollectableFilePickup>("Launch Data");
+			piece.DefaultDefinitionId = "LAUNCH_DATA_1_PART_1";
+			mission.Player.Add(piece);
+			mission.Session.Step();
+			Assert.Contains("panel LaunchPlanBanner: LAUNCH DATA COLLECTED", mission.Shown.ToString());
+			Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/LaunchPlanBanner"));
+			mission.Session.Run("wait 3.5");
+			Assert.False(DMUIManager.instance.IsShowing("Mission/HUD/LaunchPlanBanner"));
+		}
+	}
+
+	// The passport on the rival's corpse (a money pickup) names the rival and the money it adds.
+	[Fact]
+	public void TheRivalsPassportThePlayerTakesShowsTheRivalLootPopup()
+	{
+		using (HostMission mission = new HostMission(() => GameStateManager.passportsModel.SetBeatRival("rival", "Viper", 900)))
+		{
+			MoneyPickup passport = Item<MoneyPickup>("PASSPORT_PICKUP_01");
+			passport.StringIdDisplayName = "ITEM_PASSPORT_NAME";
+			passport.CollectableCount = 500;
+			mission.Player.Add(passport);
+			mission.Session.Run("wait 0.5");
+			Assert.Contains("panel RivalLootPopup: Viper | +$500", mission.Shown.ToString());
+			Assert.Null(GameObject.Find("PickupPopup"));
+		}
+	}
+
+	// The first time in a mission the score passes the rival's, the HUD says so with the rival's name.
+	[Fact]
+	public void PassingTheRivalsScoreInAMissionShowsTheRivalPopup()
+	{
+		RivalManager.RivalData rival = new RivalManager.RivalData { userId = "rival", username = "viper", displayName = "Viper", score = 50 };
+		using (HostMission mission = new HostMission(() => GameStateManager.scoreModel.UpdateRival(rival)))
+		{
+			GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 1, new GameObject("Guard"));
+			mission.Session.Run("wait 0.5");
+			Assert.Contains("panel RivalPopup: RIVAL BEATEN Viper", mission.Shown.ToString());
+			// Then the callout layout, with the same words.
+			Transform popup = DMUIManager.instance.GetElement("Mission/HUD/RivalPopup").transform;
+			mission.Session.Run("wait 0.5");
+			Assert.True(popup.Find("Layout Complete").gameObject.activeSelf);
+			Assert.False(popup.Find("Layout Base").gameObject.activeSelf);
+			Assert.Equal("RIVAL BEATEN\nViper", popup.Find("Layout Complete/C Label").GetComponent<UILabel>().text);
+			mission.Session.Run("wait 3");
+			Assert.False(popup.gameObject.activeSelf);
+		}
+	}
+
+	// A help of the crawl type types its message out on the mission's screen, then goes.
+	[Fact]
+	public void ACrawlHelpTypesItsMessageOutThenGoes()
+	{
+		using (HostMission mission = new HostMission())
+		{
+			HelpDef crawl = new HelpDef { Identifier = "HELP_CRAWL", Type = HelpDef.HelpType.Crawl, Message = "HELP_DIALOG_GAME_WEAPONS_01_MESSAGE" };
+			Assert.True(SingletonMonoBehaviour<HelpManager>.instance.Show(crawl));
+			mission.Session.Run("wait 1.6");
+			Assert.Contains("panel CrawlPopup: You are c", mission.Shown.ToString());
+			Assert.DoesNotContain("weapon.", mission.Shown.ToString());
+			mission.Session.Run("wait 4");
+			Assert.Contains("panel CrawlPopup: You are carrying more than one weapon.", mission.Shown.ToString());
+			mission.Session.Run("wait 1.2");
+			Assert.Null(GameObject.Find("CrawlPopup"));
+		}
+	}
+
+	// In Japanese the crawl is the Japanese view (of its own font).
+	[Fact]
+	public void ACrawlInJapaneseTypesItsMessageInTheJapaneseView()
+	{
+		using (HostMission mission = new HostMission())
+		{
+			StringTable.Instance.Language = SystemLanguage.Japanese;
+			HelpDef crawl = new HelpDef { Identifier = "HELP_CRAWL", Type = HelpDef.HelpType.Crawl, Message = "SPLASH_SCREEN_PROCEDURAL" };
+			Assert.True(SingletonMonoBehaviour<HelpManager>.instance.Show(crawl));
+			mission.Session.Run("wait 5");
+			Assert.Contains("panel CrawlPopup_JAP: ミッションはプレイするたびに部屋の組み合わせから新しく作られます。", mission.Shown.ToString());
+			Assert.DoesNotContain("panel CrawlPopup:", mission.Shown.ToString());
+		}
 	}
 }

@@ -142,6 +142,7 @@ public class MissionCompleteNewMenuPanel : FrontendPanel
 	bool panelInitialized = false;
 	int docCompleted = 0;
 	bool docBannerShown = false;
+	bool rivalBannerShown = false;
 	bool leaderboardsSeen = false;
 	bool shouldShowLeaderboards = false;
 	bool rewardsAnimFinished = false;
@@ -776,8 +777,9 @@ public class MissionCompleteNewMenuPanel : FrontendPanel
 		scrollBar.gameObject.SetActive(true);
 		dragPanel.enabled = true;
 
-		if ( !lastLevelWasTutorial && passportsModel.HasRivalPassport() )
+		if ( !rivalBannerShown && !lastLevelWasTutorial && passportsModel.HasRivalPassport() )
 		{
+			rivalBannerShown = true;
 			string msg = DMUIElement.GetUpperString( "RIVAL_NOTIFICATION_BEAT_RIVAL_MISSION_REWARD" );
 			msg = msg + "\n" + passportsModel.GetRivalName();
 			currentBanner = BannerPanel.ShowBanner( "Frontend/RivalBeatBannerPanel", msg, OnBannerComplete_Rival );

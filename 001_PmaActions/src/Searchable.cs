@@ -266,6 +266,7 @@ public class Searchable : Interactable
 	//------------------------------------------------------------------
 	void	Awake()
 	{
+		InitStatsType();
 		InitSearchingIndicator();
 	}
 
