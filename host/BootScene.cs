@@ -95,8 +95,8 @@ public static class BootScene
 	/// A mission: its camera and the camera manager that shows it, the floor, the player's spawn
 	/// point with the character spawn manager that spawns the player there once the level is
 	/// spawned, the UI root, the HUD with its panels and the loading panel the level shows until
-	/// its start, the menu that ends the level once it is won or lost, and the scores shown where
-	/// they were earned.
+	/// its start, the menu that ends the level once it is won or lost, the scores shown where
+	/// they were earned, and the popups of what the player picks up or achieves.
 	/// </summary>
 	public static void BuildMission()
 	{
@@ -145,6 +145,7 @@ public static class BootScene
 		Add("LoadingPanelSpawner").AddComponent<LoadingPanelSpawner>().SimpleLoadingPanelPrefab = hud.LoadingPanelPrefab;
 		Add("LevelCompleteMenu").AddComponent<LevelCompleteMenu>();
 		Add("ScoreIndicatorManager").AddComponent<ScoreIndicatorManager>();
+		Add("EventsMenuController").AddComponent<EventsMenuController>().DefaultIcon = "HUD_CounterEyeIcon";
 	}
 
 	static GameObject Add(string name)

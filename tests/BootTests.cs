@@ -193,9 +193,10 @@ public class BootTests : IDisposable
 		Assert.Equal(0.7f, hit.sliderValue, 3);
 	}
 
-	// The tutorial is won by its goals, running and then jumping: the won banner shows, and the level
-	// ends in the frontend with the tutorial completed and its results. From the main menu, Play then
-	// goes through the mission select and the loadout to the next mission.
+	// The tutorial is won by its goals, running and then jumping (each told as it is met): the won
+	// banner shows, and the level ends in the frontend with the tutorial completed and its results.
+	// From the main menu, Play then goes through the mission select and the loadout to the next
+	// mission.
 	[Fact]
 	public void WinningTheTutorialShowsItsResultsAndPlayGoesThroughMissionSelectAndLoadoutToTheNextMission()
 	{
@@ -206,6 +207,7 @@ public class BootTests : IDisposable
 		session.Run("wait 1");
 		session.Run("release D");
 		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+		Assert.Contains("panel PickupPopup: RUNNING: DONE", shown.ToString());
 
 		session.Run("key Space");
 		session.Run("wait 2");

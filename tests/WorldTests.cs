@@ -748,8 +748,7 @@ public class WorldTests
 	}
 
 	// A mission as the game reaches one: the host's boot scene, run to the main menu with the backend
-	// stand-in on 127.0.0.1, then Play into the tutorial. The HUD's event list (an internal class) is
-	// added to the scene. Printed on the screen: session's output.
+	// stand-in on 127.0.0.1, then Play into the tutorial. Printed on the screen: session's output.
 	sealed class HostMission : System.IDisposable
 	{
 		public readonly System.IO.StringWriter Shown = new System.IO.StringWriter();
@@ -771,7 +770,6 @@ public class WorldTests
 			}
 			Session.Run("tap Play");
 			Session.Run("wait 5");
-			new GameObject("EventsMenuController").AddComponent(typeof(Door).Assembly.GetType("EventsMenuController"));
 			Player = GameObject.FindGameObjectWithTag("Player").GetComponent<Inventory>();
 		}
 
