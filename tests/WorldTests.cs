@@ -829,23 +829,7 @@ public class WorldTests
 	[Fact]
 	public void TheLastPieceOfAFileThePlayerPicksUpCountsItsSetThenShowsTheSetComplete()
 	{
-		// The shipped files carry no pickup messages: the rival's dossier (one piece) is given some.
-		System.Action messages = () =>
-		{
-			CollectableFileDefTable table = Resources.Load<CollectableFileDefTable>("Definitions/CollectableFileDefTable");
-			foreach (CollectableFileDef file in table.Definitions)
-			{
-				if (file.Identifier == "DOSSIER_RIVAL_PART_1")
-				{
-					file.PickupMessage = "MENU_DOSSIERS";
-				}
-				else if (file.Identifier == "DOSSIER_RIVAL")
-				{
-					file.PickupMessage = "DOSSIERS_COMPLETE";
-				}
-			}
-		};
-		using (HostMission mission = new HostMission(null, messages))
+		using (HostMission mission = new HostMission())
 		{
 			CollectableFilePickup piece = Item<CollectableFilePickup>("File");
 			piece.DefaultDefinitionId = "DOSSIER_RIVAL_PART_1";
