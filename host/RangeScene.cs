@@ -69,8 +69,9 @@ public static class RangeScene
 			target.transform.position = new Vector3(30, 1.6f, z);
 			target.AddComponent<BoxCollider>().size = new Vector3(0.2f, 2, 2);
 			var targetAnimation = target.AddComponent<Animation>();
-			AddClip(targetAnimation, "forward" + i, 2.0f);
-			AddClip(targetAnimation, "backward" + i, 2.0f);
+			// Forward carries the target out past x = 50, backward brings it back (Gui moves each one way only).
+			AddClip(targetAnimation, "forward" + i, 2.0f).SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0, 30, 2, 55));
+			AddClip(targetAnimation, "backward" + i, 2.0f).SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0, 55, 2, 30));
 
 			var zone = new GameObject("collider" + i);
 			zone.transform.position = new Vector3(0, 1, z);
@@ -107,11 +108,12 @@ public static class RangeScene
 		source.clip = AudioClip.Create(name, (int)(length * 44100), 1, 44100, true, false);
 	}
 
-	static void AddClip(Animation animation, string name, float length)
+	static AnimationClip AddClip(Animation animation, string name, float length)
 	{
 		var clip = new AnimationClip();
 		clip.name = name;
 		clip.length = length;
 		animation.AddClip(clip, name);
+		return clip;
 	}
 }

@@ -91,10 +91,14 @@ public class RangeTests
 		Assert.True(target.IsPlaying("forward3"));
 
 		Type("wait 3");
-		target.transform.position = new Vector3(60, 1.6f, -5);
+		Assert.Equal(55, target.transform.position.x, 3);
+		Type("key F");
+		Assert.False(target.isPlaying);
 		Type("key B");
 		Assert.True(target.IsPlaying("backward3"));
 		Assert.False(GameObject.Find("target 02").animation.isPlaying);
+		Type("wait 3");
+		Assert.Equal(30, target.transform.position.x, 3);
 	}
 
 	[Fact]

@@ -175,6 +175,10 @@ namespace UnityEngine
 				}
 			}
 			mTime += dt * mSpeed;
+			if (mClip != null)
+			{
+				mClip.Sample(mOwner.transform, mTime);
+			}
 			WrapMode mode = mWrapMode == WrapMode.Default ? fallback : mWrapMode;
 			if (mode == WrapMode.Default || mode == WrapMode.Once)
 			{
