@@ -12,11 +12,15 @@ public static class BootScene
 	public const string Name = "Boot";
 	public const string FrontendName = "Frontend";
 
-	/// <summary>The configuration asset the boot scene's Configuration holds.</summary>
-	public const string ConfigurationPath = "Configuration/ConfigurationState";
+	/// <summary>The configuration asset the boot scene's Configuration holds (the host's argument Mobile names the mobile build's).</summary>
+	public static string ConfigurationPath = "Configuration/ConfigurationState";
+	public const string MobileConfigurationPath = "Configuration/ConfigurationStateMobile";
 
 	/// <summary>The mission scenes in the build settings: those of the levels in Definitions/LevelDefTable but the frontend.</summary>
 	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01" };
+
+	/// <summary>The mobile build's mission scenes: those of the Mobile levels in Definitions/LevelDefTableMobile.</summary>
+	public static readonly string[] MobileMissionNames = { "Mobile01", "Mobile02" };
 
 	/// <summary>The backend's address (host:port) put in the configuration's ApiUrl at boot; null keeps the shipped one.</summary>
 	public static string ApiHost;

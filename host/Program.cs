@@ -8,6 +8,12 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		// The first argument Mobile starts the mobile build (its configuration) instead of the console one.
+		if (args.Length > 0 && args[0] == "Mobile")
+		{
+			BootScene.ConfigurationPath = BootScene.MobileConfigurationPath;
+			args = args[1..];
+		}
 		string scene = args.Length > 0 ? args[0] : BootScene.Name;
 		// The backend stand-in on a free port of this machine; the boot points the game's ApiUrl at it.
 		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);

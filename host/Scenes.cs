@@ -17,6 +17,8 @@ public static class Scenes
 	{
 		foreach (string mission in BootScene.MissionNames)
 			builders[mission] = BootScene.BuildMission;
+		foreach (string mission in BootScene.MobileMissionNames)
+			builders[mission] = BootScene.BuildMission;
 		// The character scenes a mission loads beside it hold nothing more: their tables ship with the boot scene.
 		foreach (string characters in CharacterSpawnManager.CharacterAssetLevels)
 			builders[characters] = () => { };

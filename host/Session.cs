@@ -23,7 +23,7 @@ public class Session
 	}
 
 	public const string Help =
-		"commands: key K | hold K | release K | button B | click OBJECT | tap OBJECT | goto OBJECT | wait SECONDS | frames N | look | help | quit";
+		"commands: key K | hold K | release K | button B | click OBJECT | tap OBJECT | goto OBJECT | swipe WAY | wait SECONDS | frames N | look | help | quit";
 
 	/// <summary>Runs one typed command; false when the session ends.</summary>
 	public bool Run(string line)
@@ -81,6 +81,9 @@ public class Session
 			for (int i = int.Parse(argument, CultureInfo.InvariantCulture); i > 0; i--)
 				Step();
 			break;
+		case "swipe":
+			Swipe(argument);
+			break;
 		case "look":
 			Look();
 			break;
@@ -94,6 +97,28 @@ public class Session
 			break;
 		}
 		return true;
+	}
+
+	// A finger put down mid-screen, drawn a third of the screen's height the given way (TouchInput's
+	// Directions: Up, Right, DownLeft...) over three frames, and lifted: the touches the game reads.
+	void Swipe(string way)
+	{
+		var direction = (TouchInput.Directions)Enum.Parse(typeof(TouchInput.Directions), way, true);
+		string name = direction.ToString();
+		var step = new Vector2(name.EndsWith("Left") ? -1 : name.EndsWith("Right") ? 1 : 0, name.StartsWith("Up") ? 1 : name.StartsWith("Down") ? -1 : 0) * (Screen.height / 9f);
+		var at = new Vector2(Screen.width / 2f, Screen.height / 2f);
+		Engine.SetTouches(new Touch(0, at, Vector2.zero, 0f, 1, TouchPhase.Began));
+		Step();
+		for (int i = 0; i < 3; i++)
+		{
+			at += step;
+			Engine.SetTouches(new Touch(0, at, step, Time.deltaTime, 1, TouchPhase.Moved));
+			Step();
+		}
+		Engine.SetTouches(new Touch(0, at, Vector2.zero, Time.deltaTime, 1, TouchPhase.Ended));
+		Step();
+		Engine.SetTouches();
+		Step();
 	}
 
 	static KeyCode ParseKey(string name)

@@ -300,4 +300,38 @@ public class BootTests : IDisposable
 		session.Run("frames 2");
 		Assert.Contains("[Main Camera][Active]", GameObject.Find("CameraDebug").GetComponentInChildren<UILabel>().text);
 	}
+
+	// The mobile build, started as the host's argument Mobile starts it: a new campaign goes straight
+	// into the tutorial, won by swipes (a run, then a jump); its mission select then offers the first
+	// Mobile level and starts it, and that level's pause dialog opens the mobile pause controls.
+	[Fact]
+	public void TheMobileBuildPlaysTheTutorialBySwipesThenStartsAMobileLevelWhosePauseOpensTheMobileControls()
+	{
+		Engine.Reset();
+		Directory.Delete(Engine.PersistentDataPath, true);
+		BootScene.ConfigurationPath = BootScene.MobileConfigurationPath;
+		try
+		{
+			Session mobile = BootHost(server, shown);
+			mobile.Run("wait 12");
+			Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
+			mobile.Run("swipe Right");
+			mobile.Run("wait 1");
+			Assert.Contains("panel PickupPopup: RUNNING: DONE", shown.ToString());
+			mobile.Run("swipe UpRight");
+			mobile.Run("wait 12");
+			foreach (string line in new[] { "tap Continue", "tap Continue", "wait 8", "tap ContinueButton", "tap Continue", "tap Play", "wait 3", "tap ContinueButton" })
+				mobile.Run(line);
+			Assert.Contains("panel MobileMissionSelectMenuPanel: MISSION | 1 | 2 | 3 | 4 | 5 | Radar Station | START", shown.ToString());
+
+			foreach (string line in new[] { "tap Start", "tap Start", "wait 8", "tap Pause", "tap Controls" })
+				mobile.Run(line);
+			Assert.Equal("LEVEL_MOBILE_01", LevelFlow.Instance.CurrentLevel.Identifier);
+			Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/PauseControlsDialogMobile"));
+		}
+		finally
+		{
+			BootScene.ConfigurationPath = "Configuration/ConfigurationState";
+		}
+	}
 }

@@ -211,6 +211,12 @@ public class HudTopPanel : DMUIPanel
         TogglePause();
     }
 
+    // The pause dialog's controls button: its platform's controls dialog over it.
+    void OnPauseControlsPressed(GameObject button)
+    {
+        DMUIManager.instance.PushPanel(GetPauseControlsDialogPath());
+    }
+
 	/// <summary>
 	/// OnApplicationPause and OnApplicationFocus both call this. It must be a no-op when already
 	/// paused, or a second pause dialog would be shown.
