@@ -76,6 +76,23 @@ public class CollectablesMenuPanel : DraggableGridMenuPanel
 	{
 		return mCollections.Count;
 	}
+
+	/// <summary>
+	/// The panel lists the blueprints itself: a plain cell a set, named once complete, else its
+	/// pieces found of the total. The formula and dossier lists have cells of their own.
+	/// </summary>
+	public override GameObject GetGridCellPrefab()
+	{
+		return DMUIManager.LoadPrefab("Frontend/GridCells/BlueprintGridCell");
+	}
+
+	public override void UpdateGridCell(DMUIGridCell cell)
+	{
+		CollectionEntry entry = mCollections[cell.order];
+		int found = fileModel.GetSetFound(entry.type, entry.index);
+		int total = fileModel.GetSetTotal(entry.type, entry.index);
+		cell.SetLabel((found == total) ? DMUIElement.GetUpperString(fileModel.GetSetName(entry.type, entry.index)) : found + "/" + total);
+	}
 	
 	public override bool GridCellPressed(DMUIGridCell cell)
 	{
