@@ -184,6 +184,9 @@ public class BootTests : IDisposable
 		Assert.Equal(7, gun.CurrentAmmo);
 		Assert.Equal("31", hud.Find("Weapon/Ammo").GetComponent<UILabel>().text);
 		session.Run("release Mouse1");
+		// The HUD's weapon button opens the weapon selector.
+		session.Run("tap Weapons");
+		Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/WeaponSelectorPanel"));
 
 		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 30), null);
 		session.Run("wait 0.1");

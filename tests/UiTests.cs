@@ -733,6 +733,10 @@ public class UiTests
 		LevelDef selected = SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission();
 		Tap(Top, "Start");
 		EquipMenuPanel loadout = Assert.IsType<EquipMenuPanel>(Top);
+		// Its skills are bought there too, with the same money.
+		Tap(loadout, "Skills");
+		Tap(Assert.IsType<SkillsMenuPanel>(Top), "Back Button");
+		Assert.Same(loadout, Top);
 
 		// Start hides the menus, shows the loading screen and loads the mission's scene (in the build
 		// list, as the host puts every level's scene).
@@ -782,6 +786,15 @@ public class UiTests
 		Assert.True(panel.purchaseButton.disabled);
 		Tap(panel, "Purchase Button");
 		Assert.Equal(0, skills.GetPurchasedSkillCount());
+
+		// Too little money: the purchase shows nothing and is off, so a tap buys nothing.
+		inventory.RemoveMoney(money - defs[0].Cost + 1);
+		UICamera.Tap(panel.draggableGrid.GetGridCell(0).gameObject);
+		Engine.Frame();
+		Assert.True(panel.purchaseButton.disabled);
+		Assert.Equal(string.Empty, panel.purchaseButton.GetLabel().text);
+		Tap(panel, "Purchase Button");
+		Assert.False(skills.IsPurchased(defs[0]));
 	}
 
 	[Fact]
@@ -818,7 +831,10 @@ public class UiTests
 		StatsModel stats = GameStateManager.statsModel;
 		stats.AddEvent(StatsEventTypes.EnemyKilled, 12);
 		stats.AddEvent(StatsEventTypes.LevelPlayTime, 3600 + 2 * 60);
-		StatsMenuPanel panel = Assert.IsType<StatsMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/StatsMenuPanel", FrontendPanelTransition.Right));
+		FrontendManager.EnableMainMenuOptions(true);
+		Tap(Top, "Profile");
+		Tap(Top, "Stats");
+		StatsMenuPanel panel = Assert.IsType<StatsMenuPanel>(Top);
 		Engine.Frame();
 
 		Assert.Equal(10, panel.gridCellCount);
@@ -908,10 +924,34 @@ public class UiTests
 	}
 
 	[Fact]
+	public void BlueprintsCountTheirPiecesAndAreNamedOnceCompleteAfterTheIntelHelp()
+	{
+		FrontendManager.EnableMainMenuOptions(true);
+		Tap(Top, "Collectables");
+		Tap(Top, "Blueprints");
+		CollectablesMenuPanel blueprints = Assert.IsType<CollectablesMenuPanel>(Top);
+		Engine.Run(1f);
+		Assert.Equal("HELP_DIALOG_MENU_INTEL_01", SingletonMonoBehaviour<HelpManager>.instance.CurrentHelpDialog.helpDef.Identifier);
+
+		// The shotgun's: one piece of two found, then both, and the set is named.
+		CollectableFileDef part1 = DefinitionManager.Get<CollectableFileDef>("BLUEPRINT_SHOTGUN_PART_1");
+		CollectableFileDef part2 = DefinitionManager.Get<CollectableFileDef>("BLUEPRINT_SHOTGUN_PART_2");
+		GameStateManager.playerInventoryModel.Possess(part1);
+		blueprints.UpdateGridCells();
+		Assert.Equal(new[] { "0/2", "1/2" }, Enumerable.Range(0, 2).Select(i => blueprints.draggableGrid.GetGridCell(i).GetLabel().text));
+		GameStateManager.playerInventoryModel.Possess(part2);
+		GameStateManager.collectableFileModel.CheckComplete(part2);
+		blueprints.UpdateGridCells();
+		Assert.Equal(DMUIElement.GetUpperString("ITEM_SHOTGUN_NAME"), blueprints.draggableGrid.GetGridCell(1).GetLabel().text);
+	}
+
+	[Fact]
 	public void InstructionsListTheRecordWithThePlayTimeAsADuration()
 	{
 		GameStateManager.statsModel.AddEvent(StatsEventTypes.LevelPlayTime, 3 * 60 + 59);
-		InstructionsMenuPanel panel = Assert.IsType<InstructionsMenuPanel>(FrontendPanel.PushFrontendPanel("Frontend/InstructionsMenuPanel", FrontendPanelTransition.Right));
+		Tap(Top, "Options");
+		Tap(Top, "Instructions");
+		InstructionsMenuPanel panel = Assert.IsType<InstructionsMenuPanel>(Top);
 		Engine.Frame();
 		Assert.Equal(10, panel.gridCellCount);
 		DMUIGridCell time = panel.draggableGrid.GetGridCell(2);
