@@ -834,6 +834,9 @@ public class UiTests
 		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
 		CollectableFileDef formulaPart1 = DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_1");
 		CollectableFileDef formulaPart2 = DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_2");
+		// The help on a found formula or dossier was seen before.
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.PlayerFormula);
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.PlayerDossier);
 		inventory.Possess(formulaPart1);
 		FrontendManager.EnableMainMenuOptions(true);
 		Tap(Top, "Collectables");
@@ -879,6 +882,7 @@ public class UiTests
 	{
 		PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
 		CollectableFileDef formulaPart2 = DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_2");
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.PlayerFormula);
 		inventory.Possess(DefinitionManager.Get<CollectableFileDef>("FORMULA_COMPUTER_WHIZ_PART_1"));
 		FrontendManager.EnableMainMenuOptions(true);
 		Tap(Top, "Collectables");
@@ -971,6 +975,8 @@ public class UiTests
 	public void LeaderboardsWithNoBackendCloseOnTheNetworkError()
 	{
 		FrontendManager.EnableMainMenuOptions(true);
+		// The leaderboards' help was seen before.
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.LeaderboardsMenu);
 		Tap(Top, "Leaderboards");
 
 		// Signed in, the board asks the backend for its first window of scores; offline, the
@@ -998,6 +1004,7 @@ public class UiTests
 
 			// The board opens on the player's friends: with none, it finds no scores.
 			FrontendManager.EnableMainMenuOptions(true);
+			HelpEventsModel.Instance.SetAsShown(HelpEvents.LeaderboardsMenu);
 			Tap(Top, "Leaderboards");
 			LeaderboardsMenuPanel leaderboards = Assert.IsType<LeaderboardsMenuPanel>(Top);
 			string noScores = DMUIElement.GetUpperString("NO_SCORES_FOUND");

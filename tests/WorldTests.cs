@@ -829,7 +829,7 @@ public class WorldTests
 	[Fact]
 	public void TheLastPieceOfAFileThePlayerPicksUpCountsItsSetThenShowsTheSetComplete()
 	{
-		using (HostMission mission = new HostMission())
+		using (HostMission mission = new HostMission(() => HelpEventsModel.Instance.SetAsShown(HelpEvents.PlayerDossier)))
 		{
 			CollectableFilePickup piece = Item<CollectableFilePickup>("File");
 			piece.DefaultDefinitionId = "DOSSIER_RIVAL_PART_1";
@@ -874,7 +874,12 @@ public class WorldTests
 	[Fact]
 	public void TheRivalsPassportThePlayerTakesShowsTheRivalLootPopup()
 	{
-		using (HostMission mission = new HostMission(() => GameStateManager.passportsModel.SetBeatRival("rival", "Viper", 900)))
+		using (HostMission mission = new HostMission(() =>
+		{
+			GameStateManager.passportsModel.SetBeatRival("rival", "Viper", 900);
+			// Not the help on the rival's body, which would pause the mission.
+			Configuration.SetEnabled(Configuration.Features.DisableHelpDialogs, true);
+		}))
 		{
 			MoneyPickup passport = Item<MoneyPickup>("PASSPORT_PICKUP_01");
 			passport.StringIdDisplayName = "ITEM_PASSPORT_NAME";
@@ -937,6 +942,19 @@ public class WorldTests
 			mission.Session.Run("wait 5");
 			Assert.Contains("panel CrawlPopup_JAP: ミッションはプレイするたびに部屋の組み合わせから新しく作られます。", mission.Shown.ToString());
 			Assert.DoesNotContain("panel CrawlPopup:", mission.Shown.ToString());
+		}
+	}
+
+	// Full threat in a mission crawls the shipped help on it over the HUD, which says the threat rose.
+	[Fact]
+	public void FullThreatCrawlsItsHelpOverTheHud()
+	{
+		using (HostMission mission = new HostMission())
+		{
+			Object.FindObjectOfType<ThreatMeter>().CurrentThreatValue = 5;
+			mission.Session.Run("wait 10");
+			Assert.Contains("panel CrawlPopup: DEFCON 1: the threat is at its maximum and the launch countdown runs.", mission.Shown.ToString());
+			Assert.Contains("THREAT LEVEL INCREASED", mission.Shown.ToString());
 		}
 	}
 }
