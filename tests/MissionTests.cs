@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using Server;
+using UnityEngine;
+using Xunit;
+
+// A mission from the start (the host's boot scene to the main menu, then a mission): the player's
+// death, the threat countdown, pausing by the Pause button, the reticule while aiming, and the final
+// mission.
+public class MissionTests : IDisposable
+{
+	readonly StringWriter shown = new StringWriter();
+	readonly GameServer server;
+	readonly Session session;
+
+	public MissionTests()
+	{
+		Engine.Reset();
+		server = BootTests.StartServer();
+		session = BootTests.BootHost(server, shown);
+		session.Run("wait 6");
+	}
+
+	public void Dispose()
+	{
+		BootTests.StopHost(server);
+	}
+
+	// The tutorial won (a save where it is), so Play opens the mission select.
+	static void TutorialWon()
+	{
+		LevelFlow.Instance.DebugCompleteLevel(DefinitionManager.Get<LevelDef>("LEVEL_TUTORIAL"), true);
+	}
+
+	void PlayMission(string side)
+	{
+		session.Run("tap Play");
+		session.Run("wait 2");
+		if (side != null)
+			session.Run("tap " + side);
+		session.Run("tap Start");
+		session.Run("wait 2");
+		session.Run("tap Start");
+		session.Run("wait 6");
+	}
+
+	[Fact]
+	public void ThePlayersDeathFailsTheMissionAndTheResultsSayGameOver()
+	{
+		TutorialWon();
+		PlayMission("West");
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 500), null);
+		session.Run("wait 1");
+		Assert.Contains("animation: PlayerModel plays death_bullet", shown.ToString());
+		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
+		session.Run("wait 8");
+		Assert.Contains("panel MissionCompleteNewMenuPanel: GAME OVER", shown.ToString());
+	}
+}
