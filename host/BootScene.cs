@@ -146,6 +146,10 @@ public static class BootScene
 		Add("LevelCompleteMenu").AddComponent<LevelCompleteMenu>();
 		Add("ScoreIndicatorManager").AddComponent<ScoreIndicatorManager>();
 		Add("EventsMenuController").AddComponent<EventsMenuController>().DefaultIcon = "HUD_CounterEyeIcon";
+		// The level's countdown, which full threat starts, and the goal that fails the level when it runs out.
+		var countdown = Add("LevelTimer");
+		countdown.AddComponent<LevelTimer>();
+		countdown.AddComponent<LevelGoalTimer>();
 	}
 
 	static GameObject Add(string name)

@@ -58,4 +58,20 @@ public class MissionTests : IDisposable
 		session.Run("wait 8");
 		Assert.Contains("panel MissionCompleteNewMenuPanel: GAME OVER", shown.ToString());
 	}
+
+	[Fact]
+	public void FullThreatStartsTheCountdownOnTheHudAndItsEndFailsTheMission()
+	{
+		session.Run("tap Play");
+		session.Run("wait 5");
+		ThreatMeter threat = GameObject.FindGameObjectWithTag("Player").GetComponent<ThreatMeter>();
+		threat.FullThreatTimerDuration = 3;
+		threat.CurrentThreatValue = threat.MaxThreatValue;
+		session.Run("wait 1");
+		Assert.True(LevelTimer.Instance.IsActive);
+		Assert.True(GameObject.Find("HUDTopPanel").transform.Find("Threat/Timer").gameObject.activeInHierarchy);
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+		session.Run("wait 3");
+		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
+	}
 }
