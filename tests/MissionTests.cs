@@ -74,4 +74,18 @@ public class MissionTests : IDisposable
 		session.Run("wait 3");
 		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
 	}
+
+	[Fact]
+	public void ThePauseKeyOpensAndClosesThePauseDialog()
+	{
+		session.Run("tap Play");
+		session.Run("wait 5");
+		session.Run("key Escape");
+		Assert.Contains("panel PauseDialog: PAUSED", shown.ToString());
+		Assert.Equal(0f, Time.timeScale);
+		session.Run("key Escape");
+		session.Run("wait 1");
+		Assert.Null(GameObject.Find("PauseDialog"));
+		Assert.Equal(1f, Time.timeScale);
+	}
 }

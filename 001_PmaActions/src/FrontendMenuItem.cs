@@ -33,6 +33,11 @@ public class FrontendMenuItem : DMUIButton
 		public string functionName;
 		public string panelName;
 		public FrontendPanelTransition transition = FrontendPanelTransition.Right;
+		/// <summary>
+		/// The key is bound to the item itself and runs the action whether or not it is selected
+		/// (Pause on the pause button).
+		/// </summary>
+		public bool unselected;
 	}
 
 	public MenuAction[] actions = new MenuAction[0];
@@ -42,22 +47,23 @@ public class FrontendMenuItem : DMUIButton
 	/// </summary>
 	public override bool HandleVirtualKey(InputVirtualButtons key, InputButtonStates state, bool selected)
 	{
-		if (selected == false || state != InputButtonStates.Pressed || key == InputVirtualButtons.Enter)
+		if (state != InputButtonStates.Pressed || key == InputVirtualButtons.Enter)
 		{
 			return false;
 		}
-		return RunActions(key);
+		return RunActions(key, selected);
 	}
 
 	protected virtual void OnClick()
 	{
-		RunActions(InputVirtualButtons.Enter);
+		RunActions(InputVirtualButtons.Enter, true);
 	}
 
 	/// <summary>
-	/// Runs every action of the key, in order. True when one ran. A disabled item runs none.
+	/// Runs every action of the key, in order (only those bound unselected when the item is not
+	/// selected). True when one ran. A disabled item runs none.
 	/// </summary>
-	protected bool RunActions(InputVirtualButtons key)
+	protected bool RunActions(InputVirtualButtons key, bool selected)
 	{
 		if (disabled)
 		{
@@ -67,7 +73,7 @@ public class FrontendMenuItem : DMUIButton
 		bool handled = false;
 		foreach (MenuAction action in actions)
 		{
-			if (action.key == key && RunAction(action))
+			if (action.key == key && (selected || action.unselected) && RunAction(action))
 			{
 				handled = true;
 			}
