@@ -88,4 +88,23 @@ public class MissionTests : IDisposable
 		Assert.Null(GameObject.Find("PauseDialog"));
 		Assert.Equal(1f, Time.timeScale);
 	}
+
+	// The gun's reticule follows the aim; its sight shows while the player aims.
+	[Fact]
+	public void AimingShowsTheGunsReticuleSight()
+	{
+		session.Run("tap Play");
+		session.Run("wait 5");
+		// Its view stays hidden out of cover (the side view aims by the gun's laser).
+		TargetReticule reticule = UnityEngine.Object.FindObjectsOfType(typeof(UIRoot)).Cast<UIRoot>()
+			.SelectMany(root => root.GetComponentsInChildren<TargetReticule>(true)).Single();
+		Assert.Equal("Reticule Target", reticule.target.name);
+		Assert.False(reticule.sightRoot.activeSelf);
+		session.Run("hold Mouse1");
+		session.Run("wait 1");
+		Assert.True(reticule.sightRoot.activeSelf);
+		session.Run("release Mouse1");
+		session.Run("wait 1");
+		Assert.False(reticule.sightRoot.activeSelf);
+	}
 }
