@@ -16,7 +16,7 @@ public static class BootScene
 	public const string ConfigurationPath = "Configuration/ConfigurationState";
 
 	/// <summary>The mission scenes in the build settings: those of the levels in Definitions/LevelDefTable but the frontend.</summary>
-	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01" };
+	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01", "WestFinal", "EastFinal" };
 
 	/// <summary>The backend's address (host:port) put in the configuration's ApiUrl at boot; null keeps the shipped one.</summary>
 	public static string ApiHost;

@@ -107,4 +107,17 @@ public class MissionTests : IDisposable
 		session.Run("wait 1");
 		Assert.False(reticule.sightRoot.activeSelf);
 	}
+
+	// A side ready to launch opens its final mission: the mission select picks it, and Start plays it.
+	[Fact]
+	public void ASideReadyToLaunchOffersItsFinalMission()
+	{
+		TutorialWon();
+		LevelFlow.Instance.GetOperationStatusForType(LevelDef.LevelTypes.East).Readiness = LevelOperation.MaxReadiness;
+		PlayMission(null);
+		Assert.Contains("panel MissionSelectMenuPanel: FINAL LOCATION: THE LAUNCH SITE", shown.ToString());
+		Assert.Contains("panel LoadingPanel: East: Launch Site", shown.ToString());
+		Assert.Equal("LEVEL_EAST_FINAL", LevelFlow.Instance.CurrentLevel.Identifier);
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+	}
 }

@@ -669,7 +669,7 @@ public class UiTests
 		Launch(state =>
 		{
 			state.GameplayPlatform = Configuration.GameplayPlatforms.Mobile;
-			state.LevelDefinitionTables[0].Definitions.Single(level => level.LevelType == LevelDef.LevelTypes.East).LevelType = LevelDef.LevelTypes.Mobile;
+			state.LevelDefinitionTables[0].Definitions.Single(level => level.LevelType == LevelDef.LevelTypes.East && !level.IsFinal).LevelType = LevelDef.LevelTypes.Mobile;
 		});
 		// On mobile a new campaign goes straight into the tutorial; it is quit, back to the main menu.
 		RunUntil(() => built.Contains(TutorialScene));
