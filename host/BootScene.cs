@@ -17,7 +17,7 @@ public static class BootScene
 	public const string MobileConfigurationPath = "Configuration/ConfigurationStateMobile";
 
 	/// <summary>The mission scenes in the build settings: those of the levels in Definitions/LevelDefTable but the frontend.</summary>
-	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01" };
+	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01", "WestFinal", "EastFinal" };
 
 	/// <summary>The mobile build's mission scenes: those of the Mobile levels in Definitions/LevelDefTableMobile.</summary>
 	public static readonly string[] MobileMissionNames = { "Mobile01", "Mobile02" };
@@ -150,6 +150,10 @@ public static class BootScene
 		Add("LevelCompleteMenu").AddComponent<LevelCompleteMenu>();
 		Add("ScoreIndicatorManager").AddComponent<ScoreIndicatorManager>();
 		Add("EventsMenuController").AddComponent<EventsMenuController>().DefaultIcon = "HUD_CounterEyeIcon";
+		// The level's countdown, which full threat starts, and the goal that fails the level when it runs out.
+		var countdown = Add("LevelTimer");
+		countdown.AddComponent<LevelTimer>();
+		countdown.AddComponent<LevelGoalTimer>();
 	}
 
 	static GameObject Add(string name)

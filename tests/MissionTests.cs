@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Linq;
+using Server;
+using UnityEngine;
+using Xunit;
+
+// A mission from the start (the host's boot scene to the main menu, then a mission): the player's
+// death, the threat countdown, pausing by the Pause button, the reticule while aiming, and the final
+// mission.
+public class MissionTests : IDisposable
+{
+	readonly StringWriter shown = new StringWriter();
+	readonly GameServer server;
+	readonly Session session;
+
+	public MissionTests()
+	{
+		Engine.Reset();
+		server = BootTests.StartServer();
+		session = BootTests.BootHost(server, shown);
+		session.Run("wait 6");
+	}
+
+	public void Dispose()
+	{
+		BootTests.StopHost(server);
+	}
+
+	// The tutorial won (a save where it is), so Play opens the mission select.
+	static void TutorialWon()
+	{
+		LevelFlow.Instance.DebugCompleteLevel(DefinitionManager.Get<LevelDef>("LEVEL_TUTORIAL"), true);
+	}
+
+	void PlayMission(string side)
+	{
+		session.Run("tap Play");
+		session.Run("wait 2");
+		if (side != null)
+			session.Run("tap " + side);
+		session.Run("tap Start");
+		session.Run("wait 2");
+		session.Run("tap Start");
+		session.Run("wait 6");
+	}
+
+	[Fact]
+	public void ThePlayersDeathFailsTheMissionAndTheResultsSayGameOver()
+	{
+		TutorialWon();
+		PlayMission("West");
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 500), null);
+		session.Run("wait 1");
+		Assert.Contains("animation: PlayerModel plays death_bullet", shown.ToString());
+		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
+		session.Run("wait 8");
+		Assert.Contains("panel MissionCompleteNewMenuPanel: GAME OVER", shown.ToString());
+	}
+
+	[Fact]
+	public void FullThreatStartsTheCountdownOnTheHudAndItsEndFailsTheMission()
+	{
+		session.Run("tap Play");
+		session.Run("wait 5");
+		ThreatMeter threat = GameObject.FindGameObjectWithTag("Player").GetComponent<ThreatMeter>();
+		threat.FullThreatTimerDuration = 3;
+		threat.CurrentThreatValue = threat.MaxThreatValue;
+		session.Run("wait 1");
+		Assert.True(LevelTimer.Instance.IsActive);
+		Assert.True(GameObject.Find("HUDTopPanel").transform.Find("Threat/Timer").gameObject.activeInHierarchy);
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+		session.Run("wait 3");
+		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
+	}
+
+	[Fact]
+	public void ThePauseKeyOpensAndClosesThePauseDialog()
+	{
+		session.Run("tap Play");
+		session.Run("wait 5");
+		session.Run("key Escape");
+		Assert.Contains("panel PauseDialog: PAUSED", shown.ToString());
+		Assert.Equal(0f, Time.timeScale);
+		session.Run("key Escape");
+		session.Run("wait 1");
+		Assert.Null(GameObject.Find("PauseDialog"));
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	// The gun's reticule follows the aim; its sight shows while the player aims.
+	[Fact]
+	public void AimingShowsTheGunsReticuleSight()
+	{
+		session.Run("tap Play");
+		session.Run("wait 5");
+		// Its view stays hidden out of cover (the side view aims by the gun's laser).
+		TargetReticule reticule = UnityEngine.Object.FindObjectsOfType(typeof(UIRoot)).Cast<UIRoot>()
+			.SelectMany(root => root.GetComponentsInChildren<TargetReticule>(true)).Single();
+		Assert.Equal("Reticule Target", reticule.target.name);
+		Assert.False(reticule.sightRoot.activeSelf);
+		session.Run("hold Mouse1");
+		session.Run("wait 1");
+		Assert.True(reticule.sightRoot.activeSelf);
+		session.Run("release Mouse1");
+		session.Run("wait 1");
+		Assert.False(reticule.sightRoot.activeSelf);
+	}
+
+	// A side ready to launch opens its final mission: the mission select picks it, and Start plays it.
+	[Fact]
+	public void ASideReadyToLaunchOffersItsFinalMission()
+	{
+		TutorialWon();
+		LevelFlow.Instance.GetOperationStatusForType(LevelDef.LevelTypes.East).Readiness = LevelOperation.MaxReadiness;
+		PlayMission(null);
+		Assert.Contains("panel MissionSelectMenuPanel: FINAL LOCATION: THE LAUNCH SITE", shown.ToString());
+		Assert.Contains("panel LoadingPanel: East: Launch Site", shown.ToString());
+		Assert.Equal("LEVEL_EAST_FINAL", LevelFlow.Instance.CurrentLevel.Identifier);
+		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
+	}
+}
