@@ -283,15 +283,17 @@ public class BootTests : IDisposable
 		Assert.Contains("panel ScoreIndicator(Clone): +150", shown.ToString());
 	}
 
-	// The debug menu lists the overlays the level's managers registered; the camera's names the
-	// camera the camera manager shows.
+	// The debug menu (the HUD's debug button, with the DebugMenu feature on) lists the overlays the
+	// level's managers registered; the camera's names the camera the camera manager shows.
 	[Fact]
 	public void TheDebugMenusCameraOverlayNamesTheActiveCamera()
 	{
+		Configuration.SetEnabled(Configuration.Features.DebugMenu, true);
 		session.Run("wait 6");
 		session.Run("tap Play");
 		session.Run("wait 5");
-		DebugPanel debug = Assert.IsType<DebugPanel>(DMUIManager.instance.ShowPopup("Debug/DebugMenu"));
+		session.Run("tap Debug");
+		DebugPanel debug = DMUIManager.instance.currentPopup.GetComponent<DebugPanel>();
 		session.Run("frames 1");
 		DebugToggleControl camera = Enumerable.Range(0, debug.gridCellCount)
 			.Select(index => debug.draggableGrid.GetGridCell(index).GetComponent<DebugToggleControl>())

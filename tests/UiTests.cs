@@ -614,6 +614,43 @@ public class UiTests
 		Assert.Equal(1f, Time.timeScale);
 	}
 
+	// With the DebugMenu feature on, Options opens the debug options; skipping the tutorial there
+	// completes it, and the list then offers the east and west missions.
+	[Fact]
+	public void TheDebugOptionsFromOptionsSkipTheTutorial()
+	{
+		Configuration.SetEnabled(Configuration.Features.DebugMenu, true);
+		Tap(Top, "Options");
+		Tap(Top, "Debug");
+		DebugOptionsDialog options = DMUIManager.instance.currentPopup.GetComponent<DebugOptionsDialog>();
+		Engine.Frame();
+		DMUIGridCell skip = options.draggableGrid.GetGridCell(0);
+		Assert.Equal("SKIP TUTORIAL", skip.GetLabel().text);
+
+		UICamera.Tap(skip.gameObject);
+		Engine.Frame();
+		Assert.False(MainMenuPanel.IsTutorialNext());
+		Assert.StartsWith("WIN EAST MISSION", options.draggableGrid.GetGridCell(0).GetLabel().text);
+	}
+
+	// With the DebugMenu feature on, the mission select's debug win completes the selected mission.
+	[Fact]
+	public void TheMissionSelectsDebugWinCompletesTheSelectedMission()
+	{
+		Configuration.SetEnabled(Configuration.Features.DebugMenu, true);
+		LevelDef tutorial = DefinitionManager.GetDefinitions<LevelDef>().Single(level => level.LevelType == LevelDef.LevelTypes.Tutorial);
+		LevelFlow.Instance.DebugCompleteLevel(tutorial, true);
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
+		Tap(Top, "Play");
+		MissionSelectMenuPanel missions = Assert.IsType<MissionSelectMenuPanel>(Top);
+		Press(KeyCode.RightArrow);
+		LevelDef east = SingletonMonoBehaviour<FrontendManager>.instance.GetSelectedMission();
+
+		Tap(missions, "Debug Win");
+		Assert.True(LevelFlow.Instance.IsLevelCompleted(east));
+		Assert.NotSame(east, LevelFlow.Instance.GetNextCampaignLevel(LevelDef.LevelTypes.East));
+	}
+
 	[Fact]
 	public void ScreenSizeScalesTheMenusWithinItsLimits()
 	{

@@ -261,6 +261,7 @@ public class HudTopPanel : DMUIPanel
 
         chargesIndicator.SetActive(false);
         weaponIndicator.SetActive(true);
+        SetChildVisible("Debug", Configuration.IsEnabled(Configuration.Features.DebugMenu));
 
 		// Shown score is campaign plus level score. It is set outright when the panel appears.
 		// Later changes go through targetValue in UpdateScore.
