@@ -21,11 +21,16 @@ public static class BootScene
 	/// <summary>The backend's address (host:port) put in the configuration's ApiUrl at boot; null keeps the shipped one.</summary>
 	public static string ApiHost;
 
+	/// <summary>The analytics service's address (host:port) put in the configuration's AnalyticsConfig.ServiceHost at boot; null keeps the shipped one.</summary>
+	public static string AnalyticsHost;
+
 	public static void Build()
 	{
 		ConfigurationState state = Resources.Load<ConfigurationState>(ConfigurationPath);
 		if (ApiHost != null)
 			state.ApiUrl = ApiHost;
+		if (AnalyticsHost != null)
+			state.AnalyticsConfig.ServiceHost = AnalyticsHost;
 		Add("Configuration").AddComponent<Configuration>().InitialState = state;
 
 		Add("Services").AddComponent<Services>();

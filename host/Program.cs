@@ -9,11 +9,21 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		string scene = args.Length > 0 ? args[0] : BootScene.Name;
-		// The backend stand-in on a free port of this machine; the boot points the game's ApiUrl at it.
+		// The backend stand-in on a free port of this machine, or the running one GAME_SERVER names
+		// (host:port); the boot points the game's ApiUrl at it.
 		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);
-		var server = new GameServer(configuration.ApiKey, configuration.ApiSalt);
-		server.Start(0);
-		BootScene.ApiHost = server.Host;
+		GameServer server = null;
+		BootScene.ApiHost = Environment.GetEnvironmentVariable("GAME_SERVER");
+		if (BootScene.ApiHost == null)
+		{
+			server = new GameServer(configuration.ApiKey, configuration.ApiSalt);
+			server.Start(0);
+			BootScene.ApiHost = server.Host;
+		}
+		// The analytics stand-in beside it, logging what it receives; the boot points the game at it.
+		var analytics = new AnalyticsCollector { Log = Console.Out };
+		analytics.Start(0);
+		BootScene.AnalyticsHost = analytics.Host;
 		Scenes.Register();
 		Application.LoadLevel(scene);
 		var session = new Session(Console.Out);
@@ -32,7 +42,9 @@ public static class Program
 				Console.WriteLine(e.Message);
 			}
 		}
-		server.Stop();
+		if (server != null)
+			server.Stop();
+		analytics.Stop();
 		return 0;
 	}
 }

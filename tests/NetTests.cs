@@ -33,6 +33,7 @@ public class NetTests : IDisposable
 		Engine.Reset();
 		server.Stop();
 		BootScene.ApiHost = null;
+		BootScene.AnalyticsHost = null;
 		if (dataPath != null)
 			Directory.Delete(dataPath, true);
 		if (collector != null)
@@ -391,5 +392,57 @@ public class NetTests : IDisposable
 		session.Run("wait 3");
 		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
 		Assert.IsType<MissionSelectMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+	}
+
+	// The backend outlives a run of the game: a fresh save folder (another console of the player)
+	// boots to the save the server holds.
+	[Fact]
+	public void AFreshSaveFolderLoadsTheSaveTheServerHolds()
+	{
+		Session session = BootToMainMenu(new StringWriter());
+		GameStateManager.scoreModel.SetHighScore(0, 4321);
+		session.Run("tap Options");
+		session.Run("tap Save");
+		session.Run("tap Confirm Button");
+		Until(() => !GameStateManager.Instance.IsPending && GameStateManager.sharedStateModel.GameStateUploaded);
+		Engine.Reset();
+		Directory.Delete(dataPath, true);
+
+		BootToMainMenu(new StringWriter());
+		Assert.Equal(4321, GameStateManager.scoreModel.GetHighScore(0));
+	}
+
+	// Unlinking gives this console a new account: the open account panel shows its code once the
+	// new session brings it.
+	[Fact]
+	public void TheAccountPanelShowsTheNewCodeAfterUnlinking()
+	{
+		Session session = BootToMainMenu(new StringWriter());
+		CounterSpyApiManager api = CounterSpyApiManager.instance;
+		string code = api.verificationCode;
+		session.Run("tap Options");
+		session.Run("tap Online Account");
+		AccountMenuPanel account = Assert.IsType<AccountMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+		Assert.Equal(code, account.GetLabel("Code Label").text);
+		session.Run("tap Unlink");
+		session.Run("tap Confirm Button");
+		Until(() => api.authenticated && api.verificationCode != code);
+		session.Run("frames 1");
+		Assert.Equal(api.verificationCode, account.GetLabel("Code Label").text);
+	}
+
+	// The shipped configuration turns analytics on: started from the boot, the game sends its events
+	// to the service the boot points it at.
+	[Fact]
+	public void AnalyticsStartWithTheGameAndSendToTheServiceTheBootNames()
+	{
+		collector = new AnalyticsCollector();
+		collector.Start(0);
+		BootScene.AnalyticsHost = collector.Host;
+		BootToMainMenu(new StringWriter());
+		Analytics.HeatmapEvent("Aim", Vector3.zero);
+		Engine.Run(6f);
+		Until(() => collector.Events.Count == 1);
+		Assert.Equal("Aim", collector.Events[0].Fields["event_id"]);
 	}
 }

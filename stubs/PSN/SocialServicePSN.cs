@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// The console's network account as the game sees it: the local user (onlineId, signed in
 /// unless fakeSignInState is set), the user's friends, trophies, and the ranking scores posted.
-/// Nothing leaves this machine; trophies and scores are only kept.
+/// Nothing leaves this machine; trophies and scores are only kept (a trophy unlocked is logged).
 /// </summary>
 public class SocialServicePSN : MonoBehaviour
 {
@@ -86,7 +86,10 @@ public class SocialServicePSN : MonoBehaviour
 
 	public void UnlockTrophy(string trophyId)
 	{
-		mTrophies.Add(trophyId);
+		if (mTrophies.Add(trophyId))
+		{
+			Debug.Log("PSN: trophy unlocked: " + trophyId);
+		}
 	}
 
 	public bool IsTrophyUnlocked(string trophyId)

@@ -1,5 +1,7 @@
 // Stand-in for the analytics service the game posts its events to: records every event it is sent.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text.Json;
 
@@ -23,6 +25,11 @@ namespace Server
 
 		private readonly object mLock = new object();
 		private readonly List<Event> mEvents = new List<Event>();
+
+		/// <summary>
+		/// When set, gets a line for each event received: its path and fields by name (the ids and build left out).
+		/// </summary>
+		public TextWriter Log;
 
 		/// <summary>
 		/// A copy of the events recorded so far, in the order they came.
@@ -75,6 +82,13 @@ namespace Server
 			lock (mLock)
 			{
 				mEvents.AddRange(received);
+			}
+			if (Log != null)
+			{
+				foreach (Event item in received)
+				{
+					Log.WriteLine("analytics " + item.Path + ": " + string.Join(", ", item.Fields.Where(f => f.Key != "user_id" && f.Key != "session_id" && f.Key != "build").OrderBy(f => f.Key).Select(f => f.Key + "=" + f.Value)));
+				}
 			}
 			Reply(context, 200, "ok", null, null);
 		}
