@@ -953,8 +953,8 @@ public class WorldTests
 		{
 			Object.FindObjectOfType<ThreatMeter>().CurrentThreatValue = 5;
 			mission.Session.Run("wait 10");
-			Assert.Contains("panel CrawlPopup: DEFCON 1: the threat is at its maximum and the launch countdown runs.", mission.Shown.ToString());
-			Assert.Contains("THREAT LEVEL INCREASED", mission.Shown.ToString());
+			Assert.Contains("panel CrawlPopup: The launch countdown has started. Finish the mission before it reaches zero.", mission.Shown.ToString());
+			Assert.Contains("LAUNCH COUNTDOWN", mission.Shown.ToString());
 		}
 	}
 }
