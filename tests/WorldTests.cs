@@ -945,7 +945,7 @@ public class WorldTests
 		}
 	}
 
-	// Full threat in a mission crawls the shipped help on it over the HUD, which says the threat rose.
+	// Full threat in a mission starts the launch countdown, whose shipped help crawls over the HUD.
 	[Fact]
 	public void FullThreatCrawlsItsHelpOverTheHud()
 	{
