@@ -859,7 +859,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
         AlertState = AlertStates.Alert;
       }
     }
-    // Normal maps to Unalerted; Surprised, Alert and Attacking all map to Alerted.
+    // Normal maps to Normal; Surprised, Alert and Attacking all map to Alert.
     mCharacter.AlertState = (Character.AlertStates)((AlertState == AlertStates.Normal) ? Character.AlertStates.Normal : Character.AlertStates.Alert);
 
     // In Alert the alert path replaces the current path only when one is set. Every other state

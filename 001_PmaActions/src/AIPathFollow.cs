@@ -126,7 +126,7 @@ public class AIPathFollow : AIController.AIFSM.AIState {
     #region State Control
 
     private CSMovement.MoveTypes GetMoveTypeForAlertState() {
-        // This relies on the enum order: Suspicious and anything below it use the normal move
+        // This relies on the enum order: Surprised and anything below it use the normal move
         // type, and everything above uses the alert type.
         if(mAIController.AlertState <= AIController.AlertStates.Surprised) {
             return CurrentPath != null ? CurrentPath.NormalMoveType : DefaultNormalMoveType;

@@ -118,7 +118,7 @@ public class AIRadio : AIController.AIFSM.AIState {
                 return true;
             }
 
-            // Surprise-driven calls are considered only at IdleAlert or below.
+            // Surprise-driven calls are considered only at Alert or below.
             if (mAIController.AlertState <= AIController.AlertStates.Alert && SurprisedState != null && SurprisedState.TotalRadioTriggerValue >= SurpriseRadioTriggerThreshold) {
                 float lTimeSinceLastSurprise = Time.time - SurprisedState.LastSurpriseTime;
                 float lResurpriseThreshold = DelayAfterResurpriseMinorEvent;

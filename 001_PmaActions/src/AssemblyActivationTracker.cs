@@ -179,7 +179,7 @@ public class AssemblyActivationTracker : MonoBehaviour {
 		{
 			AIController ai = mSpawnedChildAI[i];
 			
-			// Counts living tracked AI that reached at least Suspicious and can be respawned.
+			// Counts living tracked AI that reached at least Surprised and can be respawned.
 			if (ai != null && ai.HighestPreviousAlertState >= AIController.AlertStates.Surprised
 			    && ai.CanBeRespawned) 
 			{

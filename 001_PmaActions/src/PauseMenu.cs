@@ -204,7 +204,7 @@ public class PauseMenu : MonoBehaviour {
 
 
         foreach(var feature in enumValues) {
-            // None is skipped here but still counted in the heights above.
+            // Invalid is skipped here but still counted in the heights above.
             if (feature != Configuration.Features.Invalid) {
                 DMGui.Label(lineRect, feature.ToString() + ":");
                 if (DMGui.Button(viewRect, Configuration.IsEnabled(feature) ? "On" : "Off")) {

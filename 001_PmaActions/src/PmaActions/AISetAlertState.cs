@@ -21,7 +21,7 @@ namespace PmaActions
         {
             ai.AlertState = NewAlertState;
 
-            // Depends on enum order: AiAlerted and every state declared after it also add the
+            // Depends on enum order: Alert and every state declared after it also add the
             // Player-tagged object as a target of the AI's senses.
             if (NewAlertState >= AIController.AlertStates.Alert)
             {
