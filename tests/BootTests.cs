@@ -84,15 +84,15 @@ public class BootTests : IDisposable
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.GetNextCampaignLevel().Identifier);
 	}
 
-	// The save finishes loading while a first banner is up, before the frontend waits on the sign-in.
+	// The save waits while a first banner is up, for the sign-in the frontend asks for after the banners.
 	[Fact]
-	public void TheMainMenuFollowsSplashBannersThatOutlastTheSaveLoad()
+	public void TheMainMenuFollowsSplashBannersAndTheSaveLoadsAfterTheSignIn()
 	{
 		var splash = (SplashScreens)UnityEngine.Object.FindObjectOfType(typeof(SplashScreens));
 		splash.splashScreens = new[] { splash.splashScreens[0], splash.splashScreens[0] };
 		splash.CurrentBanner.duration = 4;
 		session.Run("wait 4");
-		Assert.True(GameStateManager.Instance.IsLoaded);
+		Assert.False(GameStateManager.Instance.IsLoaded);
 		Assert.DoesNotContain("panel MainMenuPanel", shown.ToString());
 
 		session.Run("wait 6");

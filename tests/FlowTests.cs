@@ -76,6 +76,8 @@ public class FlowTests
 		states.SetInstance();
 
 		Application.LoadLevel("Frontend");
+		// The frontend asks for the sign-in, which starts the services the save load waits for.
+		SocialManager.instance.WaitUntilSignedIn(signedIn => { });
 		flow = LevelFlow.Instance;
 		flow.LevelStartEvent += (sender, args) => starts.Add(args);
 		Engine.Run(1f);
@@ -504,6 +506,8 @@ public class PersistenceIntegrationFlowTests
 		EconomyDef.ForceUpdateCurrentEconomy();
 
 		Application.LoadLevel("Frontend");
+		// The frontend asks for the sign-in, which starts the services the save load waits for.
+		SocialManager.instance.WaitUntilSignedIn(signedIn => { });
 		// The frontend's objects ask for the level flow as the scene starts.
 		Assert.NotNull(LevelFlow.Instance);
 		Engine.Run(1f);

@@ -300,6 +300,8 @@ public class PmaActionTests
 		saveData.SetInstance();
 		gameState.SetInstance();
 		Application.LoadLevel("Frontend");
+		// The frontend asks for the sign-in, which starts the services the save load waits for.
+		SocialManager.instance.WaitUntilSignedIn(signedIn => { });
 		// The level flow is made when first asked for, and starts in the frontend.
 		Assert.NotNull(LevelFlow.Instance);
 		Engine.Run(1f);

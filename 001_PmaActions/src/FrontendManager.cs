@@ -432,7 +432,7 @@ public class FrontendManager : SingletonMonoBehaviour<FrontendManager>
         // can take longer to run than loading on a fresh game state with no settings.
         // The error will not display until the dialogs are ready (made valid in OnGameStateAlreadyLoaded/OnGameStateLoaded)
         // and the video intro has finished.
-        if (_loadingState == FrontendLoadingState.Loaded || GameStateManager.Instance.IsLoaded || !signedIn) 
+        if (_loadingState == FrontendLoadingState.Loaded || !signedIn) 
         {
             CheckIntroMovie();
         }

@@ -55,22 +55,22 @@ public class SocialManager : SingletonMonoBehaviour<SocialManager>
 		get { return true; }
 	}
 
-	private void Start()
-	{
-		servicesInitialized = SocialServicePSN.instance != null;
-	}
-
+	/// <summary>
+	/// The platform signs its user in when the console starts, before the game asks.
+	/// </summary>
 	public bool SignedIn()
 	{
-		return servicesInitialized && SocialServicePSN.instance.signedIn;
+		return SocialServicePSN.instance.signedIn;
 	}
 
 	/// <summary>
 	/// Calls back once the services have started: at once with the sign-in state, or, with
-	/// waitForSignIn, only when the player is signed in.
+	/// waitForSignIn, only when the player is signed in. The first request starts the services,
+	/// so the frontend's save load, which waits for them, finishes after its sign-in is answered.
 	/// </summary>
 	public void WaitUntilSignedIn(Action<bool> callback, bool waitForSignIn = false)
 	{
+		servicesInitialized = SocialServicePSN.instance != null;
 		StartCoroutine(WaitForSignIn(callback, waitForSignIn));
 	}
 
