@@ -163,11 +163,14 @@ public static class DMGameObject
 	}
 
 	/// <summary>
-	/// Makes a copy of prefab at the scene root.
+	/// Makes a copy of prefab at the scene root. The copy keeps the prefab's name: lookups by
+	/// name find it as they would the prefab.
 	/// </summary>
 	public static GameObject Instantiate(GameObject prefab)
 	{
-		return (GameObject)Object.Instantiate(prefab);
+		GameObject instance = (GameObject)Object.Instantiate(prefab);
+		instance.name = prefab.name;
+		return instance;
 	}
 
 	/// <summary>

@@ -675,10 +675,7 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 	public GameObject InstantiateElement(GameObject prefab)
 	{
 		GameObject parent = this.GetParent(prefab);
-		GameObject element = DMGameObject.Instantiate(parent, prefab);
-		// Elements keep their prefab's name: panels and element lookups go by it.
-		element.name = prefab.name;
-		return element;
+		return DMGameObject.Instantiate(parent, prefab);
 	}
 
 	public void InitReference(string elementName)
