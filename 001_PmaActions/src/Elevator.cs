@@ -244,7 +244,7 @@ public class Elevator : Interactable
 				//If our animation completed then we are open
 				if (IsAnimationFinished())
 				{
-					State = States.Open;
+					State = States.Open;		
 					SendPmaEvent<Elevator>((int)PmaActions.ElevatorEvent.Events.Opened);
 				}
 			}
