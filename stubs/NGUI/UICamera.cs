@@ -25,7 +25,6 @@ public class UICamera : MonoBehaviour
 	public static MouseOrTouch currentTouch;
 
 	static GameObject mSelected;
-	static GameObject mHovered;
 
 	// The object that has the keyboard/controller focus. Changing it sends OnSelect(false) to the old one and
 	// OnSelect(true) to the new one.
@@ -108,31 +107,7 @@ public class UICamera : MonoBehaviour
 		MouseOrTouch touch = new MouseOrTouch();
 		touch.current = target;
 		currentTouch = touch;
-		mHovered = target;
 		Process(touch, true, true);
 		currentTouch = previousTouch;
-	}
-
-	// For the host and tests: the pointer moves onto (isOver) or off the object: OnHover(isOver). Moving onto an
-	// object moves the pointer off the one hovered before.
-	public static void Hover(GameObject target, bool isOver)
-	{
-		if (isOver)
-		{
-			if (mHovered != null && mHovered != target)
-			{
-				Notify(mHovered, "OnHover", false);
-			}
-			mHovered = target;
-			Notify(target, "OnHover", true);
-		}
-		else
-		{
-			if (mHovered == target)
-			{
-				mHovered = null;
-			}
-			Notify(target, "OnHover", false);
-		}
 	}
 }

@@ -7,16 +7,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		private readonly string mMenu;
-
 		public AddComponentMenu(string menuName)
 		{
-			mMenu = menuName;
-		}
-
-		public string componentMenu
-		{
-			get { return mMenu; }
 		}
 	}
 

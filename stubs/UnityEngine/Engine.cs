@@ -10,7 +10,6 @@ namespace UnityEngine
 		static string dataRoot;
 		static string persistentDataPath;
 		static readonly List<string> scenes = new List<string>();
-		static readonly List<string> openedUrls = new List<string>();
 
 		/// <summary>The game's data folder (Resources/, StreamingAssets/): `001_PmaActions` of the repository,
 		/// found upward from the program's folder or the current folder, unless set.</summary>
@@ -67,12 +66,6 @@ namespace UnityEngine
 		public static RuntimePlatform Platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
 		public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
-
-		/// <summary>Every URL passed to Application.OpenURL (nothing is opened).</summary>
-		public static List<string> OpenedUrls
-		{
-			get { return openedUrls; }
-		}
 
 		/// <summary>Set once Application.Quit was called.</summary>
 		public static bool QuitRequested { get; internal set; }
@@ -142,7 +135,6 @@ namespace UnityEngine
 			Application.Reset();
 			scenes.Clear();
 			SceneBuilder = null;
-			openedUrls.Clear();
 			QuitRequested = false;
 			Platform = RuntimePlatform.LinuxPlayer;
 			SystemLanguage = SystemLanguage.English;

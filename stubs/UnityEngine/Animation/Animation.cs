@@ -23,8 +23,6 @@ namespace UnityEngine
 		[SerializeField]
 		private bool playAutomatically = true;
 
-		// The instance id this component had when it woke; a copy has another id, so it wakes by itself.
-		private int mAwakeId;
 		private static readonly List<Animation> sAwake = new List<Animation>();
 
 		private readonly List<AnimationState> mStates = new List<AnimationState>();
@@ -233,7 +231,7 @@ namespace UnityEngine
 				Animation awake = sAwake[i];
 				if (awake == null || !awake.enabled || !awake.gameObject.activeInHierarchy)
 				{
-					awake.mAwakeId = 0;
+					awake.awakeId = 0;
 					sAwake.RemoveAt(i);
 				}
 			}
@@ -268,13 +266,8 @@ namespace UnityEngine
 			sAwake.Clear();
 		}
 
-		internal override void Wake()
+		internal override void Woken()
 		{
-			if (mAwakeId == GetInstanceID() || !enabled || Scene.deferDepth > 0 || gameObject.isAsset || !gameObject.activeInHierarchy)
-			{
-				return;
-			}
-			mAwakeId = GetInstanceID();
 			sAwake.Add(this);
 			if (playAutomatically && defaultClip != null)
 			{

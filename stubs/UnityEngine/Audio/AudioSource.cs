@@ -10,8 +10,6 @@ namespace UnityEngine
 		// Seconds left of each sound started with PlayOneShot.
 		private readonly List<float> mOneShots = new List<float>();
 
-		// The instance id this source had when it woke (a copy has another id, so it wakes by itself).
-		private int mAwakeId;
 		private static readonly List<AudioSource> sAwake = new List<AudioSource>();
 
 		private float mVolume = 1f;
@@ -121,7 +119,7 @@ namespace UnityEngine
 					{
 						awake.StopPlayback();
 					}
-					awake.mAwakeId = 0;
+					awake.awakeId = 0;
 					sAwake.RemoveAt(i);
 				}
 			}
@@ -142,13 +140,8 @@ namespace UnityEngine
 
 		// Unity plays a playOnAwake source with a clip when it wakes: when it is enabled on an active object
 		// outside a scene build, and again after being put away.
-		internal override void Wake()
+		internal override void Woken()
 		{
-			if (mAwakeId == GetInstanceID() || !enabled || Scene.deferDepth > 0 || gameObject.isAsset || !gameObject.activeInHierarchy)
-			{
-				return;
-			}
-			mAwakeId = GetInstanceID();
 			sAwake.Add(this);
 			if (playOnAwake && clip != null)
 			{

@@ -39,11 +39,6 @@ namespace UnityEngine
 			get { return Engine.SystemLanguage; }
 		}
 
-		public static string unityVersion
-		{
-			get { return "4.6.9f1"; }
-		}
-
 		public static string dataPath
 		{
 			get { return Engine.DataRoot; }
@@ -91,11 +86,6 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name)
 		{
 			Request(name, true);
-		}
-
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			return Request(name, false);
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
@@ -150,9 +140,9 @@ namespace UnityEngine
 			Engine.QuitRequested = true;
 		}
 
+		// Nothing is opened here.
 		public static void OpenURL(string url)
 		{
-			Engine.OpenedUrls.Add(url);
 		}
 
 		internal static void Reset()

@@ -21,8 +21,20 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>An engine component (not a script) waking on an active object: Animation and AudioSource start to play.</summary>
-		internal virtual void Wake()
+		// The instance id this component had when it woke; a copy has another id, so it wakes by itself.
+		internal int awakeId;
+
+		/// <summary>An engine component (not a script) waking on an active object, once until put away: Animation
+		/// and AudioSource start to play.</summary>
+		internal void Wake()
+		{
+			if (awakeId == GetInstanceID() || !enabled || Scene.deferDepth > 0 || gameObject.isAsset || !gameObject.activeInHierarchy)
+				return;
+			awakeId = GetInstanceID();
+			Woken();
+		}
+
+		internal virtual void Woken()
 		{
 		}
 	}

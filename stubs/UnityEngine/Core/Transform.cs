@@ -52,12 +52,6 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotationValue.eulerAngles; }
-			set { localRotationValue = Quaternion.Euler(value); }
-		}
-
 		public Vector3 lossyScale
 		{
 			get { return (object)parentTransform == null ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue); }
@@ -88,11 +82,6 @@ namespace UnityEngine
 				Matrix4x4 local = Matrix4x4.TRS(localPositionValue, localRotationValue, localScaleValue);
 				return (object)parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
 			}
-		}
-
-		public Matrix4x4 worldToLocalMatrix
-		{
-			get { return localToWorldMatrix.inverse; }
 		}
 
 		public Vector3 TransformPoint(Vector3 position)
@@ -171,13 +160,6 @@ namespace UnityEngine
 				localRotationValue = localRotationValue * q;
 			else
 				rotation = q * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 
 		public void LookAt(Transform target)
@@ -292,12 +274,6 @@ namespace UnityEngine
 				if ((object)t == (object)parent)
 					return true;
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in children.ToArray())
-				child.parent = null;
 		}
 
 		public IEnumerator GetEnumerator()

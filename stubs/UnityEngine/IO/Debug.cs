@@ -74,11 +74,6 @@ namespace UnityEngine
 		{
 		}
 
-		public static bool isDebugBuild
-		{
-			get { return true; }
-		}
-
 		private static string Text(object message)
 		{
 			return message == null ? "Null" : message.ToString();

@@ -35,12 +35,6 @@ namespace UnityEngine
 			Input.fedAxes[name] = value;
 		}
 
-		// Mouse position in pixels, origin at the bottom left of the screen.
-		public static void SetMousePosition(Vector3 position)
-		{
-			Input.fedMousePosition = position;
-		}
-
 		public static void SetMouseButton(int button, bool down)
 		{
 			SetKey(KeyCode.Mouse0 + button, down);

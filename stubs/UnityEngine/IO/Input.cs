@@ -80,11 +80,6 @@ namespace UnityEngine
 			return buttons.Contains(buttonName) && !lastButtons.Contains(buttonName);
 		}
 
-		public static bool GetButtonUp(string buttonName)
-		{
-			return !buttons.Contains(buttonName) && lastButtons.Contains(buttonName);
-		}
-
 		// The fed value when it is not 0, otherwise -1/0/+1 from the axis keys (no smoothing).
 		// No smoothing here, so the raw value is the same as GetAxis.
 		public static float GetAxisRaw(string axisName)
@@ -116,19 +111,9 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static bool GetMouseButton(int button)
-		{
-			return GetKey(KeyCode.Mouse0 + button);
-		}
-
 		public static bool GetMouseButtonDown(int button)
 		{
 			return GetKeyDown(KeyCode.Mouse0 + button);
-		}
-
-		public static bool GetMouseButtonUp(int button)
-		{
-			return GetKeyUp(KeyCode.Mouse0 + button);
 		}
 
 		public static Vector3 mousePosition

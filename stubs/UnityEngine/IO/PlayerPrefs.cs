@@ -95,12 +95,6 @@ namespace UnityEngine
 			return prefs.@int.ContainsKey(key) || prefs.@float.ContainsKey(key) || prefs.@string.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			Remove(key);
-			Save();
-		}
-
 		public static void DeleteAll()
 		{
 			store = new Store();

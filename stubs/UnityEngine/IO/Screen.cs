@@ -36,18 +36,6 @@ namespace UnityEngine
 
 		public static bool lockCursor { get; set; }
 
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			SetSize(width, height);
-		}
-
-		// For the host and tests.
-		internal static void SetSize(int width, int height)
-		{
-			screenWidth = width;
-			screenHeight = height;
-		}
-
 		// For Engine.Reset.
 		internal static void Reset()
 		{

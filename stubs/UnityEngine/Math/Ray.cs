@@ -24,11 +24,6 @@ namespace UnityEngine
 			set { mDirection = value.normalized; }
 		}
 
-		public Vector3 GetPoint(float distance)
-		{
-			return mOrigin + mDirection * distance;
-		}
-
 		public override string ToString()
 		{
 			return string.Format("Origin: {0}, Dir: {1}", mOrigin, mDirection);
