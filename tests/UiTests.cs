@@ -69,6 +69,8 @@ public class UiTests
 				Boot(state, keyboard);
 			}
 			new GameObject("DMUIManager").AddComponent<DMUIManager>();
+			// The menus' UI root, which the frontend scales to the screen size setting.
+			Object.Instantiate(Resources.Load<GameObject>("UI/Roots/GUIRoot"));
 			GameObject frontend = new GameObject("FrontendManager");
 			frontend.SetActive(false);
 			FrontendManager manager = frontend.AddComponent<FrontendManager>();

@@ -556,13 +556,14 @@ public class FrontendManager : SingletonMonoBehaviour<FrontendManager>
         _movieState = FrontendMovieState.Finished;
 
         // Intro movie was finished, so test if the game state was loaded, and if so, then do OnFinishedLoading else wait for OnGameStateAlreadyLoaded
+        bool loaded = _loadingState == FrontendLoadingState.Loaded;
         FinishLoading();
 
-        if (_loadingState == FrontendLoadingState.Loaded)
+        if (loaded)
         {
             ShowInitialMenu();
         }
-        else
+        else if (_loadingState != FrontendLoadingState.Loaded)
         {
             ShowLoadingScreen();
         }
