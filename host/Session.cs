@@ -59,7 +59,7 @@ public class Session
 			Step();
 			break;
 		case "tap":
-			UICamera.Tap(FindUI(argument));
+			UICamera.QueueTap(FindUI(argument));
 			Step();
 			break;
 		case "goto":

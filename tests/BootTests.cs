@@ -184,7 +184,11 @@ public class BootTests : IDisposable
 		Assert.Equal(7, gun.CurrentAmmo);
 		Assert.Equal("31", hud.Find("Weapon/Ammo").GetComponent<UILabel>().text);
 		session.Run("release Mouse1");
-		// The HUD's weapon button opens the weapon selector.
+		// The HUD's reload button reloads the clip; its weapon button opens the weapon selector.
+		session.Run("wait 1");
+		session.Run("tap Reload");
+		session.Run("wait 3");
+		Assert.Equal(8, gun.CurrentAmmo);
 		session.Run("tap Weapons");
 		Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/WeaponSelectorPanel"));
 

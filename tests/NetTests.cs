@@ -386,7 +386,8 @@ public class NetTests : IDisposable
 		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
 
 		session.Run("tap Play");
-		Until(() => shown.ToString().Contains("panel NewRivalBannerPanel"));
+		Until(() => GameObject.Find("NewRivalBannerPanel") != null);
+		session.Run("frames 1");
 		Assert.Contains("panel NewRivalBannerPanel: NEW RIVAL | Near Friend      1,200", shown.ToString());
 		Assert.Equal("Near Friend", GameStateManager.scoreModel.Rival.displayName);
 		session.Run("wait 3");

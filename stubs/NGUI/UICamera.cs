@@ -110,4 +110,23 @@ public class UICamera : MonoBehaviour
 		Process(touch, true, true);
 		currentTouch = previousTouch;
 	}
+
+	static GameObject sQueuedTap;
+
+	// For the host: a tap that the UI camera delivers in the next frame's Update, where a device's touches reach
+	// the UI, so what a button's handler starts (a simulated button press) is read in that frame.
+	public static void QueueTap(GameObject target)
+	{
+		sQueuedTap = target;
+	}
+
+	void Update()
+	{
+		GameObject target = sQueuedTap;
+		sQueuedTap = null;
+		if (target != null)
+		{
+			Tap(target);
+		}
+	}
 }
