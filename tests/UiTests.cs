@@ -32,6 +32,12 @@ public class UiTests
 			System.Threading.Thread.Sleep(1);
 		}
 		Assert.Equal(SharedStateMode.Offline, GameStateManager.Instance.CurrentSharedStateMode);
+		// The main menu shows that the backend is out of reach (once a run: FrontendManager keeps the
+		// network state it has shown); OK closes it.
+		if (DMUIManager.instance.currentPopupPanel is ConfirmDialog)
+		{
+			Tap(DMUIManager.instance.currentPopupPanel, "Confirm Button");
+		}
 	}
 
 	// The application starts into the frontend with the shipped configuration, changed first by
@@ -41,8 +47,9 @@ public class UiTests
 		Engine.Reset();
 		built.Clear();
 		Engine.DataRoot = DataRoot();
-		// A fresh start of the application: nothing launched from this frontend yet.
+		// A fresh start of the application: nothing launched from this frontend yet, no dialog up.
 		typeof(FrontendManager).GetField("_launching", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+		typeof(ConfirmDialog).GetField("mbActive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		string dataPath = Path.Combine(Path.GetTempPath(), "ui-tests-" + System.Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Engine.PersistentDataPath = dataPath;
@@ -208,6 +215,47 @@ public class UiTests
 		Assert.Contains(TutorialScene, built);
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
 		Assert.Equal(LevelFlowCampaignStates.Active, LevelFlow.Instance.CampaignState);
+	}
+
+	[Fact]
+	public void PlayAfterTheTutorialWasQuitStartsItAgain()
+	{
+		// The game is quit in the tutorial and started again on its save: the campaign runs, with
+		// the tutorial still next.
+		Tap(Top, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+		string save = Engine.PersistentDataPath;
+		Launch(state => Engine.PersistentDataPath = save);
+		Assert.Equal(LevelFlowCampaignStates.Active, LevelFlow.Instance.CampaignState);
+
+		Tap(Top, "Play");
+		RunUntil(() => built.Contains(TutorialScene));
+		Assert.Contains(TutorialScene, built);
+	}
+
+	[Fact]
+	public void ABadSaveAtLaunchAsksWhatToDoTryAgainReadsItAsItWasAndRestartStartsANewGame()
+	{
+		Launch(state =>
+		{
+			PlayerPrefs.SetString("SaveData1", "{\"Shared\":\"[{");
+			PlayerPrefs.Save();
+		});
+		ConfirmDialog dialog = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+		Assert.Equal(DMUIElement.GetUpperString("GAME_STATE_LOAD_ERROR"), dialog.titleLabel.text);
+
+		// Its buttons take input after a moment. Try again reads the save again, still as it was.
+		Engine.Run(3f);
+		Tap(dialog, "Confirm Button");
+		Engine.Run(1f);
+		Assert.False(GameStateManager.Instance.IsGameStateLoadValid);
+		dialog = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
+
+		// Restart: a new game.
+		Engine.Run(3f);
+		Tap(dialog, "Button3");
+		Assert.True(GameStateManager.Instance.IsValidSaveStateLoad);
+		Assert.Null(DMUIManager.instance.currentPopupPanel);
 	}
 
 	[Fact]

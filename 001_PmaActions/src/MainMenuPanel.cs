@@ -5,6 +5,7 @@ using UnityEngine;
 /// mission of a new one: the tutorial is loaded straight away, any other mission goes through the
 /// mission select. The other entries (options, collectables, leaderboards, profile) are menu item
 /// actions of the view. The entries that need a loaded save stay disabled until it has loaded.
+/// A running campaign whose tutorial is still next (it was quit) starts it again, as a new one.
 /// </summary>
 public class MainMenuPanel : FrontendPanel
 {
@@ -18,6 +19,7 @@ public class MainMenuPanel : FrontendPanel
 	public FrontendMenuItem[] saveMenuItems = new FrontendMenuItem[0];
 
 	private bool _menuItemsEnabled = false;
+	private bool _checkedForErrors = false;
 
 	public static bool IsTutorialNext()
 	{
@@ -39,6 +41,19 @@ public class MainMenuPanel : FrontendPanel
 			_menuItemsEnabled = true;
 		}
 		ApplyMenuItemsEnabled();
+	}
+
+	/// <summary>
+	/// Once the menu is up, the errors of the load (a bad save, an unreachable backend, a save
+	/// conflict) show their dialogs; from then on FrontendManager shows them as they come.
+	/// </summary>
+	private void LateUpdate()
+	{
+		if (!_checkedForErrors)
+		{
+			_checkedForErrors = true;
+			FrontendManager.instance.CheckForErrors();
+		}
 	}
 
 	public void EnableMenuItems(bool enable)
@@ -83,7 +98,7 @@ public class MainMenuPanel : FrontendPanel
 
 	private void OnPlayPressed(GameObject button)
 	{
-		if (LevelFlow.Instance.CampaignState == LevelFlowCampaignStates.Active)
+		if (LevelFlow.Instance.CampaignState == LevelFlowCampaignStates.Active && !IsTutorialNext())
 		{
 			ContinueCampaign();
 		}
