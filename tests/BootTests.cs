@@ -195,8 +195,8 @@ public class BootTests : IDisposable
 
 	// The tutorial is won by its goals, running and then jumping (each told as it is met): the won
 	// banner shows, and the level ends in the frontend with the tutorial completed and its results.
-	// From the main menu, Play then goes through the mission select and the loadout to the next
-	// mission.
+	// The briefing's narrative then goes on to the mission select, and through the loadout to the
+	// next mission.
 	[Fact]
 	public void WinningTheTutorialShowsItsResultsAndPlayGoesThroughMissionSelectAndLoadoutToTheNextMission()
 	{
@@ -225,7 +225,7 @@ public class BootTests : IDisposable
 		Assert.Equal(0.1f, social.GetAchievementProgress("ACH_ON_TARGET"), 3);
 		Assert.False(social.IsAchievementComplete("ACH_FIRST_STRIKE"));
 
-		// Continue skips the count to the mission's reward, then steps on to the main menu.
+		// Continue skips the count to the mission's reward, then steps on to the briefing.
 		session.Run("tap Continue");
 		session.Run("wait 2");
 		Assert.Contains("panel MissionCompleteNewMenuPanel: MISSION SUCCESSFUL | LocalPlayer | 0 | $1,000", shown.ToString());
@@ -233,10 +233,12 @@ public class BootTests : IDisposable
 		session.Run("wait 3");
 		session.Run("tap Continue");
 		session.Run("wait 3");
-		Assert.Contains("panel MainMenuPanel: PLAY", shown.ToString());
-		session.Run("tap Play");
+		// The briefing raises the tutorial's closing narrative; its end goes on to the mission select.
+		Assert.Contains("panel NarrativePanel: Training is over", shown.ToString());
+		session.Run("tap ContinueButton");
 		session.Run("wait 2");
 		Assert.Contains("panel MissionSelectMenuPanel: CHOOSE YOUR NEXT MISSION", shown.ToString());
+		Assert.Null(GameObject.Find("MissionBriefingMenuPanel"));
 		session.Run("tap West");
 		session.Run("wait 1");
 		session.Run("tap Start");

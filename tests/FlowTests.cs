@@ -700,5 +700,10 @@ public class MissionResultsTests : System.IDisposable
 		Assert.Contains("panel LaunchDataCompleteBannerPanel: LAUNCH PLAN DOCUMENT 1 COMPLETE", shown.ToString());
 		session.Run("wait 3");
 		Assert.Null(GameObject.Find("LaunchDataCompleteBannerPanel"));
+
+		// Continue goes on to the briefing, which raises the document's narrative.
+		session.Run("tap Continue");
+		session.Run("wait 1");
+		Assert.Contains("panel NarrativePanel: The first launch document is complete.", shown.ToString());
 	}
 }

@@ -340,7 +340,7 @@ public override void ElementShowing()
 		}
     }
 	
-	private static void ShowNextMenu()
+	public static void ShowNextMenu()
 	{
 		// If we just played a tutorial mission, don't show leaderboards.
 		bool isTutorialLevel = false;
