@@ -331,7 +331,7 @@ public class BootTests : IDisposable
 			Assert.Contains("panel PickupPopup: RUNNING: DONE", shown.ToString());
 			mobile.Run("swipe UpRight");
 			mobile.Run("wait 12");
-			foreach (string line in new[] { "tap Continue", "tap Continue", "wait 8", "tap ContinueButton", "tap Continue", "tap Play", "wait 3", "tap ContinueButton" })
+			foreach (string line in new[] { "tap Continue", "tap Continue", "wait 8", "tap ContinueButton", "tap Continue", "wait 2", "tap ContinueButton", "wait 3", "tap ContinueButton" })
 				mobile.Run(line);
 			Assert.Contains("panel MobileMissionSelectMenuPanel: MISSION | 1 | 2 | 3 | 4 | 5 | Radar Station | START", shown.ToString());
 
