@@ -59,7 +59,9 @@ public class Session
 			Step();
 			break;
 		case "tap":
+			// The frame the UI camera delivers it in, then one to show what it did.
 			UICamera.QueueTap(FindUI(argument));
+			Step();
 			Step();
 			break;
 		case "goto":
