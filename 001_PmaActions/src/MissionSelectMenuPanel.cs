@@ -1029,7 +1029,7 @@ public class MissionSelectMenuPanel : FrontendPanel
 			HelpEventsModel.Show( HelpEvents.LaunchReadinessMaxEast );
 		}
 		else if (readinessValueWest >= 100) {
-			HelpEventsModel.Show( HelpEvents.LaunchReadinessMaxEast );
+			HelpEventsModel.Show( HelpEvents.LaunchReadinessMaxWest );
 		}
 		else if (readinessValueEast >= 75 && readinessValueEast >= readinessValueWest) {
 			HelpEventsModel.Show( HelpEvents.LaunchReadinessHighEast );
