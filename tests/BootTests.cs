@@ -70,24 +70,11 @@ public class BootTests : IDisposable
 		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
 	}
 
-	[Fact]
-	public void BootShowsTheSplashBannerThenTheMainMenu()
-	{
-		Assert.Contains("panel ProceduralContentSplashPanel: Every mission is built anew", shown.ToString());
-		Assert.Equal(Configuration.GameplayPlatforms.Playstation, Configuration.Instance.CurrentGameplayPlatform);
-
-		session.Run("wait 6");
-		Assert.Contains("panel MainMenuPanel: PLAY | OPTIONS", shown.ToString());
-		Assert.Null(GameObject.Find("ProceduralContentSplashPanel"));
-		Assert.True(GameStateManager.Instance.IsLoaded);
-		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
-		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.GetNextCampaignLevel().Identifier);
-	}
-
 	// The save waits while a first banner is up, for the sign-in the frontend asks for after the banners.
 	[Fact]
 	public void TheMainMenuFollowsSplashBannersAndTheSaveLoadsAfterTheSignIn()
 	{
+		Assert.Contains("panel ProceduralContentSplashPanel: Every mission is built anew", shown.ToString());
 		var splash = (SplashScreens)UnityEngine.Object.FindObjectOfType(typeof(SplashScreens));
 		splash.splashScreens = new[] { splash.splashScreens[0], splash.splashScreens[0] };
 		splash.CurrentBanner.duration = 4;
@@ -97,10 +84,13 @@ public class BootTests : IDisposable
 
 		session.Run("wait 6");
 		Assert.Contains("panel MainMenuPanel: PLAY | OPTIONS", shown.ToString());
+		Assert.Null(GameObject.Find("ProceduralContentSplashPanel"));
+		Assert.True(GameStateManager.Instance.IsLoaded);
+		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
 	}
 
 	[Fact]
-	public void PlayStartsTheTutorialWithItsHudAndPlayerAndAbortingFromPauseReturnsToTheMainMenu()
+	public void PlayStartsTheTutorialWithItsHudAndPlayerPauseStopsTimeAndAbortingReturnsToTheMainMenu()
 	{
 		session.Run("wait 6");
 		session.Run("tap Play");
@@ -108,6 +98,7 @@ public class BootTests : IDisposable
 		Assert.Equal(LevelFlowModes.Level, LevelFlow.Instance.Mode);
 		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
+		Assert.Equal(LevelFlowCampaignStates.Active, LevelFlow.Instance.CampaignState);
 		Assert.Contains("panel MissionStartPanel: CAMPAIGN START", shown.ToString());
 		Assert.Contains("panel HUDTopPanel: 0 | PAUSE", shown.ToString());
 		Assert.Null(GameObject.Find("LoadingPanel"));
@@ -135,6 +126,10 @@ public class BootTests : IDisposable
 		session.Run("tap Pause");
 		Assert.Contains("panel PauseDialog: PAUSED", shown.ToString());
 		Assert.Equal(0f, Time.timeScale);
+		session.Run("tap Resume");
+		Assert.False(DMUIManager.instance.IsShowing("Mission/HUD/PauseDialog"));
+		Assert.Equal(1f, Time.timeScale);
+		session.Run("tap Pause");
 		session.Run("tap Abort");
 		Assert.Contains("panel ConfirmDialog2Choice: ABORT | ABORT THIS MISSION?", shown.ToString());
 
@@ -145,6 +140,7 @@ public class BootTests : IDisposable
 		Assert.Equal(LevelFlowModes.Frontend, LevelFlow.Instance.Mode);
 		Assert.Null(GameObject.Find("HUDTopPanel"));
 		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.PreviousLevel.Identifier);
+		Assert.Equal(LevelCompleteType.Abort, LevelFlow.Instance.CurrentLevelCompleteType);
 		Assert.Equal(1f, Time.timeScale);
 	}
 

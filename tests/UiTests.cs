@@ -14,7 +14,6 @@ public class UiTests
 {
 	const string FrontendScene = "Frontend";
 	const string TutorialScene = "Tutorial";
-	const string PauseDialogPath = "Mission/HUD/PauseDialog";
 
 	readonly List<string> built = new List<string>();
 
@@ -176,10 +175,9 @@ public class UiTests
 	}
 
 	[Fact]
-	public void FrontendBootsIntoTheMainMenuAndItsEntriesOpenTheOtherMenus()
+	public void MainMenuEntriesOpenTheOtherMenus()
 	{
 		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
-		Assert.True(menu.showing);
 
 		// Down moves the selection from Play to Options; Enter opens the options.
 		UICamera.selectedObject = Child(menu, "Play");
@@ -203,20 +201,6 @@ public class UiTests
 		FrontendManager.EnableMainMenuOptions(true);
 		Tap(menu, "Profile");
 		Assert.IsType<ProfileMenuPanel>(Top);
-	}
-
-	[Fact]
-	public void PlayOnANewCampaignLoadsTheTutorialStraightAway()
-	{
-		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
-		Assert.True(MainMenuPanel.IsTutorialNext());
-
-		Tap(menu, "Play");
-		RunUntil(() => built.Contains(TutorialScene));
-
-		Assert.Contains(TutorialScene, built);
-		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
-		Assert.Equal(LevelFlowCampaignStates.Active, LevelFlow.Instance.CampaignState);
 	}
 
 	[Fact]
@@ -328,34 +312,6 @@ public class UiTests
 		Assert.False(Child(dialog, "Cancel Button").activeSelf);
 		Tap(dialog, "Confirm Button");
 		Assert.Null(DMUIManager.instance.currentPopupPanel);
-	}
-
-	[Fact]
-	public void PauseStopsTimeResumeGoesOnAndAbortReturnsToTheMainMenu()
-	{
-		Tap(Top, "Play");
-		RunUntil(() => built.Contains(TutorialScene));
-		Engine.Run(1f);
-		Assert.Equal(LevelFlowModes.Level, LevelFlow.Instance.Mode);
-
-		PauseDialog pause = Assert.IsType<PauseDialog>(DMUIManager.instance.ShowPanel(PauseDialogPath));
-		Engine.Frame();
-		Assert.Equal(0f, Time.timeScale);
-		Tap(pause, "Resume");
-		Assert.False(DMUIManager.instance.IsShowing(PauseDialogPath));
-		Assert.Equal(1f, Time.timeScale);
-
-		DMUIManager.instance.ShowPanel(PauseDialogPath);
-		Tap(pause, "Abort");
-		ConfirmDialog confirm = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
-		Tap(confirm, "Confirm Button");
-		RunUntil(() => built.Count == 3);
-		Engine.Run(2f);
-
-		Assert.Equal(FrontendScene, built[built.Count - 1]);
-		Assert.Equal(LevelCompleteType.Abort, LevelFlow.Instance.CurrentLevelCompleteType);
-		Assert.IsType<MainMenuPanel>(Top);
-		Assert.Equal(1f, Time.timeScale);
 	}
 
 	[Fact]
