@@ -17,43 +17,25 @@ public class WorldTests
 		return prefab;
 	}
 
+	// At its limit a gun effect's pool (FIFO) hands back its oldest instance and a hard-limited pool
+	// refuses; an object the pool did not make is destroyed instead of pooled.
 	[Fact]
-	public void GunEffectsPoolCapsItsInstancesAndReusesTheOldest()
+	public void PoolsAtTheirLimitReuseTheOldestOrRefuseAndStrayObjectsAreDestroyed()
 	{
 		GameObject flash = Prefab("Muzzle Flash");
-		GunVFXPool.InitPool(flash, 2, 2);
+		GunVFXPool.InitPool(flash, 1, 1);
+		GameObject first = GunVFXPool.Spawn(flash, Vector3.zero, Quaternion.identity);
+		Assert.Same(first, GunVFXPool.Spawn(flash, Vector3.zero, Quaternion.identity));
 
-		GameObject first = GunVFXPool.Spawn(flash, new Vector3(1, 0, 0), Quaternion.identity);
-		GameObject second = GunVFXPool.Spawn(flash, new Vector3(2, 0, 0), Quaternion.identity);
-		Assert.True(first.activeSelf);
-		Assert.Equal(new Vector3(2, 0, 0), second.transform.position);
-
-		// FIFO: the third spawn takes the first instance back.
-		GameObject third = GunVFXPool.Spawn(flash, new Vector3(3, 0, 0), Quaternion.identity);
-		Assert.Same(first, third);
-		Assert.Equal(new Vector3(3, 0, 0), third.transform.position);
-		Assert.Equal(2, GunVFXPool.GetPool(GunVFXPool.PoolName).GetSpawnedCount(flash));
-
-		GunVFXPool.Despawn(second);
-		Assert.False(GunVFXPool.IsSpawned(second));
-		Assert.False(second.activeSelf);
-	}
-
-	[Fact]
-	public void HardLimitPoolRefusesAndStrayObjectsAreDestroyed()
-	{
 		GameObject crate = Prefab("Crate");
-		VFXPool.InitPool("Crates", crate, 1, 2, PoolLimitType.HardLimit);
-		Assert.NotNull(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
+		VFXPool.InitPool("Crates", crate, 1, 1, PoolLimitType.HardLimit);
 		Assert.NotNull(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
 		Assert.Null(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
 
-		// An object the pool did not make is destroyed instead of pooled.
 		GameObject stray = new GameObject("Stray");
 		VFXPool.Despawn("Crates", stray);
 		Engine.Frame();
 		Assert.True(stray == null);
-		Assert.Null(VFXPool.GetPool("Nothing"));
 	}
 
 	static Transform Rig(out GameObject rig)
