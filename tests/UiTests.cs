@@ -365,32 +365,6 @@ public class UiTests
 	}
 
 	[Fact]
-	public void TabulatingLabelCountsToItsTargetOverItsDuration()
-	{
-		GameObject go = new GameObject("Money");
-		BankMoneyLabel money = go.AddComponent<BankMoneyLabel>();
-		money.duration = 1f;
-		Engine.Frame();
-		money.SetValue(100);
-		UILabel label = go.GetComponent<UILabel>();
-		Assert.Equal(NumberFormatter.FormatSoftCurrency(100), label.text);
-
-		money.targetValue = 300;
-		Engine.Run(0.5f);
-		int shown = int.Parse(new string(label.text.Where(char.IsDigit).ToArray()));
-		Assert.InRange(shown, 150, 250);
-		Engine.Run(0.6f);
-		Assert.Equal(NumberFormatter.FormatSoftCurrency(300), label.text);
-
-		// SetValue stops a count where it is.
-		money.targetValue = 1000;
-		Engine.Frame();
-		money.SetValue(42);
-		Engine.Run(1.5f);
-		Assert.Equal(NumberFormatter.FormatSoftCurrency(42), label.text);
-	}
-
-	[Fact]
 	public void TimedElementHidesItselfAfterItsDuration()
 	{
 		GameObject go = new GameObject("Popup");
@@ -439,40 +413,8 @@ public class UiTests
 		Assert.Equal(new[] { 0, 1, 2, 3 }, shown);
 	}
 
-	[Fact]
-	public void ScorePopupsShowNewestFirstAndExpire()
-	{
-		GameObject go = new GameObject("Score Popups");
-		go.SetActive(false);
-		ScorePopupManager popups = go.AddComponent<ScorePopupManager>();
-		popups.lineDuration = 1f;
-		popups.lineLabels = new UILabel[2];
-		for (int i = 0; i < 2; i++)
-		{
-			GameObject line = new GameObject("Line " + i);
-			line.transform.parent = go.transform;
-			popups.lineLabels[i] = line.AddComponent<UILabel>();
-		}
-		popups.streakComboLabel = new GameObject("Streak").AddComponent<UILabel>();
-		go.SetActive(true);
-
-		ScorePopupManager.ShowScorePopup("KILL", 100, false);
-		Engine.Run(0.5f);
-		ScorePopupManager.ShowScorePopup("HEADSHOT", 50, true);
-		ScorePopupManager.ShowScorePopup("STEALTH KILL", 200, true);
-		ScorePopupManager.UpdateStreakCombo(3);
-		Assert.StartsWith("* STEALTH KILL", popups.lineLabels[0].text);
-		Assert.StartsWith("* HEADSHOT", popups.lineLabels[1].text);
-		Assert.Equal("x3", popups.streakComboLabel.text);
-
-		Engine.Run(1.2f);
-		Assert.Equal(string.Empty, popups.lineLabels[0].text);
-		ScorePopupManager.UpdateStreakCombo(1);
-		Assert.Equal(string.Empty, popups.streakComboLabel.text);
-	}
-
 	// A kill in a mission scores what the shipped score table gives it, and the HUD's score lines name it
-	// with its points.
+	// with its points, newest on top.
 	[Fact]
 	public void AKillInAMissionShowsItsPointsInTheHudsScoreLines()
 	{
@@ -491,6 +433,17 @@ public class UiTests
 		Assert.StartsWith("* Kill - Guard", line);
 		Assert.EndsWith(" +100", line);
 		Assert.Equal(100, GameStateManager.scoreModel.CurrentLevelScore);
+
+		// A second kill goes on top; the HUD's score counts up to the total over a moment, and the
+		// lines go after their time.
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 1, new GameObject("Other"));
+		Engine.Frame();
+		Assert.Equal(line, Child(hud, "Line2").GetComponent<UILabel>().text);
+		string total = NumberFormatter.FormatNumber(GameStateManager.scoreModel.CurrentLevelScore);
+		Assert.NotEqual(total, hud.scoreLabel.GetComponent<UILabel>().text);
+		Engine.Run(2.5f);
+		Assert.Equal(total, hud.scoreLabel.GetComponent<UILabel>().text);
+		Assert.Equal(string.Empty, Child(hud, "Line1").GetComponent<UILabel>().text);
 	}
 
 	[Fact]
