@@ -188,12 +188,17 @@ public class BootTests : IDisposable
 		session.Run("tap Weapons");
 		Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/WeaponSelectorPanel"));
 
+		// The hit also shakes the live camera for a moment.
+		Transform live = CameraManager.LiveCameraRig.GetComponentInChildren<Camera>().transform;
+		Vector3 rest = live.localPosition;
 		player.GetComponent<Health>().ReceiveDamage(new DamageInfo(DamageInfo.DamageTypes.Bullet, 30), null);
 		session.Run("wait 0.1");
 		Assert.Equal(0.7f, current.sliderValue, 3);
 		Assert.Equal(1f, hit.sliderValue);
+		Assert.False(rest == live.localPosition);
 		session.Run("wait 2");
 		Assert.Equal(0.7f, hit.sliderValue, 3);
+		Assert.True(rest == live.localPosition);
 	}
 
 	// The tutorial is won by its goals, running and then jumping (each told as it is met): the won

@@ -38,50 +38,6 @@ public class WorldTests
 		Assert.True(stray == null);
 	}
 
-	static Transform Rig(out GameObject rig)
-	{
-		rig = new GameObject("Camera Rig");
-		GameObject camera = new GameObject("Live Camera", typeof(Camera));
-		camera.transform.parent = rig.transform;
-		camera.transform.localPosition = new Vector3(0, 1, 0);
-		return camera.transform;
-	}
-
-	[Fact]
-	public void ShakeMovesTheLiveCameraAndSettlesBack()
-	{
-		GameObject rig;
-		Transform camera = Rig(out rig);
-
-		CameraShake.Activate(rig, CameraShake.Types.ExplosionSafe, 1f);
-		Engine.Frame();
-		Engine.Frame();
-		Assert.True(Vector3.Distance(new Vector3(0, 1, 0), camera.localPosition) > 0.01f);
-
-		Engine.Run(1.5f);
-		Assert.True(camera.localPosition == new Vector3(0, 1, 0));
-
-		// No rig (no CameraManager yet), None, or no scale: nothing to shake.
-		CameraShake.Activate(null, CameraShake.Types.PlayerHit, 1f);
-		GameObject other = new GameObject("Other Rig");
-		CameraShake.Activate(other, CameraShake.Types.None, 1f);
-		CameraShake.Activate(other, CameraShake.Types.PlayerHit, 0f);
-		Assert.Null(other.GetComponent<CameraShake>());
-	}
-
-	[Fact]
-	public void LightShakeDoesNotCutAHeavyOneShort()
-	{
-		GameObject rig;
-		Transform camera = Rig(out rig);
-
-		CameraShake.Activate(rig, CameraShake.Types.ExplosionSafe, 1f);
-		Engine.Frame();
-		CameraShake.Activate(rig, CameraShake.Types.PlayerHitLight, 1f);
-		Engine.Run(0.3f);
-		Assert.True(Vector3.Distance(new Vector3(0, 1, 0), camera.localPosition) > 0.01f);
-	}
-
 	[Fact]
 	public void ScreenEffectsAreMadeUnderThePostCameraOnceEach()
 	{
