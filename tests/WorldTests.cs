@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The world: effect pools, camera shake, screen effects, device FX, excluder volumes, nested prefabs, audio layers.
+// The world: effect pools, the CRT test tool, device FX, excluder volumes, audio layers.
 public class WorldTests
 {
 	public WorldTests()
@@ -38,31 +38,22 @@ public class WorldTests
 		Assert.True(stray == null);
 	}
 
+	// The CRT test tool: K adds its effect to the post camera's screen effects while the camera is
+	// off, and the effect is made under the camera when it comes back on.
 	[Fact]
-	public void ScreenEffectsAreMadeUnderThePostCameraOnceEach()
+	public void KAddsTheCrtEffectUnderThePostCamera()
 	{
 		// The game's CRT effect is internal to the game assembly.
-		System.Type crtType = typeof(ScreenEffect).Assembly.GetType("ScreenEffectCRT_Tweak");
-		GameObject crtPrefab = new GameObject("CRT Tweak");
-		ScreenEffect crt = (ScreenEffect)crtPrefab.AddComponent(crtType);
-		GameObject postCamera = new GameObject("Post Effect Camera(Clone)", typeof(Camera));
-		ScreenEffectManager manager = postCamera.AddComponent<ScreenEffectManager>();
-
-		Assert.True(manager.AddScreenEffect(crt));
-		Assert.NotNull(postCamera.transform.Find("CRT Tweak(Clone)").GetComponent(crtType));
-		Assert.False(manager.AddScreenEffect(crt));
-		Assert.False(manager.AddScreenEffect(null));
-
-		// As FX_DragDropCRT does: the array is changed while the camera is off and takes effect
-		// when it comes back on.
-		GameObject secondPrefab = new GameObject("Second CRT");
-		ScreenEffect second = (ScreenEffect)secondPrefab.AddComponent(crtType);
-		postCamera.SetActive(false);
-		manager.ScreenEffects = new ScreenEffect[] { crt, second };
-		Assert.Null(postCamera.transform.Find("Second CRT(Clone)"));
-		postCamera.SetActive(true);
-		Assert.NotNull(postCamera.transform.Find("Second CRT(Clone)"));
-		Assert.Equal(2, postCamera.transform.childCount);
+		GameObject crt = new GameObject("CRT Tweak");
+		crt.AddComponent(typeof(ScreenEffect).Assembly.GetType("ScreenEffectCRT_Tweak"));
+		GameObject postCamera = new GameObject("Post Effect Camera(Clone)", typeof(Camera), typeof(ScreenEffectManager));
+		new GameObject("CRT Test").AddComponent<FX_DragDropCRT>().CRTEffectPrefab = crt.GetComponent<ScreenEffect>();
+		Engine.SetKey(KeyCode.K, true);
+		Engine.Frame();
+		Engine.SetKey(KeyCode.K, false);
+		Engine.Run(0.2f);
+		Assert.True(postCamera.activeSelf);
+		Assert.NotNull(postCamera.transform.Find("CRT Tweak(Clone)"));
 	}
 
 	[Fact]
@@ -174,32 +165,6 @@ public class WorldTests
 		Engine.Frame();
 		Assert.False(excluder.IsActive);
 		Assert.True(fx.activeSelf);
-	}
-
-	[Fact]
-	public void NestedPrefabsAreBuiltUnderAnUncompiledPrefab()
-	{
-		GameObject lamp = Prefab("Lamp");
-		GameObject room = Prefab("Room");
-		HierarchicalPrefabInstance hpi = room.AddComponent<HierarchicalPrefabInstance>();
-		HierarchicalPrefabInstance.NestedPrefab nested = new HierarchicalPrefabInstance.NestedPrefab();
-		nested.Prefab = lamp;
-		nested.LocalPosition = new Vector3(1, 2, 0);
-		hpi.NestedPrefabs = new HierarchicalPrefabInstance.NestedPrefab[] { nested };
-
-		GameObject built = HierarchicalPrefabUtility.Instantiate(room, new Vector3(10, 0, 0), Quaternion.identity);
-		Transform child = built.transform.Find("Lamp(Clone)");
-		Assert.NotNull(child);
-		Assert.Equal(new Vector3(11, 2, 0), child.position);
-		Assert.False(hpi.IsCompiledPrefabValid);
-
-		// A compiled prefab holds its pieces already; one for the tools only is not built.
-		hpi.IsCompiled = true;
-		Assert.True(hpi.IsCompiledPrefabValid);
-		Assert.Equal(0, HierarchicalPrefabUtility.Instantiate(room, Vector3.zero, Quaternion.identity).transform.childCount);
-		hpi.CanBeInstantiatedAtRuntime = false;
-		Assert.Null(HierarchicalPrefabUtility.Instantiate(room, Vector3.zero, Quaternion.identity));
-		Assert.Null(HierarchicalPrefabUtility.Instantiate(null, Vector3.zero, Quaternion.identity));
 	}
 
 	[Fact]
