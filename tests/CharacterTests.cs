@@ -17,13 +17,13 @@ public class CharacterTests
 
 	// A character with its model (Animation and CharacterModelData) under it, given one animation set
 	// with the clips it plays.
-	static Character MakeCharacter(string name, Vector3 position, params string[] clips)
+	internal static Character MakeCharacter(string name, Vector3 position, params string[] clips)
 	{
 		return MakeCharacter(name, position, null, clips);
 	}
 
 	// The same, with parts added before the Character wakes (fit is given the root).
-	static Character MakeCharacter(string name, Vector3 position, System.Action<GameObject> fit, params string[] clips)
+	internal static Character MakeCharacter(string name, Vector3 position, System.Action<GameObject> fit, params string[] clips)
 	{
 		GameObject root = new GameObject(name);
 		root.SetActive(false);
@@ -75,6 +75,9 @@ public class CharacterTests
 		hit.BackAnimations = new AnimationClip[] { set.Clips[2], set.Clips[4] };
 		hit.TriggerOnTotalDamage = 30f;
 		hit.HeavyDamage = 30f;
+		// The prefab's dying state (no ragdoll, no death animations) is set before the character wakes.
+		character.DyingConfig.UseRagdoll = false;
+		character.DyingConfig.Animations = new CSFullBodyHitReactionBase.Variation[0];
 
 		root.SetActive(true);
 		CharacterFixup.DoFixup(root);
@@ -292,7 +295,7 @@ public class CharacterTests
 	}
 
 	// A guard as its prefab has it: Senses listening for sense events and AIController, on team 1.
-	static AIController MakeGuard(string name, Vector3 position)
+	internal static AIController MakeGuard(string name, Vector3 position)
 	{
 		return MakeGuard(name, position, null);
 	}
@@ -1083,8 +1086,6 @@ public class CharacterTests
 		{
 			ModelAnimation(guard).AddClip(Clip(clip, 0.5f), clip);
 		}
-		guard.DyingConfig.Animations = new CSFullBodyHitReactionBase.Variation[0];
-		guard.DyingConfig.UseRagdoll = false;
 		Engine.Frame();
 
 		// As HandToHand starts the selected move: its state takes the victim.

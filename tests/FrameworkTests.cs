@@ -141,39 +141,10 @@ public class FrameworkTests
 		Assert.False(manager.AddTable(Table<OperationDefTable>(t => t.Definitions = new[] { Operation("OP_WEST", "NO_ECONOMY") })));
 	}
 
-	// A character as the spawn path readies it (model child with its Animation, CharacterFixup).
-	static Character MakeCharacter()
-	{
-		GameObject root = new GameObject("Guard");
-		GameObject model = new GameObject("Model");
-		model.transform.parent = root.transform;
-		model.AddComponent<Animation>();
-		model.AddComponent<CharacterModelData>();
-		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
-		set.Name = "unarmed";
-		set.Clips = new[]
-		{
-			new AnimationClip { name = "idle", length = 1f, wrapMode = WrapMode.Loop }, new AnimationClip { name = "hit_bullet_front", length = 0.3f },
-			new AnimationClip { name = "hit_bullet_back", length = 0.3f }, new AnimationClip { name = "hit_react_dizzy", length = 1f },
-		};
-		AnimationInfo info = root.AddComponent<AnimationInfo>();
-		info.RootTransform = model.transform;
-		GameObject driver = new GameObject("driver");
-		driver.transform.parent = model.transform;
-		info.DriverTransform = driver.transform;
-		root.AddComponent<RootMotion>();
-		root.AddComponent<CharacterController>();
-		root.AddComponent<CharacterAnim>().AnimationSets = new[] { set };
-		root.AddComponent<Health>();
-		Character character = root.AddComponent<Character>();
-		CharacterFixup.DoFixup(root);
-		return character;
-	}
-
 	[Fact]
 	public void CharacterStatesStackAndOnlyTheTopRunsUntilItCompletes()
 	{
-		Character guard = MakeCharacter();
+		Character guard = CharacterTests.MakeCharacter("Guard", Vector3.zero, "hit_react_dizzy");
 		Engine.Frame();
 		CSIdle idle = guard.State<CSIdle>();
 		Assert.Same(idle, guard.CurrentState);
@@ -252,7 +223,7 @@ public class FrameworkTests
 	[Fact]
 	public void PriorityActivatesTheFirstStateThatWantsToAndLeavesAnActiveOneRunning()
 	{
-		Character guard = MakeCharacter();
+		Character guard = CharacterTests.MakeCharacter("Guard", Vector3.zero, "hit_react_dizzy");
 		List<string> log = new List<string>();
 		Character.CharacterFSM fsm = new Character.CharacterFSM();
 		High high = (High)fsm.RegisterState(new High(fsm, guard, log));

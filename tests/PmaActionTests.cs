@@ -535,8 +535,7 @@ public class PmaActionTests
 		Assert.Equal(0f, fade.fadeWidget.color.a);
 	}
 
-	// A guard as the level holds one (built as tests/CharacterTests.cs builds it): the level's AI
-	// services, a character with its model, Senses listening for sense events and AIController, on team 1.
+	// A guard as the level holds one: the level's AI services and CharacterTests' guard.
 	static AIController MakeGuard(Vector3 position)
 	{
 		new GameObject("Configuration").AddComponent<Configuration>();
@@ -551,49 +550,7 @@ public class PmaActionTests
 		new GameObject("Services").AddComponent<Services>();
 		new GameObject("AIManager").AddComponent<AIManager>();
 
-		GameObject root = new GameObject("Guard");
-		root.transform.position = position;
-		GameObject model = new GameObject("Model");
-		model.transform.parent = root.transform;
-		model.transform.localPosition = Vector3.zero;
-		model.AddComponent<Animation>();
-		model.AddComponent<CharacterModelData>();
-		CharacterAnimSet set = ScriptableObject.CreateInstance<CharacterAnimSet>();
-		set.Name = "unarmed";
-		System.Collections.Generic.List<AnimationClip> clips = new System.Collections.Generic.List<AnimationClip>();
-		clips.Add(new AnimationClip { name = "idle", length = 1f, wrapMode = WrapMode.Loop });
-		foreach (string clip in new string[] { "hit_bullet_front", "hit_bullet_back", "hit_heavy_front", "hit_heavy_back", "walk", "run", "alert_walk", "alert_run", "alert_sight", "stand_aim" })
-		{
-			clips.Add(new AnimationClip { name = clip, length = 0.5f });
-		}
-		set.Clips = clips.ToArray();
-		AnimationInfo info = root.AddComponent<AnimationInfo>();
-		info.RootTransform = model.transform;
-		GameObject driver = new GameObject("driver");
-		driver.transform.parent = model.transform;
-		info.DriverTransform = driver.transform;
-		root.AddComponent<RootMotion>();
-		CharacterController controller = root.AddComponent<CharacterController>();
-		controller.center = new Vector3(0f, 1f, 0f);
-		controller.height = 2f;
-		controller.radius = 0.4f;
-		root.AddComponent<CharacterAnim>().AnimationSets = new CharacterAnimSet[] { set };
-		root.AddComponent<Health>();
-		// The prefab's dying state (no ragdoll, no death animations) is set before the character wakes.
-		root.SetActive(false);
-		CSDying.Config dying = root.AddComponent<Character>().DyingConfig;
-		dying.UseRagdoll = false;
-		dying.Animations = new CSFullBodyHitReactionBase.Variation[0];
-		root.SetActive(true);
-		CharacterFixup.DoFixup(root);
-
-		root.AddComponent<Team>().TeamNumber = 1;
-		root.SetActive(false);
-		Senses senses = root.AddComponent<Senses>();
-		senses.SenseConfig = new Senses.Config { ListenForSenseEvents = true };
-		AIController ai = root.AddComponent<AIController>();
-		root.SetActive(true);
-		return ai;
+		return CharacterTests.MakeGuard("Guard", position);
 	}
 
 	static T AIEvent<T>(AIController ai, string name) where T : AIEventBase, new()
