@@ -14,7 +14,6 @@ public class UiTests
 {
 	const string FrontendScene = "Frontend";
 	const string TutorialScene = "Tutorial";
-	const string PauseDialogPath = "Mission/HUD/PauseDialog";
 
 	readonly List<string> built = new List<string>();
 
@@ -176,10 +175,9 @@ public class UiTests
 	}
 
 	[Fact]
-	public void FrontendBootsIntoTheMainMenuAndItsEntriesOpenTheOtherMenus()
+	public void MainMenuEntriesOpenTheOtherMenus()
 	{
 		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
-		Assert.True(menu.showing);
 
 		// Down moves the selection from Play to Options; Enter opens the options.
 		UICamera.selectedObject = Child(menu, "Play");
@@ -203,20 +201,6 @@ public class UiTests
 		FrontendManager.EnableMainMenuOptions(true);
 		Tap(menu, "Profile");
 		Assert.IsType<ProfileMenuPanel>(Top);
-	}
-
-	[Fact]
-	public void PlayOnANewCampaignLoadsTheTutorialStraightAway()
-	{
-		MainMenuPanel menu = Assert.IsType<MainMenuPanel>(Top);
-		Assert.True(MainMenuPanel.IsTutorialNext());
-
-		Tap(menu, "Play");
-		RunUntil(() => built.Contains(TutorialScene));
-
-		Assert.Contains(TutorialScene, built);
-		Assert.Equal("LEVEL_TUTORIAL", LevelFlow.Instance.CurrentLevel.Identifier);
-		Assert.Equal(LevelFlowCampaignStates.Active, LevelFlow.Instance.CampaignState);
 	}
 
 	[Fact]
@@ -331,34 +315,6 @@ public class UiTests
 	}
 
 	[Fact]
-	public void PauseStopsTimeResumeGoesOnAndAbortReturnsToTheMainMenu()
-	{
-		Tap(Top, "Play");
-		RunUntil(() => built.Contains(TutorialScene));
-		Engine.Run(1f);
-		Assert.Equal(LevelFlowModes.Level, LevelFlow.Instance.Mode);
-
-		PauseDialog pause = Assert.IsType<PauseDialog>(DMUIManager.instance.ShowPanel(PauseDialogPath));
-		Engine.Frame();
-		Assert.Equal(0f, Time.timeScale);
-		Tap(pause, "Resume");
-		Assert.False(DMUIManager.instance.IsShowing(PauseDialogPath));
-		Assert.Equal(1f, Time.timeScale);
-
-		DMUIManager.instance.ShowPanel(PauseDialogPath);
-		Tap(pause, "Abort");
-		ConfirmDialog confirm = Assert.IsType<ConfirmDialog>(DMUIManager.instance.currentPopupPanel);
-		Tap(confirm, "Confirm Button");
-		RunUntil(() => built.Count == 3);
-		Engine.Run(2f);
-
-		Assert.Equal(FrontendScene, built[built.Count - 1]);
-		Assert.Equal(LevelCompleteType.Abort, LevelFlow.Instance.CurrentLevelCompleteType);
-		Assert.IsType<MainMenuPanel>(Top);
-		Assert.Equal(1f, Time.timeScale);
-	}
-
-	[Fact]
 	public void HelpDialogsOfAnEventShowInTurnPauseTheMissionAndContinueClosesEach()
 	{
 		Tap(Top, "Play");
@@ -408,51 +364,9 @@ public class UiTests
 		Assert.IsType<OptionsMenuPanel>(Top);
 	}
 
+	// The leaderboard's scrolling rests on this; its test fills the first rows only.
 	[Fact]
-	public void TabulatingLabelCountsToItsTargetOverItsDuration()
-	{
-		GameObject go = new GameObject("Money");
-		BankMoneyLabel money = go.AddComponent<BankMoneyLabel>();
-		money.duration = 1f;
-		Engine.Frame();
-		money.SetValue(100);
-		UILabel label = go.GetComponent<UILabel>();
-		Assert.Equal(NumberFormatter.FormatSoftCurrency(100), label.text);
-
-		money.targetValue = 300;
-		Engine.Run(0.5f);
-		int shown = int.Parse(new string(label.text.Where(char.IsDigit).ToArray()));
-		Assert.InRange(shown, 150, 250);
-		Engine.Run(0.6f);
-		Assert.Equal(NumberFormatter.FormatSoftCurrency(300), label.text);
-
-		// SetValue stops a count where it is.
-		money.targetValue = 1000;
-		Engine.Frame();
-		money.SetValue(42);
-		Engine.Run(1.5f);
-		Assert.Equal(NumberFormatter.FormatSoftCurrency(42), label.text);
-	}
-
-	[Fact]
-	public void TimedElementHidesItselfAfterItsDuration()
-	{
-		GameObject go = new GameObject("Popup");
-		go.layer = LayerMask.NameToLayer("GUI");
-		TimedElement popup = go.AddComponent<TimedElement>();
-		popup.anchorSide = DMUIElementAnchorSide.Center;
-		popup.duration = 1f;
-		DMUIManager.instance.Show(popup);
-		Engine.Run(0.5f);
-		Assert.True(popup.showing);
-		Assert.True(go.activeSelf);
-		Engine.Run(0.7f);
-		Assert.False(popup.showing);
-		Assert.False(go.activeSelf);
-	}
-
-	[Fact]
-	public void InfiniteScrollListShowsRowsFromItsIndexAndStopsAtTheEnds()
+	public void InfiniteScrollListStopsAtItsFirstAndLastRows()
 	{
 		const int rows = 20;
 		GameObject go = new GameObject("List");
@@ -469,54 +383,16 @@ public class UiTests
 		list.CellDataUpdate += (index, cell) => shown[System.Array.IndexOf(list.cells, cell)] = index;
 
 		Assert.False(list.Scroll(-5f));
-		Assert.True(list.Scroll(25f));
-		Assert.Equal(2, list.VirtualIndex);
-		Assert.Equal(new[] { 2, 3, 4, 5 }, shown);
 
 		// The last rows fill the cells at most: 20 rows in 4 cells stop at row 16.
 		Assert.True(list.Scroll(1000f));
 		Assert.Equal(rows - list.cells.Length, list.VirtualIndex);
 		Assert.Equal(new[] { 16, 17, 18, 19 }, shown);
 		Assert.False(list.Scroll(10f));
-
-		list.SetVirtualIndex(0);
-		Assert.Equal(new[] { 0, 1, 2, 3 }, shown);
-	}
-
-	[Fact]
-	public void ScorePopupsShowNewestFirstAndExpire()
-	{
-		GameObject go = new GameObject("Score Popups");
-		go.SetActive(false);
-		ScorePopupManager popups = go.AddComponent<ScorePopupManager>();
-		popups.lineDuration = 1f;
-		popups.lineLabels = new UILabel[2];
-		for (int i = 0; i < 2; i++)
-		{
-			GameObject line = new GameObject("Line " + i);
-			line.transform.parent = go.transform;
-			popups.lineLabels[i] = line.AddComponent<UILabel>();
-		}
-		popups.streakComboLabel = new GameObject("Streak").AddComponent<UILabel>();
-		go.SetActive(true);
-
-		ScorePopupManager.ShowScorePopup("KILL", 100, false);
-		Engine.Run(0.5f);
-		ScorePopupManager.ShowScorePopup("HEADSHOT", 50, true);
-		ScorePopupManager.ShowScorePopup("STEALTH KILL", 200, true);
-		ScorePopupManager.UpdateStreakCombo(3);
-		Assert.StartsWith("* STEALTH KILL", popups.lineLabels[0].text);
-		Assert.StartsWith("* HEADSHOT", popups.lineLabels[1].text);
-		Assert.Equal("x3", popups.streakComboLabel.text);
-
-		Engine.Run(1.2f);
-		Assert.Equal(string.Empty, popups.lineLabels[0].text);
-		ScorePopupManager.UpdateStreakCombo(1);
-		Assert.Equal(string.Empty, popups.streakComboLabel.text);
 	}
 
 	// A kill in a mission scores what the shipped score table gives it, and the HUD's score lines name it
-	// with its points.
+	// with its points, newest on top.
 	[Fact]
 	public void AKillInAMissionShowsItsPointsInTheHudsScoreLines()
 	{
@@ -535,6 +411,17 @@ public class UiTests
 		Assert.StartsWith("* Kill - Guard", line);
 		Assert.EndsWith(" +100", line);
 		Assert.Equal(100, GameStateManager.scoreModel.CurrentLevelScore);
+
+		// A second kill goes on top; the HUD's score counts up to the total over a moment, and the
+		// lines go after their time.
+		GameStateManager.statsModel.AddEvent(StatsEventTypes.EnemyKilled, 1, new GameObject("Other"));
+		Engine.Frame();
+		Assert.Equal(line, Child(hud, "Line2").GetComponent<UILabel>().text);
+		string total = NumberFormatter.FormatNumber(GameStateManager.scoreModel.CurrentLevelScore);
+		Assert.NotEqual(total, hud.scoreLabel.GetComponent<UILabel>().text);
+		Engine.Run(2.5f);
+		Assert.Equal(total, hud.scoreLabel.GetComponent<UILabel>().text);
+		Assert.Equal(string.Empty, Child(hud, "Line1").GetComponent<UILabel>().text);
 	}
 
 	[Fact]

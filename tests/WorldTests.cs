@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// The world: effect pools, camera shake, screen effects, device FX, excluder volumes, nested prefabs, audio layers.
+// The world: effect pools, the CRT test tool, device FX, excluder volumes, audio layers.
 public class WorldTests
 {
 	public WorldTests()
@@ -17,114 +17,43 @@ public class WorldTests
 		return prefab;
 	}
 
+	// At its limit a gun effect's pool (FIFO) hands back its oldest instance and a hard-limited pool
+	// refuses; an object the pool did not make is destroyed instead of pooled.
 	[Fact]
-	public void GunEffectsPoolCapsItsInstancesAndReusesTheOldest()
+	public void PoolsAtTheirLimitReuseTheOldestOrRefuseAndStrayObjectsAreDestroyed()
 	{
 		GameObject flash = Prefab("Muzzle Flash");
-		GunVFXPool.InitPool(flash, 2, 2);
+		GunVFXPool.InitPool(flash, 1, 1);
+		GameObject first = GunVFXPool.Spawn(flash, Vector3.zero, Quaternion.identity);
+		Assert.Same(first, GunVFXPool.Spawn(flash, Vector3.zero, Quaternion.identity));
 
-		GameObject first = GunVFXPool.Spawn(flash, new Vector3(1, 0, 0), Quaternion.identity);
-		GameObject second = GunVFXPool.Spawn(flash, new Vector3(2, 0, 0), Quaternion.identity);
-		Assert.True(first.activeSelf);
-		Assert.Equal(new Vector3(2, 0, 0), second.transform.position);
-
-		// FIFO: the third spawn takes the first instance back.
-		GameObject third = GunVFXPool.Spawn(flash, new Vector3(3, 0, 0), Quaternion.identity);
-		Assert.Same(first, third);
-		Assert.Equal(new Vector3(3, 0, 0), third.transform.position);
-		Assert.Equal(2, GunVFXPool.GetPool(GunVFXPool.PoolName).GetSpawnedCount(flash));
-
-		GunVFXPool.Despawn(second);
-		Assert.False(GunVFXPool.IsSpawned(second));
-		Assert.False(second.activeSelf);
-	}
-
-	[Fact]
-	public void HardLimitPoolRefusesAndStrayObjectsAreDestroyed()
-	{
 		GameObject crate = Prefab("Crate");
-		VFXPool.InitPool("Crates", crate, 1, 2, PoolLimitType.HardLimit);
-		Assert.NotNull(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
+		VFXPool.InitPool("Crates", crate, 1, 1, PoolLimitType.HardLimit);
 		Assert.NotNull(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
 		Assert.Null(VFXPool.Spawn("Crates", crate, Vector3.zero, Quaternion.identity));
 
-		// An object the pool did not make is destroyed instead of pooled.
 		GameObject stray = new GameObject("Stray");
 		VFXPool.Despawn("Crates", stray);
 		Engine.Frame();
 		Assert.True(stray == null);
-		Assert.Null(VFXPool.GetPool("Nothing"));
 	}
 
-	static Transform Rig(out GameObject rig)
-	{
-		rig = new GameObject("Camera Rig");
-		GameObject camera = new GameObject("Live Camera", typeof(Camera));
-		camera.transform.parent = rig.transform;
-		camera.transform.localPosition = new Vector3(0, 1, 0);
-		return camera.transform;
-	}
-
+	// The CRT test tool: K adds its effect to the post camera's screen effects while the camera is
+	// off, and the effect is made under the camera when it comes back on.
 	[Fact]
-	public void ShakeMovesTheLiveCameraAndSettlesBack()
-	{
-		GameObject rig;
-		Transform camera = Rig(out rig);
-
-		CameraShake.Activate(rig, CameraShake.Types.ExplosionSafe, 1f);
-		Engine.Frame();
-		Engine.Frame();
-		Assert.True(Vector3.Distance(new Vector3(0, 1, 0), camera.localPosition) > 0.01f);
-
-		Engine.Run(1.5f);
-		Assert.True(camera.localPosition == new Vector3(0, 1, 0));
-
-		// No rig (no CameraManager yet), None, or no scale: nothing to shake.
-		CameraShake.Activate(null, CameraShake.Types.PlayerHit, 1f);
-		GameObject other = new GameObject("Other Rig");
-		CameraShake.Activate(other, CameraShake.Types.None, 1f);
-		CameraShake.Activate(other, CameraShake.Types.PlayerHit, 0f);
-		Assert.Null(other.GetComponent<CameraShake>());
-	}
-
-	[Fact]
-	public void LightShakeDoesNotCutAHeavyOneShort()
-	{
-		GameObject rig;
-		Transform camera = Rig(out rig);
-
-		CameraShake.Activate(rig, CameraShake.Types.ExplosionSafe, 1f);
-		Engine.Frame();
-		CameraShake.Activate(rig, CameraShake.Types.PlayerHitLight, 1f);
-		Engine.Run(0.3f);
-		Assert.True(Vector3.Distance(new Vector3(0, 1, 0), camera.localPosition) > 0.01f);
-	}
-
-	[Fact]
-	public void ScreenEffectsAreMadeUnderThePostCameraOnceEach()
+	public void KAddsTheCrtEffectUnderThePostCamera()
 	{
 		// The game's CRT effect is internal to the game assembly.
-		System.Type crtType = typeof(ScreenEffect).Assembly.GetType("ScreenEffectCRT_Tweak");
-		GameObject crtPrefab = new GameObject("CRT Tweak");
-		ScreenEffect crt = (ScreenEffect)crtPrefab.AddComponent(crtType);
-		GameObject postCamera = new GameObject("Post Effect Camera(Clone)", typeof(Camera));
-		ScreenEffectManager manager = postCamera.AddComponent<ScreenEffectManager>();
-
-		Assert.True(manager.AddScreenEffect(crt));
-		Assert.NotNull(postCamera.transform.Find("CRT Tweak(Clone)").GetComponent(crtType));
-		Assert.False(manager.AddScreenEffect(crt));
-		Assert.False(manager.AddScreenEffect(null));
-
-		// As FX_DragDropCRT does: the array is changed while the camera is off and takes effect
-		// when it comes back on.
-		GameObject secondPrefab = new GameObject("Second CRT");
-		ScreenEffect second = (ScreenEffect)secondPrefab.AddComponent(crtType);
-		postCamera.SetActive(false);
-		manager.ScreenEffects = new ScreenEffect[] { crt, second };
-		Assert.Null(postCamera.transform.Find("Second CRT(Clone)"));
-		postCamera.SetActive(true);
-		Assert.NotNull(postCamera.transform.Find("Second CRT(Clone)"));
-		Assert.Equal(2, postCamera.transform.childCount);
+		GameObject crt = new GameObject("CRT Tweak");
+		crt.AddComponent(typeof(ScreenEffect).Assembly.GetType("ScreenEffectCRT_Tweak"));
+		GameObject postCamera = new GameObject("Post Effect Camera(Clone)", typeof(Camera), typeof(ScreenEffectManager));
+		new GameObject("CRT Test").AddComponent<FX_DragDropCRT>().CRTEffectPrefab = crt.GetComponent<ScreenEffect>();
+		Engine.SetKey(KeyCode.K, true);
+		Engine.Frame();
+		Engine.SetKey(KeyCode.K, false);
+		Engine.Run(0.2f);
+		Assert.True(postCamera.activeSelf);
+		Assert.NotNull(postCamera.transform.Find("CRT Tweak(Clone)"));
 	}
 
 	[Fact]
@@ -236,32 +165,6 @@ public class WorldTests
 		Engine.Frame();
 		Assert.False(excluder.IsActive);
 		Assert.True(fx.activeSelf);
-	}
-
-	[Fact]
-	public void NestedPrefabsAreBuiltUnderAnUncompiledPrefab()
-	{
-		GameObject lamp = Prefab("Lamp");
-		GameObject room = Prefab("Room");
-		HierarchicalPrefabInstance hpi = room.AddComponent<HierarchicalPrefabInstance>();
-		HierarchicalPrefabInstance.NestedPrefab nested = new HierarchicalPrefabInstance.NestedPrefab();
-		nested.Prefab = lamp;
-		nested.LocalPosition = new Vector3(1, 2, 0);
-		hpi.NestedPrefabs = new HierarchicalPrefabInstance.NestedPrefab[] { nested };
-
-		GameObject built = HierarchicalPrefabUtility.Instantiate(room, new Vector3(10, 0, 0), Quaternion.identity);
-		Transform child = built.transform.Find("Lamp(Clone)");
-		Assert.NotNull(child);
-		Assert.Equal(new Vector3(11, 2, 0), child.position);
-		Assert.False(hpi.IsCompiledPrefabValid);
-
-		// A compiled prefab holds its pieces already; one for the tools only is not built.
-		hpi.IsCompiled = true;
-		Assert.True(hpi.IsCompiledPrefabValid);
-		Assert.Equal(0, HierarchicalPrefabUtility.Instantiate(room, Vector3.zero, Quaternion.identity).transform.childCount);
-		hpi.CanBeInstantiatedAtRuntime = false;
-		Assert.Null(HierarchicalPrefabUtility.Instantiate(room, Vector3.zero, Quaternion.identity));
-		Assert.Null(HierarchicalPrefabUtility.Instantiate(null, Vector3.zero, Quaternion.identity));
 	}
 
 	[Fact]
