@@ -17,7 +17,7 @@ public static class BootScene
 	public const string MobileConfigurationPath = "Configuration/ConfigurationStateMobile";
 
 	/// <summary>The mission scenes in the build settings: those of the levels in Definitions/LevelDefTable but the frontend.</summary>
-	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01", "WestFinal", "EastFinal" };
+	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01", "West02", "West03", "East02", "East03", "WestFinal", "EastFinal" };
 
 	/// <summary>The mobile build's mission scenes: those of the Mobile levels in Definitions/LevelDefTableMobile.</summary>
 	public static readonly string[] MobileMissionNames = { "Mobile01", "Mobile02" };

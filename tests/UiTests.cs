@@ -639,11 +639,11 @@ public class UiTests
 	[Fact]
 	public void OnMobilePlayOpensTheMobileMissionSelectOnTheNextMissionWithItsThreatAndTheMissionsHudPreloadsTheMobilePauseControls()
 	{
-		// A mobile build: its campaign is one side, the Mobile levels (the shipped east mission here).
+		// A mobile build: its campaign is one side, the Mobile levels (the shipped first east mission here).
 		Launch(state =>
 		{
 			state.GameplayPlatform = Configuration.GameplayPlatforms.Mobile;
-			state.LevelDefinitionTables[0].Definitions.Single(level => level.LevelType == LevelDef.LevelTypes.East && !level.IsFinal).LevelType = LevelDef.LevelTypes.Mobile;
+			state.LevelDefinitionTables[0].Definitions.First(level => level.LevelType == LevelDef.LevelTypes.East && !level.IsFinal).LevelType = LevelDef.LevelTypes.Mobile;
 		});
 		// On mobile a new campaign goes straight into the tutorial; it is quit, back to the main menu.
 		RunUntil(() => built.Contains(TutorialScene));
