@@ -48,6 +48,7 @@ public static class BootScene
 			"Definitions/PlayerSkillDefTable",
 			"Definitions/HelpDefTable",
 			"Definitions/CollectableFileDefTable",
+			"Definitions/LootPackDefTable",
 			"Definitions/CharacterModelDefTable",
 			"Definitions/PlayerDefTable",
 			"Definitions/DifficultySpawnDefTable",

@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // A mission from the start (the host's boot scene to the main menu, then a mission): the player's
-// death, the threat countdown, pausing by the Pause button, the reticule while aiming, and the final
-// mission.
+// death, the threat countdown, pausing by the Pause button, the reticule while aiming, a safe's loot, and the
+// final mission.
 public class MissionTests : IDisposable
 {
 	readonly StringWriter shown = new StringWriter();
@@ -106,6 +106,30 @@ public class MissionTests : IDisposable
 		session.Run("release Mouse1");
 		session.Run("wait 1");
 		Assert.False(reticule.sightRoot.activeSelf);
+	}
+
+	// A money safe in a West mission: the spawner gives it the side's loot pack, and the search hands its cash to the player.
+	[Fact]
+	public void AMoneySafeSearchedInAMissionGivesThePlayerItsCash()
+	{
+		TutorialWon();
+		PlayMission("West");
+		GameObject spawner = new GameObject("Reward Spawn");
+		spawner.SetActive(false);
+		RewardRandomizationSpawn rewards = spawner.AddComponent<RewardRandomizationSpawn>();
+		rewards.MoneySafesRoot = new GameObject("Money Safes");
+		GameObject safe = new GameObject("Safe");
+		safe.transform.parent = rewards.MoneySafesRoot.transform;
+		safe.AddComponent<Inventory>();
+		Searchable searchable = safe.AddComponent<Searchable>();
+		rewards.SelectObject((int)RewardRandomizationSpawn.RewardRandomizationType.Money);
+		int money = GameStateManager.playerInventoryModel.Money;
+
+		searchable.SearchSuccess(GameObject.FindGameObjectWithTag("Player"));
+		session.Run("wait 1");
+		Assert.Equal(new[] { "LOOT_SAFE_SOV_MONEY" }, safe.GetComponent<Inventory>().LootPacks);
+		Assert.Equal(money + 500, GameStateManager.playerInventoryModel.Money);
+		Assert.Contains("panel PickupPopup: CASH | +$500", shown.ToString());
 	}
 
 	// A side ready to launch opens its final mission: the mission select picks it, and Start plays it.

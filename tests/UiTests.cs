@@ -832,7 +832,7 @@ public class UiTests
 		Tap(Top, "Collectables");
 		Tap(Top, "Formulas");
 		FormulasMenuPanel formulas = Assert.IsType<FormulasMenuPanel>(Top);
-		Assert.Equal(1, formulas.gridCellCount);
+		Assert.Equal(4, formulas.gridCellCount);
 		DMUIGridCell formula = formulas.draggableGrid.GetGridCell(0);
 		Assert.Equal("1/2", formula.GetLabel().text);
 		Assert.True(formula.GetWidget("Lock").gameObject.activeSelf);

@@ -721,12 +721,6 @@ public class WorldTests
 		}
 	}
 
-	static void AddFiles(params CollectableFileDef[] files)
-	{
-		CollectableFileDefTable table = Resources.Load<CollectableFileDefTable>("Definitions/CollectableFileDefTable");
-		table.Definitions = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(table.Definitions, files));
-	}
-
 	// The last piece of a file: the popup names the piece and counts the set up to complete, then
 	// turns to the completed set.
 	[Fact]
@@ -756,15 +750,9 @@ public class WorldTests
 	[Fact]
 	public void ALaunchDataPieceThePlayerPicksUpShowsTheLaunchPlanBanner()
 	{
-		// The shipped files hold no launch data: a document of two pieces is added to them.
-		using (HostMission mission = new HostMission(null, () => AddFiles(
-			new CollectableFileDef { Identifier = "LAUNCH_DATA_1", Type = PickupDef.Types.CompletedFile, FileType = CollectableFileTypes.LaunchPlan, Category = "LAUNCH_DATA_1" },
-			new CollectableFileDef { Identifier = "LAUNCH_DATA_1_PART_1", Type = PickupDef.Types.CollectableFile, FileType = CollectableFileTypes.LaunchPlan, Category = "LAUNCH_DATA_1" },
-			new CollectableFileDef { Identifier = "LAUNCH_DATA_1_PART_2", Type = PickupDef.Types.CollectableFile, FileType = CollectableFileTypes.LaunchPlan, Category = "LAUNCH_DATA_1" })))
+		using (HostMission mission = new HostMission())
 		{
-			CollectableFilePickup piece = Item<CollectableFilePickup>("Launch Data");
-			piece.DefaultDefinitionId = "LAUNCH_DATA_1_PART_1";
-			mission.Player.Add(piece);
+			mission.Player.Add(InventoryItemDef.Get("LAUNCH_PLAN_1_PART_1").CreateInstance().GetComponent<InventoryItem>());
 			mission.Session.Step();
 			Assert.Contains("panel LaunchPlanBanner: LAUNCH DATA COLLECTED", mission.Shown.ToString());
 			Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/LaunchPlanBanner"));
@@ -773,7 +761,7 @@ public class WorldTests
 		}
 	}
 
-	// The passport on the rival's corpse (a money pickup) names the rival and the money it adds.
+	// The passport on the rival's corpse (a money pickup) names the rival, says it is retrieved and the money it adds.
 	[Fact]
 	public void TheRivalsPassportThePlayerTakesShowsTheRivalLootPopup()
 	{
@@ -784,12 +772,9 @@ public class WorldTests
 			Configuration.SetEnabled(Configuration.Features.DisableHelpDialogs, true);
 		}))
 		{
-			MoneyPickup passport = Item<MoneyPickup>("PASSPORT_PICKUP_01");
-			passport.StringIdDisplayName = "ITEM_PASSPORT_NAME";
-			passport.CollectableCount = 500;
-			mission.Player.Add(passport);
+			mission.Player.Add(InventoryItemDef.Get("PASSPORT_PICKUP_01").CreateInstance().GetComponent<InventoryItem>());
 			mission.Session.Run("wait 0.5");
-			Assert.Contains("panel RivalLootPopup: Viper | +$500", mission.Shown.ToString());
+			Assert.Contains("panel RivalLootPopup: Viper | Passport retrieved | +$500", mission.Shown.ToString());
 			Assert.Null(GameObject.Find("PickupPopup"));
 		}
 	}
