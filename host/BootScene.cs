@@ -20,7 +20,7 @@ public static class BootScene
 	public static readonly string[] MissionNames = { "Tutorial", "West01", "East01", "West02", "West03", "East02", "East03", "WestFinal", "EastFinal" };
 
 	/// <summary>The mobile build's mission scenes: those of the Mobile levels in Definitions/LevelDefTableMobile.</summary>
-	public static readonly string[] MobileMissionNames = { "Mobile01", "Mobile02" };
+	public static readonly string[] MobileMissionNames = { "Mobile01", "Mobile02", "MobileFinal" };
 
 	/// <summary>The backend's address (host:port) put in the configuration's ApiUrl at boot; null keeps the shipped one.</summary>
 	public static string ApiHost;

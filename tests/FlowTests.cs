@@ -12,14 +12,14 @@ public class FlowTests
 	readonly List<LevelFlowEventArgs> starts = new List<LevelFlowEventArgs>();
 	readonly GameStateManager states;
 	readonly LevelFlow flow;
-	readonly LevelDef east1, east2, west1, finalEast;
+	readonly LevelDef east1, east2, west1, finalEast, finalWest;
 
 	public FlowTests()
 	{
 		Engine.Reset();
 		Engine.PersistentDataPath = Path.Combine(Path.GetTempPath(), "FlowTests", Path.GetRandomFileName());
 		PlayerPrefs.DeleteAll();
-		Engine.Scenes.AddRange(new[] { "Frontend", "East1", "East2", "West1", "FinalEast" });
+		Engine.Scenes.AddRange(new[] { "Frontend", "East1", "East2", "West1", "FinalEast", "FinalWest" });
 		Engine.SceneBuilder = name => built.Add(name);
 
 		LevelDef frontend = Level("FRONTEND", LevelDef.LevelTypes.None, "Frontend");
@@ -30,8 +30,10 @@ public class FlowTests
 		west1 = Level("WEST_1", LevelDef.LevelTypes.West, "West1", Goal("LevelGoalPlayerAction", "Crouch"), Goal("LevelGoalTimer", null));
 		finalEast = Level("FINAL_EAST", LevelDef.LevelTypes.East, "FinalEast");
 		finalEast.IsFinal = true;
+		finalWest = Level("FINAL_WEST", LevelDef.LevelTypes.West, "FinalWest");
+		finalWest.IsFinal = true;
 		LevelDefTable levels = ScriptableObject.CreateInstance<LevelDefTable>();
-		levels.Definitions = new[] { frontend, east1, east2, west1, finalEast };
+		levels.Definitions = new[] { frontend, east1, east2, west1, finalEast, finalWest };
 		EconomyDefTable economy = ScriptableObject.CreateInstance<EconomyDefTable>();
 		economy.Definitions = new[] { new EconomyDef { Identifier = "ECONOMY_PRODUCTION", LevelScoreToReadinessReduction = 0.01f, MaxReadinessReduction = 30 } };
 
@@ -212,11 +214,19 @@ public class FlowTests
 	}
 
 	[Fact]
-	public void TheFinalLevelOpensAtFullReadinessAndWinningItCompletesTheCampaign()
+	public void TheFinalLevelOpensOnTheFiveLaunchPlanDocumentsAtTheSideReadiestToLaunchAndWinningItCompletesTheCampaign()
 	{
-		Assert.Null(flow.GetAvailableFinalCampaignLevel());
+		// Full readiness alone opens no final.
 		flow.GetOperationStatusForType(LevelDef.LevelTypes.East).Readiness = LevelOperation.MaxReadiness;
+		Assert.Null(flow.GetAvailableFinalCampaignLevel());
+		for (int piece = 0; piece < PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS * PlayerInventoryModel.LAUNCH_PLAN_PIECES_PER_DOCUMENT; piece++)
+		{
+			GameStateManager.playerInventoryModel.Possess(new CollectableFileDef { Identifier = "LAUNCH_PLAN_PART_" + piece, Type = PickupDef.Types.CollectableFile, FileType = CollectableFileTypes.LaunchPlan });
+		}
 		Assert.Same(finalEast, flow.GetAvailableFinalCampaignLevel());
+		Assert.False(flow.IsLevelAvailable(finalWest));
+		flow.GetOperationStatusForType(LevelDef.LevelTypes.West).Readiness = LevelOperation.MaxReadiness;
+		Assert.True(flow.IsLevelAvailable(finalWest));
 		Assert.Null(flow.GetOperationStatusForType(LevelDef.LevelTypes.Tutorial));
 
 		Play(finalEast);

@@ -132,12 +132,25 @@ public class MissionTests : IDisposable
 		Assert.Contains("panel PickupPopup: CASH | +$500", shown.ToString());
 	}
 
-	// A side ready to launch opens its final mission: the mission select picks it, and Start plays it.
+	// A side at full readiness says it is ready to launch and opens no final; the five launch plan documents open the
+	// final of the side readiest to launch: the mission select picks it, and Start plays it.
 	[Fact]
-	public void ASideReadyToLaunchOffersItsFinalMission()
+	public void TheFiveLaunchPlanDocumentsOpenTheFinalMissionOfTheSideReadiestToLaunch()
 	{
 		TutorialWon();
 		LevelFlow.Instance.GetOperationStatusForType(LevelDef.LevelTypes.East).Readiness = LevelOperation.MaxReadiness;
+		// The mission select's threat help was seen before.
+		HelpEventsModel.Instance.SetAsShown(HelpEvents.MissionSelectMenuThreatLevel);
+		session.Run("tap Play");
+		session.Run("wait 3");
+		Assert.Contains("panel HelpDialog: The East is ready to launch.", shown.ToString());
+		Assert.DoesNotContain("FINAL LOCATION", shown.ToString());
+		session.Run("tap ContinueButton");
+		session.Run("tap Back Button");
+		for (int piece = 0; piece < PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS * PlayerInventoryModel.LAUNCH_PLAN_PIECES_PER_DOCUMENT; piece++)
+		{
+			GameStateManager.collectableFileModel.AddNextLaunchPlanPiece();
+		}
 		PlayMission(null);
 		Assert.Contains("panel MissionSelectMenuPanel: FINAL LOCATION: THE LAUNCH SITE", shown.ToString());
 		Assert.Contains("panel LoadingPanel: East: Launch Site", shown.ToString());

@@ -544,7 +544,8 @@ public class LevelFlow : PersistentModel
 
 	/// <summary>
 	/// A level can be played when the campaign is not over, it is not hidden or completed, its
-	/// precondition level is completed, and, for a final level, its side's enemy is ready to launch.
+	/// precondition level is completed, and, for a final level, the player holds every launch plan
+	/// document and no other side is readier to launch than its side.
 	/// </summary>
 	public bool IsLevelAvailable(LevelDef level)
 	{
@@ -563,8 +564,19 @@ public class LevelFlow : PersistentModel
 		}
 		if (level.IsFinal)
 		{
+			PlayerInventoryModel inventory = GameStateManager.playerInventoryModel;
+			if (inventory == null || inventory.GetPossessedLaunchPlanDocumentCount() < PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS)
+			{
+				return false;
+			}
 			LevelOperation operation = GetOperationStatusForType(level.LevelType);
-			return operation != null && operation.Readiness >= LevelOperation.MaxReadiness;
+			foreach (LevelDef other in DefinitionManager.GetDefinitions<LevelDef>())
+			{
+				if (other.IsFinal && other.LevelType != level.LevelType && GetOperationStatusForType(other.LevelType).Readiness > operation.Readiness)
+				{
+					return false;
+				}
+			}
 		}
 		return true;
 	}
@@ -599,7 +611,7 @@ public class LevelFlow : PersistentModel
 	}
 
 	/// <summary>
-	/// The final level a side's launch readiness has opened, if any.
+	/// The final level the launch plan documents have opened, if any.
 	/// </summary>
 	public LevelDef GetAvailableFinalCampaignLevel()
 	{
