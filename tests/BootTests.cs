@@ -227,11 +227,14 @@ public class BootTests : IDisposable
 		Assert.True(LevelFlow.Instance.IsLevelCompleted(LevelFlow.Instance.PreviousLevel));
 		Assert.Contains("panel MissionCompleteNewMenuPanel: MISSION SUCCESSFUL | LocalPlayer", shown.ToString());
 		// The tutorial's trophy is won and one mission of ten counts; the first mission's trophy waits
-		// for a mission after the tutorial.
+		// for a mission after the tutorial. No countdown ran out to its last seconds, and the tutorial
+		// has no guards to stay unseen by.
 		SocialManager social = SingletonMonoBehaviour<SocialManager>.instance;
 		Assert.True(social.IsAchievementComplete("ACH_TUTORIAL"));
 		Assert.Equal(0.1f, social.GetAchievementProgress("ACH_ON_TARGET"), 3);
 		Assert.False(social.IsAchievementComplete("ACH_FIRST_STRIKE"));
+		Assert.False(social.IsAchievementComplete("ACH_IMPECCABLE_TIMING"));
+		Assert.False(social.IsAchievementComplete("ACH_SUPER_SPY"));
 
 		// Continue skips the count to the mission's reward, then steps on to the briefing.
 		session.Run("tap Continue");

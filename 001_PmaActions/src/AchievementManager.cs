@@ -157,10 +157,11 @@ public class AchievementManager : SingletonMonoBehaviour<AchievementManager>
 	private static void ReportAchievementComplete(string achievementId)
 	{
 		AchievementDef ach = instance.GetDefinitionFromId( achievementId );
-		// Unlike CompletedLevels, this checks the current level, so it blocks every completion
-		// reported during a tutorial.
+		// The level being played, or in the frontend the level just played (whose results report
+		// trophies), so it blocks every completion reported during or for a tutorial.
+		LevelDef level = GameStateManager.levelFlow.CurrentLevel ?? GameStateManager.levelFlow.PreviousLevel;
 		if( ach != null && ach.AllowOnTutorial == false && 
-		    GameStateManager.levelFlow.CurrentLevel != null && GameStateManager.levelFlow.CurrentLevel.LevelType == LevelDef.LevelTypes.Tutorial )
+		    level != null && level.LevelType == LevelDef.LevelTypes.Tutorial )
 		{
 			//Don't report if the achievement is set to not progress on the tutorial
 			return;

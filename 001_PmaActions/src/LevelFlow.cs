@@ -451,8 +451,8 @@ public class LevelFlow : PersistentModel
 			SetLevelSuccess(LevelCompleteType.Abort);
 		}
 
-		Raise(LevelEndEvent);
 		GameStateManager.Instance.EndLevel(mPersistence.CurrentLevelCompleteType);
+		Raise(LevelEndEvent);
 		if (mPersistence.CampaignState == LevelFlowCampaignStates.Complete)
 		{
 			GameStateManager.Instance.EndCampaign();
