@@ -142,6 +142,8 @@ public static class BootScene
 			new CharacterSpawnManager.EnemySpawnType { Name = "Pistol", EnemyType = DifficultySpawnDef.EnemyType.Pistol_01, SpawnDefID = "" },
 		};
 		spawner.SpawnCaps = new int[1];
+		// The guards' manager, which an unsilenced shot tells of the noise.
+		Add("AIManager").AddComponent<AIManager>();
 
 		var root = MenuRoot();
 		var hud = Add("HudController").AddComponent<HudController>();

@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // A mission from the start (the host's boot scene to the main menu, then a mission): the player's
-// death, the threat countdown, pausing by the Pause button, the reticule while aiming, and the final
-// mission.
+// death, the threat countdown, the rifle's burst, pausing by the Pause button, the reticule while
+// aiming, and the final mission.
 public class MissionTests : IDisposable
 {
 	readonly StringWriter shown = new StringWriter();
@@ -73,6 +73,39 @@ public class MissionTests : IDisposable
 		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
 		session.Run("wait 3");
 		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
+	}
+
+	// An unsilenced gun tells the guards' manager of its shot: a burst of the assault rifle, equipped
+	// in its second slot at the loadout, fires without a fault.
+	[Fact]
+	public void TheAssaultRiflesBurstFiresWithoutAFault()
+	{
+		TutorialWon();
+		Configuration.SetEnabled(Configuration.Features.DisableHelpDialogs, true);
+		session.Run("tap Play");
+		session.Run("wait 2");
+		session.Run("tap West");
+		session.Run("tap Start");
+		session.Run("wait 2");
+		InventoryItemDef rifle = InventoryItemDef.Get("WEAPON_ASSAULT_RIFLE");
+		GameStateManager.playerInventoryModel.Possess(rifle);
+		GameStateManager.playerInventoryModel.Equip(rifle, 1);
+		session.Run("tap Start");
+		session.Run("wait 6");
+		session.Run("key Alpha2");
+		session.Run("wait 3");
+		Gun gun = GameObject.FindGameObjectWithTag("Player").GetComponent<Inventory>().GetItemSet<WeaponSet>().SelectedGun;
+		Assert.Equal("WEAPON_ASSAULT_RIFLE", gun.name);
+		var logged = new System.Collections.Generic.List<string>();
+		Engine.Log = logged.Add;
+		session.Run("hold Mouse1");
+		session.Run("wait 1");
+		session.Run("hold Mouse0");
+		session.Run("wait 0.5");
+		session.Run("release Mouse0");
+		Engine.Log = Console.WriteLine;
+		Assert.True(gun.CurrentAmmo < 28);
+		Assert.DoesNotContain(logged, line => line.StartsWith("Error"));
 	}
 
 	[Fact]
