@@ -160,7 +160,7 @@ public static class BootScene
 		// The level's countdown, which full threat starts, and the goal that fails the level when it runs out.
 		var countdown = Add("LevelTimer");
 		countdown.AddComponent<LevelTimer>();
-		countdown.AddComponent<LevelGoalTimer>();
+		countdown.AddComponent<LevelGoalTimer>().StringIdProgressFail = "LEVEL_GOAL_TIMER_FAIL";
 	}
 
 	static GameObject Add(string name)

@@ -73,6 +73,7 @@ public class MissionTests : IDisposable
 		Assert.Equal(LevelFlowStates.Active, LevelFlow.Instance.State);
 		session.Run("wait 3");
 		Assert.Equal(LevelCompleteType.Failure, LevelFlow.Instance.CurrentLevelCompleteType);
+		Assert.Contains("panel PickupPopup: THE COUNTDOWN RAN OUT", shown.ToString());
 	}
 
 	// An unsilenced gun tells the guards' manager of its shot: a burst of the assault rifle, equipped
