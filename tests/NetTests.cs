@@ -377,6 +377,28 @@ public class NetTests : IDisposable
 	public void ANewRivalShowsItsBannerAtTheMissionSelect()
 	{
 		StringWriter shown = new StringWriter();
+		Session session = MissionSelectUnderANewRivalsBanner(shown);
+		Assert.Contains("panel NewRivalBannerPanel: NEW RIVAL | Near Friend      1,200", shown.ToString());
+		Assert.Equal("Near Friend", GameStateManager.scoreModel.Rival.displayName);
+		session.Run("wait 3");
+		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
+		Assert.IsType<MissionSelectMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+	}
+
+	// Back on the mission select pops it, not the banner standing above it: the main menu is back.
+	[Fact]
+	public void BackUnderTheNewRivalsBannerLeavesTheMissionSelect()
+	{
+		Session session = MissionSelectUnderANewRivalsBanner(new StringWriter());
+		session.Run("tap Back Button");
+		Assert.IsType<MainMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
+	}
+
+	// Play, with a friend just above the player on the board, up to the mission select's banner of
+	// that new rival.
+	Session MissionSelectUnderANewRivalsBanner(StringWriter shown)
+	{
 		Session session = BootToMainMenu(shown);
 		string board = ScoreModel.GetLeaderboardIdForDifficulty(CampaignDifficulty.Normal);
 		server.PostScore(server.AddPlayer("psn", "Near", "Near Friend"), board, 1200);
@@ -388,11 +410,7 @@ public class NetTests : IDisposable
 		session.Run("tap Play");
 		Until(() => GameObject.Find("NewRivalBannerPanel") != null);
 		session.Run("frames 1");
-		Assert.Contains("panel NewRivalBannerPanel: NEW RIVAL | Near Friend      1,200", shown.ToString());
-		Assert.Equal("Near Friend", GameStateManager.scoreModel.Rival.displayName);
-		session.Run("wait 3");
-		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
-		Assert.IsType<MissionSelectMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+		return session;
 	}
 
 	// The backend outlives a run of the game: a fresh save folder (another console of the player)

@@ -104,6 +104,8 @@ public class FrontendMenuItem : DMUIButton
 				return true;
 
 			case ActionType.PopPanel:
+				// What stands above this button's panel (a banner) goes first, so its panel is popped.
+				DMUIManager.instance.PopPanelToDepth(NGUITools.FindInParents<DMUIPanel>(gameObject).panelDepth);
 				FrontendPanel.PopFrontendPanel();
 				return true;
 
