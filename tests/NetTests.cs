@@ -348,6 +348,15 @@ public class NetTests : IDisposable
 		session.Run("tap Select Button");
 		Assert.True(manager.IsConflicted);
 
+		// Left open while the game saves again (Back closes the options), the choice is shown anew
+		// over itself when that save conflicts too: it posts once, and nothing more as the open one hides.
+		var logged = new System.Collections.Generic.List<string>();
+		Engine.Log = logged.Add;
+		session.Run("tap Back Button");
+		session.Run("wait 2");
+		Engine.Log = Console.WriteLine;
+		Assert.Single(logged, line => line.Contains("POST game_states"));
+
 		// The online save: the server's game is loaded back.
 		session.Run("tap Server Save");
 		Assert.Contains("USE ONLINE SAVE", shown.ToString());
@@ -358,6 +367,7 @@ public class NetTests : IDisposable
 		// Again, and this console's save: it replaces the server's.
 		server.UploadGameState(api.userId, "other-console", uploaded.Replace("\"Description\":\"", "\"Description\":\"Third console "));
 		scores.SetHighScore(0, 6000);
+		session.Run("tap Options");
 		session.Run("tap Save");
 		session.Run("tap Confirm Button");
 		Until(() => manager.IsConflicted && !manager.IsPending);
