@@ -143,6 +143,8 @@ public static class BootScene
 			new CharacterSpawnManager.EnemySpawnType { Name = "Pistol", EnemyType = DifficultySpawnDef.EnemyType.Pistol_01, SpawnDefID = "" },
 		};
 		spawner.SpawnCaps = new int[1];
+		// The guards' manager, which an unsilenced shot tells of the noise.
+		Add("AIManager").AddComponent<AIManager>();
 
 		var root = MenuRoot();
 		var hud = Add("HudController").AddComponent<HudController>();
@@ -159,7 +161,7 @@ public static class BootScene
 		// The level's countdown, which full threat starts, and the goal that fails the level when it runs out.
 		var countdown = Add("LevelTimer");
 		countdown.AddComponent<LevelTimer>();
-		countdown.AddComponent<LevelGoalTimer>();
+		countdown.AddComponent<LevelGoalTimer>().StringIdProgressFail = "LEVEL_GOAL_TIMER_FAIL";
 	}
 
 	static GameObject Add(string name)

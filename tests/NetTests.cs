@@ -348,6 +348,15 @@ public class NetTests : IDisposable
 		session.Run("tap Select Button");
 		Assert.True(manager.IsConflicted);
 
+		// Left open while the game saves again (Back closes the options), the choice is shown anew
+		// over itself when that save conflicts too: it posts once, and nothing more as the open one hides.
+		var logged = new System.Collections.Generic.List<string>();
+		Engine.Log = logged.Add;
+		session.Run("tap Back Button");
+		session.Run("wait 2");
+		Engine.Log = Console.WriteLine;
+		Assert.Single(logged, line => line.Contains("POST game_states"));
+
 		// The online save: the server's game is loaded back.
 		session.Run("tap Server Save");
 		Assert.Contains("USE ONLINE SAVE", shown.ToString());
@@ -358,6 +367,7 @@ public class NetTests : IDisposable
 		// Again, and this console's save: it replaces the server's.
 		server.UploadGameState(api.userId, "other-console", uploaded.Replace("\"Description\":\"", "\"Description\":\"Third console "));
 		scores.SetHighScore(0, 6000);
+		session.Run("tap Options");
 		session.Run("tap Save");
 		session.Run("tap Confirm Button");
 		Until(() => manager.IsConflicted && !manager.IsPending);
@@ -377,6 +387,28 @@ public class NetTests : IDisposable
 	public void ANewRivalShowsItsBannerAtTheMissionSelect()
 	{
 		StringWriter shown = new StringWriter();
+		Session session = MissionSelectUnderANewRivalsBanner(shown);
+		Assert.Contains("panel NewRivalBannerPanel: NEW RIVAL | Near Friend      1,200", shown.ToString());
+		Assert.Equal("Near Friend", GameStateManager.scoreModel.Rival.displayName);
+		session.Run("wait 3");
+		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
+		Assert.IsType<MissionSelectMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+	}
+
+	// Back on the mission select pops it, not the banner standing above it: the main menu is back.
+	[Fact]
+	public void BackUnderTheNewRivalsBannerLeavesTheMissionSelect()
+	{
+		Session session = MissionSelectUnderANewRivalsBanner(new StringWriter());
+		session.Run("tap Back Button");
+		Assert.IsType<MainMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
+	}
+
+	// Play, with a friend just above the player on the board, up to the mission select's banner of
+	// that new rival.
+	Session MissionSelectUnderANewRivalsBanner(StringWriter shown)
+	{
 		Session session = BootToMainMenu(shown);
 		string board = ScoreModel.GetLeaderboardIdForDifficulty(CampaignDifficulty.Normal);
 		server.PostScore(server.AddPlayer("psn", "Near", "Near Friend"), board, 1200);
@@ -388,11 +420,7 @@ public class NetTests : IDisposable
 		session.Run("tap Play");
 		Until(() => GameObject.Find("NewRivalBannerPanel") != null);
 		session.Run("frames 1");
-		Assert.Contains("panel NewRivalBannerPanel: NEW RIVAL | Near Friend      1,200", shown.ToString());
-		Assert.Equal("Near Friend", GameStateManager.scoreModel.Rival.displayName);
-		session.Run("wait 3");
-		Assert.Null(GameObject.Find("NewRivalBannerPanel"));
-		Assert.IsType<MissionSelectMenuPanel>(DMUIManager.instance.GetCurrentTopPanel());
+		return session;
 	}
 
 	// The backend outlives a run of the game: a fresh save folder (another console of the player)
