@@ -12,8 +12,6 @@ using UnityEngine;
 /// </summary>
 public class PlayMakerFSM : MonoBehaviour
 {
-	public string FsmName = "FSM";
-
 	/// <summary>The state entered on Start (stand-in building API).</summary>
 	public string StartState;
 
