@@ -461,17 +461,23 @@ public class NetTests : IDisposable
 	}
 
 	// The shipped configuration turns analytics on: started from the boot, the game sends its events
-	// to the service the boot points it at.
+	// to the service the boot points it at (the player aiming in the tutorial, where they aim).
 	[Fact]
 	public void AnalyticsStartWithTheGameAndSendToTheServiceTheBootNames()
 	{
 		collector = new AnalyticsCollector();
 		collector.Start(0);
 		BootScene.AnalyticsHost = collector.Host;
-		BootToMainMenu(new StringWriter());
-		Analytics.HeatmapEvent("Aim", Vector3.zero);
+		Session session = BootToMainMenu(new StringWriter());
+		session.Run("tap Play");
+		session.Run("wait 5");
+		session.Run("hold Mouse1");
+		session.Run("wait 1");
+		Vector3 position = GameObject.FindGameObjectWithTag("Player").transform.position;
 		Engine.Run(6f);
-		Until(() => collector.Events.Count == 1);
-		Assert.Equal("Aim", collector.Events[0].Fields["event_id"]);
+		Until(() => collector.Events.Any(sent => sent.Fields["event_id"] == "Aim"));
+		AnalyticsCollector.Event aim = collector.Events.First(sent => sent.Fields["event_id"] == "Aim");
+		Assert.Equal("heatmap", aim.Fields["category"]);
+		Assert.Equal(position.x.ToString(System.Globalization.CultureInfo.InvariantCulture), aim.Fields["x"]);
 	}
 }

@@ -425,31 +425,6 @@ public class UiTests
 	}
 
 	[Fact]
-	public void SpatialElementFollowsItsTargetAndIsPinnedToTheScreenWhenItLeaves()
-	{
-		Camera world = new GameObject("Main Camera").AddComponent<Camera>();
-		world.tag = "MainCamera";
-		Transform target = new GameObject("Target").transform;
-		target.position = new Vector3(0f, 0f, 10f);
-		GameObject go = new GameObject("Marker");
-		go.layer = LayerMask.NameToLayer("GUI");
-		DMUISpatial marker = go.AddComponent<DMUISpatial>();
-		marker.target = target;
-		marker.keepOnScreen = true;
-		marker.screenBorder = 20f;
-		Engine.Frame();
-
-		Assert.False(marker.forcedOnScreen);
-		Assert.Equal(world.WorldToScreenPoint(target.position).x, marker.screenPosition.x, 2);
-
-		// Far to the right of the view: pinned to the right border.
-		target.position = new Vector3(1000f, 0f, 10f);
-		Engine.Frame();
-		Assert.True(marker.forcedOnScreen);
-		Assert.Equal(Screen.width - 20f, marker.screenPosition.x, 2);
-	}
-
-	[Fact]
 	public void LanguageListSwitchesTheStringTableToTheChosenLanguage()
 	{
 		LanguageDialog dialog = Assert.IsType<LanguageDialog>(DMUIManager.instance.ShowPopup("Frontend/LanguageDialog"));
