@@ -461,7 +461,8 @@ public class NetTests : IDisposable
 	}
 
 	// The shipped configuration turns analytics on: started from the boot, the game sends its events
-	// to the service the boot points it at (the player aiming in the tutorial, where they aim).
+	// to the service the boot points it at (the heatmap event of the player aiming in the tutorial, at
+	// the player's position).
 	[Fact]
 	public void AnalyticsStartWithTheGameAndSendToTheServiceTheBootNames()
 	{
