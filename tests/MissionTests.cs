@@ -33,7 +33,8 @@ public class MissionTests : IDisposable
 		LevelFlow.Instance.DebugCompleteLevel(DefinitionManager.Get<LevelDef>("LEVEL_TUTORIAL"), true);
 	}
 
-	void PlayMission(string side)
+	// atLoadout runs while the loadout is open, before its Start.
+	void PlayMission(string side, Action atLoadout = null)
 	{
 		session.Run("tap Play");
 		session.Run("wait 2");
@@ -41,6 +42,8 @@ public class MissionTests : IDisposable
 			session.Run("tap " + side);
 		session.Run("tap Start");
 		session.Run("wait 2");
+		if (atLoadout != null)
+			atLoadout();
 		session.Run("tap Start");
 		session.Run("wait 6");
 	}
@@ -83,16 +86,12 @@ public class MissionTests : IDisposable
 	{
 		TutorialWon();
 		Configuration.SetEnabled(Configuration.Features.DisableHelpDialogs, true);
-		session.Run("tap Play");
-		session.Run("wait 2");
-		session.Run("tap West");
-		session.Run("tap Start");
-		session.Run("wait 2");
-		InventoryItemDef rifle = InventoryItemDef.Get("WEAPON_ASSAULT_RIFLE");
-		GameStateManager.playerInventoryModel.Possess(rifle);
-		GameStateManager.playerInventoryModel.Equip(rifle, 1);
-		session.Run("tap Start");
-		session.Run("wait 6");
+		PlayMission("West", () =>
+		{
+			InventoryItemDef rifle = InventoryItemDef.Get("WEAPON_ASSAULT_RIFLE");
+			GameStateManager.playerInventoryModel.Possess(rifle);
+			GameStateManager.playerInventoryModel.Equip(rifle, 1);
+		});
 		session.Run("key Alpha2");
 		session.Run("wait 3");
 		Gun gun = GameObject.FindGameObjectWithTag("Player").GetComponent<Inventory>().GetItemSet<WeaponSet>().SelectedGun;
