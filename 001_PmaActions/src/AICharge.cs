@@ -39,9 +39,9 @@ public class AICharge : AIController.AIFSM.AIState
 			return false;
 		}
 		
-		// Requested is consumed on the first try. If permission is denied, no retry happens until
-		// it is requested again. Permission is never asked while already active.
-		if (IsActive() == false && Requested)
+		// Requested is cleared on each try. Permission is asked whenever the charge is not
+		// already active. Permission is never asked while already active.
+		if (IsActive() == false)
 		{
 			Requested = false;
 			
@@ -72,7 +72,7 @@ public class AICharge : AIController.AIFSM.AIState
 		}
 
 		// Can only charge at target player characters
-		if (mTargetCharacter == null || !mTargetVestibuleState.IsActive())
+		if (mTargetCharacter == null || mTargetVestibuleState == null || !mTargetVestibuleState.IsActive())
 		{
 			return false;
 		}
