@@ -560,7 +560,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
 
     // Register with our team.
     if (DMString.IsSpecified(CombatGroup)) {
-      if (!mCombatGroups.ContainsKey(CombatGroup)) {
+      if (!mCombatGroups.ContainsKey(CombatGroup) || mCombatGroups[CombatGroup] == null) {
         mCombatGroups[CombatGroup] = new List<AIController>(5);
       }
       // Prevents double membership when OnCreated runs again.
@@ -672,7 +672,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
       SourceSpawnPoint = null;
     }
 
-    if (DMString.IsSpecified(CombatGroup)) {
+    if (DMString.IsSpecified(CombatGroup) && mCombatGroups.ContainsKey(CombatGroup) && mCombatGroups[CombatGroup] != null) {
       mCombatGroups[CombatGroup].Remove(this);
     }
 
@@ -1002,7 +1002,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
     }
 
     List<AIController> aiControllers;
-    if (mCombatGroups.TryGetValue(CombatGroup, out aiControllers)) {
+    if (mCombatGroups.TryGetValue(CombatGroup, out aiControllers) && aiControllers != null) {
       foreach (AIController aiController in aiControllers) {
         // Members without a Health component or with no health left do not count as company.
         if (aiController != null && aiController != this && aiController.mHealth != null && aiController.mHealth.CurrentHealth > 0) {
