@@ -599,6 +599,7 @@ public class WorldTests
 		// The guard walks along the level; the player leaves: the guards go back to the pool, the
 		// points keep where they were.
 		first.transform.position = new Vector3(-2, 0, 0);
+		first.GetComponent<Health>().Heal(-60f);
 		player.transform.position = new Vector3(40, 0, 0);
 		Engine.Run(0.3f);
 		Assert.Equal(0, CharacterSpawnPool.NumCurrentlySpawnedCharacters);
@@ -614,6 +615,10 @@ public class WorldTests
 		Assert.Same(points[0], points[0].LastSpawn.GetComponent<AIController>().SourceSpawnPoint);
 		Assert.True(points[0].LastSpawn.transform.position == new Vector3(-2, 0, 0));
 		Assert.True(points[1].LastSpawn.transform.position == new Vector3(4, 0, 0));
+		// The hurt guard comes back hurt; the other guards of its kind are not.
+		Assert.Equal(40f, points[0].LastSpawn.GetComponent<Health>().CurrentHealth);
+		Assert.Equal(100f, points[1].LastSpawn.GetComponent<Health>().CurrentHealth);
+		Assert.Equal(100f, guard.InitialHealth);
 	}
 
 	[Fact]

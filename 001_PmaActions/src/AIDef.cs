@@ -208,6 +208,8 @@ public class AIDef : CharacterDef
                 health.MaxHealth = InitialHealth;
                 health.InitialArmor = InitialArmor;
                 health.MaxArmor = InitialArmor;
+                // A pooled instance already ran OnSpawned with its last spawn's values.
+                health.OnCreated();
             }
 
             AIFiringPattern firingPattern = instance.GetComponent<AIFiringPattern>();
@@ -316,11 +318,16 @@ public class AIDef : CharacterDef
             if (aiOverrides != null)
             {
                 // Any value of 0 or less, including the -1 default, means no override. The value
-                // goes into this definition's own InitialHealth, not into the given instance's
-                // Health component.
+                // goes into the given instance's Health component, not into this definition.
                 if (aiOverrides.InitialHealth > 0)
                 {
-                    InitialHealth = aiOverrides.InitialHealth;
+                    Health health = instance.GetComponent<Health>();
+                    if (health != null)
+                    {
+                        health.InitialHealth = aiOverrides.InitialHealth;
+                        health.MaxHealth = Mathf.Max(health.MaxHealth, aiOverrides.InitialHealth);
+                        health.OnCreated();
+                    }
                 }
 
                 AIController aiController = instance.GetComponent<AIController>();
