@@ -170,9 +170,9 @@ public class AIFiringPattern : MonoBehaviour
             mAccuracyIncreaseTime = Random.Range(CurrentPattern.AccuracyIncreaseTimeMin, CurrentPattern.AccuracyIncreaseTimeMax);
             mWaitTimeBeforeFireSequence = Random.Range(CurrentPattern.WaitTimeBeforeFireSequenceMin, CurrentPattern.WaitTimeBeforeFireSequenceMax);
             mPlayerModTime = Random.Range(CurrentPattern.AccuracyPlayerModTimeMin, CurrentPattern.AccuracyPlayerModTimeMax);
-            // Integer Random.Range excludes the max, so the defaults 1 and 2 always give one
-            // burst. Shot counts add 1 to include their max.
-            mBurstCount = Random.Range(CurrentPattern.BurstCountMin, CurrentPattern.BurstCountMax);
+            // Integer Random.Range excludes the max, so 1 is added, as for shot counts, and the
+            // defaults 1 and 2 give one or two bursts.
+            mBurstCount = Random.Range(CurrentPattern.BurstCountMin, CurrentPattern.BurstCountMax + 1);
             mBurstIndex = 0;
 
             PrepareToFire();
