@@ -76,7 +76,10 @@ public class AIInvestigate : AIController.AIFSM.AIState
 	protected override void Exit(FSM.FSMState newState)
 	{
 		// Report to AIManager that this AI has stopped investigating
-		AIManager.Instance.ReportStopInvestigating(mAIController);
+		if (AIManager.Instance)
+		{
+			AIManager.Instance.ReportStopInvestigating(mAIController);
+		}
 		// Cleared so a finished investigation does not leave a stale sense type behind.
 		SenseEventType = Senses.SenseEventType.None;
 		mState = State.None;
