@@ -115,6 +115,10 @@ public class ActivationVolume : ActivationBaseObj
 			// Yields after each volume so a coroutine can spread the work across frames.
 			yield return null;
 		}
+		foreach ( ActivationVolume volume in ActivationVolumeManager.AllActivationVolumes )
+		{
+			volume.UpdateOverlappingVolumes();
+		}
 	}
 	
 	public static T[] FindAllDeactivatedObjects<T>() where T: UnityEngine.Component
@@ -201,7 +205,7 @@ public class ActivationVolume : ActivationBaseObj
 				for ( int i = 0; i < ActivationVolumeManager.AllActivationVolumes.Count; ++i )
 				{
 					ActivationVolume volume = ActivationVolumeManager.AllActivationVolumes[i];
-					if ( volume != null )
+					if ( volume != null && volume.mCollider != null )
 					{
 						// Both sides are axis-aligned boxes, so a rotated or non-box collider also
 						// counts the empty corners of its world bounds as inside.
@@ -338,7 +342,9 @@ public class ActivationVolume : ActivationBaseObj
 		mRadius = GetRadius();
 		BuildStaticObjectsList();
 		// The count is reset to the player alone without calling Activate, so no objects are
-		// enabled and no events are raised. Activations from parent volumes are discarded too.
+		// enabled and no activation events are raised. Activations from parent volumes are discarded too.
+		bool wasActive = IsActive;
+		bool wasPlayerInVolume = mIsPlayerInVolume;
 		Activators.Clear();
 		GameObject playerObj = GameObject.FindGameObjectWithTag( "Player" );
 		if( playerObj != null )
@@ -348,6 +354,16 @@ public class ActivationVolume : ActivationBaseObj
 			{
 				Activators.Add( playerObj.GetComponent<PlayerController>() );
 			}
+		}
+		if ( wasPlayerInVolume && !mIsPlayerInVolume )
+		{
+			DeactivateChildren();
+		}
+		if ( wasActive && !IsActive )
+		{
+			// Runs the regular disable path with this volume as a placeholder activator.
+			Activators.Add( this );
+			Deactivate( this );
 		}
 		
 		if ( mOwnerAssembly != null && mCollider != null )
@@ -399,12 +415,9 @@ public class ActivationVolume : ActivationBaseObj
 	
 	private void DisableActivationObjects()
 	{
-		// The list is rebuilt from this pass alone. Whatever an earlier pass recorded is dropped
-		// without being re-enabled.
-		mDisabledObjects.Clear();
-		
-		// With no collider nothing is disabled, and the list stays empty, so the enable pass
-		// restores nothing.
+		// Records from an earlier pass are kept (the enable pass clears the list), so a second
+		// pass does not lose objects it no longer sees as active. With no collider nothing is
+		// disabled or recorded.
 		if ( mCollider == null )
 		{
 			return;
@@ -561,7 +574,10 @@ public class ActivationVolume : ActivationBaseObj
 		// or spawn point stay active. Every object is recorded either way, so the enable pass also
 		// restores the Animation, SpawnPointGroup and DamageTargets switched off above.
 		obj.SetActive( hadNoComponents );
-		mDisabledObjects.Add( obj );
+		if ( !mDisabledObjects.Contains( obj ) )
+		{
+			mDisabledObjects.Add( obj );
+		}
 	}
 	
 	private void EnableObject( GameObject obj )
@@ -670,7 +686,7 @@ public class ActivationVolume : ActivationBaseObj
 				if( vol == this ) continue;
 				
 				// Skip non-overlapping bounds
-				if( mOwnerAssembly != vol.mOwnerAssembly && !mOwnerAssembly.fullBounds.Intersects( vol.mOwnerAssembly.fullBounds ) ) continue;
+				if( mOwnerAssembly != vol.mOwnerAssembly && mOwnerAssembly != null && vol.mOwnerAssembly != null && !mOwnerAssembly.fullBounds.Intersects( vol.mOwnerAssembly.fullBounds ) ) continue;
 				
 				// Add any other overlapping volume to the overlapping volume list (by shared set of static objects)
 				foreach( GameObject mStaticObject in mStaticObjects )
