@@ -73,13 +73,13 @@ public class AmmoBulletsDisplay : MonoBehaviour
         DisableAllBullets();
 
 		float sep, w;
-        // int.MaxValue means an unlimited clip. PreloadCount bullets are shown with no gap, each
-        // as wide as Width.
+        // int.MaxValue means an unlimited clip. PreloadCount bullets are shown with no gap, together
+        // spanning Width.
         if (bulletsCount == int.MaxValue)
         {
             bulletsCount = Mathf.Clamp(bulletsCount, 0, PreloadCount);
             sep = 0;
-            w = Width;
+            w = Width / bulletsCount;
         }
         else
         {
