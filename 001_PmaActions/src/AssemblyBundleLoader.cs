@@ -119,6 +119,7 @@ public class AssemblyBundleLoader
 			mSharedBundle.Unload(false);
 			mSharedBundle = null;
 		}
+		mSharedTable = null;
 
 		bool success = true;
 		string path = GetBundlePath(table, kCommonBundleName);
@@ -148,6 +149,13 @@ public class AssemblyBundleLoader
 		else
 		{
 			success = false;
+		}
+
+		if (!success)
+		{
+			// Failed loads end as done with no table, so Reset and new loads still work.
+			mBundleRequest = null;
+			Phase = Phases.SharedDone;
 		}
 
 		return success;
@@ -212,6 +220,13 @@ public class AssemblyBundleLoader
 		else
 		{
 			success = false;
+		}
+
+		if (!success)
+		{
+			// Failed loads end as done with a null Prefab, so Reset and new loads still work.
+			mBundleRequest = null;
+			Phase = Phases.AssemblyDone;
 		}
 
 		return success;
