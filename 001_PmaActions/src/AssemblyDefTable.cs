@@ -82,7 +82,7 @@ public class AssemblyDefTable : DefinitionTable
             }
             id = c0.ToString() + c1.ToString();
         }
-        return id;
+        return assemblyIdLookup.ContainsValue(id) ? null : id;
     }
 
     private void InitLookupDictionary(out Dictionary<string, string> lookupDict)
@@ -164,7 +164,14 @@ public class AssemblyDefTable : DefinitionTable
                     if (!lookupDict.TryGetValue(key, out id))
                     {
                         id = GetNextAssemblyId(lookupDict);
-                        lookupDict[key] = id;
+                        if (id == null)
+                        {
+                            Debug.LogError("Unable to assign assembly ID for " + key + ", no free IDs left in the range.");
+                        }
+                        else
+                        {
+                            lookupDict[key] = id;
+                        }
                     }
 
                     def.Variants[v].AssemblyId = id;
