@@ -52,7 +52,7 @@ public class AssemblyNavGraphParams : MonoBehaviour
 		if(useCustomBounds)
 		{
 			bounds = new Bounds(customBoundsCenter, customBoundsSize);
-			bounds.center += this.transform.localPosition;
+			bounds.center += this.transform.position;
 		}
 		else
 		{
