@@ -54,6 +54,10 @@ public class Attachments : MonoBehaviour
 			}
 			else if (mAttachedObjectCount < MaxAttachments)
 			{
+				if (mAttachedObjects.Length < MaxAttachments)
+				{
+					System.Array.Resize(ref mAttachedObjects, MaxAttachments);
+				}
 				for (int i = 0; i < AttachInfo.Length; ++i)
 				{
 					if (AttachInfo[i].AttachName == attachable.AttachName)
@@ -267,13 +271,17 @@ public class Attachments : MonoBehaviour
 			while (mAttachedObjectCount > 0)
 			{
 				Attachable attachable = mAttachedObjects[mAttachedObjectCount - 1].attachable;
-				if (attachable != null && attachable.gameObject != null)
+				if (attachable != null && attachable.gameObject != null && attachable.Owner == this)
 				{
 					RemoveObject(attachable.gameObject);
 					if (attachable.DestroyOnDeath)
 					{
 						Destroy(attachable.gameObject);
 					}
+				}
+				else
+				{
+					--mAttachedObjectCount;
 				}
 			}
 		}
