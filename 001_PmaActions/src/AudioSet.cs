@@ -161,7 +161,7 @@ public class AudioSet : ScriptableObject
             if (Clips != null && Clips.Length > 0)
             {
                 clip = Clips[mClipIndex];
-                LastPlayedName = clip.name;
+                LastPlayedName = clip != null ? clip.name : null;
             }
             else if (AudioStreams != null && AudioStreams.Length > 0)
             {
@@ -198,7 +198,7 @@ public class AudioSet : ScriptableObject
 
             if (endTime > 0)
             {
-                inst.Source.SetScheduledEndTime(endTime);
+                inst.Source.SetScheduledEndTime(AudioSettings.dspTime + (endTime - startTime) / inst.Source.pitch);
             }
 
             inst.Source.Play();
