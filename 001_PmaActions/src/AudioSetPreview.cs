@@ -341,6 +341,7 @@ public class AudioSetPreview : MonoBehaviour
 	{
 		// get the control we're working with now
 		ControlData majorControl = mMajorControls[mMajorControlIndex];
+		mMinorControls = majorControl.MinorControls;
 
 		// check and update input based on input code and controller structure
 		InputKeys inputKey = UpdateInputKey();
