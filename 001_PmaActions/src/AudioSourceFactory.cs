@@ -46,6 +46,7 @@ public class AudioSourceFactory {
 
             // Configure the audio source to match the template
             ApplyTemplate(sourceObject.audio, template, parent);
+            mIsSourceZeroOwned = true;
         }
     }
 
@@ -70,6 +71,7 @@ public class AudioSourceFactory {
 
             // Parent to the provided transform
             sourceObject.transform.parent = parent;
+            mIsSourceZeroOwned = true;
         }
     }
 
@@ -78,7 +80,7 @@ public class AudioSourceFactory {
     /// </summary>
     public void Destroy() {
         for (int i = 0; i < mAudioSourceObjects.Count; ++i) {
-            if (mIsSourceZeroOwned && i != 0) {
+            if (mIsSourceZeroOwned || i != 0) {
                 Object.Destroy(mAudioSourceObjects[i]);
             }
         }
@@ -166,6 +168,7 @@ public class AudioSourceFactory {
             AudioSourceProperties sourceProps = sourceObj.GetComponent<AudioSourceProperties>();
             if (sourceProps != null && sourceProps.PropertyData != null) {
                 // Copy over the properties
+                SetDefaults(retVal, parent);
                 sourceProps.PropertyData.ApplyToAudioSource(retVal);
             }
         }
