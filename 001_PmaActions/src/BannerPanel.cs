@@ -87,6 +87,8 @@ public class BannerPanel : DMUIPanel
 			if (panel._warningTexture == null)
 			{
 				DMDebug.Log("Can't load Health Warning banner texture for English: {1}", curLanguageStr, resourcePathLocal);
+				panel.callback = callback;
+				panel.Hide();
 				return null;
 			}
 		}
