@@ -105,7 +105,7 @@ public class CSAlign : Character.CharacterFSM.CharState
 		{
 		case Phase.Move:
 			mCharacterAnim.RotateTowards(mMovementRotation);
-			if (!mCharacterAnim.IsPlaying("walk") && !mCharacterAnim.IsPlaying("run"))
+			if (!mCharacterAnim.IsPlaying("walk") && !mCharacterAnim.IsPlaying("run") && !mCharacterAnim.IsPlaying("run_relaxed"))
 			{
 				mCharacterAnim.Play("run_relaxed");
 			}
