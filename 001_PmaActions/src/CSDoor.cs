@@ -137,7 +137,7 @@ public class CSDoor : CSInteract
             
             if (mCharacterAnim.IsFinished ())
             {
-                mDoor.Close ();
+                InteractableObject.Deinteract ();
                 
                 SetComplete ();
             }
