@@ -67,6 +67,8 @@ public class CSHide : Character.CharacterFSM.CharState
                 
                 pos.z = mHideDepth;
                 
+                mCharacter.transform.position = pos;
+                
                 CurrentPhase = Phase.Hiding;
             }
             
