@@ -381,9 +381,9 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 		float speed = mAnimationSpeeds[(int)mRequestedMoveType];
 		
 		AnimationState newAnimState = bBlend ? mCharacterAnim.Play(animName) : mCharacterAnim.Play(animName, 0.0f);
-		// A zero-length state means the alert clip is missing, so this falls back to row 0, the
-		// non-alert set.
-		if (newAnimState.length == 0)
+		// A zero-length state, or the default clip played in its place, means the alert clip is
+		// missing, so this falls back to row 0, the non-alert set.
+		if (newAnimState.length == 0 || newAnimState.name != animName)
 		{
 			animName = mAnimationNames[0, (int)mRequestedMoveType];
 			newAnimState = bBlend ? mCharacterAnim.Play(animName) : mCharacterAnim.Play(animName, 0.0f);
@@ -404,6 +404,11 @@ public class CSMovement : Character.CharacterFSM.CharState, IReloadState
 		string animName = mAnimationNames[(int)mCharacter.AlertState, (int)mRequestedMoveType];
 		// A clip that has been stopped or disabled is restarted with a blend.
 		AnimationState animState = mAnimation[animName];
+		// A missing alert clip was replaced by the non-alert one when it was played.
+		if (animState == null || animState.length == 0)
+		{
+			animState = mAnimation[mAnimationNames[0, (int)mRequestedMoveType]];
+		}
 		
 		if (!animState.enabled)
 		{
