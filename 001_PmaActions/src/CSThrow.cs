@@ -89,9 +89,8 @@ public class CSThrow : Character.CharacterFSM.CharState
 
     public override void Update()
     {
-        // Phases advance only while time remains. A phase given zero time never reaches
-        // OnPhaseFinished from here.
-        if (mTimeRemaining > 0)
+        // Phases advance until Done. A phase given zero time finishes on the next update.
+        if (mPhase != ThrowPhase.Done)
         {
             if (Phase == ThrowPhase.Prepare)
             {
