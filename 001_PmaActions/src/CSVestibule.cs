@@ -298,7 +298,11 @@ public class CSVestibule : CSVestibuleBase
                 CurrentPhase = Phase.Inside;
             }
 
-            mCurrentGun.StartReload(mCharacter.AmmoStore);
+            if (mCurrentGun != null && mCurrentGun.CanReload(mCharacter.AmmoStore))
+            {
+                CurrentPhase = Phase.Inside_Reload;
+                mCurrentGun.StartReload(mCharacter.AmmoStore);
+            }
         }
         else if (mRequestedFacing != CurrentFacing && VestibuleObject.IsSwitchAllowed)
         {
