@@ -262,6 +262,10 @@ public class CameraManager : MonoBehaviour
         {
             Debug.LogWarning("Creating completely new camera for CameraManager -- set Live Camera Prefab!");
             mLiveCamera = new GameObject("CameraManager Live Camera", new Type[] { typeof(Camera) }).GetComponent<Camera>();
+            if (mLiveCameraRig == null)
+            {
+                mLiveCameraRig = mLiveCamera.gameObject;
+            }
         }
 
         // if not instantiated in the prefabs, use single camera
