@@ -86,8 +86,11 @@ public class CameraTransitionMesh : CameraTransition
         Animation anim = mesh.GetComponent<Animation>();
 
         AnimationState animState = anim[anim.clip.name];
+        animState.enabled = true;
+        animState.weight = 1.0f;
         animState.normalizedTime = PercentComplete;
         anim.Sample();
+        animState.enabled = false;
 
         // Returning false signifies the animation is completed.
         return (percentComplete < 1.0f);
