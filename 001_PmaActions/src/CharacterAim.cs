@@ -439,9 +439,12 @@ public class CharacterAim : MonoBehaviour
             if (mCurrentConfig.RecoilAnimation != null)
             {
                 mRecoilAnimState.Set(mCurrentConfig.RecoilAnimation.name, mAnimation);
-                // Recoil animations need to be additive since other clips may be playing at the same time
-                mRecoilAnimState.state.blendMode = AnimationBlendMode.Additive;
-                mRecoilAnimState.state.wrapMode = WrapMode.Once;
+                if (mRecoilAnimState.state != null)
+                {
+                    // Recoil animations need to be additive since other clips may be playing at the same time
+                    mRecoilAnimState.state.blendMode = AnimationBlendMode.Additive;
+                    mRecoilAnimState.state.wrapMode = WrapMode.Once;
+                }
             }
             else
             {
