@@ -685,9 +685,9 @@ public class CharacterAnim : MonoBehaviour
             ClearWorldSync();
         }
         Vector3 startPosition = joint.position;
-        float startAngle = Mathf.Atan2(joint.forward.z, joint.forward.x);
+        float startAngle = Mathf.Rad2Deg * Mathf.Atan2(joint.forward.z, joint.forward.x);
         mAnimComp.Sample();
-        float endAngle = Mathf.Atan2(joint.forward.z, joint.forward.x);
+        float endAngle = Mathf.Rad2Deg * Mathf.Atan2(joint.forward.z, joint.forward.x);
         // Sample poses the joint at the current animation time. The root is then shifted so the
         // joint keeps its world position from before the sample.
         base.transform.rotation = Quaternion.AngleAxis(endAngle - startAngle, Vector3.up) * base.transform.rotation;
@@ -716,7 +716,7 @@ public class CharacterAnim : MonoBehaviour
 
     public float GetDistanceToMovementPlane(Vector3 worldPos)
     {
-        return Vector3.Dot(MovementPlane.normal, worldPos) - MovementPlane.distance;
+        return Vector3.Dot(MovementPlane.normal, worldPos) + MovementPlane.distance;
     }
 
     public float GetDistanceToMovementPlane()
@@ -902,7 +902,7 @@ public class CharacterAnim : MonoBehaviour
         RaycastHit hitInfo;
         // Finds ground up to 1 unit below the feet. The move goes through the controller, so
         // collision stops it at the surface.
-        if (Physics.Raycast(ray, out hitInfo, 2f, -5))
+        if (Physics.Raycast(ray, out hitInfo, 2f, -5) && mCharacterController != null)
         {
             mCharacterController.Move(Vector3.down * hitInfo.distance);
         }
@@ -985,7 +985,7 @@ public class CharacterAnim : MonoBehaviour
 
     private void UpdateCharacterController(Vector3 deltaPos, Quaternion deltaRot)
     {
-        if (!mCharacterController.enabled)
+        if (mCharacterController != null && !mCharacterController.enabled)
         {
             return;
         }
@@ -1078,7 +1078,7 @@ public class CharacterAnim : MonoBehaviour
         {
             if (!IsGrounded)
             {
-                IsAboveCharacter = CheckForCharacterUnderMe();
+                IsAboveCharacter = mCharacterController != null && CheckForCharacterUnderMe();
             }
             mLastGroundedPosition = base.transform.position;
             IsGrounded = true;
