@@ -158,7 +158,7 @@ public class CharacterIndicator : DMUISpatial
 					// Setting _updatedAt equal to _deadAt makes the "_updatedAt <= _deadAt" test
 					// in UpdateVisibility pass until deadTimeout runs out.
 					_updatedAt = Time.time;
-					_updateAlpha = 0f;
+					_updateAlpha = 1f;
 					UpdateIndicator();
 					break;
 				case CharacterIndicatorState.Alert:
@@ -488,6 +488,7 @@ public class CharacterIndicator : DMUISpatial
 			showRadio = true;
 			break;
 		case CharacterIndicatorState.Dead:
+			showDead = true;
 			break;
 		}
 		// The facing arrow is never shown while the player is in cover.
