@@ -381,8 +381,8 @@ public class CharacterLevelProgress : DMUIElement
                 }
 
                 GameObject highest = currentAssembly.activation[0];
-                // Picks the volume with the smaller world y, and activation[0] on a tie.
-                if(currentAssembly.activation[1].transform.position.y < currentAssembly.activation[0].transform.position.y)
+                // Picks the volume with the larger world y, and activation[0] on a tie.
+                if(currentAssembly.activation[1].transform.position.y > currentAssembly.activation[0].transform.position.y)
                 {
                     highest = currentAssembly.activation[1]; // check this ActivationVolume instead
                 }
