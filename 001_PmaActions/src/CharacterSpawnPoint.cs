@@ -495,6 +495,7 @@ public class CharacterSpawnPoint : MonoBehaviour, PmaActions.IRefObject
 		{
 			CharacterSpawnPool.Despawn(spawn);
 		}
+		mSpawnedObjects.Clear();
 		LastSpawn = null;
 		SpawnCount = 0;
 
@@ -550,12 +551,12 @@ public class CharacterSpawnPoint : MonoBehaviour, PmaActions.IRefObject
 		Health health = sender as Health;
 
 		SendPmaEvent(PmaActions.SpawnPointEvent.Events.OneAIKilled);
+		OnAIDespawned(health.GetComponent<AIController>());
+
 		if (mSpawnedAI.Count <= 0)
 		{
 			SendPmaEvent(PmaActions.SpawnPointEvent.Events.AIDead);
 		}
-
-		OnAIDespawned(health.GetComponent<AIController>());
 	}
 
 	public void OnAIDespawned( AIController ai )
