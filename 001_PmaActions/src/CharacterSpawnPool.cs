@@ -399,9 +399,13 @@ public class CharacterSpawnPool
         if (pool != null && modelDef != null && modelDef.CharacterTemplate != null)
         {
             // spawn the instance
-            spawned = pool.Spawn(modelDef.CharacterTemplate.transform, position, rotation).gameObject;
+            Transform view = pool.Spawn(modelDef.CharacterTemplate.transform, position, rotation);
+            spawned = view != null ? view.gameObject : null;
             // The pooled instance is renamed to the definition identifier on every spawn.
-            spawned.name = definition.Identifier;
+            if (spawned != null)
+            {
+                spawned.name = definition.Identifier;
+            }
         }
 
         if (spawned != null)
@@ -448,9 +452,10 @@ public class CharacterSpawnPool
                     else
                     {
                         instanceAnimComponent = DMGameObject.FindComponentInChildren<Animation>(modelDef.CharacterModel);
-                        if (instanceAnimComponent != null)
+                        Transform animationView = instanceAnimComponent != null ? pool.Spawn(instanceAnimComponent.transform) : null;
+                        if (animationView != null)
                         {
-                            GameObject animationPart = pool.Spawn(instanceAnimComponent.transform).gameObject;
+                            GameObject animationPart = animationView.gameObject;
                             // This name is what the check above compares on the next spawn. That
                             // is why the part is named after CharacterModel even though the pooled
                             // prefab is its Animation child.
