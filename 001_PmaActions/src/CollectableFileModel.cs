@@ -824,7 +824,7 @@ public class CollectableFileModel : MonoBehaviour
         // soon as they are complete.
         bool foundAll = false;
         int foundTotal = 0;
-        foreach (CollectableFileDef itemDef in data.ItemPossesseds)
+        foreach (InventoryItemDef itemDef in data.ItemPossesseds)
             if (mInventoryModel.IsPossessed(itemDef))
                 foundTotal++;
 
