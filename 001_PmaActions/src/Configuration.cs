@@ -341,6 +341,8 @@ public class Configuration : MonoBehaviour
 				// persists.
 				Destroy(gameObject);
 			}
+
+			return;
 		}
 
 		if(Instance.InitialState!=null)
