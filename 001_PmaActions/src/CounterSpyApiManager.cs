@@ -42,7 +42,7 @@ public class CounterSpyApiManager : ApiManager<CounterSpyApiManager>
     private HashSet<string> serviceAvailabilityIgnore = new HashSet<string>();
     private string[] ignoreServices = new string[]
     {
-        "rivals", "cumulative_scores",
+        "rival", "cumulative_scores",
     };
 
     public bool verified { get; protected set; }
@@ -509,6 +509,7 @@ public class CounterSpyApiManager : ApiManager<CounterSpyApiManager>
         // The cooldown is cleared so the next call can open a session at once under the linked
         // account.
         ExpireSession();
+        ClearUserDetails();
         ResetAuthCooldown();
     }
 
