@@ -88,9 +88,9 @@ public class DMBoundsCube : DMBounds
 	/// </summary>
 	public override Bounds GetBoundingBox()
 	{
-		// Bounds takes a full size, so the box edge equals the radius; a radius of 3 spans 1.5
+		// Bounds takes a full size, so the box edge is twice the radius; a radius of 3 spans 3
 		// either side of the position.
-		Bounds bounds=new Bounds(transform.position,Vector3.one*GetRadius());
+		Bounds bounds=new Bounds(transform.position,Vector3.one*(2.0f*GetRadius()));
 		return bounds;
 	}
 
