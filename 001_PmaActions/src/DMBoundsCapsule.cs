@@ -108,13 +108,13 @@ public class DMBoundsCapsule : DMBounds
     }
 
     /// <summary>
-    /// Product of the x and z world scales, e.g. scale (2,1,3) multiplies the radius by 6.
+    /// Largest absolute x or z world scale, e.g. scale (2,1,3) multiplies the radius by 3.
     /// </summary>
     private float GetRadiusScale()
     {
         if (mCachedRadiusScale < 0.0f)
         {
-            return transform.lossyScale.x * transform.lossyScale.z;
+            return Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.z));
         }
         return mCachedRadiusScale;
     }

@@ -66,11 +66,11 @@ public class DMBoundsCone : DMBounds
 	}
 
     /// <summary>
-    /// Product of the x and y world scales, the two axes across the forward axis.
+    /// Largest absolute x or y world scale, the two axes across the forward axis.
     /// </summary>
     private float GetRadiusScale()
     {
-        return transform.lossyScale.x * transform.lossyScale.y;
+        return Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y));
     }
 
 	private DMCone GetCone()

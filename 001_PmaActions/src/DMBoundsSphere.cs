@@ -29,7 +29,7 @@ public class DMBoundsSphere : DMBounds
 	/// </summary>
 	public override float GetRadius()
 	{
-		// The radius grows with the product of the axis scales; radius 1 at scale (2,2,2) gives 8.
+		// The radius grows with the largest absolute axis scale; radius 1 at scale (2,2,2) gives 2.
 		return BoundsRadius*GetUnifiedScale();
 	}
 
@@ -38,8 +38,8 @@ public class DMBoundsSphere : DMBounds
 	/// </summary>
 	public override Bounds GetBoundingBox()
 	{
-		// The box size comes only from the world scale and does not depend on BoundsRadius.
-		Bounds bounds=new Bounds(transform.position,transform.lossyScale);
+		// The box size is the scaled sphere diameter on every axis.
+		Bounds bounds=new Bounds(transform.position,Vector3.one*(GetRadius()*2));
 		return bounds;
 	}
 
@@ -51,8 +51,8 @@ public class DMBoundsSphere : DMBounds
 
 	private float GetUnifiedScale()
 	{
-		// Product of the three world-scale axes; a negative axis flips the sign.
-		return transform.lossyScale.x*transform.lossyScale.y*transform.lossyScale.z;
+		// Largest absolute world-scale axis, so the sphere always contains the scaled volume.
+		return Mathf.Max(Mathf.Abs(transform.lossyScale.x),Mathf.Abs(transform.lossyScale.y),Mathf.Abs(transform.lossyScale.z));
 	}
 
 	private DMSphere GetSphere()
