@@ -255,9 +255,9 @@ public struct DMCube
         B[1] = rot1.GetColumn(1);
         B[2] = rot1.GetColumn(2);
 
-        // This test halves Extents, so Extents of (2, 4, 6) are tested as (1, 2, 3).
-        Vector3 eA = cubeA.Extents * 0.5f;
-        Vector3 eB = cubeB.Extents * 0.5f;
+        // Extents are half sizes here, as in the point and line tests.
+        Vector3 eA = cubeA.Extents;
+        Vector3 eB = cubeB.Extents;
         Vector3 T = b - a;
 
         // Bring translation into A's space
