@@ -1514,7 +1514,7 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 
 				SetShowing(panel, false, true, false);
 
-				var newTopPanel = GetCurrentPanelReference(_topPanelStackDepth);
+				var newTopPanel = GetCurrentPanelReference(wasPopped ? _topPanelStackDepth : depth);
 				if (newTopPanel != null)
 				{
 					SetShowing(newTopPanel, true, true, true);
@@ -2135,7 +2135,8 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 			// By default only hidden references are dropped, so anything on screen survives a
 			// level end. destroyActive drops every reference and also clears every cache, using
 			// DestroyImmediate.
-			if (destroyActive || group.showing == false)
+			if (destroyActive || (group.showing == false && !_panelOccluded.Contains(group)
+				&& !_panelStack.Values.Any(s => s.Contains(group))))
 			{
 				staleRefs.Add(group);
 			}
