@@ -51,6 +51,7 @@ public class DamageTargets : MonoBehaviour
                 this.TransformName = source.TransformName;
                 this.ParentBoneName = source.ParentBoneName;
                 this.IsProtectedByHelmet = source.IsProtectedByHelmet;
+                this.OverrideImpactSound = source.OverrideImpactSound;
             }
         }
     }
