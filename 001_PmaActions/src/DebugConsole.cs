@@ -40,7 +40,7 @@ public class DebugConsole : SingletonMonoBehaviour<DebugConsole>
 	private int _nextEntryIndex;
 
 	private Vector2 _scrollPosition;
-	private string _lastLogString;
+	private string _lastLogString = string.Empty;
 
 	private StringBuilder _logBuffer = new StringBuilder();
 
@@ -53,10 +53,13 @@ public class DebugConsole : SingletonMonoBehaviour<DebugConsole>
 		_entryBatches = new List<LogEntry[]>();
 		_nextEntryIndex = 0;
 		_currentEntryBatch = null;
+
+		Application.logMessageReceived += HandleLog;
 	}
 
 	protected override void OnDestroy()
 	{
+		Application.logMessageReceived -= HandleLog;
 		base.OnDestroy();
 	}
 
@@ -126,7 +129,8 @@ public class DebugConsole : SingletonMonoBehaviour<DebugConsole>
 			}
 		}
 
-		label.text = _logBuffer.ToString();
+		if (label != null)
+			label.text = _logBuffer.ToString();
 	}
 
 	void Update()

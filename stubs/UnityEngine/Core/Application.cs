@@ -19,6 +19,11 @@ namespace UnityEngine
 
 		static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
 
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		// Raised for each message that Debug writes.
+		public static event LogCallback logMessageReceived;
+
 		public static bool isPlaying
 		{
 			get { return true; }
@@ -145,8 +150,17 @@ namespace UnityEngine
 		{
 		}
 
+		internal static void Log(string condition, LogType type)
+		{
+			if (logMessageReceived != null)
+			{
+				logMessageReceived(condition, "", type);
+			}
+		}
+
 		internal static void Reset()
 		{
+			logMessageReceived = null;
 			pendingLoads.Clear();
 			loadedLevelIndex = 0;
 			loadedLevelNameValue = "";

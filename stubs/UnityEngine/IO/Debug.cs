@@ -83,6 +83,7 @@ namespace UnityEngine
 		{
 			string prefix = type == LogType.Warning ? "Warning: " : type == LogType.Log ? "" : "Error: ";
 			Engine.Log(prefix + text);
+			Application.Log(text, type);
 		}
 	}
 }
