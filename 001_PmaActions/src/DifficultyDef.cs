@@ -81,7 +81,7 @@ public class DifficultyDef : Definition {
         int levelsPerMission = DifficultyManager.Instance.LevelsPerMission;
         for (int i = 0; i <= level; i++) {
             // When level is below IncrementStartLevel - 1, InitialValue is returned unchanged.
-            if (level >= IncrementStartLevel - 1) {
+            if (i >= IncrementStartLevel - 1) {
                 int levelIndex = i % levelsPerMission;
 
                 if (i != 0 && levelIndex == 0) {
