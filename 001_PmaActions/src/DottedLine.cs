@@ -45,7 +45,7 @@ public class DottedLine : DMUISpatial
 		Vector2 dir			= destinationUIPos - sourceUIPos;
 		float angle			= DMVector3.PlanarAngle(Vector2.right, dir);
 
-		transform.localRotation *= Quaternion.Euler(0, 0, angle);
+		transform.localRotation = Quaternion.Euler(0, 0, angle);
 
 		float length		= dir.magnitude * 0.5f;
 
