@@ -315,6 +315,7 @@ internal class EventsMenuController : MonoBehaviour
                 // Ignore current data
                 d_IconName = null;
                 d_DisplayText = null;
+                d_MessageBoxText = null;
                 d_Sound = null;
             }
         }
