@@ -49,13 +49,12 @@ public class FX_BulletTracer : MonoBehaviour
 	private IEnumerator tracerUpdate()
 	{
 		float dist = Vector3.Distance(mStartPt, mEndPt);
-		// A trace shorter than Length shrinks the line to the trace distance. Because this writes
-		// back to the field, later traces on the same instance keep the shorter length.
-		Length = Mathf.Min(dist, Length);
+		// A trace shorter than Length shrinks the line to the trace distance for this trace only.
+		float length = Mathf.Min(dist, Length);
 
 		// The tail starts Length behind the head. Lerp clamps negative fractions, so the tail
 		// waits at the start point until the head has moved Length.
-		float start =  -Length;
+		float start =  -length;
 		float progress = 0f;
 
 		// Ends when the tail reaches the end point. For dist 10, Length 1.5 and Speed 200, that
@@ -66,7 +65,7 @@ public class FX_BulletTracer : MonoBehaviour
 			lineRenderer.SetPosition(1, Vector3.Lerp(mStartPt, mEndPt, progress / dist));
 
 			progress += Time.deltaTime * Speed;
-			start = progress - Length;
+			start = progress - length;
 
 			yield return null;
 		}
