@@ -84,10 +84,10 @@ public class FX_CRPath : MonoBehaviour {
     {
         t = Mathf.Clamp01(t);
 
-        // With exactly two nodes, this is a straight lerp of the raw local nodes, and the
-        // transform is not applied.
+        // With exactly two nodes, this is a straight lerp between the nodes moved to world
+        // space.
         if (nodes.Count == 2)
-            return Vector3.Lerp(nodes[0], nodes[1], t);
+            return Vector3.Lerp(transform.TransformPoint(nodes[0]), transform.TransformPoint(nodes[1]), t);
 
         // Rebuilt on every call, so edits to nodes or the transform show at once.
         interpPath = GenerateInterpPath();
@@ -108,7 +108,7 @@ public class FX_CRPath : MonoBehaviour {
         t = Mathf.Clamp01(t);
 
         if (nodes.Count == 2)
-            return Vector3.Lerp(nodes[0], nodes[1], t);
+            return Vector3.Lerp(transform.TransformPoint(nodes[0]), transform.TransformPoint(nodes[1]), t);
         
         // Built once and never rebuilt, so later changes to nodes or the transform are not
         // reflected.
@@ -161,14 +161,14 @@ public class FX_CRPath : MonoBehaviour {
             newPath = new Vector3[nodes.Count + 2];
             // Without smoothEnds, the end nodes are repeated so the curve starts exactly at the
             // first node.
-            newPath[0] = (smoothEnds) ? matrix.MultiplyPoint(nodes[1] - nodes[2]) : matrix.MultiplyPoint(nodes[0]);
+            newPath[0] = (smoothEnds) ? matrix.MultiplyPoint(nodes[0] + nodes[1] - nodes[2]) : matrix.MultiplyPoint(nodes[0]);
 
             for (int i = 0; i < nodes.Count; i++)
             {
                 newPath[i + 1] = matrix.MultiplyPoint(nodes[i]);
             }
 
-            newPath[newPath.Length - 1] = (smoothEnds) ? matrix.MultiplyPoint(nodes[nodes.Count - 2] - nodes[nodes.Count - 3]) : matrix.MultiplyPoint(nodes[nodes.Count - 1]);
+            newPath[newPath.Length - 1] = (smoothEnds) ? matrix.MultiplyPoint(nodes[nodes.Count - 1] + nodes[nodes.Count - 2] - nodes[nodes.Count - 3]) : matrix.MultiplyPoint(nodes[nodes.Count - 1]);
         }
         else
         {
