@@ -91,7 +91,11 @@ public abstract class FreeList<T> : IDisposable where T : class
 		{
 			T instance = CreateInstance();
 			if (instance == null)
+			{
+				++mUsed;
+				RecycleEntry(i);
 				return null;
+			}
 
 			mEntries[i].instance = instance;
 		}
@@ -201,6 +205,7 @@ public abstract class FreeList<T> : IDisposable where T : class
 		// take the free list's head
 		int i = mFirstFree;
 		mFirstFree = mEntries[i].next;
+		mEntries[i].next = -1;
 
 		// make this item the used list's tail
 		if (mNewest != -1)
@@ -250,6 +255,19 @@ public abstract class FreeList<T> : IDisposable where T : class
 
 			// If the slot was emptied the pool will call CreateInstance()
 			// again to attempt allocation.
+
+			// unlink the entry from the used list
+			int prev = -1;
+			for (int j = mOldest; j != i; j = mEntries[j].next)
+				prev = j;
+
+			if (prev == -1)
+				mOldest = mEntries[i].next;
+			else
+				mEntries[prev].next = mEntries[i].next;
+
+			if (mNewest == i)
+				mNewest = prev;
 
 			// make the recycled object the free list's head
 			mEntries[i].next = mFirstFree;
