@@ -1484,13 +1484,18 @@ public class GameStateManager : MonoBehaviour, IGameStateManager, IService
             {
                 LoadGameStateFromDisk();
             }
+            else
+            {
+                mIsLoadingSettings = false;
+                HandleTaskComplete( result );
+            }
         }
         else
         {
             HandleTaskComplete( result );
         }
 
-        // Cleared only at the end, so the HandleTaskComplete call above takes the settings path.
+        // Cleared only at the end, so the settings-only HandleTaskComplete call above takes the settings path.
         mIsLoadingSettings = false;
     }
 
