@@ -372,6 +372,9 @@ public class NetTests : IDisposable
 		session.Run("tap Confirm Button");
 		Until(() => manager.IsConflicted && !manager.IsPending);
 		session.Run("frames 2");
+		// The online save chosen at the last conflict is not chosen again: Select alone keeps neither.
+		session.Run("tap Select Button");
+		Assert.True(manager.IsConflicted);
 		session.Run("tap Local Save");
 		Assert.Contains("USE THIS CONSOLE'S SAVE", shown.ToString());
 		session.Run("tap Select Button");

@@ -56,6 +56,7 @@ public class GameStateReconciliationDialogPanel : FrontendPanel
         // and moves focus to Select.
         selectSaveIndicator.SetActive(true);
 
+        _selection = SaveSelection.None;
         UpdateServer(false);
         UpdateLocal(false);
 
