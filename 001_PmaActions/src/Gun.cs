@@ -113,6 +113,7 @@ public class Gun : Weapon {
     private bool mIsUpgraded;
     private float[] mOriginalDamage;
     private float[] mOriginalDamageRadius;
+    private DamageInfo.DamageTypes[] mOriginalDamageType;
     private float mOriginalAccuracy;
     private float mOriginalReloadTime;
     private int mOriginalClipSize;
@@ -726,10 +727,12 @@ public class Gun : Weapon {
             mIsUpgraded = true;
             mOriginalDamage = new float[Damage.Length];
             mOriginalDamageRadius = new float[Damage.Length];
+            mOriginalDamageType = new DamageInfo.DamageTypes[Damage.Length];
             for (int i = 0; i < Damage.Length; ++i)
             {
                 mOriginalDamage[i] = Damage[i].DamAmount;
                 mOriginalDamageRadius[i] = Damage[i].DamRadius;
+                mOriginalDamageType[i] = Damage[i].DamType;
             }
             mOriginalAccuracy = Accuracy.Accuracy;
             mOriginalClipSize = ClipSize;
@@ -806,6 +809,7 @@ public class Gun : Weapon {
             {
                 Damage[i].DamAmount = mOriginalDamage[i];
                 Damage[i].DamRadius = mOriginalDamageRadius[i];
+                Damage[i].DamType = mOriginalDamageType[i];
             }
             mOriginalDamage = null;
             mOriginalDamageRadius = null;
@@ -1114,6 +1118,8 @@ public class Gun : Weapon {
                         // the main line with zero length.
                         float firstSegmentLength = Mathf.Min(totalLength, mLaserStartLength);
                         Vector3 pmid = p0 + dir * firstSegmentLength;
+                        mLaserStartLine.SetVertexCount(2);
+                        mLaserLine.SetVertexCount(2);
                         mLaserStartLine.SetPosition(0, p0);
                         mLaserStartLine.SetPosition(1, pmid);
                         mLaserLine.SetPosition(0, pmid);
