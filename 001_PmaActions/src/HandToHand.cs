@@ -422,7 +422,10 @@ public class HandToHand : MonoBehaviour, IAutoUpgradeable
 
 	private void OnComplete(CSStealthKill skState)
 	{
-		mPlayerHUDIcons.HideInteractPrompt(InteractPrompt.PromptType.Melee);
+		if (mPlayerHUDIcons != null)
+		{
+			mPlayerHUDIcons.HideInteractPrompt(InteractPrompt.PromptType.Melee);
+		}
 		
 		// if we didn't succeed and fail first, do it now
 		if (skState != null && skState.RequestedPhase != CSStealthKill.Phase.Success)
@@ -451,6 +454,7 @@ public class HandToHand : MonoBehaviour, IAutoUpgradeable
 		if (mDramaTimeActive)
 		{
 			SingletonMonoBehaviour<DramaTime>.instance.ChangeTimeScale(1f);
+			mDramaTimeActive = false;
 		}
 
 		mActiveMove = null;
