@@ -96,8 +96,13 @@ public class HealthIndicator : MonoBehaviour
             }
             else if(dead)
             {
+                bool firstDeathFrame = !_dead;
                 _dead = true;
-                if((LevelFlow.Instance.Mode == LevelFlowModes.Level)
+                if(!firstDeathFrame)
+                {
+                    // sound already started for this death
+                }
+                else if((LevelFlow.Instance.Mode == LevelFlowModes.Level)
                     && (LevelFlow.Instance.State == LevelFlowStates.Complete))
                 {
                     // if you finished the level, play level-complete themed sound instead of player death
