@@ -331,6 +331,8 @@ public class UiTests
 			Assert.True(DMUIManager.instance.IsShowing("Mission/HUD/HelpDialogTutorial"));
 			Assert.Equal(StringTable.GetEntry(dialog.helpDef.Message), dialog.GetLabel().text);
 			Assert.Equal(0f, Time.timeScale);
+			// A pausing dialog takes the touches meant for the paused game under it.
+			Assert.True(DMGameObject.FindComponentInChildren<BoxCollider>(dialog.gameObject).enabled);
 			// Continue shows once the input delay has passed (in real time: the game time stands still).
 			Assert.False(Child(dialog, "ContinueButton").activeSelf);
 			Engine.Run(dialog.inputDelay);

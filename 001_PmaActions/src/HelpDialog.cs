@@ -144,6 +144,8 @@ public class HelpDialog : DMUIPanel
 		}
 
 		catchAllInput = _pauses;
+		// OnPanelShown ran inside ShowPanel before _pauses was set, so the collider follows it here.
+		DMGameObject.FindComponentInChildren<BoxCollider>(gameObject).enabled = _pauses;
 	}
 	
     public override void OnPanelShown(bool reset)
@@ -170,6 +172,11 @@ public class HelpDialog : DMUIPanel
 			// play.
 			var collider = DMGameObject.FindComponentInChildren<BoxCollider>(gameObject);
 			collider.enabled = false;
+		}
+		else
+		{
+			var collider = DMGameObject.FindComponentInChildren<BoxCollider>(gameObject);
+			collider.enabled = true;
 		}
     }
 	
