@@ -87,7 +87,10 @@ public class AudioListenerManager : MonoBehaviour
 
     public void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this)
+        {
+            Instance = null;
+        }
         mPlayerTransform = null;
         mListenerStack.Clear();
 

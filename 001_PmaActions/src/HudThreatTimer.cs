@@ -186,7 +186,10 @@ public class HudThreatTimer : DMUIElement
 
 	protected override void OnDestroy()
 	{
-		Instance = null;
+		if (Instance == this)
+		{
+			Instance = null;
+		}
 		_levelTimer = null;
 		_threatMeter = null;
 
@@ -412,8 +415,11 @@ public class HudThreatTimer : DMUIElement
 				float timeRemaining = _levelTimer.TimeRemaining;
 				// Example: 30 s left of a 120 s full duration gives 0.75. While delayed this is
 				// overwritten with the remaining delay. Otherwise the sprite is hidden.
-				float progress = 1.0f - (timeRemaining / _threatMeter.FullThreatTimerDuration);
-				pauseTimer.fillAmount = progress;
+				if (_threatMeter != null)
+				{
+					float progress = 1.0f - (timeRemaining / _threatMeter.FullThreatTimerDuration);
+					pauseTimer.fillAmount = progress;
+				}
 
 				if (timerDelayed)
 				{
