@@ -68,7 +68,7 @@ public class HudTicker : SingletonMonoBehaviour<HudTicker>
 				insertPosition = Mathf.Min(activeLabel.distance - activeLabel.width - BUFFER, insertPosition);
 		}
 
-		label.distance = 0;
+		label.distance = insertPosition;
 		label.root.transform.localPosition = _startPosition + _tickerDirection * insertPosition;
 
 		label.root.SetActive(true);
