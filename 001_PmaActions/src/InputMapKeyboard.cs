@@ -43,7 +43,7 @@ public class InputMapKeyboard : InputMapBase
         map.Add(InputKeyboardAxis.Keypad_Horizontal, "Keypad Horizontal");
         map.Add(InputKeyboardAxis.Keypad_Vertical, "Keypad Vertical");
         map.Add(InputKeyboardAxis.AD_Horizontal, "AD Horizontal");
-        map.Add(InputKeyboardAxis.WS_Vertical, "AD Vertical");
+        map.Add(InputKeyboardAxis.WS_Vertical, "WS Vertical");
 
         mRawAxisMap = map;
     }
