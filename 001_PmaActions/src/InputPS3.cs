@@ -151,6 +151,7 @@ public class InputMapPS3 : InputMapBase
 
         // button to axis map
         mButtonToAxisMap = new Dictionary<InputPS3Axis, ButtonToAxisData>(InputPS3AxisComparer.Instance);
+        mButtonToAxisMap.Add(InputPS3Axis.None, new ButtonToAxisData(InputPS3Buttons.None, InputPS3Buttons.None));
     }
 
     /// <summary>
@@ -185,7 +186,7 @@ public class InputMapPS3 : InputMapBase
                             // counts as pressed.
                             buttonPressed = buttonPressed || mInput.GetKey(rawButton);
                         }
-                        else
+                        else if (button != InputPS3Buttons.None)
                         {
                             // Every button mapped to KeyCode.None must have an entry here, or this
                             // lookup throws.
