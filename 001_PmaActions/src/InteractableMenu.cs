@@ -46,6 +46,12 @@ public class InteractableMenu : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		if (IsDisplayed)
+		{
+			IsDisplayed = false;
+			TouchInput.Instance.RemoveIgnoreRectangle(mScrMenuRect);
+		}
+
 		OnDestroyed();
 	}
 
