@@ -97,6 +97,7 @@ public class LaunchDataMenuPanel : FrontendPanel
         if (!forward)
         {
             UnloadTexture();
+            _lastTexturePath = null;
         }
     }
 
