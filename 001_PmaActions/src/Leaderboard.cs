@@ -307,7 +307,7 @@ public class Leaderboard
 		// Orders are zero-based and ranks one-based. Each order in [StartRank - 1, EndRank - 1)
 		// that is missing from both the response and the cache gets a "???" placeholder with score
 		// 0.
-		for(int i = adjStart; i < sr.EndRank - 1; i++)
+		for(int i = adjStart; i < (long)sr.EndRank - 1; i++)
 		{
 			bool found = false;
 
