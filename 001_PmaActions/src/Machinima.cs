@@ -149,8 +149,8 @@ public class Machinima : MonoBehaviour
 		{
 			Moment moment = moments[_currentMomentIndex];
 			float durationActual = moment.Start(this);
-			// The last moment never schedules a finish, so it stays current from then on.
-			if ((_currentMomentIndex + 1) < moments.Length)
+			// Unless looping, the last moment never schedules a finish, so it stays current from then on.
+			if ((_currentMomentIndex + 1) < moments.Length || loop)
 			{
 				// Invoked by method name, so FinishCurrentMoment must keep its name.
 				Invoke("FinishCurrentMoment", durationActual);
