@@ -66,6 +66,7 @@ public class MaterialSnapshot : MonoBehaviour
 		// the material. LightingEnvironment clears the block before each call.
 		propertyBlock.AddColor("_AmbientColorN", _AmbientColorN);
 		propertyBlock.AddColor("_AmbientColorF", _AmbientColorF);
+		propertyBlock.AddColor("_AmbientColorBack", _AmbientColorBack);
 		propertyBlock.AddFloat("_AmbientZNear", _AmbientZNear);
 		propertyBlock.AddFloat("_AmbientZFar", _AmbientZFar);
 		propertyBlock.AddFloat("_AmbientCosine", _AmbientCosine);
@@ -100,6 +101,7 @@ public class MaterialSnapshot : MonoBehaviour
 		// they are applied to.
 		material.SetColor("_AmbientColorN", _AmbientColorN);
 		material.SetColor("_AmbientColorF", _AmbientColorF);
+		material.SetColor("_AmbientColorBack", _AmbientColorBack);
 		material.SetFloat("_AmbientZNear", _AmbientZNear);
 		material.SetFloat("_AmbientZFar", _AmbientZFar);
 		material.SetFloat("_AmbientCosine", _AmbientCosine);
