@@ -330,7 +330,7 @@ public class HudTopPanel : DMUIPanel
         // The rival check is armed only when the campaign score starts the level below the
         // rival's. Example: campaign 900, rival 1000 arms it. The popup fires the first time the
         // total exceeds 1000; a total of exactly 1000 does not count.
-        if (GameStateManager.scoreModel.HasRival && ScoreModel != null
+        if (ScoreModel != null && ScoreModel.HasRival
             && !ScoreModel.RivalCorpseInNextLevel())
         {
             var Score = ScoreModel.CurrentCampaignScore;

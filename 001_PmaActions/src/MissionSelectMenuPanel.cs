@@ -181,8 +181,8 @@ public class MissionSelectMenuPanel : FrontendPanel
 	private void UpdateRival()
 	{
 		// If our currentScore is >= stored rival score, dont bother calling the server.
-		if( GameStateManager.scoreModel != null 
-		   && GameStateManager.scoreModel.RivalCorpseInNextLevel() ) {
+		if( GameStateManager.scoreModel == null 
+		   || GameStateManager.scoreModel.RivalCorpseInNextLevel() ) {
 			return;
 		}
 
