@@ -52,7 +52,7 @@ public class NavAgentAstarPath : MonoBehaviour, NavAgentProxy
         DestroyImmediate(m_targetObject);
         m_targetObject = null;
         
-        if( m_rootTransform != null)
+        if( m_rootTransform != null && m_rootTransform.childCount == 0)
         {
             DestroyImmediate(m_rootTransform.gameObject);
             m_rootTransform = null;
