@@ -96,7 +96,7 @@ public class NavAgentUnity : NavAgentProxy
         NavMeshHit navHit;
         // Succeeds only when the closest navmesh edge lies within radius of the position. With
         // radius 2 and an edge 2.5 away, it returns false and Vector3.zero.
-        if (NavMesh.FindClosestEdge(position, out navHit, 0))
+        if (NavMesh.FindClosestEdge(position, out navHit, -1))
         {
             if (navHit.distance <= radius)
             {
