@@ -83,7 +83,7 @@ public class ObjectRandomizationSpawn : RandomizationSpawnBase
 
     /// <summary>
     /// Collects the Searchables in each assembly, inactive ones included, except those used by a
-    /// level goal. It yields once per assembly to spread the work over frames.
+    /// level goal or under an ObjectRandomizationSpawn. It yields once per assembly to spread the work over frames.
     /// </summary>
     static IEnumerator FindPlacedComputers(List<ProceduralLevelManager.SpawnedAssembly> assemblies, List<Searchable> results)
     {
@@ -96,7 +96,7 @@ public class ObjectRandomizationSpawn : RandomizationSpawnBase
             foreach (Searchable s in computers)
             {
                 int index = Array.FindIndex(levelGoals, goalS => goalS.Searchable == s);
-                if (index < 0)
+                if (index < 0 && !IsUnderObjectRandomizationSpawn(s.transform))
                 {
                     results.Add(s);
                 }
