@@ -483,7 +483,7 @@ public class PCDefault : PlayerController.PlayerFSM.PlayerState
                         //Cover interaction
                         if (Vestibule != null)
                         {
-                            Vector3 Position = IsDive ? mCharacter.transform.position : mCSDive.DiveStartPosition;
+                            Vector3 Position = IsDive ? mCSDive.DiveStartPosition : mCharacter.transform.position;
                             Vector3 Direction = mCharacter.transform.forward;
 
                             Transform SyncPoint = Vestibule.PickSyncPoint(mCharacter);
@@ -1092,15 +1092,21 @@ public class PCDefault : PlayerController.PlayerFSM.PlayerState
                     // at t=5.15 dives. A second swipe at t=5.25 only records a new start time.
                     if (Time.time < mLastSwipeLeft + mConfig.DoubleSwipeDiveTime)
                     {
-                        mSwipeMoveState = SwipeMoveStates.RunLeft;
-                        mCharacter.State<CSDive>().Activate(Vector3.left);
-                        Result = true;
+                        if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
+                        {
+                            mSwipeMoveState = SwipeMoveStates.RunLeft;
+                            mCharacter.State<CSDive>().Activate(Vector3.left);
+                            Result = true;
+                        }
                     }
                     else if (mCSMovement.IsActive() && mCSMovement.MoveType == CSMovement.MoveTypes.Run && Vector3.Dot(mCSMovement.Direction, mCharacterAnim.MovementPlaneLeft) > 0.0f)
                     {
-                        mSwipeMoveState = SwipeMoveStates.RunLeft;
-                        mCharacter.State<CSDive>().Activate(mCharacterAnim.MovementPlaneLeft);
-                        Result = true;
+                        if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
+                        {
+                            mSwipeMoveState = SwipeMoveStates.RunLeft;
+                            mCharacter.State<CSDive>().Activate(mCharacterAnim.MovementPlaneLeft);
+                            Result = true;
+                        }
                     }
                     else
                     {
