@@ -20,6 +20,8 @@ public class ParticleSystemProperties : MonoBehaviour
 		[System.Obsolete]
 		public Data[] ChildrenData;
 		public int[] ChildrenIndices;
+		[System.NonSerialized]
+		internal Data[] FlatList;
 		
 		// Root specific properties.
 		public bool  Enabled;
@@ -160,22 +162,31 @@ public class ParticleSystemProperties : MonoBehaviour
 		
 		public void ApplyToChildren(Transform target)
 		{
-			if (ChildrenData != null)
+			Data[] childrenData = ChildrenData;
+			if (childrenData == null && ChildrenIndices != null && FlatList != null)
+			{
+				childrenData = new Data[ChildrenIndices.Length];
+				for (int i = 0; i < ChildrenIndices.Length; i++)
+				{
+					childrenData[i] = FlatList[ChildrenIndices[i]];
+				}
+			}
+			if (childrenData != null)
 			{
 				// Counts must match exactly, or no child is touched. A target with extra
 				// non-particle children is rejected.
-				if (target.childCount != ChildrenData.Length)
+				if (target.childCount != childrenData.Length)
 				{
 					Debug.LogError("[ParticleSystemProperties] Target ParticleSystem doesn't have the same number of children.\n"+
-						"Target: "+target.childCount+", Source: "+ChildrenData.Length+"\nAsk Morgan about this!");
+						"Target: "+target.childCount+", Source: "+childrenData.Length+"\nAsk Morgan about this!");
 				}
 				else
 				{
-					for (int i = 0; i < ChildrenData.Length; i++)
+					for (int i = 0; i < childrenData.Length; i++)
 					{
 						// Children are matched by name, not position, so sibling names must be
 						// unique.
-						Transform child = target.Find(ChildrenData[i].Name);
+						Transform child = target.Find(childrenData[i].Name);
 						if (child != null)
 						{
 							ParticleSystem partsys = child.GetComponent<ParticleSystem>();
@@ -186,12 +197,12 @@ public class ParticleSystemProperties : MonoBehaviour
 							}
 							else
 							{
-								ChildrenData[i].ApplyToParticleSystem(partsys, false);
+								childrenData[i].ApplyToParticleSystem(partsys, false);
 							}
 						}
 						else
 						{
-							Debug.LogWarning("[ParticleSystemProperties] Child not found: "+ChildrenData[i].Name);
+							Debug.LogWarning("[ParticleSystemProperties] Child not found: "+childrenData[i].Name);
 						}
 					}
 				}
@@ -253,10 +264,23 @@ public class ParticleSystemProperties : MonoBehaviour
 		for (int i = 0; i < count; i++)
 		{
 			data.ChildrenIndices[i] = list.IndexOf( data.ChildrenData[i] );
+			if (data.ChildrenData[i].ChildrenData != null)
+			{
+				FixIndices(data.ChildrenData[i], list);
+			}
 		}
 	
 		// Clearing the nested form stops the Awake warning and makes Upgrade a no-op afterwards.
 		data.ChildrenData = null;
+	}
+	
+	void LinkFlatList()
+	{
+		if (ChildrenPropertyData == null)
+			return;
+		PropertyData.FlatList = ChildrenPropertyData;
+		foreach (Data d in ChildrenPropertyData)
+			d.FlatList = ChildrenPropertyData;
 	}
 	
 	public void OnActivationVolumeEnable()
@@ -264,6 +288,7 @@ public class ParticleSystemProperties : MonoBehaviour
 		// Spawn Particle System...
 		if (mActiveParticleSystem == null)
 		{
+			LinkFlatList();
 			mActiveParticleSystem = AssemblyVFXPool.Spawn(PropertyData.PrefabRef, transform.position, transform.rotation);
 			if (mActiveParticleSystem != null)
 			{
@@ -287,6 +312,7 @@ public class ParticleSystemProperties : MonoBehaviour
 	
 	public void ApplyToGameObject(GameObject root)
 	{
+		LinkFlatList();
 		// A root without its own ParticleSystem receives only the child settings.
 		ParticleSystem root_partsys = root.GetComponent<ParticleSystem>();
 		
