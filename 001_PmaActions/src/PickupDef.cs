@@ -273,9 +273,9 @@ public class PickupDef : InventoryItemDef
 		// stopping at the first.
 		bool valid = base.Validate();
 
-		// Negative quantities are rejected for all types. Money additionally requires a value
-		// above zero.
-		if (Quantity < 0)
+		// Negative quantities are rejected for all types, except -1 for LevelTimer (delayed
+		// timer activation). Money additionally requires a value above zero.
+		if (Quantity < 0 && !(Type == Types.LevelTimer && Quantity == -1))
 		{
 			Debug.LogError(string.Format("PickupDef: Negative Quantity for Definition {0}.", Identifier));
 			valid = false;
