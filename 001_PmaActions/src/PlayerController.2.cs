@@ -1702,7 +1702,7 @@ public partial class PlayerController : MonoBehaviour
 		{
 			// Accuracy recovers linearly from damage: right after a hit the mod is 0, and with the
 			// 0.75 s default it is 0.5 after 0.375 s.
-			mAccuracyMod *= 1 - ( Time.time - mAimPenaltyStart ) / AimConfig.DamagePenaltyTime;
+			mAccuracyMod *= ( Time.time - mAimPenaltyStart ) / AimConfig.DamagePenaltyTime;
 		}
 
 		if ( IsAimButton && mCharacterAim != null && mCharacterAim.AimAllowed )
@@ -1808,7 +1808,7 @@ public partial class PlayerController : MonoBehaviour
 	{
 		// Account for grenade throwing
 		Gun gun = mWeaponSet.SelectedGun;
-		Vector3 fireDir = gun.GetFireDirection( aimDirection ).normalized;
+		Vector3 fireDir = gun != null ? gun.GetFireDirection( aimDirection ).normalized : aimDirection.normalized;
 		AimedAtNormal = -fireDir;
 
 		Camera cam = CameraManager.LiveCamera;
