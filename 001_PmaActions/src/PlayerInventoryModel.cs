@@ -763,7 +763,7 @@ public class PlayerInventoryModel : PersistentModel
             foreach(string defaultItem in defaults.Inventory)
             {
                 InventoryItemDef item = InventoryItemDef.Get(defaultItem);
-                if(item != null && !IsPossessed(item))
+                if(item != null)
                 {
                     // Unlocked before Possess so that the usability check in CanEquip lets Equip
                     // succeed.
@@ -771,7 +771,10 @@ public class PlayerInventoryModel : PersistentModel
                     {
                         mSkillsModel.Unlock(item);
                     }
-                    Possess(item);
+                    if(!IsPossessed(item))
+                    {
+                        Possess(item);
+                    }
 
                     // used selectable items
                     if(item.IsSelectable)
@@ -810,7 +813,7 @@ public class PlayerInventoryModel : PersistentModel
         {
             if(!equipped[i].IsPersistent)
             {
-                mPersistence.EquippedItems.Remove(equipped[i]);
+                Unequip(equipped[i]);
             }
         }
         InventoryItemDef[] possessed = mPersistence.PossessedItems.ToArray();
