@@ -29,6 +29,7 @@ namespace PmaActions
 			if(Target) {
 				Target.StartCountdown(Instigator); 
 			}
+			Finish();
 		}
 	}
 }
