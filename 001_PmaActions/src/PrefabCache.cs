@@ -215,7 +215,10 @@ public class PrefabCache : MonoBehaviour
 
     public void OnDestroy()
     {
-        globalInstance = null;
+        if (globalInstance == this)
+        {
+            globalInstance = null;
+        }
         if (!bIsApplicationQuitting)
         {
             ResetCache();
