@@ -1865,15 +1865,15 @@ public class ProceduralLevelManager : SingletonMonoBehaviour<ProceduralLevelMana
             }
         } else if (unmatchedDoorCount == 1 && variantDoorCount == 2) {
             int variantDoorIndex = -1;
-            // In the 1-2 case a candidate door is usable only if the room's other left door would
-            // not open into an existing room.
+            // In the 1-2 case a candidate door is usable only if the room's other door on that side
+            // would not open into an existing room.
             if (testDoorPermutation(state, unmatchedDoors, variantDoors, 0, 0) &&
-                !isVariantDoorBlocked(state, variant, 1, getSpawnPosition(unmatchedDoors[0], variantDoors[0]))) {
+                !isVariantDoorBlocked(state, variantDoors, 1, getSpawnPosition(unmatchedDoors[0], variantDoors[0]))) {
                 variantDoorIndex = 0;
             }
             
             if (testDoorPermutation(state, unmatchedDoors, variantDoors, 0, 1) &&
-                !isVariantDoorBlocked(state, variant, 0, getSpawnPosition(unmatchedDoors[0], variantDoors[1]))) {
+                !isVariantDoorBlocked(state, variantDoors, 0, getSpawnPosition(unmatchedDoors[0], variantDoors[1]))) {
                 // When both doors fit, a coin flip picks between them.
                 if (variantDoorIndex == -1 || m_random.NextDouble() > 0.5) {
                     variantDoorIndex = 1;
@@ -1881,7 +1881,7 @@ public class ProceduralLevelManager : SingletonMonoBehaviour<ProceduralLevelMana
             }
             
             if (variantDoorIndex != -1) {
-                matching[0] = variant.leftDoors[variantDoorIndex];
+                matching[0] = variantDoors[variantDoorIndex];
                 return true;
             }
         } else if (unmatchedDoorCount == 2 && variantDoorCount == 1) {
@@ -1915,9 +1915,9 @@ public class ProceduralLevelManager : SingletonMonoBehaviour<ProceduralLevelMana
         return doorsMatch(unmatchedDoor, variantDoor);
     }
     
-    private static bool isVariantDoorBlocked(ProceduralState state, CandidateVariant variant, int leftDoorIndex, Vector3 location)
+    private static bool isVariantDoorBlocked(ProceduralState state, AssemblyMetadata.Door[] variantDoors, int doorIndex, Vector3 location)
     {
-        var leftDoor = variant.leftDoors[leftDoorIndex];
+        var leftDoor = variantDoors[doorIndex];
         var doorSize = leftDoor.IsVent ? DoorLocator.VentSize : DoorLocator.DoorSize;
         var doorPosition = location + leftDoor.Position + new Vector3(0, doorSize.y / 2, 0);
         // Left doors face +x, so this moves the probe 2 units outside the room. Example: room at x
@@ -2049,6 +2049,8 @@ public class ProceduralLevelManager : SingletonMonoBehaviour<ProceduralLevelMana
         foreach (var def in m_Assemblies)
         {
             foreach (var variant in def.Variants) {
+                if (variant == null)
+                    continue;
                 if (variant.Difficulty > Difficulty)
                     continue;
                 
