@@ -387,9 +387,13 @@ public class RagdollPump
 				{
 					// Bone motion over one frame. For example, a 0.02 local shift in 0.02 s gives
 					// 1 unit/s before scaling. VelocityChange ignores mass, and the force is
-					// applied in the body's own frame.
+					// applied in world space.
 					Vector3 velocity = (mapping.CharacterBone.localPosition - mapping.LastFramePos) / Time.deltaTime;
-					mapping.RagdollRigidBody.AddRelativeForce(velocity * mRagdollVelocityScale, ForceMode.VelocityChange);
+					if (mapping.CharacterBone.parent != null)
+					{
+						velocity = mapping.CharacterBone.parent.TransformDirection(velocity);
+					}
+					mapping.RagdollRigidBody.AddForce(velocity * mRagdollVelocityScale, ForceMode.VelocityChange);
 				}
 			}
 		}
@@ -432,7 +436,11 @@ public class RagdollPump
 		{
 			if (mRagdollVelocityScale > 0f && target.rigidbody)
 			{
-				Vector3 velocity = source.localPosition - mLastFramePose[index] / Time.deltaTime;
+				Vector3 velocity = (source.localPosition - mLastFramePose[index]) / Time.deltaTime;
+				if (source.parent != null)
+				{
+					velocity = source.parent.TransformDirection(velocity);
+				}
 				target.rigidbody.AddForce(velocity * mRagdollVelocityScale, ForceMode.VelocityChange);
 			}
 			++index;
