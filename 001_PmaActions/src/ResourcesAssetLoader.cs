@@ -125,7 +125,7 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 					yield return coroutineHost.StartCoroutine(this.partiallyInstantiateAssembly(toLoad));
 					// A partly built assembly stays at the head of the queue so the next step
 					// continues it.
-					if (toLoad.lastChildInstantiated == this.m_assemblyPrefabs[toLoad.bakeDef.Identifier].transform.childCount)
+					if (!this.m_assemblyPrefabs.ContainsKey(toLoad.bakeDef.Identifier) || toLoad.lastChildInstantiated == this.m_assemblyPrefabs[toLoad.bakeDef.Identifier].transform.childCount)
 					{
 						this.m_assembliesCompleted.Add(this.m_assembliesToInstantiate.Dequeue());
 						// Runs after Dequeue, so the finished entry no longer keeps its own prefab
@@ -166,7 +166,7 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 					this.m_instantiateFrameDelay = 1;
 					ResourcesAssetLoader.RequiredAssembly toLoad = this.m_assembliesToInstantiate.Peek();
 					yield return coroutineHost.StartCoroutine(this.partiallyInstantiateAssembly(toLoad));
-					if (toLoad.lastChildInstantiated == this.m_assemblyPrefabs[toLoad.bakeDef.Identifier].transform.childCount)
+					if (!this.m_assemblyPrefabs.ContainsKey(toLoad.bakeDef.Identifier) || toLoad.lastChildInstantiated == this.m_assemblyPrefabs[toLoad.bakeDef.Identifier].transform.childCount)
 					{
 						this.m_assembliesCompleted.Add(this.m_assembliesToInstantiate.Dequeue());
 						this.removeAssemblyPrefab(toLoad);
@@ -219,6 +219,14 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 					{
 						string levelName = Path.GetFileNameWithoutExtension(levelDef.CharacterSceneFile);
 						this.m_asyncLevelLoad = Application.LoadLevelAdditiveAsync(levelName);
+						if (this.m_asyncLevelLoad == null)
+						{
+							global::DMDebug.LogError("Unable to load character level {0}: missing level from build config?", new object[]
+							{
+								levelName
+							});
+							this.m_characterLevelLoaded = true;
+						}
 					}
 					else if (this.m_asyncLevelLoad.isDone)
 					{
