@@ -152,7 +152,7 @@ public class SaveDataManager : SaveDataManager_Instance, ISaveDataManager, IServ
     public bool IsAnyPending {
         get {
             foreach(var file in mFiles.Values) {
-                if(file.IsPending) {
+                if(file.Status == SaveDataResult.Pending) {
                     return true;
 				}
 			}
