@@ -383,7 +383,7 @@ public class ScoreModel : PersistentModel
 		if(mPersistence.LevelBonuses.Length != lengthOfEnum) {
 			int[] tempValues = mPersistence.LevelBonuses;
 			mPersistence.LevelBonuses = new int[ lengthOfEnum ];
-			Array.Copy(tempValues, mPersistence.LevelBonuses, tempValues.Length);
+			Array.Copy(tempValues, mPersistence.LevelBonuses, Math.Min(tempValues.Length, lengthOfEnum));
 		}
 
 		return(true);
