@@ -6,7 +6,7 @@ public class ScreenBloomModifier : MonoBehaviour
 	public float BloomIntensityTarget = 2.0f;
 	[Range(0.0f, 1.0f)]
 	public float BloomThresholdTarget = 0.4f;
-	public AnimationCurve ModifierCurve = new AnimationCurve(new Keyframe(0.0f, 0.0f), new Keyframe(1.0f, 0.5f), new Keyframe(0.0f, 1.0f));
+	public AnimationCurve ModifierCurve = new AnimationCurve(new Keyframe(0.0f, 0.0f), new Keyframe(0.5f, 1.0f), new Keyframe(1.0f, 0.0f));
 	
     public bool DeactivateWhenComplete = false;
     public bool DestroyWhenComplete = false;
