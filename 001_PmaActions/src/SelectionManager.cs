@@ -208,8 +208,8 @@ public class SelectionManager : MonoBehaviour
     /// Update selection
     /// </summary>
     public void UpdateSelection() {
-        bool hasSelectTarget = false;
-        bool hasMovementTarget = false;
+        bool hasSelectTarget = true;
+        bool hasMovementTarget = true;
 
         // A new touch 0 resets mDidSelect.
         if (mTouchInput.IsPressed(0))
@@ -349,13 +349,15 @@ public class SelectionManager : MonoBehaviour
                                                                   mActiveCamera.nearClipPlane));
         // Scan objects on ray
         RaycastHit[] predictedPositionHits = Physics.SphereCastAll(touchRay, SelectionRadius);
+        float nearestDist = Mathf.Infinity;
         foreach (RaycastHit hit in predictedPositionHits)
         {
             // Get selectable object/attachment
             GameObject hitObject = hit.collider.gameObject;
             Selectable shape = hitObject.GetComponent<Selectable>();
-            if (shape != null && shape.SelectionGroup == g)
+            if (shape != null && shape.SelectionGroup == g && hit.distance < nearestDist)
             {
+                nearestDist = hit.distance;
                 obj = hitObject;
                 pos = hit.point;
             }
