@@ -37,6 +37,7 @@ public class SelfDestruct : MonoBehaviour, PmaActions.IRefObject
 	public bool DeactivateLEDsAndScreens;
 
 	private bool mbCounting;
+	private int mCountdownRun;
 	GameObject mInstigator;
 	
 	private int count;
@@ -94,12 +95,14 @@ public class SelfDestruct : MonoBehaviour, PmaActions.IRefObject
 		if ( !mbCounting )
 		{
 			mbCounting = true;
+			mCountdownRun++;
 			StartCoroutine( TickCountdown() );
 		}
 	}
 	
 	private IEnumerator TickCountdown()
 	{
+		int run = mCountdownRun;
 		TextMesh counter = CreateCountdownTimer();
 
 		GameObject effect = null;
@@ -123,7 +126,7 @@ public class SelfDestruct : MonoBehaviour, PmaActions.IRefObject
 
 			yield return new WaitForSeconds(1f);
 
-			if (!mbCounting)
+			if (!mbCounting || run != mCountdownRun)
 			{
 				Destroy(counter);
 				DamageVFXPool.Despawn( effect );
@@ -142,6 +145,12 @@ public class SelfDestruct : MonoBehaviour, PmaActions.IRefObject
 		}
 
 		yield return new WaitForSeconds( DelayBeforeDestruction );
+
+		// A countdown restarted during the delay does its own destruction.
+		if ( run != mCountdownRun )
+		{
+			yield break;
+		}
 
 		OnSelfDestruct();
 	}
