@@ -160,7 +160,7 @@ public class SenseData
 		{
 			if (Team.IsFriend(mOwnerSenses.gameObject, Target)) {
 				Reset(null);
-			} else if (mTargetHealth.CurrentHealth <= 0f) {
+			} else if (mTargetHealth != null && mTargetHealth.CurrentHealth <= 0f) {
 					Debug.LogWarning("Senses: Target has zero health but event was not triggered", mOwnerSenses);
 					Debug.LogWarning("(Target of previous Senses event)", Target);
 
@@ -173,7 +173,7 @@ public class SenseData
 			{
 				float deltaTime = Time.time - LastSenseTime;
 				// A recently sensed target that is in cover stays sensed
-				if (deltaTime < 1f && TargetCharacter.State<CSVestibule>().IsActive())
+				if (deltaTime < 1f && TargetCharacter != null && TargetCharacter.State<CSVestibule>().IsActive())
 				{
 					LastSenseTime = Time.time;
 				}
