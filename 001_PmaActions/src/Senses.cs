@@ -1114,12 +1114,12 @@ public class Senses : MonoBehaviour
 		StatsModel statsModel = StatsModel.GetStatsModel();
 		if (statsModel != null)
 		{
-			if (senseEvent.IsCorpse)
+			if (senseEvent.IsCorpse && senseTarget != null)
 			{
 				statsModel.AddEvent(StatsEventTypes.SpottedCorpse, 1, senseTarget.gameObject, senseTarget.transform.position);
 			}
 
-			if (senseEvent.IsSleeping)
+			if (senseEvent.IsSleeping && senseTarget != null)
 			{
 				statsModel.AddEvent(StatsEventTypes.SpottedSleeping, 1, senseTarget.gameObject, senseTarget.transform.position);
 			}
