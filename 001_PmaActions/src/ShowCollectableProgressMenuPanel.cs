@@ -129,7 +129,7 @@ public class ShowCollectableProgressMenuPanel : ShowCollectableMenuPanel
 	{
 		ClearCoverParts();
 		
-		int		rows		= count > 1 ? 2 : 1;
+		int		rows		= (count > 1 && count % 2 == 0) ? 2 : 1;
 		int   	cols		= count / rows;
 		
 		Vector3	scale		= new Vector3(Cover.transform.localScale.x / cols,
