@@ -258,8 +258,13 @@ public class CharacterIndicator : DMUISpatial
 
 	public void Dispose()
 	{
-		// The object is destroyed in ElementHidden once the manager finishes hiding it.
+		// A showing object is destroyed in ElementHidden once the manager finishes hiding it.
 		_disposing = true;
+		if (!showing)
+		{
+			Destroy(gameObject);
+			return;
+		}
 		Hide();
 	}
 

@@ -39,6 +39,11 @@ public class SpatialIndicator : DMUISpatial
 	public void Dispose()
 	{
 		_disposing = true;
+		if(!showing)
+		{
+			Destroy(gameObject);
+			return;
+		}
 		Hide();
 	}
 
@@ -144,7 +149,8 @@ public class SpatialIndicator : DMUISpatial
 		base.ElementHidden();
 		if(_disposing)
 		{
-			// Dispose destroys only after the hide has finished, here rather than at once.
+			// A Dispose made while showing destroys only after the hide has finished, here rather
+			// than at once.
 			Destroy(gameObject);
 		}
 	}
