@@ -121,8 +121,13 @@ public class SpawnPoint : MonoBehaviour, PmaActions.IRefObject
 	{
 		foreach (GameObject spawn in mSpawnedObjects)
 		{
+			if (spawn != null)
+			{
+				mSpawnedAI.RemoveAll(ai => ai == null || ai.transform.IsChildOf(spawn.transform));
+			}
 			Destroy(spawn);
 		}
+		mSpawnedObjects.Clear();
 		LastSpawn = null;
 		SpawnCount = 0;
 
