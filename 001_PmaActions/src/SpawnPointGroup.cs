@@ -153,6 +153,17 @@ public class SpawnPointGroup : MonoBehaviour
         }
         if (mSpawned != null)
         {
+            foreach (var spawned in mSpawned)
+            {
+                if (spawned != null)
+                {
+                    var spawnedHealth = spawned.GetComponent<Health>();
+                    if (spawnedHealth != null)
+                    {
+                        spawnedHealth.DeathEvent -= OnSpawnedDied;
+                    }
+                }
+            }
             mSpawned.Clear();
         }
         mSpawned = null;
@@ -267,11 +278,11 @@ public class SpawnPointGroup : MonoBehaviour
             int min, max;
             GetMinMax(mSpawnChildren.Count, out min, out max);
 
-            var f = DifficultyManager.Instance.GetValue(DifficultyDef.DifficultyDefType.EnemySpawnPercent);
+            var f = DifficultyManager.Instance != null ? DifficultyManager.Instance.GetValue(DifficultyDef.DifficultyDefType.EnemySpawnPercent) : 0;
             // Mathf.RoundToInt rounds halves to even. Example: min 1, max 4, f 0.5 gives 2.5,
             // which rounds to 2.
             numToSpawn = Mathf.RoundToInt(min + f * (max - min));
-            numToSpawn = Mathf.Clamp(numToSpawn, 0, max);
+            numToSpawn = Mathf.Clamp(numToSpawn, 0, Mathf.Min(max, mSpawnChildren.Count));
         }
 
         if (numToSpawn > 0)
