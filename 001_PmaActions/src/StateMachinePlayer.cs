@@ -69,7 +69,7 @@ public class PCInteract : PlayerState
 			// exit on the interaction so we can get back to walking.
 			if (mTouchInput.IsSwipeLeft() || mTouchInput.IsSwipeRight())
 			{
-				if(mCSInteract.InteractableObject.ShouldDeinteract())  
+				if(mCSInteract.InteractableObject == null || mCSInteract.InteractableObject.ShouldDeinteract())  
 				{				
 					mCSInteract.RequestExit();
 				}
@@ -551,7 +551,7 @@ internal class PCLedgeGrab : PlayerState
 
 	private bool CanLedgeGrab()
 	{
-		Character target = mCSLedgeGrab.CurrentLedge.GetPotentialVictim();
+		Character target = mCSLedgeGrab.CurrentLedge != null ? mCSLedgeGrab.CurrentLedge.GetPotentialVictim() : null;
 
 		// Can't ledge kill if there's no one there
 		if (target == null || target == mCharacter)
