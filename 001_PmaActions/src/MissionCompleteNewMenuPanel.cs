@@ -386,11 +386,11 @@ public class MissionCompleteNewMenuPanel : FrontendPanel
 				
 				//SUMMARY
 				System.TimeSpan time = System.TimeSpan.FromSeconds(statsModel.GetCurrentCampaign(StatsEventTypes.LevelPlayTime));
-				string h = DMUIElement.GetUpperString(time.Hours > 1 ? "STAT_HOURS_PLURAL" : "STAT_HOURS_SINGULAR");
+				string h = DMUIElement.GetUpperString((int)time.TotalHours > 1 ? "STAT_HOURS_PLURAL" : "STAT_HOURS_SINGULAR");
 				string m = DMUIElement.GetUpperString(time.Minutes > 1 ? "STAT_MINUTES_PLURAL" : "STAT_MINUTES_SINGULAR");
 				// Two-digit fields. For example, 1 h 5 min gives "01 <hour> 05 <minutes>". The
 				// plural is used only for values above 1.
-				string formattedTime = string.Format("{0:D2} " + h + " {1:D2} " + m, time.Hours, time.Minutes);
+				string formattedTime = string.Format("{0:D2} " + h + " {1:D2} " + m, (int)time.TotalHours, time.Minutes);
 				string key = DMUIElement.GetUpperString("STAT_TIME_IN_FIELD") +  ": " + formattedTime;
 				MissionCompleteNewLine line = AddLineItem(key, int.MinValue, int.MinValue);
 				line.seperatorAlpha = 0;

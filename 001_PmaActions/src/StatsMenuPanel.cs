@@ -97,13 +97,13 @@ public class StatsMenuPanel : DraggableGridMenuPanel
 	{
 		mStatsModel = GameStateManager.statsModel;
 
-		// Play time is stored in seconds and only the Hours and Minutes parts are shown. For
+		// Play time is stored in seconds and is shown as total whole hours and minutes. For
 		// example, 5400 s gives 1 hour and 30 minutes, taking the singular key for the hours and
 		// the plural for the minutes.
 		System.TimeSpan timeInField = System.TimeSpan.FromSeconds(mStatsModel.GetTotal(StatsEventTypes.LevelPlayTime));
-		string hoursStr = DMUIElement.GetUpperString((timeInField.Hours == 1) ? "STAT_HOURS_SINGULAR" : "STAT_HOURS_PLURAL");
+		string hoursStr = DMUIElement.GetUpperString(((int)timeInField.TotalHours == 1) ? "STAT_HOURS_SINGULAR" : "STAT_HOURS_PLURAL");
 		string minsStr = DMUIElement.GetUpperString((timeInField.Minutes == 1) ? "STAT_MINUTES_SINGULAR" : "STAT_MINUTES_PLURAL");
-		string timeStr = string.Format("{0} " + hoursStr + ", {1} " + minsStr + "", timeInField.Hours, timeInField.Minutes);
+		string timeStr = string.Format("{0} " + hoursStr + ", {1} " + minsStr + "", (int)timeInField.TotalHours, timeInField.Minutes);
 
 		// Row order here is the display order.
 		string[,] stats = 
