@@ -28,6 +28,7 @@ public class StringTableLocalized
 			} else if( field.FieldType.IsArray ){
 				Array	arr	=	field.GetValue( obj ) as Array;
 				Type elementType = field.FieldType.GetElementType();
+				if( arr == null ) continue;
 					
 				if( elementType == typeof(string) && field.IsDefined( typeof( Localized ), false ) ){
 					for (int i = 0; i < arr.GetLength(0); i++)
@@ -40,11 +41,11 @@ public class StringTableLocalized
 					//assume it's a class or struct, and we can recursively look it up
 					for (int i = 0; i < arr.GetLength(0); i++)
 					{
-						LookupClassStrings( arr.GetValue( i) ); 
+						if( arr.GetValue( i) != null ) LookupClassStrings( arr.GetValue( i) ); 
 					}
 				}
 			}
-			else if( !field.FieldType.IsPrimitive && field.IsDefined( typeof( SerializableAttribute ), true ) ){
+			else if( !field.FieldType.IsPrimitive && field.FieldType.IsDefined( typeof( SerializableAttribute ), true ) && field.GetValue( obj ) != null ){
 				LookupClassStrings( field.GetValue( obj) );
 			}
 		}
