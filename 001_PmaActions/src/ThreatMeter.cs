@@ -22,7 +22,7 @@ public class ThreatMeter : MonoBehaviour
     public float SensedByAIThreatAmount = 0.2f;
     public float AIAwareThreatPerSecond = 0.1f;
     public float CameraAwareThreatPerSecond = 0.33f;
-    public float SabotageThreatAmount = -0.5f;
+    public float SabotageThreatAmount = 0.5f;
     public float SabotageLowerThreatAmount = -0.5f;
     public float SabotageLevelTimerSeconds = 30f;
     public float HeadshotThreatAmount = -0.15f;
