@@ -30,7 +30,7 @@ public class ThreatReducerPickup : InventoryItem
 			if (threatMeter != null)
 			{
 				// Threat is reduced only below the maximum. At the maximum, an active timer is
-				// paused instead, and the pickup is not despawned in that branch.
+				// paused instead, and the pickup is despawned in that branch too.
 				if (threatMeter.CurrentThreatValue < threatMeter.MaxThreatValue)
 				{
 					// Clamped to the range 1 to MaxThreatValue, e.g. current 2 with a change of -3
@@ -43,6 +43,8 @@ public class ThreatReducerPickup : InventoryItem
 				else if ((TimerPauseSeconds > 0) && (threatMeter.Timer != null) && threatMeter.Timer.IsActive)
 				{
 					threatMeter.Timer.Delay(TimerPauseSeconds, false);
+
+					CharacterSpawnPool.Despawn(gameObject);
 				}
 
 				// With a meter present the item never enters the inventory. Without one, true is
