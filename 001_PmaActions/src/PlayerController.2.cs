@@ -339,7 +339,7 @@ public partial class PlayerController : MonoBehaviour
 		}
 		
 		//only allow fire to reactivate after fire button released
-		if ( !( InputMap.IsButtonDown( InputVirtualButtons.Fire ) || mTouchInput.IsAimStickFire() ) )
+		if ( !( InputMap.IsButtonDown( InputVirtualButtons.Fire ) || mTouchInput.IsAimStickFireDown() ) )
 		{
 			mIsDisableCurrentFire = false;
 		}

@@ -132,8 +132,8 @@ public class TouchInput : MonoBehaviour
 	Vector2 mAimStickDelta					= Vector2.zero;
 	Vector2 mAimBaseDelta					= Vector2.zero;
 	bool[] mAimTouchActive					= new bool[2];
-	bool mIsAimStickFire					= false;
-	bool mIsAimStickFireDown				= false;	// Only true first frame.
+	bool mIsAimStickFire					= false;	// Only true first frame.
+	bool mIsAimStickFireDown				= false;
 
 	bool[,] mIsSwipeDir						= new bool[mMaxTouches, mMaxDirections];
 	bool[,] mWasSwipeDir					= new bool[mMaxTouches, mMaxDirections];
@@ -293,7 +293,7 @@ public class TouchInput : MonoBehaviour
 		mAimStickDir = Vector2.zero;
 	}
 
-	// Aim held down;
+	// Aim fire pressed this frame.
 	//
 	public bool IsAimStickFire()
 	{
@@ -555,12 +555,12 @@ public class TouchInput : MonoBehaviour
                 continue;
             }
 
-            if( mIsIgnored[t] )
+            if( mIsIgnored[touch.fingerId] )
             {
                 if( touch.phase == TouchPhase.Ended ||
                     touch.phase == TouchPhase.Canceled )
                 {
-                    mIsIgnored[t] = false;
+                    mIsIgnored[touch.fingerId] = false;
                 }
             }
             else if( !IsTouchIgnored( touch.position ) )
