@@ -684,7 +684,7 @@ public class VOManager : MonoBehaviour
             if (validLines != null && validLines.Count > 0)
             {
                 VOLine line = SelectBestLine(validLines, charAudio);
-                if (line != null)
+                if (line != null && AtMaxSimultaneous(line) == false)
                 {
                     AddDeferredLine(new DeferredVOLine(line, charAudio));
                 }
