@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Builds the sniper-range scene of 002_part (scenes are not written; the host makes its objects as
+// Builds the sniper-range scene (scenes are not written; the host makes its objects as
 // the scene would hold them): a player behind the seven firing positions, the rifle with its
 // two cameras, muzzle flash ("Shoot"), shell and sounds, seven targets down the range along +X and a
 // backstop wall.

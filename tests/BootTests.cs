@@ -67,7 +67,7 @@ public class BootTests : IDisposable
 	// The game's data folder beside the tests, wherever the test project was built.
 	static string DataRoot([CallerFilePath] string testFile = "")
 	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), ".."));
 	}
 
 	// The save waits while a first banner is up, for the sign-in the frontend asks for after the banners.

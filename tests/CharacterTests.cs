@@ -892,7 +892,7 @@ public class CharacterTests
 	// The game's data folder beside the tests, wherever the test project was built.
 	internal static string DataRoot([System.Runtime.CompilerServices.CallerFilePath] string testFile = "")
 	{
-		return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+		return System.IO.Path.GetFullPath(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(testFile), ".."));
 	}
 
 	[Fact]

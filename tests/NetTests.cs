@@ -92,7 +92,7 @@ public class NetTests : IDisposable
 	// server, run to the main menu; shown gets what the session prints.
 	Session BootToMainMenu(StringWriter shown, [CallerFilePath] string testFile = "")
 	{
-		Engine.DataRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+		Engine.DataRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), ".."));
 		ConfigurationState configuration = Resources.Load<ConfigurationState>(BootScene.ConfigurationPath);
 		configuration.ApiKey = ApiKey;
 		configuration.ApiSalt = ApiSalt;

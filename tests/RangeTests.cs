@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The sniper range of 002_part, run from the host's scene with typed commands as a player types them.
+// The sniper range, run from the host's scene with typed commands as a player types them.
 public class RangeTests
 {
 	readonly StringWriter shown = new StringWriter();

@@ -125,7 +125,7 @@ public class UiTests
 	// The game's data folder beside the tests, wherever the test project was built.
 	static string DataRoot([CallerFilePath] string testFile = "")
 	{
-		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "..", "001_PmaActions"));
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), ".."));
 	}
 
 	static DMUIPanel Top

@@ -15,7 +15,7 @@ namespace Server
 	{
 		public static int Main(string[] args)
 		{
-			string path = Path.Combine("001_PmaActions", "Resources", "Configuration", "ConfigurationState.json");
+			string path = Path.Combine("Resources", "Configuration", "ConfigurationState.json");
 			JsonDocumentOptions options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip };
 			using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(path), options))
 			{

@@ -11,8 +11,8 @@ namespace UnityEngine
 		static string persistentDataPath;
 		static readonly List<string> scenes = new List<string>();
 
-		/// <summary>The game's data folder (Resources/, StreamingAssets/): `001_PmaActions` of the repository,
-		/// found upward from the program's folder or the current folder, unless set.</summary>
+		/// <summary>The game's data folder (the one holding Resources/ and StreamingAssets/): the repository's
+		/// root, found upward from the program's folder or the current folder, unless set.</summary>
 		public static string DataRoot
 		{
 			get
@@ -30,12 +30,11 @@ namespace UnityEngine
 			{
 				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
 				{
-					string candidate = Path.Combine(dir.FullName, "001_PmaActions");
-					if (Directory.Exists(candidate))
-						return candidate;
+					if (Directory.Exists(Path.Combine(dir.FullName, "Resources")) && Directory.Exists(Path.Combine(dir.FullName, "StreamingAssets")))
+						return dir.FullName;
 				}
 			}
-			return Path.Combine(Environment.CurrentDirectory, "001_PmaActions");
+			return Environment.CurrentDirectory;
 		}
 
 		/// <summary>Application.persistentDataPath: a folder under the system temp folder unless set; made when asked for.</summary>
