@@ -31,8 +31,7 @@ public class Gui : MonoBehaviour
 	
 	public void OnTriggerStay(Collider obj){
 		
-		// SnipFlag2 is true outside scope view, so the instructions show only when not scoped.
-		if (Rifle.SnipFlag2){
+		if (Rifle.ScopeOff){
 			ShowGUI = true;
 		}
 		else{

@@ -38,8 +38,8 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
     Config mConfig;
 
     // Transient vars - compute on Enter(), do not cache in Exit()
-    CSVestibule braneLorVestibule;
-    CSVestibuleBase.Phase braneLorVestibuleLastPhase;
+    CSVestibule mCSVestibule;
+    CSVestibuleBase.Phase mCSVestibuleLastPhase;
     bool mDoubleTouch;
     bool mIsExitSwipe;
     float mSwipedLeftTime = 0f;
@@ -65,16 +65,16 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
     }
 
     /// <summary>
-    /// braneLorVestibule is only assigned here, and Enter and Update read it without a null check,
+    /// mCSVestibule is only assigned here, and Enter and Update read it without a null check,
     /// so this must run before Enter.
     /// </summary>
     public override bool ShouldActivate()
     {
-        if (braneLorVestibule == null)
+        if (mCSVestibule == null)
         {
-            braneLorVestibule = mCharacter.State<CSVestibule>();
+            mCSVestibule = mCharacter.State<CSVestibule>();
         }
-        return braneLorVestibule.IsActive();
+        return mCSVestibule.IsActive();
     }
 
     protected override void Enter(FSM.FSMState PreviousState)
@@ -84,7 +84,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
         mSwipedLeftTime = 0f;
         mSwipedRightTime = 0f;
         mDryFireReloadTime = 0f;
-        braneLorVestibuleLastPhase = braneLorVestibule.CurrentPhase;
+        mCSVestibuleLastPhase = mCSVestibule.CurrentPhase;
         CanSwitchWeapon = true;
         CameraScrolling.IsDisableLookAhead = true;
         mPlayerHUDIcons = mCharacter.GetComponent<PlayerHUDIcons>();
@@ -105,11 +105,11 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
         mAvailableThrowbackObject = null;
         DisableGrenadeThrowbackIcon();
 
-        if (braneLorVestibule != null)
+        if (mCSVestibule != null)
         {
             // Remembers the cover just left so CanEnter refuses it until ClearDisallowedVestibule
             // runs.
-            PreventImmediateReentry(braneLorVestibule.MostRecentVestibuleObject);
+            PreventImmediateReentry(mCSVestibule.MostRecentVestibuleObject);
         }
 
         if (mWeaponSet != null && mWeaponSet.SelectedGun != null)
@@ -129,7 +129,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
         }
 
         // The stinger is judged once per entry, on the first frame the phase reaches Inside.
-        if (!mHasEvaluatedCoverEnterStingers && braneLorVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside)
+        if (!mHasEvaluatedCoverEnterStingers && mCSVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside)
         {
             TryPlayStealthyStinger();
             mHasEvaluatedCoverEnterStingers = true;
@@ -140,81 +140,81 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
             UpdateTouchInput();
         }
 
-        bool eitherButtonExits = (braneLorVestibule.VestibuleObject != null && braneLorVestibule.VestibuleObject.ReverseSwitchInputDirection);
+        bool eitherButtonExits = (mCSVestibule.VestibuleObject != null && mCSVestibule.VestibuleObject.ReverseSwitchInputDirection);
 
         Vector2 coverJoystickInput = new Vector2(InputMap.GetAxis(InputVirtualAxis.Horizontal), InputMap.GetAxis(InputVirtualAxis.Vertical));
 
         // If player presses exit key, leave the cover point
-        if (InputMap.IsButtonPressed(InputVirtualButtons.ExitCover) && braneLorVestibule.IsActive() && braneLorVestibule.CanExitFromCurrentPhase && PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.InteractCover))
+        if (InputMap.IsButtonPressed(InputVirtualButtons.ExitCover) && mCSVestibule.IsActive() && mCSVestibule.CanExitFromCurrentPhase && PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.InteractCover))
         {
             // Exiting with the stick held left dives instead when a switch to the left is already
             // under way; Dive must also be allowed.
             if (coverJoystickInput.x < -JoystickDeadZone)
             {
                 // Dive or Exit left
-                if (braneLorVestibule.IsSwitchingLeft)
+                if (mCSVestibule.IsSwitchingLeft)
                 {
                     if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                     {
-                        braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
+                        mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
                     }
                 }
                 else
                 {
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.ExitLeft;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.ExitLeft;
                 }
             }
             else if (coverJoystickInput.x > JoystickDeadZone)
             {
                 // Dive or Exit right
-                if (braneLorVestibule.IsSwitchingRight)
+                if (mCSVestibule.IsSwitchingRight)
                 {
                     if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                     {
-                        braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
+                        mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
                     }
                 }
                 else
                 {
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.ExitRight;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.ExitRight;
                 }
             }
             else
             {
-                braneLorVestibule.RequestedAction = CSVestibuleBase.Action.Exit;
+                mCSVestibule.RequestedAction = CSVestibuleBase.Action.Exit;
             }
         }
 
         // Highlight is cleared every frame and set again below only while the stick points at a
         // switchable side without the switch button.
-        if (braneLorVestibule.VestibuleObject)
+        if (mCSVestibule.VestibuleObject)
         {
-            braneLorVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.None;
+            mCSVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.None;
         }
 
         // Switch trigger
-        if (braneLorVestibule.VestibuleObject != null && braneLorVestibule.VestibuleObject.IsSwitchAllowed && coverJoystickInput.sqrMagnitude > JoystickDeadZone * JoystickDeadZone)
+        if (mCSVestibule.VestibuleObject != null && mCSVestibule.VestibuleObject.IsSwitchAllowed && coverJoystickInput.sqrMagnitude > JoystickDeadZone * JoystickDeadZone)
         {
             if (!mSwitchLocked)
             {
                 // Degrees in -180..180, with 0 as right and 180 as left.
                 float angle = Mathf.Atan2(coverJoystickInput.y, coverJoystickInput.x) * Mathf.Rad2Deg;
 
-                if (braneLorVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside_Switching)
+                if (mCSVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside_Switching)
                 {
                     // Hunkering, cancel switch if direction changed
-                    if (braneLorVestibule.IsSwitchingLeft && Mathf.Abs(Mathf.DeltaAngle(angle, JoystickCancelSwitchLeftAngleDeg)) < JoystickCancelSwitchThresholdAngleDeg)
+                    if (mCSVestibule.IsSwitchingLeft && Mathf.Abs(Mathf.DeltaAngle(angle, JoystickCancelSwitchLeftAngleDeg)) < JoystickCancelSwitchThresholdAngleDeg)
                     {
                         if (InputMap.IsButtonPressed(InputVirtualButtons.EnterCover))
                         {
-                            braneLorVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
+                            mCSVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
                         }
                     }
-                    else if (braneLorVestibule.IsSwitchingRight && Mathf.Abs(Mathf.DeltaAngle(angle, JoystickCancelSwitchRightAngleDeg)) < JoystickCancelSwitchThresholdAngleDeg)
+                    else if (mCSVestibule.IsSwitchingRight && Mathf.Abs(Mathf.DeltaAngle(angle, JoystickCancelSwitchRightAngleDeg)) < JoystickCancelSwitchThresholdAngleDeg)
                     {
                         if (InputMap.IsButtonPressed(InputVirtualButtons.EnterCover))
                         {
-                            braneLorVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
+                            mCSVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
                         }
                     }
                 }
@@ -232,34 +232,34 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
 
                     if (switchingLeft)
                     {
-                        if (braneLorVestibule.CanSwitchLeft)
+                        if (mCSVestibule.CanSwitchLeft)
                         {
                             if (!mConfig.SwitchRequiresButtonPress || InputMap.IsButtonPressed(InputVirtualButtons.SwitchCover))
                             {
-                                braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SwitchLeft;
-                                braneLorVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.None;
+                                mCSVestibule.RequestedAction = CSVestibuleBase.Action.SwitchLeft;
+                                mCSVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.None;
                             }
                             else
                             {
                                 // Switching left highlights the Right side and switching right
                                 // highlights the Left side; keep the two pairs consistent if
                                 // either changes.
-                                braneLorVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.Right;
+                                mCSVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.Right;
                             }
                         }
                     }
                     else if (switchingRight)
                     {
-                        if (braneLorVestibule.CanSwitchRight)
+                        if (mCSVestibule.CanSwitchRight)
                         {
                             if (!mConfig.SwitchRequiresButtonPress || InputMap.IsButtonPressed(InputVirtualButtons.SwitchCover))
                             {
-                                braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SwitchRight;
-                                braneLorVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.None;
+                                mCSVestibule.RequestedAction = CSVestibuleBase.Action.SwitchRight;
+                                mCSVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.None;
                             }
                             else
                             {
-                                braneLorVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.Left;
+                                mCSVestibule.VestibuleObject.Highlight = Vestibule.HighlightSide.Left;
                             }
                         }
                     }
@@ -285,11 +285,11 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
                 {
                     if (coverJoystickInput.x < -JoystickDeadZone)
                     {
-                        braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
+                        mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
                     }
                     else if (coverJoystickInput.x > JoystickDeadZone)
                     {
-                        braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
+                        mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
                     }
                 }
             }
@@ -297,14 +297,14 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
             {
                 if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                 {
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
                 }
             }
             else if (InputMap.IsButtonPressed(InputVirtualButtons.DiveRight))
             {
                 if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                 {
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
                 }
             }
         }
@@ -314,25 +314,25 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
         {
             if (mController.ChangeWeaponRequestedIndex >= 0)
             {
-                braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SelectWeapon;
-                braneLorVestibule.RequestedWeaponIndex = mController.ChangeWeaponRequestedIndex;
+                mCSVestibule.RequestedAction = CSVestibuleBase.Action.SelectWeapon;
+                mCSVestibule.RequestedWeaponIndex = mController.ChangeWeaponRequestedIndex;
             }
             else
             {
-                braneLorVestibule.RequestedAction = CSVestibuleBase.Action.NextWeapon;
+                mCSVestibule.RequestedAction = CSVestibuleBase.Action.NextWeapon;
             }
             // Consumes the request so it is applied only once.
             mController.ChangeWeaponRequested = false;
         }
 
         // Disable aiming for the full time we're in the weapon selection wheel
-        if (braneLorVestibule.RequestedAction == CSVestibuleBase.Action.SelectWeapon ||
-            braneLorVestibule.RequestedAction == CSVestibuleBase.Action.NextWeapon   ||
-            braneLorVestibule.RequestedAction == CSVestibuleBase.Action.PreviousWeapon)
+        if (mCSVestibule.RequestedAction == CSVestibuleBase.Action.SelectWeapon ||
+            mCSVestibule.RequestedAction == CSVestibuleBase.Action.NextWeapon   ||
+            mCSVestibule.RequestedAction == CSVestibuleBase.Action.PreviousWeapon)
         {
             mIsDisableCurrentAim = true;
         }
-        else if (braneLorVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside_ChangeWeapon)
+        else if (mCSVestibule.CurrentPhase == CSVestibuleBase.Phase.Inside_ChangeWeapon)
         {
             mIsDisableCurrentAim = false;
         }
@@ -356,9 +356,9 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
 
         // The AI is told only on the frame the phase changes into these phases, not every frame it
         // stays there.
-        if (braneLorVestibuleLastPhase != braneLorVestibule.CurrentPhase)
+        if (mCSVestibuleLastPhase != mCSVestibule.CurrentPhase)
         {
-            switch (braneLorVestibule.CurrentPhase)
+            switch (mCSVestibule.CurrentPhase)
             {
                 case CSVestibuleBase.Phase.Inside_EnterAiming:
                 case CSVestibuleBase.Phase.Exiting:
@@ -366,7 +366,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
                     break;
             }
 
-            braneLorVestibuleLastPhase = braneLorVestibule.CurrentPhase;
+            mCSVestibuleLastPhase = mCSVestibule.CurrentPhase;
         }
 
         Gun selectedGun = mWeaponSet.SelectedGun;
@@ -418,31 +418,31 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
             mDoubleTouch = false;
         }
 
-        bool eitherButtonExits = (braneLorVestibule.VestibuleObject != null && braneLorVestibule.VestibuleObject.ReverseSwitchInputDirection);
+        bool eitherButtonExits = (mCSVestibule.VestibuleObject != null && mCSVestibule.VestibuleObject.ReverseSwitchInputDirection);
 
         // Switch in or out of cover
-        if (braneLorVestibule.CurrentPhase == CSVestibule.Phase.Inside_Switching)
+        if (mCSVestibule.CurrentPhase == CSVestibule.Phase.Inside_Switching)
         {
             // The swipe timers are reset during a switch, so a swipe made then cannot become the
             // second half of a double swipe.
             mSwipedRightTime = 0f;
             mSwipedLeftTime = 0f;
 
-            if (braneLorVestibule.IsSwitchingRight)
+            if (mCSVestibule.IsSwitchingRight)
             {
                 // Cancel the switch (and open fire)
                 if (mTouchInput.IsSwipeRight())
                 {
                     if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                     {
-                        braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
+                        mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
                     }
                     mSwipeMoveState = SwipeMoveStates.RunRight;
                 }
                 else if (mTouchInput.IsSwipeLeft())
                 {
                     mIsExitSwipe = false;
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
                 }
             }
             else
@@ -452,14 +452,14 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
                 {
                     if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                     {
-                        braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
+                        mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
                     }
                     mSwipeMoveState = SwipeMoveStates.RunLeft;
                 }
                 else if (mTouchInput.IsSwipeRight())
                 {
                     mIsExitSwipe = false;
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
                 }
             }
         }
@@ -468,16 +468,16 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
             // Horizontal swipe upward (visor config for ADA Smart Pistol cover mode) - switch left or right
             if (mTouchInput.IsSwipeUpLeft(Finger.Index2))
             {
-                if (braneLorVestibule.VestibuleObject.IsSwitchAllowed)
+                if (mCSVestibule.VestibuleObject.IsSwitchAllowed)
                 {
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SwitchRight;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.SwitchRight;
                 }
             }
             else if (mTouchInput.IsSwipeUpRight(Finger.Index2))
             {
-                if (braneLorVestibule.VestibuleObject.IsSwitchAllowed)
+                if (mCSVestibule.VestibuleObject.IsSwitchAllowed)
                 {
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SwitchLeft;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.SwitchLeft;
                 }
             }
 
@@ -503,7 +503,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
                     {
                         if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                         {
-                            braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
+                            mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveLeft;
                         }
                         mSwipeMoveState = SwipeMoveStates.RunLeft;
                     }
@@ -531,7 +531,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
                     {
                         if (PlayerActionManager.Perform(mController, PlayerActionManager.PlayerAction.Dive))
                         {
-                            braneLorVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
+                            mCSVestibule.RequestedAction = CSVestibuleBase.Action.DiveRight;
                         }
                         mSwipeMoveState = SwipeMoveStates.RunRight;
                     }
@@ -578,14 +578,14 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
             {
                 case SwipeMoveStates.RunLeft:
                 case SwipeMoveStates.WalkLeft:
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.ExitLeft;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.ExitLeft;
                     break;
                 case SwipeMoveStates.WalkRight:
                 case SwipeMoveStates.RunRight:
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.ExitRight;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.ExitRight;
                     break;
                 default:
-                    braneLorVestibule.RequestedAction = CSVestibuleBase.Action.Exit;
+                    mCSVestibule.RequestedAction = CSVestibuleBase.Action.Exit;
                     break;
             }
         }
@@ -607,7 +607,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
         }
 
         // Keeps the swipe direction updated while the exit animation runs.
-        if (braneLorVestibule.CurrentPhase == CSVestibule.Phase.Exiting)
+        if (mCSVestibule.CurrentPhase == CSVestibule.Phase.Exiting)
         {
             UpdateSwipeDirection();
         }
@@ -615,17 +615,17 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
 
     private void TrySwitchLeft()
     {
-        if (braneLorVestibule.CanSwitchLeft && braneLorVestibule.VestibuleObject.IsSwitchAllowed)
+        if (mCSVestibule.CanSwitchLeft && mCSVestibule.VestibuleObject.IsSwitchAllowed)
         {
-            braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SwitchLeft;
+            mCSVestibule.RequestedAction = CSVestibuleBase.Action.SwitchLeft;
         }
     }
 
     private void TrySwitchRight()
     {
-        if (braneLorVestibule.CanSwitchRight && braneLorVestibule.VestibuleObject.IsSwitchAllowed)
+        if (mCSVestibule.CanSwitchRight && mCSVestibule.VestibuleObject.IsSwitchAllowed)
         {
-            braneLorVestibule.RequestedAction = CSVestibuleBase.Action.SwitchRight;
+            mCSVestibule.RequestedAction = CSVestibuleBase.Action.SwitchRight;
         }
     }
 
@@ -652,7 +652,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
         const int oppositionToStingerThreshold = 3;
 
         int count = 0;
-        bool seengainedVisualLockOn = false;
+        bool playerTargetedOnScreen = false;
         for (int i = 0; i < CharacterViewportBounds.AllInstances.Count; ++i)
         {
             CharacterViewportBounds bounds = CharacterViewportBounds.AllInstances[i];
@@ -661,7 +661,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
                 Senses enemySenses = bounds.GetComponent<Senses>();
                 if (enemySenses != null && enemySenses.Target == mController.gameObject)
                 {
-                    seengainedVisualLockOn = true;
+                    playerTargetedOnScreen = true;
                     break;
                 }
 
@@ -671,7 +671,7 @@ public class PCVestibule : PlayerController.PlayerFSM.PlayerState
             }
         }
 
-        if (!seengainedVisualLockOn && count >= oppositionToStingerThreshold)
+        if (!playerTargetedOnScreen && count >= oppositionToStingerThreshold)
         {
             DMUIManager.instance.Play(HudController.Instance.AudioSets.Combat_StealthyInCover);
         }

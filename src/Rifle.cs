@@ -13,7 +13,7 @@ public class Rifle : MonoBehaviour
 	bool SnipFlag;
 	public float SniperModeSensitivity;
 	[System.NonSerialized]
-	public static bool SnipFlag2 = true;
+	public static bool ScopeOff = true;
 	GameObject shoot;
 	public GameObject cam;
 	public GameObject cam2;
@@ -53,7 +53,7 @@ public class Rifle : MonoBehaviour
 			if (Input.GetButton("Fire2") || Input.GetKey(KeyCode.Z))
 			{
 				SnipFlag = false;
-				StartCoroutine(Snipp());
+				StartCoroutine(ToggleScope());
 			}
 		
 		if (Input.GetKey(KeyCode.T))
@@ -88,12 +88,12 @@ public class Rifle : MonoBehaviour
 		// Ends 0.1 s before the clip so the next steps overlap its tail.
 		yield return new WaitForSeconds(animation["shoot"].length - 0.1f);
 		
-		var temp = false;
-		// Leaves scope view for the cycling animation and restores it afterwards through temp.
-		if (!SnipFlag2){
-			temp = true;
+		var wasScoped = false;
+		// Leaves scope view for the cycling animation and restores it afterwards through wasScoped.
+		if (!ScopeOff){
+			wasScoped = true;
 			SnipFlag = false;
-			StartCoroutine(Snipp());
+			StartCoroutine(ToggleScope());
 		}
 		// The last round skips the cycling animation and casing.
 		if (bullet != maxShoot)
@@ -109,20 +109,20 @@ public class Rifle : MonoBehaviour
 			
 		CurrentShoot = bullet;
 		bullet++;
-		if (temp){
+		if (wasScoped){
 			SnipFlag = false;
-			StartCoroutine(Snipp());
+			StartCoroutine(ToggleScope());
 		}
 		ShootFlag = true;
 	}
 	
 	public System.Collections.IEnumerator Reload()
 	{
-		var temp = false;
-		if (!SnipFlag2){
-			temp = true;
+		var wasScoped = false;
+		if (!ScopeOff){
+			wasScoped = true;
 			SnipFlag = false;
-			StartCoroutine(Snipp());
+			StartCoroutine(ToggleScope());
 		}
 		animation.Play("reload");
 		GameObject.FindWithTag("RifleMagazine").audio.Play();
@@ -132,9 +132,9 @@ public class Rifle : MonoBehaviour
 		yield return new WaitForSeconds(animation["reload"].length - 1);
 		animation.Play("idle");
 		gilza.SetActive(false);
-		if (temp){
+		if (wasScoped){
 			SnipFlag = false;
-			StartCoroutine(Snipp());
+			StartCoroutine(ToggleScope());
 		}
 		bullet = 1;
 		CurrentShoot = 0;
@@ -144,11 +144,11 @@ public class Rifle : MonoBehaviour
 	/// <summary>
 	/// Each call flips the view. SnipFlag blocks another toggle for 0.2 s.
 	/// </summary>
-	public System.Collections.IEnumerator Snipp()
+	public System.Collections.IEnumerator ToggleScope()
 	{
-		cam.SetActive(!SnipFlag2);
-		cam2.SetActive(SnipFlag2);
-		SnipFlag2 = !SnipFlag2;
+		cam.SetActive(!ScopeOff);
+		cam2.SetActive(ScopeOff);
+		ScopeOff = !ScopeOff;
 		yield return new WaitForSeconds(0.2f);
 		SnipFlag = true;
 	}

@@ -12,7 +12,7 @@ public class RangeTests
 	public RangeTests()
 	{
 		Engine.Reset();
-		Rifle.SnipFlag2 = true;
+		Rifle.ScopeOff = true;
 		Gui.ShowGUI = false;
 		Scenes.Register();
 		Application.LoadLevel(RangeScene.Name);
@@ -57,14 +57,14 @@ public class RangeTests
 		var main = GameObject.Find("Main Camera");
 		Type("key Z", "wait 0.5");
 		Assert.False(main.activeSelf);
-		Assert.False(Rifle.SnipFlag2);
+		Assert.False(Rifle.ScopeOff);
 
 		Type("button Fire2", "wait 0.5");
 		Assert.True(main.activeSelf);
 
 		Type("button Fire1", "key Z", "wait 2");
 		Assert.True(main.activeSelf);
-		Assert.True(Rifle.SnipFlag2);
+		Assert.True(Rifle.ScopeOff);
 	}
 
 	[Fact]
