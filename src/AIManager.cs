@@ -623,14 +623,14 @@ public class AIManager : MonoBehaviour
     void UpdateFightAudio()
     {
         // Our minimum # of AI engaged in combat to trigger a sfx
-        int num03 = 3;
+        int mediumFightSize = 3;
         // The min # of AI engaged in combat to trigger a different sfx
-        int num05 = 5;
+        int largeFightSize = 5;
 
         // On mobile both thresholds are 3, so a fight of 3 already plays the large-fight cue.
         if(Configuration.Instance.CurrentGameplayPlatform == Configuration.GameplayPlatforms.Mobile)
         {
-            num05 = 3;
+            largeFightSize = 3;
         }
 
         // If the # of attacking AI changed, update the audio
@@ -644,7 +644,7 @@ public class AIManager : MonoBehaviour
             mCurrentFightPeakSize = Mathf.Max(mCurrentFightPeakSize, attackers);
             
             // If they've increased to the large fight size or above from below, play the alert sfx
-            if (wasIncrease && attackers >= num05 && mCurrentFightSize < num05)
+            if (wasIncrease && attackers >= largeFightSize && mCurrentFightSize < largeFightSize)
             {
                 DMUIManager.instance.Play(HudController.Instance.AudioSets.Combat_StartLargeFight);
             }
@@ -652,7 +652,7 @@ public class AIManager : MonoBehaviour
             {
                 // The won cue needs a peak of at least three attackers and no player death during
                 // the fight.
-                if (mCurrentFightPeakSize >= num03 && !mPlayerDiedDuringFight )
+                if (mCurrentFightPeakSize >= mediumFightSize && !mPlayerDiedDuringFight )
                 {
                     DMUIManager.instance.Play(HudController.Instance.AudioSets.Combat_WonMediumFight);
                 }

@@ -154,7 +154,7 @@ public class AIShootBase : AIController.AIFSM.AIState {
         }
         else {
             // With no target, every candidate and the current cover have a target distance of
-            // MaxValue, so IsFurtherAway is always false and the current cover is returned.
+            // MaxValue, so IsCloserToTarget is always false and the current cover is returned.
             DeltaToTarget = mCharacter.transform.forward;
         }
 
@@ -175,7 +175,7 @@ public class AIShootBase : AIController.AIFSM.AIState {
 
             InteractionVolume intVolume = vestibule.GetComponent<InteractionVolume>();
             bool CombatantIsFree = vestibule.Owner == null || vestibule.Owner == mCharacter;
-            bool CombinantIsFree = vestibule.AIRequester == null || vestibule.AIRequester == mCharacter;
+            bool RequesterIsFree = vestibule.AIRequester == null || vestibule.AIRequester == mCharacter;
             bool Unoccupied = intVolume == null || !intVolume.IsOccupied || intVolume.DoesContainCharacter(mCharacter); // If the character is currently occupying the vestibule, this is allowed, otherwise we wouldn't be eligible to retake that very same location.
 
             // Only vestibules within 2 units vertically are considered.
@@ -183,16 +183,15 @@ public class AIShootBase : AIController.AIFSM.AIState {
             bool isNearerThanCurrentBest = charDistVestibule < BestTargetDist;
             bool IsWithinRange = charDistVestibule < ShootConfig.VestibuleDistMax;
             bool TargetFarEnough = VestTargetDist > ShootConfig.VestibuleTargetMin;
-            bool IsHighEnough = VestTargetDist > mAIController.MinTargetDistance;
+            bool IsBeyondMinTargetDistance = VestTargetDist > mAIController.MinTargetDistance;
             bool IsInFront = Vector3.Dot(CharacterToVestibule, DeltaToTarget) > 0;
             bool IsGoodViewpoint = Vector3.Dot(VestToTarget, ViewDir) > 0;
-            // True when the candidate is closer to the target than the current cover. With no
-            // current cover, any finite distance passes.
-            bool IsFurtherAway = VestTargetDist < CurVestTargetDist;
+            // With no current cover, any finite distance passes.
+            bool IsCloserToTarget = VestTargetDist < CurVestTargetDist;
             bool NotCurrentVestibule = vestibule.Owner != mCharacter;
 
             // Find the vestibule that is within range, is not too close to the target, is in front of the agent, has a viewpoint that is facing the target, is unoccupied, is closer to the target than the current vestibule, and is nearest to the character
-            if (vestibule.IsAIAllowed && CombatantIsFree && CombinantIsFree && Unoccupied && isEligibleVestibule && isNearerThanCurrentBest && IsWithinRange && TargetFarEnough && IsHighEnough && IsInFront && IsGoodViewpoint && IsFurtherAway && NotCurrentVestibule) {
+            if (vestibule.IsAIAllowed && CombatantIsFree && RequesterIsFree && Unoccupied && isEligibleVestibule && isNearerThanCurrentBest && IsWithinRange && TargetFarEnough && IsBeyondMinTargetDistance && IsInFront && IsGoodViewpoint && IsCloserToTarget && NotCurrentVestibule) {
                 NewVestibule = vestibule;
                 BestTargetDist = charDistVestibule;
             }

@@ -132,11 +132,11 @@ public class CSLadder : Character.CharacterFSM.CharState
         // NOTE: ladders must be perpendicular to their movement plane
         //          they are always vertical
         float relPos = mCharacter.transform.position.y - LadderObject.GeoBounds.center.y;
-        float trannyPos = -LadderObject.GeoBounds.extents.y;
+        float transitionPos = -LadderObject.GeoBounds.extents.y;
 
         // Equals the height above the bottom of GeoBounds, e.g. center y 5, extents 4, character
         // at y 1.2 gives 0.2.
-        return ( -1f * ( trannyPos - relPos ) );
+        return ( -1f * ( transitionPos - relPos ) );
     }
 
     public float DistanceToTop()
@@ -146,9 +146,9 @@ public class CSLadder : Character.CharacterFSM.CharState
         float relPos = mCharacter.transform.position.y - LadderObject.GeoBounds.center.y;
         // The top transition point sits InOutSectionSize below the bounds top, e.g. center 5,
         // extents 4, section 2 puts it at y 7; positive means below it.
-        float trannyPos = LadderObject.GeoBounds.extents.y - mConfig.InOutSectionSize;
+        float transitionPos = LadderObject.GeoBounds.extents.y - mConfig.InOutSectionSize;
 
-        return ( trannyPos - relPos );
+        return ( transitionPos - relPos );
     }
 
 

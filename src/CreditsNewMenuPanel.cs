@@ -157,11 +157,11 @@ public class CreditsNewMenuPanel : FrontendPanel {
 	
 	private string GetNextLine()
 	{
-		string TMP = stringReader.ReadLine();
-		if (TMP == null)
+		string line = stringReader.ReadLine();
+		if (line == null)
 			return null;
 		lineIndex += 1;
-		return TMP;
+		return line;
 	}
 	
 	private string GetCmdData(string key, string[] data)

@@ -160,14 +160,14 @@ public class DMDebug
         Debug.DrawLine(bounds.max, new Vector3(bounds.min.x, bounds.max.y, bounds.max.z), col, duration);
 
         // These two are the other pair of opposite corners, each starting two more edges.
-        Vector3 tmp = new Vector3(bounds.min.x, bounds.max.y, bounds.min.z);
-        Vector3 tmp2 = new Vector3(bounds.max.x, bounds.min.y, bounds.max.z);
+        Vector3 cornerA = new Vector3(bounds.min.x, bounds.max.y, bounds.min.z);
+        Vector3 cornerB = new Vector3(bounds.max.x, bounds.min.y, bounds.max.z);
 
-        Debug.DrawLine(tmp, new Vector3(bounds.max.x, tmp.y, tmp.z), col, duration);
-        Debug.DrawLine(tmp, new Vector3(tmp.x, tmp.y, bounds.max.z), col, duration);
+        Debug.DrawLine(cornerA, new Vector3(bounds.max.x, cornerA.y, cornerA.z), col, duration);
+        Debug.DrawLine(cornerA, new Vector3(cornerA.x, cornerA.y, bounds.max.z), col, duration);
 
-        Debug.DrawLine(tmp2, new Vector3(bounds.min.x, tmp2.y, tmp2.z), col, duration);
-        Debug.DrawLine(tmp2, new Vector3(tmp2.x, tmp2.y, bounds.min.z), col, duration);
+        Debug.DrawLine(cornerB, new Vector3(bounds.min.x, cornerB.y, cornerB.z), col, duration);
+        Debug.DrawLine(cornerB, new Vector3(cornerB.x, cornerB.y, bounds.min.z), col, duration);
 
         // The last two vertical edges, not touched by any corner above.
         Debug.DrawLine(new Vector3(bounds.max.x, bounds.max.y, bounds.min.z), new Vector3(bounds.max.x, bounds.min.y, bounds.min.z), col, duration);

@@ -143,7 +143,7 @@ public class HudThreatTimer : DMUIElement
 	{
 		if(label != null)
 		{
-			UILabel temp = label;
+			UILabel originalLabel = label;
 			label.gameObject.SetActive(false);
 			Transform japLabelTransform = label.transform.parent.Find(label.name + "_JAP");
 			if(japLabelTransform != null)
@@ -155,8 +155,8 @@ public class HudThreatTimer : DMUIElement
 				{
 					// The owner's show and hide tweens target the original label. Without this
 					// they would animate the hidden object.
-					ReplaceTweens(ownerElement.showTweens, temp, label);
-					ReplaceTweens(ownerElement.hideTweens, temp, label);
+					ReplaceTweens(ownerElement.showTweens, originalLabel, label);
+					ReplaceTweens(ownerElement.hideTweens, originalLabel, label);
 				}
 			}
 		}
@@ -382,7 +382,7 @@ public class HudThreatTimer : DMUIElement
 				}
 			}
 			timerSecondsLabel.text = FormattedTimerSeconds();
-			timerMillisecondsLabel.text = FormattedTimerMilliseconds();
+			timerMillisecondsLabel.text = FormattedTimerHundredths();
 			if(!isDefconRenderTexThreat)
 			{
 				bool isPaused = _levelTimer.IsDelayed;
@@ -799,9 +799,9 @@ public class HudThreatTimer : DMUIElement
 	}
 
 	/// <summary>
-	/// Two digits of hundredths, despite the name. 12.347 s shows "34" next to "12".
+	/// Two digits of hundredths. 12.347 s shows "34" next to "12".
 	/// </summary>
-	private string FormattedTimerMilliseconds()
+	private string FormattedTimerHundredths()
 	{
 		float seconds = _levelTimer.TimeRemaining;
 		int secondsInt = Mathf.FloorToInt(seconds);

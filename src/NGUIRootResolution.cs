@@ -17,10 +17,9 @@ internal class NGUIRootResolution : MonoBehaviour
 		var root = GetComponent<UIRoot>();
 		if (root != null)
 		{
-			// This is width over height despite the name. 1.5 or wider uses 640; 4:3 (about 1.33)
-			// uses 768.
-			float inv_aspect_ratio = (float)Screen.width / (float)Screen.height;
-			if (inv_aspect_ratio >= AspectRatioIPhone)
+			// Width over height. 1.5 or wider uses 640; 4:3 (about 1.33) uses 768.
+			float aspectRatio = (float)Screen.width / (float)Screen.height;
+			if (aspectRatio >= AspectRatioIPhone)
 			{
 				root.manualHeight = ScreenHeightAuthored;
 			}

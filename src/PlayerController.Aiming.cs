@@ -118,16 +118,16 @@ public partial class PlayerController : MonoBehaviour
 		// not advance while the time scale is 0, so the matrices are not refreshed then.
 		if( currTime > mLastProjectionCachedTime )
 		{
-			float eyeAdjust, vertFOV, far;
+			float fov, aspect, far;
 			if( mRootAimCamera_Properties != null )
 			{
-				CameraProperties.GetCameraSettings( mRootAimCamera_Properties, out eyeAdjust, out vertFOV, out mRootAimCamera_Near, out far );
-				mRootAimCamera_Projection = CameraProperties.GetProjection( eyeAdjust, vertFOV, mRootAimCamera_Near, far );
+				CameraProperties.GetCameraSettings( mRootAimCamera_Properties, out fov, out aspect, out mRootAimCamera_Near, out far );
+				mRootAimCamera_Projection = CameraProperties.GetProjection( fov, aspect, mRootAimCamera_Near, far );
 			}
 			else
 			{
-				CameraProperties.GetCameraSettings( RootAimCamera.camera, out eyeAdjust, out vertFOV, out mRootAimCamera_Near, out far );
-				mRootAimCamera_Projection = Matrix4x4.Perspective( eyeAdjust, vertFOV, mRootAimCamera_Near, far );
+				CameraProperties.GetCameraSettings( RootAimCamera.camera, out fov, out aspect, out mRootAimCamera_Near, out far );
+				mRootAimCamera_Projection = Matrix4x4.Perspective( fov, aspect, mRootAimCamera_Near, far );
 			}
 
 			mRootAimCamera_ProjectionInverse = mRootAimCamera_Projection.inverse;
@@ -904,9 +904,9 @@ public partial class PlayerController : MonoBehaviour
         if (GameStateManager.settingsStateModel.DirectionalAiming || Configuration.IsEnabled(Configuration.Features.ManualStickAiming))
         {
             //determine stick angle and persist
-            float cs = GetModifiedAxis( InputMap.GetAxisByType<InputMapKeyboard>( InputVirtualAxis.VerticalAim ), CurrentAimAdjustSettings.AimKeyboardCurve );
-            float cw = GetModifiedAxis( InputMap.GetAxisByType<InputMapKeyboard>( InputVirtualAxis.HorizontalAim ), CurrentAimAdjustSettings.AimKeyboardCurve );
-            Vector3 stickInput = new Vector3( InputMap.CombineAxis( cw, mInputHorizontalPS3 ), InputMap.CombineAxis( cs, mInputVerticalPS3 ), 0 );
+            float keyboardVertical = GetModifiedAxis( InputMap.GetAxisByType<InputMapKeyboard>( InputVirtualAxis.VerticalAim ), CurrentAimAdjustSettings.AimKeyboardCurve );
+            float keyboardHorizontal = GetModifiedAxis( InputMap.GetAxisByType<InputMapKeyboard>( InputVirtualAxis.HorizontalAim ), CurrentAimAdjustSettings.AimKeyboardCurve );
+            Vector3 stickInput = new Vector3( InputMap.CombineAxis( keyboardHorizontal, mInputHorizontalPS3 ), InputMap.CombineAxis( keyboardVertical, mInputVerticalPS3 ), 0 );
 
 			Vector3 facingDir = mCharacter.transform.forward.x > 0 ? Vector3.right : Vector3.left;
 			// A facing change empties the history, because the old angles were measured against
@@ -958,7 +958,7 @@ public partial class PlayerController : MonoBehaviour
             }
 
             //Allow Gamepad to do fixedaim and keyboard to do manual.
-            if ( Mathf.Abs (cs) <= .01f && Configuration.Instance.InitialState.GameplayPlatform != Configuration.GameplayPlatforms.Mobile)
+            if ( Mathf.Abs (keyboardVertical) <= .01f && Configuration.Instance.InitialState.GameplayPlatform != Configuration.GameplayPlatforms.Mobile)
 			{
                 // On non-mobile platforms, no keyboard vertical input means the aim comes only
                 // from the stick history. With no recent samples, the aim holds its last
@@ -2178,8 +2178,8 @@ public partial class PlayerController : MonoBehaviour
 			return false;
 		}
 
-		// Despite its name, this is the camera's up vector, used to measure radii in screen space.
-		Vector3 reticuleCenter = cameraObject.transform.up;
+		// The camera's up vector, used to measure radii in screen space.
+		Vector3 cameraUp = cameraObject.transform.up;
 		// The reticule center, in pixels, at the near plane.
 		mReticuleCastCenter = CameraProperties.ViewportToScreenPoint( m2DAimPosition );
 		mReticuleCastCenter.z = RootAimCamera_Near;
@@ -2206,7 +2206,7 @@ public partial class PlayerController : MonoBehaviour
 				float radius = damageTargets.RoughBoundsSphere.GetRadius();
 				// Rough sphere cull: targets whose projected sphere does not touch the reticule
 				// circle are skipped.
-				Vector3 screenEdge = center + radius * reticuleCenter;
+				Vector3 screenEdge = center + radius * cameraUp;
 				Vector3 screenCenterOfRadius = CameraProperties.WorldToScreenPoint( cameraObject, screenEdge, RootAimCamera_Projection );
 				float screenRadius = Vector2.Distance( screenCenterOfRadius, screenCenter );
 				if( !GetReticuleCircleIsOverlap( mReticuleCastCenter, reticuleRadius, screenCenter, screenRadius ) )
@@ -2233,7 +2233,7 @@ public partial class PlayerController : MonoBehaviour
 					Vector3 center = td.TargetBounds.transform.position;
 					Vector3 screenCenter = CameraProperties.WorldToScreenPoint( cameraObject, center, RootAimCamera_Projection );
 					float radius = td.TargetBounds.GetRadius();
-					Vector3 screenEdge = center + radius * reticuleCenter;
+					Vector3 screenEdge = center + radius * cameraUp;
 					Vector3 screenCenterOfRadius = CameraProperties.WorldToScreenPoint( cameraObject, screenEdge, RootAimCamera_Projection );
 					float screenRadius = Vector2.Distance( screenCenterOfRadius, screenCenter );
 					screenCenterDepth = screenCenter.z;
@@ -2249,7 +2249,7 @@ public partial class PlayerController : MonoBehaviour
 					Vector3 screenCenterStart = CameraProperties.WorldToScreenPoint( cameraObject, start, RootAimCamera_Projection );
 					Vector3 screenCenterEnd = CameraProperties.WorldToScreenPoint( cameraObject, end, RootAimCamera_Projection );
 
-					Vector3 screenEdge = start + radius * reticuleCenter;
+					Vector3 screenEdge = start + radius * cameraUp;
 					Vector3 screenCenterOfRadius = CameraProperties.WorldToScreenPoint( cameraObject, screenEdge, RootAimCamera_Projection );
 					float screenRadius = Vector2.Distance( screenCenterOfRadius, screenCenterStart );
 					screenCenterDepth = screenCenterStart.z;
@@ -2493,20 +2493,17 @@ public partial class PlayerController : MonoBehaviour
 		bool isCircleCenterInsideOfboundary = distSqrFromCircle <= ( radDist * radDist );
 		if( isCircleCenterInsideOfboundary )
 		{
-			// circleIsBigger is true when the reticule is the larger circle; maxCenter and
-			// minRadius then belong to the smaller circle.
-			bool circleIsBigger = reticuleRadius > circleRadius;
-			float maxRadius = circleIsBigger ? reticuleRadius : circleRadius;
-			Vector3 maxCenter = circleIsBigger ? circleCenter : reticuleCenter;
-			float minRadius = circleIsBigger ? circleRadius : reticuleRadius;
+			bool reticuleIsBigger = reticuleRadius > circleRadius;
+			float maxRadius = reticuleIsBigger ? reticuleRadius : circleRadius;
+			Vector3 smallerCenter = reticuleIsBigger ? circleCenter : reticuleCenter;
+			float minRadius = reticuleIsBigger ? circleRadius : reticuleRadius;
 
 			float dirLen = Mathf.Sqrt( distSqrFromCircle );
-			// True when the boundaries cross; false when the smaller circle lies wholly inside the
-			// larger one.
-			bool fullyOverlapping = dirLen + minRadius >= maxRadius;
+			// False when the smaller circle lies wholly inside the larger one.
+			bool boundariesCross = dirLen + minRadius >= maxRadius;
 			Vector3 guideTangent = new Vector3( reticuleToCircle.y, -reticuleToCircle.x, 0 );
 
-			if( fullyOverlapping )
+			if( boundariesCross )
 			{
 				Vector3 intersectPoint1 = ( Vector3 )( reticuleCenter + reticuleRadius * ( Vector3 )reticuleToCircle );
 				Vector3 intersectPoint2 = ( Vector3 )( circleCenter - circleRadius * ( Vector3 )reticuleToCircle );
@@ -2539,10 +2536,10 @@ public partial class PlayerController : MonoBehaviour
 			else
 			{
 				// The smaller circle is inside the larger, so its four extreme points are sampled.
-				Vector3 i1 = maxCenter + minRadius * ( Vector3 )reticuleToCircle;
-				Vector3 i2 = maxCenter - minRadius * ( Vector3 )reticuleToCircle;
-				Vector3 i3 = maxCenter + minRadius * guideTangent;
-				Vector3 i4 = maxCenter - minRadius * guideTangent;
+				Vector3 i1 = smallerCenter + minRadius * ( Vector3 )reticuleToCircle;
+				Vector3 i2 = smallerCenter - minRadius * ( Vector3 )reticuleToCircle;
+				Vector3 i3 = smallerCenter + minRadius * guideTangent;
+				Vector3 i4 = smallerCenter - minRadius * guideTangent;
 				points.Add( i1 );
 				points.Add( i2 );
 				points.Add( i3 );

@@ -83,11 +83,11 @@ public class ScreenDamageEffect : MonoBehaviour
         {
             // Spans the camera's viewport corners at ViewportDepth. The scale equals that world
             // span, so the mesh is expected to be one unit across.
-            Vector3 tloc = TargetCamera.ViewportToWorldPoint(new Vector3(0, 0, ViewportDepth));
-            Vector3 brloc = TargetCamera.ViewportToWorldPoint(new Vector3(1, 1, ViewportDepth));
-            Vector3 scale = brloc - tloc;
+            Vector3 bottomLeft = TargetCamera.ViewportToWorldPoint(new Vector3(0, 0, ViewportDepth));
+            Vector3 topRight = TargetCamera.ViewportToWorldPoint(new Vector3(1, 1, ViewportDepth));
+            Vector3 scale = topRight - bottomLeft;
 
-            transform.position = tloc + scale / 2;
+            transform.position = bottomLeft + scale / 2;
             transform.localScale = scale;
         }
     }
