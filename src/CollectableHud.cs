@@ -60,15 +60,15 @@ public class CollectableHud : MonoBehaviour
 		mMenuRect.height = this.LineHeight;
 		foreach (string current in CollectablePickup.CollectableMaxCounts.Keys)
 		{
-			int num = CollectablePickup.CollectableMaxCounts[current];
-			int num2 = CollectablePickup.InventoryCount(inventory, current);
+			int maxCount = CollectablePickup.CollectableMaxCounts[current];
+			int heldCount = CollectablePickup.InventoryCount(inventory, current);
 			DMGui.Label(mMenuRect, string.Concat(new object[]
 			{
 				current,
 				": ",
-				num2,
+				heldCount,
 				"/",
-				num
+				maxCount
 			}));
 			mMenuRect.y += this.LineHeight;
 		}

@@ -46,21 +46,21 @@ public class DMGui
 		// Uses the game window size, not the monitor's.
 		currentResolution.width = Screen.width;
 		currentResolution.height = Screen.height;
-		int num = 1;
+		int ratio = 1;
 		Rect coordBase = DMGui.CoordBase;
 		// Finds the largest whole multiple of 480x320 that fits. Example, 1920x1080: 3x (1440x960)
 		// fits and 4x (1920x1280) is too tall, so the ratio is 3 and the offset is (240, 60).
 		for (;;)
 		{
-			Rect coordBase2 = new Rect(0f, 0f, DMGui.CoordBase.width * (float)(num + 1), DMGui.CoordBase.height * (float)(num + 1));
-			if (coordBase2.width > (float)currentResolution.width || coordBase2.height > (float)currentResolution.height)
+			Rect nextCoordBase = new Rect(0f, 0f, DMGui.CoordBase.width * (float)(ratio + 1), DMGui.CoordBase.height * (float)(ratio + 1));
+			if (nextCoordBase.width > (float)currentResolution.width || nextCoordBase.height > (float)currentResolution.height)
 			{
 				break;
 			}
-			num++;
-			coordBase = coordBase2;
+			ratio++;
+			coordBase = nextCoordBase;
 		}
-		DMGui.CoordRatio = num;
+		DMGui.CoordRatio = ratio;
 		DMGui.CoordOffset = new Vector2(((float)currentResolution.width - coordBase.width) / 2f, ((float)currentResolution.height - coordBase.height) / 2f);
 		// A screen smaller than 480x320 keeps the ratio at 1 with a negative offset, so content
 		// overflows the edges.

@@ -348,30 +348,30 @@ public class DebugPanel : DraggableGridMenuPanel
 			case ControlType.Button:
 			default:
 			{
-				DebugButtonControl component4 = cell.GetComponent<DebugButtonControl>();
-				component4.gun = controlDefinition.gun;
-				component4.label.text = controlDefinition.name;
+				DebugButtonControl button = cell.GetComponent<DebugButtonControl>();
+				button.gun = controlDefinition.gun;
+				button.label.text = controlDefinition.name;
 				break;
 			}
 			case ControlType.Toggle:
 			{
-				DebugToggleControl component2 = cell.GetComponent<DebugToggleControl>();
-				component2.label.text = controlDefinition.name;
-				component2.selected = false;
-				component2.target = base.gameObject;
-				component2.feature = controlDefinition.feature;
-				InitToggleControl(component2);
+				DebugToggleControl toggle = cell.GetComponent<DebugToggleControl>();
+				toggle.label.text = controlDefinition.name;
+				toggle.selected = false;
+				toggle.target = base.gameObject;
+				toggle.feature = controlDefinition.feature;
+				InitToggleControl(toggle);
 				break;
 			}
 			case ControlType.DebugElementToggle:
 			{
-				DebugToggleControl component3 = cell.GetComponent<DebugToggleControl>();
-				component3.label.text = "Debug " + controlDefinition.name;
-				component3.debugElementLabel = controlDefinition.name;
-				component3.target = base.gameObject;
+				DebugToggleControl debugToggle = cell.GetComponent<DebugToggleControl>();
+				debugToggle.label.text = "Debug " + controlDefinition.name;
+				debugToggle.debugElementLabel = controlDefinition.name;
+				debugToggle.target = base.gameObject;
 				// Uses SetToggle through the init, so only the visual is set and the debug element
 				// is not shown or hidden again.
-				InitDebugToggleControl(component3);
+				InitDebugToggleControl(debugToggle);
 				break;
 			}
 			case ControlType.Slider:
@@ -404,15 +404,15 @@ public class DebugPanel : DraggableGridMenuPanel
 			case ControlType.Button:
 			default:
 			{
-				DebugButtonControl component3 = cell.GetComponent<DebugButtonControl>();
-				DebugButtonPressed(component3);
+				DebugButtonControl button = cell.GetComponent<DebugButtonControl>();
+				DebugButtonPressed(button);
 				break;
 			}
 			case ControlType.Toggle:
 			case ControlType.DebugElementToggle:
 			{
-				DebugToggleControl component2 = cell.GetComponent<DebugToggleControl>();
-				component2.Toggle();
+				DebugToggleControl toggle = cell.GetComponent<DebugToggleControl>();
+				toggle.Toggle();
 				break;
 			}
 			}
@@ -648,12 +648,12 @@ public class DebugPanel : DraggableGridMenuPanel
 		{
 			// The loot pack is rolled into a throwaway inventory, moved into the player's
 			// inventory, and the temporary object is destroyed.
-			GameObject gameObject2 = new GameObject("dummy inventory");
-			Inventory inventory = gameObject2.AddComponent<Inventory>();
+			GameObject tempInventoryObject = new GameObject("dummy inventory");
+			Inventory inventory = tempInventoryObject.AddComponent<Inventory>();
 			inventory.LootPacks = new string[1] { defId };
 			inventory.AddLootPack(component.gameObject);
 			component.Transfer(inventory);
-			UnityEngine.Object.Destroy(gameObject2);
+			UnityEngine.Object.Destroy(tempInventoryObject);
 		}
 	}
 
@@ -678,20 +678,20 @@ public class DebugPanel : DraggableGridMenuPanel
 				InventoryItem item = gameObject.GetComponent<InventoryItem>();
 				inventory.Add(item, Inventory.AddModes.Silent);
 			}
-			int num = playerInventoryModel.GetEquippedSlotIndex(itemDef);
-			if (num < 0)
+			int slotIndex = playerInventoryModel.GetEquippedSlotIndex(itemDef);
+			if (slotIndex < 0)
 			{
-				num = playerInventoryModel.GetAvailableSlotIndex(itemDef.Slot);
-				if (num < 0)
+				slotIndex = playerInventoryModel.GetAvailableSlotIndex(itemDef.Slot);
+				if (slotIndex < 0)
 				{
-					num = 1;
+					slotIndex = 1;
 				}
-				playerInventoryModel.Equip(itemDef, num);
+				playerInventoryModel.Equip(itemDef, slotIndex);
 			}
 			if (_player != null)
 			{
 				_player.ChangeWeaponRequested = true;
-				_player.ChangeWeaponRequestedIndex = num;
+				_player.ChangeWeaponRequestedIndex = slotIndex;
 			}
 		}
 		// Ammo is added to the persistent store even when no player was found.

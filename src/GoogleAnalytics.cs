@@ -108,24 +108,24 @@ public class GoogleAnalytics : MonoBehaviour
 			{
 				this.appVersion
 			});
-			string text = string.Empty;
+			string clientId = string.Empty;
 			if (DMString.IsSpecified(settingsStateModel.AnalyticsClientId))
 			{
-				text = settingsStateModel.AnalyticsClientId;
-				Debug.Log("GoogleAnalytics: Loaded clientID: " + text);
+				clientId = settingsStateModel.AnalyticsClientId;
+				Debug.Log("GoogleAnalytics: Loaded clientID: " + clientId);
 			}
 			// A missing id, or one shorter than 8 characters, is replaced. Any longer stored id is
 			// kept as it is.
-			if (DMString.IsUnspecified(text) || text.Length < 8)
+			if (DMString.IsUnspecified(clientId) || clientId.Length < 8)
 			{
 				// The id is 8 uppercase hex digits of Unix seconds followed by 8 lowercase hex
 				// digits of a random int. For example, 305419896 s and a random 255 give
 				// "12345678000000ff". The random upper bound is exclusive, so the value always
 				// fits in 8 digits.
-				text = this.getPOSIXTime().ToString("X8") + UnityEngine.Random.Range(0, 2147483647).ToString("x8");
-				Debug.Log("GoogleAnalytics: New Client Id: " + text);
+				clientId = this.getPOSIXTime().ToString("X8") + UnityEngine.Random.Range(0, 2147483647).ToString("x8");
+				Debug.Log("GoogleAnalytics: New Client Id: " + clientId);
 			}
-			settingsStateModel.AnalyticsClientId = text;
+			settingsStateModel.AnalyticsClientId = clientId;
 			// gua is static and is created only when absent, so it is shared by every call.
 			if (GoogleAnalytics.gua == null)
 			{
@@ -135,7 +135,7 @@ public class GoogleAnalytics : MonoBehaviour
 				});
 				GoogleAnalytics.gua = GoogleUniversalAnalytics.Instance;
 			}
-			GoogleAnalytics.gua.initialize(trackingID, text, this.appName, this.appVersion, this.useHTTPS);
+			GoogleAnalytics.gua.initialize(trackingID, clientId, this.appName, this.appVersion, this.useHTTPS);
 			// The stored opt-out is applied right after initialize and before any hit is begun. An
 			// opted-out player therefore sends nothing.
 			GoogleAnalytics.gua.analyticsDisabled = settingsStateModel.AnalyticsUserOptOut;
@@ -180,32 +180,32 @@ public class GoogleAnalytics : MonoBehaviour
 					// Fillrate is rounded down to a coarser step the higher it is. The checks run
 					// from large to small thresholds, so the last one that matches sets the step.
 					// For example, 3700 falls below 4000, takes step 500 and is reported as 3500.
-					int num = 5000;
+					int fillrateStep = 5000;
 					if (SystemInfo.graphicsPixelFillrate < 40000)
 					{
-						num = 2000;
+						fillrateStep = 2000;
 					}
 					if (SystemInfo.graphicsPixelFillrate < 10000)
 					{
-						num = 1000;
+						fillrateStep = 1000;
 					}
 					if (SystemInfo.graphicsPixelFillrate < 4000)
 					{
-						num = 500;
+						fillrateStep = 500;
 					}
 					if (SystemInfo.graphicsPixelFillrate < 1300)
 					{
-						num = 100;
+						fillrateStep = 100;
 					}
 					if (SystemInfo.graphicsPixelFillrate < 200)
 					{
-						num = 20;
+						fillrateStep = 20;
 					}
 					if (SystemInfo.graphicsPixelFillrate < 100)
 					{
-						num = 10;
+						fillrateStep = 10;
 					}
-					GoogleAnalytics.gua.sendEventHit("SystemInfo_since_v002", "graphicsPixelFillrate", (num * (SystemInfo.graphicsPixelFillrate / num)).ToString(), -1);
+					GoogleAnalytics.gua.sendEventHit("SystemInfo_since_v002", "graphicsPixelFillrate", (fillrateStep * (SystemInfo.graphicsPixelFillrate / fillrateStep)).ToString(), -1);
 					GoogleAnalytics.gua.sendEventHit("SystemInfo_since_v002", "deviceType", SystemInfo.deviceType.ToString(), -1);
 					GoogleAnalytics.gua.sendEventHit("SystemInfo_since_v002", "maxTextureSize", (512 * (SystemInfo.maxTextureSize / 512)).ToString(), -1);
 					GoogleAnalytics.gua.sendEventHit("SystemInfo_since_v002", "supports3DTextures", (!SystemInfo.supports3DTextures) ? "no" : "yes", -1);

@@ -69,20 +69,20 @@ public class HandToHandProgress : InteractableMenu
 	{
 		this.mStartRatio = startRatio;
 		this.mEndRatio = endRatio;
-		float num = 0f;
-		float b = 1f;
+		float barX = 0f;
+		float barWidth = 1f;
 		if (this.ProgressBar != null)
 		{
 			// Without a bar, the position falls back to offset 0 and width 1.
-			b = this.ProgressBar.fullSize.x;
-			num = this.ProgressBar.transform.localPosition.x;
+			barWidth = this.ProgressBar.fullSize.x;
+			barX = this.ProgressBar.transform.localPosition.x;
 		}
 		if (this.TargetGroup != null)
 		{
 			Vector3 localPosition = this.TargetGroup.transform.localPosition;
 			// Centres the target on the zone's midpoint. Example: zone 0.4–0.6, bar x -100, width
 			// 200 gives -100 + 200*0.5 = 0.
-			localPosition.x = num + b * (startRatio + endRatio) / 2f;
+			localPosition.x = barX + barWidth * (startRatio + endRatio) / 2f;
 			this.TargetGroup.transform.localPosition = localPosition;
 		}
 	}

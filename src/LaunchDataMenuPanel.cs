@@ -111,15 +111,15 @@ public class LaunchDataMenuPanel : FrontendPanel
             DMGameObject.RemoveAllChildren(gameObject);
             for (int i = 0; i < 5; i++)
             {
-                GameObject gameObject2 = DMGameObject.Instantiate(gameObject, launchDataPrefab, true);
-                // num is always 0 for i below 5, so x is i * 20, giving positions 0, 20, 40, 60
+                GameObject marker = DMGameObject.Instantiate(gameObject, launchDataPrefab, true);
+                // groupIndex is always 0 for i below 5, so x is i * 20, giving positions 0, 20, 40, 60
                 // and 80.
-                int num = Mathf.FloorToInt(i / 5f);
-                gameObject2.transform.localPosition = new Vector3(i * 20 + num * 20, 0f, 0f);
-                UISprite componentInChildren = gameObject2.GetComponentInChildren<UISprite>();
-                componentInChildren.depth = 2;
+                int groupIndex = Mathf.FloorToInt(i / 5f);
+                marker.transform.localPosition = new Vector3(i * 20 + groupIndex * 20, 0f, 0f);
+                UISprite markerSprite = marker.GetComponentInChildren<UISprite>();
+                markerSprite.depth = 2;
                 // The first collectedCount markers are white and the rest are grey.
-                componentInChildren.color = FrontendLayout.instance.GetColor((i < collectedCount) ? FrontendLayout.LayoutColor.WHITE : FrontendLayout.LayoutColor.GREY);
+                markerSprite.color = FrontendLayout.instance.GetColor((i < collectedCount) ? FrontendLayout.LayoutColor.WHITE : FrontendLayout.LayoutColor.GREY);
             }
         }
     }
@@ -134,9 +134,9 @@ public class LaunchDataMenuPanel : FrontendPanel
         for (int i = 0; i < 5; i++)
         {
             // Pieces below the selected document's collected count show as unlocked.
-            bool flag = i < _collectedCounts[_selectedDocument];
-            _pieces[i].lockedRoot.SetActive(!flag);
-            _pieces[i].unlockedRoot.SetActive(flag);
+            bool isUnlocked = i < _collectedCounts[_selectedDocument];
+            _pieces[i].lockedRoot.SetActive(!isUnlocked);
+            _pieces[i].unlockedRoot.SetActive(isUnlocked);
         }
     }
 

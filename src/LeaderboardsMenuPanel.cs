@@ -133,65 +133,65 @@ public class LeaderboardsMenuPanel : FrontendPanel
 
     private void OnCellDataUpdate(int scoreIndex, GameObject cellObject)
     {
-        // flag marks an out-of-range row, which is blanked. An in-range row with no cached entry
+        // An out-of-range row is blanked. An in-range row with no cached entry
         // shows "???" and rank index+1 until its data arrives.
-        bool flag = scoreIndex < 0 || scoreIndex >= ScoreCount;
-        string text = (!flag) ? "???" : string.Empty;
-        string text2 = (!flag) ? string.Format("{0}.", scoreIndex + 1) : string.Empty;
+        bool outOfRange = scoreIndex < 0 || scoreIndex >= ScoreCount;
+        string displayName = (!outOfRange) ? "???" : string.Empty;
+        string rankText = (!outOfRange) ? string.Format("{0}.", scoreIndex + 1) : string.Empty;
         int score = 0;
         LeaderboardEntry leaderboardEntry = null;
         if (bFriendsScores)
         {
             leaderboardEntry = leaderboard.EntryForFriendFromCache(scoreIndex);
         }
-        else if (!flag)
+        else if (!outOfRange)
         {
             leaderboardEntry = leaderboard.EntryFromCache((uint)scoreIndex);
         }
         if (leaderboardEntry != null)
         {
-            text = leaderboardEntry.DisplayName;
+            displayName = leaderboardEntry.DisplayName;
             score = leaderboardEntry.Score;
-            text2 = string.Format("{0}.", leaderboardEntry.Rank);
+            rankText = string.Format("{0}.", leaderboardEntry.Rank);
         }
-        else if (!flag)
+        else if (!outOfRange)
         {
             // Every cache miss calls FetchScores. It returns early while a request is pending, so
             // many missing rows produce one request.
             FetchScores();
         }
-        GameObject gameObject = DMGameObject.FindChildByName(cellObject, "RankLabel");
-        GameObject gameObject2 = DMGameObject.FindChildByName(cellObject, "NameLabel");
-        FakeFixedWidthScore componentInChildren = DMGameObject.FindComponentInChildren<FakeFixedWidthScore>(cellObject);
-        GameObject gameObject3 = DMGameObject.FindChildByName(cellObject, "Background Separator");
-        componentInChildren.gameObject.SetActive(!flag);
-        gameObject3.SetActive(!flag);
-        gameObject.GetComponent<UILabel>().text = text2;
-        gameObject2.GetComponent<UILabel>().text = text;
-        GameObject gameObject4 = DMGameObject.FindChildByName(cellObject, "Background");
-        UISlicedSprite component = gameObject4.GetComponent<UISlicedSprite>();
+        GameObject rankLabel = DMGameObject.FindChildByName(cellObject, "RankLabel");
+        GameObject nameLabel = DMGameObject.FindChildByName(cellObject, "NameLabel");
+        FakeFixedWidthScore scoreLabel = DMGameObject.FindComponentInChildren<FakeFixedWidthScore>(cellObject);
+        GameObject separator = DMGameObject.FindChildByName(cellObject, "Background Separator");
+        scoreLabel.gameObject.SetActive(!outOfRange);
+        separator.SetActive(!outOfRange);
+        rankLabel.GetComponent<UILabel>().text = rankText;
+        nameLabel.GetComponent<UILabel>().text = displayName;
+        GameObject background = DMGameObject.FindChildByName(cellObject, "Background");
+        UISlicedSprite backgroundSprite = background.GetComponent<UISlicedSprite>();
         // The player's row is matched by display name. Black serves as the "not yet captured"
         // marker for the normal background colour.
-        if (leaderboard.IsPlayerDisplayName(text))
+        if (leaderboard.IsPlayerDisplayName(displayName))
         {
             if (NonHighlightColor.Equals(Color.black))
             {
-                NonHighlightColor = component.color;
+                NonHighlightColor = backgroundSprite.color;
             }
-            component.color = UserHighlightColor;
-            PlayerHighlighted = component;
+            backgroundSprite.color = UserHighlightColor;
+            PlayerHighlighted = backgroundSprite;
         }
-        else if (component.color.Equals(UserHighlightColor))
+        else if (backgroundSprite.color.Equals(UserHighlightColor))
         {
-            component.color = NonHighlightColor;
-            if (component == PlayerHighlighted)
+            backgroundSprite.color = NonHighlightColor;
+            if (backgroundSprite == PlayerHighlighted)
             {
                 PlayerHighlighted = null;
             }
         }
-        if (componentInChildren != null)
+        if (scoreLabel != null)
         {
-            componentInChildren.SetText(NumberFormatter.FormatNumber(score));
+            scoreLabel.SetText(NumberFormatter.FormatNumber(score));
         }
     }
 
@@ -200,14 +200,14 @@ public class LeaderboardsMenuPanel : FrontendPanel
     /// </summary>
     private void OnCellDataForceUpdate(int scoreIndex, GameObject cellObject)
     {
-        GameObject gameObject = DMGameObject.FindChildByName(cellObject, "RankLabel");
-        GameObject gameObject2 = DMGameObject.FindChildByName(cellObject, "NameLabel");
-        FakeFixedWidthScore componentInChildren = DMGameObject.FindComponentInChildren<FakeFixedWidthScore>(cellObject);
-        GameObject gameObject3 = DMGameObject.FindChildByName(cellObject, "Background Separator");
-        componentInChildren.gameObject.SetActive(false);
-        gameObject3.SetActive(false);
-        gameObject.GetComponent<UILabel>().text = string.Empty;
-        gameObject2.GetComponent<UILabel>().text = string.Empty;
+        GameObject rankLabel = DMGameObject.FindChildByName(cellObject, "RankLabel");
+        GameObject nameLabel = DMGameObject.FindChildByName(cellObject, "NameLabel");
+        FakeFixedWidthScore scoreLabel = DMGameObject.FindComponentInChildren<FakeFixedWidthScore>(cellObject);
+        GameObject separator = DMGameObject.FindChildByName(cellObject, "Background Separator");
+        scoreLabel.gameObject.SetActive(false);
+        separator.SetActive(false);
+        rankLabel.GetComponent<UILabel>().text = string.Empty;
+        nameLabel.GetComponent<UILabel>().text = string.Empty;
     }
 
     private void UpdateScrollList()
@@ -286,9 +286,9 @@ public class LeaderboardsMenuPanel : FrontendPanel
         {
             // The window is centred on the current index. At index 40 with 27 per request it spans
             // 28 to 55. At index 0 it spans -12 to 15.
-            int num = ScrollList.VirtualIndex + 1 - ScoresPerRequest / 2;
-            int num2 = num + ScoresPerRequest;
-            leaderboard.EntriesInRange(num, num2, OnScoresLoaded);
+            int first = ScrollList.VirtualIndex + 1 - ScoresPerRequest / 2;
+            int last = first + ScoresPerRequest;
+            leaderboard.EntriesInRange(first, last, OnScoresLoaded);
         }
         // The timeout is armed after the request is issued. After 14 seconds the fetch counts as
         // failed.

@@ -14,13 +14,13 @@ public class Randomizer : MonoBehaviour
 	public void Awake()
 	{
 		int childCount = base.transform.childCount;
-		int num = UnityEngine.Random.Range(0, childCount);
-		Dictionary<string, bool> dictionary = new Dictionary<string, bool>();
-		bool flag = false;
+		int chosenIndex = UnityEngine.Random.Range(0, childCount);
+		Dictionary<string, bool> isDuplicateName = new Dictionary<string, bool>();
+		bool hasDuplicates = false;
 		for (int i = 0; i < childCount; i++)
 		{
 			GameObject gameObject = base.transform.GetChild(i).gameObject;
-			if (i == num)
+			if (i == chosenIndex)
 			{
 				gameObject.SetActive(true);
 			}
@@ -28,21 +28,21 @@ public class Randomizer : MonoBehaviour
 			{
 				gameObject.SetActive(false);
 			}
-			if (!dictionary.ContainsKey(gameObject.name))
+			if (!isDuplicateName.ContainsKey(gameObject.name))
 			{
-				dictionary[gameObject.name] = false;
+				isDuplicateName[gameObject.name] = false;
 			}
 			else
 			{
-				flag = true;
-				dictionary[gameObject.name] = true;
+				hasDuplicates = true;
+				isDuplicateName[gameObject.name] = true;
 			}
 		}
-		if (flag)
+		if (hasDuplicates)
 		{
-			foreach (string current in dictionary.Keys)
+			foreach (string current in isDuplicateName.Keys)
 			{
-				bool flag2 = dictionary[current];
+				bool flag2 = isDuplicateName[current];
 				if (flag2)
 				{
 					global::DMDebug.LogError("Randomizer {0}: Duplicate child name: {1}.", new object[]

@@ -309,16 +309,16 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 		{
 			float num = 0f;
 			int count = this.m_assembliesCompleted.Count;
-			int num2 = this.m_assembliesCompleted.Count + this.m_assembliesToInstantiate.Count + this.m_assembliesToLoad.Count + ((this.m_currentlyLoading != null) ? 1 : 0);
-			int num3 = num2 - this.m_assembliesToLoad.Count;
-			float num4 = 0.5f / (float)num2;
-			float num5 = 0.5f / (float)num2;
-			float num6 = 0f;
+			int totalCount = this.m_assembliesCompleted.Count + this.m_assembliesToInstantiate.Count + this.m_assembliesToLoad.Count + ((this.m_currentlyLoading != null) ? 1 : 0);
+			int startedCount = totalCount - this.m_assembliesToLoad.Count;
+			float loadWeight = 0.5f / (float)totalCount;
+			float instantiateWeight = 0.5f / (float)totalCount;
+			float levelLoadProgress = 0f;
 			if (this.m_asyncLevelLoad != null)
 			{
-				num6 = this.m_asyncLevelLoad.progress;
+				levelLoadProgress = this.m_asyncLevelLoad.progress;
 			}
-			num = (float)count * num5 + ((float)num3 + num6) * num4;
+			num = (float)count * instantiateWeight + ((float)startedCount + levelLoadProgress) * loadWeight;
 			return Mathf.Clamp01(num);
 		}
 		return 1f;
@@ -408,15 +408,15 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 	/// </summary>
 	private void removeAssemblyPrefab(ResourcesAssetLoader.RequiredAssembly assembly)
 	{
-		bool flag = false;
+		bool stillQueued = false;
 		foreach (ResourcesAssetLoader.RequiredAssembly current in this.m_assembliesToInstantiate)
 		{
 			if (current.bakeDef.Identifier == assembly.bakeDef.Identifier)
 			{
-				flag = true;
+				stillQueued = true;
 			}
 		}
-		if (!flag)
+		if (!stillQueued)
 		{
 			GameObject gameObject = null;
 			if (this.m_assemblyPrefabs.TryGetValue(assembly.bakeDef.Identifier, out gameObject))
@@ -439,10 +439,10 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 	/// </summary>
 	private void finishAsyncLoad()
 	{
-		UnityEngine.Object[] array = UnityEngine.Object.FindObjectsOfType(typeof(BakedAssemblyPrefabReference));
-		for (int i = 0; i < array.Length; i++)
+		UnityEngine.Object[] prefabReferences = UnityEngine.Object.FindObjectsOfType(typeof(BakedAssemblyPrefabReference));
+		for (int i = 0; i < prefabReferences.Length; i++)
 		{
-			BakedAssemblyPrefabReference bakedAssemblyPrefabReference = (BakedAssemblyPrefabReference)array[i];
+			BakedAssemblyPrefabReference bakedAssemblyPrefabReference = (BakedAssemblyPrefabReference)prefabReferences[i];
 			if (!this.m_assemblyPrefabs.ContainsKey(bakedAssemblyPrefabReference.BakedIdentifier))
 			{
 				this.m_assemblyPrefabs.Add(bakedAssemblyPrefabReference.BakedIdentifier, bakedAssemblyPrefabReference.BakedPrefab);
@@ -476,8 +476,8 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 		AssemblyDef.DesignVariant designVariant = definitionFromBaked.FindVariant(assembly.variant.Name);
 		GameObject gameObject = new GameObject("Raw_" + definitionFromBaked.Identifier);
 		gameObject.transform.position = assembly.location;
-		GameObject gameObject2 = HierarchicalPrefabUtility.Instantiate(definitionFromBaked.ArtPrefab, assembly.location, Quaternion.identity);
-		if (gameObject2 == null)
+		GameObject artInstance = HierarchicalPrefabUtility.Instantiate(definitionFromBaked.ArtPrefab, assembly.location, Quaternion.identity);
+		if (artInstance == null)
 		{
 			global::DMDebug.LogError("Failed to spawn instance of prefab {0}!", new object[]
 			{
@@ -485,18 +485,18 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 			});
 			return null;
 		}
-		gameObject2.transform.parent = gameObject.transform;
-		GameObject gameObject3 = HierarchicalPrefabUtility.Instantiate(designVariant.DesPrefab, assembly.location, Quaternion.identity);
-		if (gameObject3 == null)
+		artInstance.transform.parent = gameObject.transform;
+		GameObject designInstance = HierarchicalPrefabUtility.Instantiate(designVariant.DesPrefab, assembly.location, Quaternion.identity);
+		if (designInstance == null)
 		{
 			global::DMDebug.LogError("Failed to spawn instance of prefab {0}!", new object[]
 			{
 				assembly.bakeDef.Identifier
 			});
-			UnityEngine.Object.Destroy(gameObject2);
+			UnityEngine.Object.Destroy(artInstance);
 			return null;
 		}
-		gameObject3.transform.parent = gameObject.transform;
+		designInstance.transform.parent = gameObject.transform;
 		return gameObject;
 	}
 }

@@ -65,29 +65,29 @@ public class RewardDef : Definition
 	/// </summary>
 	public static RewardDef SelectRandomRewardWithinCategory(RewardCategory category, int currentThreat, LevelDef.LevelTypes levelType)
 	{
-		int num = 0;
-		int num2 = 0;
+		int minThreatReducers = 0;
+		int maxThreatReducers = 0;
 		switch (currentThreat)
 		{
 		case 1:
-			num = 0;
-			num2 = 0;
+			minThreatReducers = 0;
+			maxThreatReducers = 0;
 			break;
 		case 2:
-			num = 0;
-			num2 = 1;
+			minThreatReducers = 0;
+			maxThreatReducers = 1;
 			break;
 		case 3:
-			num = 0;
-			num2 = 2;
+			minThreatReducers = 0;
+			maxThreatReducers = 2;
 			break;
 		case 4:
-			num = 1;
-			num2 = 3;
+			minThreatReducers = 1;
+			maxThreatReducers = 3;
 			break;
 		case 5:
-			num = 2;
-			num2 = 4;
+			minThreatReducers = 2;
+			maxThreatReducers = 4;
 			break;
 		default:
 			UnityEngine.Debug.LogError("ERROR: RewardDef.SelectRandomRewardWithinCategory: currentThreat is not between 1 and 5");
@@ -99,25 +99,25 @@ public class RewardDef : Definition
 		}
 		if (RewardDef.LoadedRewards.Count > 0)
 		{
-			int num3 = 0;
+			int totalWeight = 0;
 			for (int i = 0; i < RewardDef.LoadedRewards.Count; i++)
 			{
-				if (RewardDef.IsRelevantRewardDef(RewardDef.LoadedRewards[i], category, num, num2, levelType))
+				if (RewardDef.IsRelevantRewardDef(RewardDef.LoadedRewards[i], category, minThreatReducers, maxThreatReducers, levelType))
 				{
-					num3 += RewardDef.LoadedRewards[i].RandomWeight;
+					totalWeight += RewardDef.LoadedRewards[i].RandomWeight;
 				}
 			}
 			// The integer Range excludes its maximum. With weights 3 and 1, rolls 0 to 2 pick the
 			// first and roll 3 picks the second. With a total of 0, nothing matches and the result
 			// is null.
-			int num4 = UnityEngine.Random.Range(0, num3);
-			int num5 = 0;
+			int roll = UnityEngine.Random.Range(0, totalWeight);
+			int cumulativeWeight = 0;
 			for (int j = 0; j < RewardDef.LoadedRewards.Count; j++)
 			{
-				if (RewardDef.IsRelevantRewardDef(RewardDef.LoadedRewards[j], category, num, num2, levelType))
+				if (RewardDef.IsRelevantRewardDef(RewardDef.LoadedRewards[j], category, minThreatReducers, maxThreatReducers, levelType))
 				{
-					num5 += RewardDef.LoadedRewards[j].RandomWeight;
-					if (num4 < num5)
+					cumulativeWeight += RewardDef.LoadedRewards[j].RandomWeight;
+					if (roll < cumulativeWeight)
 					{
 						return RewardDef.LoadedRewards[j];
 					}

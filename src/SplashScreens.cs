@@ -96,23 +96,23 @@ public class SplashScreens : MonoBehaviour
 
 	private bool CheckCallListener()
 	{
-		bool flag = false;
+		bool finished = false;
 		if (this._splashScreensFinished && this._loadingFinished)
 		{
-			flag = true;
+			finished = true;
 		}
 		else if (this._splashScreenIndex >= this.splashScreens.Length && this.CurrentBanner != null)
 		{
-			flag = true;
+			finished = true;
 			this.CurrentBanner.duration = 0f;
 		}
-		if (flag && this._listener != null)
+		if (finished && this._listener != null)
 		{
 			this._listener();
 			// Cleared so this path notifies the listener at most once.
 			this._listener = null;
 		}
-		return flag;
+		return finished;
 	}
 
 	private void OnSplashScreensFinished()
