@@ -860,7 +860,7 @@ public class AIController : MonoBehaviour, PmaActions.IRefObject, IAutoUpgradeab
       }
     }
     // Normal maps to Normal; Surprised, Alert and Attacking all map to Alert.
-    mCharacter.AlertState = (Character.AlertStates)((AlertState == AlertStates.Normal) ? Character.AlertStates.Normal : Character.AlertStates.Alert);
+    mCharacter.AlertState = (AlertState == AlertStates.Normal) ? Character.AlertStates.Normal : Character.AlertStates.Alert;
 
     // In Alert the alert path replaces the current path only when one is set. Every other state
     // restores DefaultPatrolPath each frame.

@@ -208,8 +208,7 @@ public class AIShootBase : AIController.AIFSM.AIState {
 
     public bool IsAtLedge() {
         // At a ledge when the capsule between the two test points overlaps no collider.
-        bool RetVal = !Physics.CheckCapsule(mAIController.LedgeTestP1, mAIController.LedgeTestP2, mAIController.LedgeTestRadius);
-        return RetVal;
+        return !Physics.CheckCapsule(mAIController.LedgeTestP1, mAIController.LedgeTestP2, mAIController.LedgeTestRadius);
     }
 
     // This function is called when the character takes fire (by being suppressed).

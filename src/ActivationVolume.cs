@@ -770,7 +770,7 @@ public class ActivationVolume : ActivationBaseObj
 			return false;
 		}
 		
-		CharacterSpawnPoint playerSpawnPoint = obj.GetComponent<CharacterSpawnPoint>() as CharacterSpawnPoint;
+		CharacterSpawnPoint playerSpawnPoint = obj.GetComponent<CharacterSpawnPoint>();
 		// Player spawn points are never disabled.
 		if ( playerSpawnPoint != null && playerSpawnPoint.CharacterType == CharacterSpawnPoint.CharTypes.Player )
 		{

@@ -367,7 +367,7 @@ public class Bullet : MonoBehaviour
 			// Only the first Damage entry decides whether this counts as an explosion for AI and
 			// stats.
 			AIManager.Instance.SendStealthEvent (StealthDef.StealthEventType.Explosion, base.gameObject, transform.position, this.FiredInAssembly);
-			StatsModel stats = GameStateManager.statsModel as StatsModel;
+			StatsModel stats = GameStateManager.statsModel;
 			if ( stats != null )
 				stats.AddEvent( StatsEventTypes.Explosion, 1, transform.position );
 		}
@@ -428,13 +428,13 @@ public class Bullet : MonoBehaviour
     /// </summary>
     private void EnableVisuals()
     {
-        var line = this.GetComponentInChildren<LineRenderer>() as LineRenderer;
+        var line = this.GetComponentInChildren<LineRenderer>();
         if(line != null)
         {
             line.enabled = true;
         }
 
-        var mesh = this.GetComponentInChildren<MeshRenderer>() as MeshRenderer;
+        var mesh = this.GetComponentInChildren<MeshRenderer>();
         if(mesh != null)
         {
             mesh.enabled = true;
@@ -446,13 +446,13 @@ public class Bullet : MonoBehaviour
     /// </summary>
     private void DisableVisuals()
     {
-        var line = this.GetComponentInChildren<LineRenderer>() as LineRenderer;
+        var line = this.GetComponentInChildren<LineRenderer>();
         if(line != null)
         {
             line.enabled = false;
         }
 
-        var mesh = this.GetComponentInChildren<MeshRenderer>() as MeshRenderer;
+        var mesh = this.GetComponentInChildren<MeshRenderer>();
         if(mesh != null)
         {
             mesh.enabled = false;
@@ -791,7 +791,7 @@ public class Bullet : MonoBehaviour
         float totalHumanDamageApplied = 0f;
 		
 		// Account the shot hit only once (radius damages only counts for once)
-		StatsModel stats = GameStateManager.statsModel as StatsModel;
+		StatsModel stats = GameStateManager.statsModel;
 		if ( stats != null )
 			stats.AddEvent( StatsEventTypes.ShotHit, 1, hit.HitObject.gameObject );
 		

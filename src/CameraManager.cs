@@ -831,7 +831,7 @@ public class CameraManager : MonoBehaviour
     {
         // The highest index wins: Script overrides Interaction, and Interaction overrides Base.
         // The result is -1 when every layer is empty.
-        for (int layer = ((int)CameraManager.MaxBlendLayers - 1); layer >= 0; --layer)
+        for (int layer = (CameraManager.MaxBlendLayers - 1); layer >= 0; --layer)
         {
             if (mStackIndex[layer] >= 0)
             {

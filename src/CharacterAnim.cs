@@ -258,8 +258,7 @@ public class CharacterAnim : MonoBehaviour
         if (mAnimComp == null)
         {
             mAnimComp = FindAnimationComponent(base.gameObject);
-            CharacterAnimSet[] animationSets = AnimationSets;
-            foreach (CharacterAnimSet set in animationSets)
+            foreach (CharacterAnimSet set in AnimationSets)
             {
                 mAnimationSetDict[set.Name] = set;
             }
@@ -356,8 +355,7 @@ public class CharacterAnim : MonoBehaviour
         // pose on these transforms.
         if (ZeroTransforms != null)
         {
-            Transform[] zeroTransforms = ZeroTransforms;
-            foreach (Transform zeroTransform in zeroTransforms)
+            foreach (Transform zeroTransform in ZeroTransforms)
             {
                 zeroTransform.localPosition = Vector3.zero;
                 zeroTransform.localRotation = Quaternion.identity;

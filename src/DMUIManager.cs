@@ -729,8 +729,7 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 		var key = DMUIReference.GetElementKey(elementName);
 		if (_references.ContainsKey(key))
 		{
-			var reference = _references[key];
-			return reference;
+			return _references[key];
 		}
 		
 		if (create)
@@ -772,8 +771,7 @@ public class DMUIManager : SingletonMonoBehaviour<DMUIManager>
 		var key = DMUIReference.GetElementKey(elementPrefab);
 		if (_references.ContainsKey(key))
 		{
-			var reference = _references[key];
-			return reference;
+			return _references[key];
 		}
 		
 		if (create)

@@ -156,7 +156,7 @@ public class DamagePanel : DMUIPanel
 					}
 					else
 					{
-						slice		= ((int)Random.Range(0, 4));
+						slice		= Random.Range(0, 4);
 
 						float sign	= Random.value * 2.0f - 1.0f;
 						offset		= impactPoint + sign * 0.25f;

@@ -167,8 +167,7 @@ public class DebugPanel : DraggableGridMenuPanel
 			_basicControls.Add(new ControlDefinition(ControlType.Button, "Help in 5 sec"));
 			_basicControls.Add(new ControlDefinition(ControlType.Toggle, "Fake Sign Out"));
 			Configuration.Features[] array = (Configuration.Features[])Enum.GetValues(typeof(Configuration.Features));
-			Configuration.Features[] array2 = array;
-			foreach (Configuration.Features feature in array2)
+			foreach (Configuration.Features feature in array)
 			{
 				// Skips the enum's zero value, which DebugToggleControl treats as "no feature".
 				if (feature != 0)
@@ -177,14 +176,12 @@ public class DebugPanel : DraggableGridMenuPanel
 				}
 			}
 			_debugElementLabels = DMUIDebugManager.instance.labels;
-			string[] debugElementLabels = _debugElementLabels;
-			foreach (string name in debugElementLabels)
+			foreach (string name in _debugElementLabels)
 			{
 				_basicControls.Add(new ControlDefinition(ControlType.DebugElementToggle, name));
 			}
 			GunDef[] definitions = DefinitionManager.GetDefinitions<GunDef>();
-			GunDef[] array3 = definitions;
-			foreach (GunDef gunDef in array3)
+			foreach (GunDef gunDef in definitions)
 			{
 				if (gunDef.DebugMenu)
 				{

@@ -21,8 +21,7 @@ public class FightScalingDef : Definition
 
     public override bool Validate()
     {
-        bool valid = base.Validate();
-        return valid;
+        return base.Validate();
     }
 }
 

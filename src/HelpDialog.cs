@@ -154,7 +154,7 @@ public class HelpDialog : DMUIPanel
 
 		if(continueButton != null)
 		{
-			_continueLabel = continueButton.GetComponentInChildren<UILabel>() as UILabel;
+			_continueLabel = continueButton.GetComponentInChildren<UILabel>();
 		}
 
 		// Real time is used because game time may be paused by this dialog.
@@ -204,7 +204,7 @@ public class HelpDialog : DMUIPanel
 
 		if(_continueLabel == null && continueButton != null)
 		{
-			_continueLabel = continueButton.GetComponentInChildren<UILabel>() as UILabel;
+			_continueLabel = continueButton.GetComponentInChildren<UILabel>();
 		}
 		if(_continueLabel != null)
 		{

@@ -57,7 +57,7 @@ public class HudTopPanel : DMUIPanel
 				var playerObject = GameObject.FindGameObjectWithTag("Player");
 				if (playerObject != null)
 				{
-					this._player = playerObject.GetComponent<PlayerController>() as PlayerController;
+					this._player = playerObject.GetComponent<PlayerController>();
 				}
 			}
 			return _player;

@@ -39,14 +39,14 @@ public class LaunchDataMenuPanel : FrontendPanel
     protected override void Awake()
     {
         base.Awake();
-        _collectedCounts = new int[5];
-        _documents = new FrontendMenuItem[5];
-        for (int i = 0; i < 5; i++)
+        _collectedCounts = new int[PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS];
+        _documents = new FrontendMenuItem[PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS];
+        for (int i = 0; i < PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS; i++)
         {
             _documents[i] = GetChild<FrontendMenuItem>("Document " + (i + 1));
         }
-        _pieces = new LaunchDataPiece[5];
-        for (int j = 0; j < 5; j++)
+        _pieces = new LaunchDataPiece[PlayerInventoryModel.LAUNCH_PLAN_PIECES_PER_DOCUMENT];
+        for (int j = 0; j < PlayerInventoryModel.LAUNCH_PLAN_PIECES_PER_DOCUMENT; j++)
         {
             LaunchDataPiece launchDataPiece = new LaunchDataPiece();
             _pieces[j] = launchDataPiece;
@@ -82,7 +82,7 @@ public class LaunchDataMenuPanel : FrontendPanel
     public override void OnPanelShown(bool reset)
     {
         base.OnPanelShown(reset);
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS; i++)
         {
             _collectedCounts[i] = LevelFlow.Instance.GetPossessedLaunchPlanPieceCountForDocument(i);
             UpdatePieces(_documents[i].gameObject, _collectedCounts[i]);
@@ -109,7 +109,7 @@ public class LaunchDataMenuPanel : FrontendPanel
         {
             // Old markers are removed first so repeated showings do not stack them.
             DMGameObject.RemoveAllChildren(gameObject);
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < PlayerInventoryModel.LAUNCH_PLAN_PIECES_PER_DOCUMENT; i++)
             {
                 GameObject marker = DMGameObject.Instantiate(gameObject, launchDataPrefab, true);
                 // groupIndex is always 0 for i below 5, so x is i * 20, giving positions 0, 20, 40, 60
@@ -128,10 +128,10 @@ public class LaunchDataMenuPanel : FrontendPanel
     {
         // Clamped to 0..4, so pressing up on the first document or down on the last leaves the
         // selection where it is.
-        _selectedDocument = Mathf.Clamp(doc, 0, 4);
+        _selectedDocument = Mathf.Clamp(doc, 0, PlayerInventoryModel.LAUNCH_PLAN_DOCUMENTS - 1);
         forceSelection = _documents[_selectedDocument].gameObject;
         UpdateTexture();
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < PlayerInventoryModel.LAUNCH_PLAN_PIECES_PER_DOCUMENT; i++)
         {
             // Pieces below the selected document's collected count show as unlocked.
             bool isUnlocked = i < _collectedCounts[_selectedDocument];

@@ -8,7 +8,7 @@ using UnityEngine;
 public class LeaderboardsMenuPanel : FrontendPanel
 {
     /// <summary>
-    /// The literal 9 used below matches this row count.
+    /// Number of score rows visible at once.
     /// </summary>
     private const int VISIBLE_ROWS = 9;
 
@@ -375,11 +375,11 @@ public class LeaderboardsMenuPanel : FrontendPanel
     private void UpdateFakeScrollBarSize()
     {
         Vector3 localScale = FakeScrollbarBg.transform.localScale;
-        if (ScoreCount > 9)
+        if (ScoreCount > VISIBLE_ROWS)
         {
             // The thumb height is 9/ScoreCount of the track, but never less than 16. With a 300
             // track, 90 scores give 30, while 900 scores give 3, which is raised to 16.
-            localScale.y = Mathf.Max(16f, Mathf.Min(1f, 9f / ScoreCount) * FSHeightBG);
+            localScale.y = Mathf.Max(16f, Mathf.Min(1f, (float)VISIBLE_ROWS / ScoreCount) * FSHeightBG);
         }
         else
         {
@@ -442,7 +442,7 @@ public class LeaderboardsMenuPanel : FrontendPanel
     {
         // Scrolling needs at least 9 scores and a list that actually moved. The held flag is set
         // only then, so holding does nothing otherwise.
-        if (!bIsFetchingScores && ScoreCount >= 9 && ScrollList.Scroll(0f - mScrollSpeed))
+        if (!bIsFetchingScores && ScoreCount >= VISIBLE_ROWS && ScrollList.Scroll(0f - mScrollSpeed))
         {
             mScrollStart = Time.realtimeSinceStartup;
             DMUIManager.instance.Play(MoveSound, true);
@@ -467,7 +467,7 @@ public class LeaderboardsMenuPanel : FrontendPanel
 
     private void OnSelectDownPressed(GameObject button)
     {
-        if (!bIsFetchingScores && ScoreCount >= 9 && ScrollList.Scroll(mScrollSpeed))
+        if (!bIsFetchingScores && ScoreCount >= VISIBLE_ROWS && ScrollList.Scroll(mScrollSpeed))
         {
             mScrollStart = Time.realtimeSinceStartup;
             DMUIManager.instance.Play(MoveSound, true);
@@ -560,7 +560,7 @@ public class LeaderboardsMenuPanel : FrontendPanel
                 // If the player is in the first 9 rows or the list is short, the view stays at the
                 // top. Otherwise the player becomes the 5th of 9 visible rows: ordinal 30 gives
                 // index 26.
-                if (ScoreCount < 9 || leaderboard.PlayerOrdinal < 9)
+                if (ScoreCount < VISIBLE_ROWS || leaderboard.PlayerOrdinal < VISIBLE_ROWS)
                 {
                     ScrollList.SetVirtualIndex(0);
                 }

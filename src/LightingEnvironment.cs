@@ -60,7 +60,7 @@ public class LightingEnvironment : MaterialSnapshot
 	
 	private void applyToChildren()
 	{
-		Renderer[] renderers = (Renderer[])GetComponentsInChildren<Renderer>(true);
+		Renderer[] renderers = GetComponentsInChildren<Renderer>(true);
 		
 		foreach(Renderer render in renderers)
 		{

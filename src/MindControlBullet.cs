@@ -27,7 +27,7 @@ public class MindControlBullet : Bullet
             // The stat counts only first-time control by a player-controlled instigator.
             if ( plc != null )
             {
-                StatsModel stats = GameStateManager.statsModel as StatsModel;
+                StatsModel stats = GameStateManager.statsModel;
                 if ( stats != null )
                     stats.AddEvent( StatsEventTypes.EnemyMindControl, 1, target );
             }

@@ -1025,10 +1025,10 @@ public class MissionSelectMenuPanel : FrontendPanel
 		int readinessValueWest = missionStatusWest.Readiness;
 		
 		// Put more emphasis on levels with higher readiness.
-		if (readinessValueEast >= 100) {
+		if (readinessValueEast >= LevelOperation.MaxReadiness) {
 			HelpEventsModel.Show( HelpEvents.LaunchReadinessMaxEast );
 		}
-		else if (readinessValueWest >= 100) {
+		else if (readinessValueWest >= LevelOperation.MaxReadiness) {
 			HelpEventsModel.Show( HelpEvents.LaunchReadinessMaxWest );
 		}
 		else if (readinessValueEast >= 75 && readinessValueEast >= readinessValueWest) {
@@ -1049,10 +1049,10 @@ public class MissionSelectMenuPanel : FrontendPanel
 		int threatWest = missionStatusWest.Threat;
 		
 		// East is checked first, so when both sides are at 5 or more only the east hint shows.
-		if (threatEast >= 5) {
+		if (threatEast >= LevelOperation.MaxThreat) {
 			HelpEventsModel.Show( HelpEvents.ThreatLevelMaxEast );
 		}
-		else if (threatWest >= 5) {
+		else if (threatWest >= LevelOperation.MaxThreat) {
 			HelpEventsModel.Show( HelpEvents.ThreatLevelMaxWest );
 		}
 	}

@@ -1015,8 +1015,7 @@ public class Persistence_Integration : LevelFlow_IntegrationBase
 	'=============================================================*/
     private LocalBankModel GetLocalBank()
     {
-        LocalBankModel model = GameStateManager.localBankStateModel; 
-        return model;
+        return GameStateManager.localBankStateModel;
     }
 
     public void ValidateLocalBank_Start()

@@ -2505,8 +2505,8 @@ public partial class PlayerController : MonoBehaviour
 
 			if( boundariesCross )
 			{
-				Vector3 intersectPoint1 = ( Vector3 )( reticuleCenter + reticuleRadius * ( Vector3 )reticuleToCircle );
-				Vector3 intersectPoint2 = ( Vector3 )( circleCenter - circleRadius * ( Vector3 )reticuleToCircle );
+				Vector3 intersectPoint1 = reticuleCenter + reticuleRadius * ( Vector3 )reticuleToCircle;
+				Vector3 intersectPoint2 = circleCenter - circleRadius * ( Vector3 )reticuleToCircle;
 				points.Add( intersectPoint1 );
 				points.Add( intersectPoint2 );
 

@@ -331,7 +331,7 @@ public partial class PlayerController : MonoBehaviour
         {
             // Same binding as in ApplyGameState. The ammo store model and the character must point
             // at each other.
-            mCSVestibule = mCharacter.State<CSVestibule>() as CSVestibule;
+            mCSVestibule = mCharacter.State<CSVestibule>();
             mCharacter.AmmoStore = GameStateManager.ammoStoreModel.PersistenceState as AmmoStore;
             GameStateManager.ammoStoreModel.SetCharacter( mCharacter );
         }
@@ -561,7 +561,7 @@ public partial class PlayerController : MonoBehaviour
 		}
 
 		bool isStealthy = false;
-		CSStealthKill stealthKillState = mCharacter.State<CSStealthKill>() as CSStealthKill;
+		CSStealthKill stealthKillState = mCharacter.State<CSStealthKill>();
 		if( stealthKillState != null && stealthKillState.IsActive() )
 		{
 			isStealthy = stealthKillState.CurrentMoveIsStealth();
@@ -638,7 +638,7 @@ public partial class PlayerController : MonoBehaviour
 	{
 		get
 		{
-			CSVestibule stateVestibule = mCharacter.State<CSVestibule>() as CSVestibule;
+			CSVestibule stateVestibule = mCharacter.State<CSVestibule>();
 			return ( stateVestibule != null && stateVestibule.IsActive() );
 		}
 	}

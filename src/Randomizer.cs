@@ -42,8 +42,7 @@ public class Randomizer : MonoBehaviour
 		{
 			foreach (string current in isDuplicateName.Keys)
 			{
-				bool flag2 = isDuplicateName[current];
-				if (flag2)
+				if (isDuplicateName[current])
 				{
 					global::DMDebug.LogError("Randomizer {0}: Duplicate child name: {1}.", new object[]
 					{

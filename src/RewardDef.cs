@@ -39,8 +39,7 @@ public class RewardDef : Definition
 
 	public override bool Validate()
 	{
-		bool flag = base.Validate();
-		return flag;
+		return base.Validate();
 	}
 
 	/// <summary>

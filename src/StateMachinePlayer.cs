@@ -1064,8 +1064,7 @@ public class PCStandAim : PlayerState
 	
 	private bool IsWalkInput()
 	{
-        bool ret = mIsWalkInput;
-		return ret;
+		return mIsWalkInput;
 	}
 }
 

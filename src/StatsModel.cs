@@ -68,7 +68,7 @@ public class StatsModel : PersistentModel
     {
         get
         {
-            return mPersistence as StatsPersistence;
+            return mPersistence;
         }
         protected set
         {

@@ -60,12 +60,11 @@ public class StringTable : MonoBehaviour, IService, IStringTable
 		{
 			get
 			{
-				UInt64 identifier = BitConverter.ToUInt64( mIdHash, 0 );
-				return identifier;
+				return BitConverter.ToUInt64( mIdHash, 0 );
 			}
 			set
 			{
-				UInt64 identifier = (UInt64)value;
+				UInt64 identifier = value;
 				this.mIdHash = BitConverter.GetBytes( identifier );
 			}
 		}

@@ -50,7 +50,7 @@ public class TestLevelsMenu : MonoBehaviour {
     public void PushMenu(GameObject menuObj) {
         // The target only opens if it has a TestLevelsMenu. The stored parent is what lets Back
         // return here.
-        TestLevelsMenu menu = (menuObj) ? menuObj.GetComponent<TestLevelsMenu>() as TestLevelsMenu : null;
+        TestLevelsMenu menu = (menuObj) ? menuObj.GetComponent<TestLevelsMenu>() : null;
         if (menu != null) {
             menu.mParent = this;
             menu.gameObject.SetActive(true);

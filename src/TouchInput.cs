@@ -778,12 +778,12 @@ public class TouchInput : MonoBehaviour
 			if( Mathf.Abs( delta.x ) > WeaponSelectDistThreshold )
 			{
 				isSelectionDir = true;
-				dir = (Directions)( ( delta.x > 0f ) ? Directions.Right : Directions.Left );
+				dir = ( delta.x > 0f ) ? Directions.Right : Directions.Left;
 			}
 			else if( Mathf.Abs( delta.y ) > WeaponSelectDistThreshold )
 			{
 				isSelectionDir = true;
-				dir = (Directions)( ( delta.y > 0f ) ? Directions.Up : Directions.Down );
+				dir = ( delta.y > 0f ) ? Directions.Up : Directions.Down;
 			}
 
 			if( isSelectionDir )
@@ -1057,11 +1057,11 @@ public class TouchInput : MonoBehaviour
 					// positions start at the bottom left.
 					if( Mathf.Abs( delta.x ) > Mathf.Abs( delta.y ) )
 					{
-						dir = (Directions)( ( Mathf.Sign( delta.x ) > 0 ) ? Directions.Right : Directions.Left );
+						dir = ( Mathf.Sign( delta.x ) > 0 ) ? Directions.Right : Directions.Left;
 					}
 					else
 					{
-						dir = (Directions)( ( Mathf.Sign( delta.y ) > 0 ) ? Directions.Up : Directions.Down );
+						dir = ( Mathf.Sign( delta.y ) > 0 ) ? Directions.Up : Directions.Down;
 					}
 					
 					// Only register as held when triggered.
@@ -1086,11 +1086,11 @@ public class TouchInput : MonoBehaviour
 							if( directionGradient >= ( 1f / SecondaryDirectionGradient ) &&
 								directionGradient <= ( SecondaryDirectionGradient ) )
 							{
-								Directions d2 = (Directions)( ( delta.x > 0 ) ? Directions.UpRight : Directions.UpLeft );
+								Directions d2 = ( delta.x > 0 ) ? Directions.UpRight : Directions.UpLeft;
 								
 								if( delta.y < 0 )
 								{
-									d2 = (Directions)( ( delta.x > 0 ) ? Directions.DownRight : Directions.DownLeft );
+									d2 = ( delta.x > 0 ) ? Directions.DownRight : Directions.DownLeft;
 								}
 								
 								// Only register as held when triggered.

@@ -38,7 +38,7 @@ public class WeaponIndicator : MonoBehaviour {
 				var playerObject = GameObject.FindGameObjectWithTag("Player");
 				if (playerObject != null)
 				{
-					this._player = playerObject.GetComponent<PlayerController>() as PlayerController;
+					this._player = playerObject.GetComponent<PlayerController>();
 				}
 			}
 			return _player;
