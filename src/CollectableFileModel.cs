@@ -90,13 +90,13 @@ public class CollectableFileModel : MonoBehaviour
     /// </summary>
     public int NumAvailableOfType(CollectableFileTypes type)
     {
-        int num = 0;
+        int available = 0;
 
         // Pieces still missing across the type; 0 before Awake.
         for (int i = GetCount(type), setIndex = 0; setIndex < i; setIndex++)
-            num += NumAvailableInSet(type, setIndex);
+            available += NumAvailableInSet(type, setIndex);
 
-        return num;
+        return available;
     }
 
     /// <summary>

@@ -355,8 +355,8 @@ public class LeaderboardsMenuPanel : FrontendPanel
         {
             // For example, index 50 of 200 scores gives 0.25, which moves the thumb down a quarter
             // of the track.
-            float num = (float)ScrollList.VirtualIndex / (float)ScoreCount;
-            SetFakeScrollbarValue(num);
+            float scrollValue = (float)ScrollList.VirtualIndex / (float)ScoreCount;
+            SetFakeScrollbarValue(scrollValue);
             FakeScrollbarFg.alpha = 1f;
         }
         else if (ScoreCount <= 0)
@@ -392,9 +392,9 @@ public class LeaderboardsMenuPanel : FrontendPanel
     {
         scrollValue = Mathf.Clamp01(scrollValue);
         // y runs from 0 at the top to -FSHeightBG at the bottom.
-        float num = 0f - FSHeightBG * scrollValue;
+        float thumbY = 0f - FSHeightBG * scrollValue;
         Vector3 localPosition = FakeScrollbarFg.transform.localPosition;
-        localPosition.y = num;
+        localPosition.y = thumbY;
         FakeScrollbarFg.transform.localPosition = localPosition;
     }
 

@@ -307,7 +307,7 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 	{
 		if (!this.IsLoadComplete())
 		{
-			float num = 0f;
+			float progress = 0f;
 			int count = this.m_assembliesCompleted.Count;
 			int totalCount = this.m_assembliesCompleted.Count + this.m_assembliesToInstantiate.Count + this.m_assembliesToLoad.Count + ((this.m_currentlyLoading != null) ? 1 : 0);
 			int startedCount = totalCount - this.m_assembliesToLoad.Count;
@@ -318,8 +318,8 @@ internal class ResourcesAssetLoader : ProceduralAssetLoader
 			{
 				levelLoadProgress = this.m_asyncLevelLoad.progress;
 			}
-			num = (float)count * instantiateWeight + ((float)startedCount + levelLoadProgress) * loadWeight;
-			return Mathf.Clamp01(num);
+			progress = (float)count * instantiateWeight + ((float)startedCount + levelLoadProgress) * loadWeight;
+			return Mathf.Clamp01(progress);
 		}
 		return 1f;
 	}

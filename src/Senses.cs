@@ -620,7 +620,7 @@ public class Senses : MonoBehaviour
 
 	public static int GetNumEnemiesAwareOfPlayer()
 	{
-		int num = 0;
+		int aware = 0;
 		for (int i = 0; i < AllSenses.Count; i++)
 		{
 			Senses senses = AllSenses[i];
@@ -642,10 +642,10 @@ public class Senses : MonoBehaviour
 				senses.Target.CompareTag("Player") &&
 				Time.time > (senses.CurrentTargetFirstSenseTime + mSensedByEventDelayTime))
 			{
-				++num;
+				++aware;
 			}			
 		}
-		return num;
+		return aware;
 	}
 
 	// Game Events
