@@ -361,8 +361,7 @@ public class ActivationVolume : ActivationBaseObj
 		}
 		if ( wasActive && !IsActive )
 		{
-			// Runs the regular disable path with this volume as a placeholder activator.
-			Activators.Add( this );
+			// Runs the regular disable path; with the list already empty it disables at once.
 			Deactivate( this );
 		}
 		

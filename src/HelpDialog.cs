@@ -166,18 +166,8 @@ public class HelpDialog : DMUIPanel
             DramaTime.instance.Pause();
         }
 
-		if(!_pauses)
-		{
-			// A non-pausing dialog disables its collider so it does not take touches meant for
-			// play.
-			var collider = DMGameObject.FindComponentInChildren<BoxCollider>(gameObject);
-			collider.enabled = false;
-		}
-		else
-		{
-			var collider = DMGameObject.FindComponentInChildren<BoxCollider>(gameObject);
-			collider.enabled = true;
-		}
+		// A non-pausing dialog disables its collider so it does not take touches meant for play.
+		DMGameObject.FindComponentInChildren<BoxCollider>(gameObject).enabled = _pauses;
     }
 	
     public override void OnPanelHidden(bool forward)
