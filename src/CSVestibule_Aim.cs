@@ -76,7 +76,11 @@ public class CSVestibule_Aim : CSVestibuleBase
 
     protected override void Enter(FSM.FSMState PreviousState)
     {
-        PushAimCamera();
+        // Aim cameras are the player's; other characters aim without one.
+        if(mPlayerController != null)
+        {
+            PushAimCamera();
+        }
 
         CurrentPhase = CSVestibuleBase.Phase.Inside_EnterAiming;
 
@@ -431,6 +435,13 @@ public class CSVestibule_Aim : CSVestibuleBase
 
             //Cease being dynamic until the pop is completed
             mPlayerController.StartAimCameraBlendOut(IsDynamic(mConfig.CurrentCameraConfig.AimCamera));
+
+            // A cover-defined camera gets back the rotation it was pushed with, so the next entry's
+            // base holds no edge turn.
+            if(mCurrentAimCameraObj != mCustomAimCameraObj)
+            {
+                mCurrentAimCameraObj.transform.rotation = mCurrentAimCameraBaseRotation;
+            }
 
             //Clear what was the current camera obj and flag the fact that we are now blending out.
             mCurrentAimCameraObj = null;

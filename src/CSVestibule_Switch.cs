@@ -113,9 +113,16 @@ public class CSVestibule_Switch : CSVestibuleBase
 
     private bool UpdateInputs()
     {
-        // Input is read only after both CoverSwitchCancel and CoverSwitchInterrupt have elapsed,
-        // and never while cancelling. Exit and dive moves finish the switch without re-syncing.
-        // Exit and CancelSwitch finish it with a sync to the new side.
+        // A cancel is taken once CoverSwitchCancel has elapsed and plays the clip back to the start.
+        if(!mCancelling && TimeActive >= mConfig.CoverSwitchCancel && RequestedAction == CSVestibuleBase.Action.CancelSwitch)
+        {
+            Cancel();
+            return true;
+        }
+
+        // Other input is read only after both CoverSwitchCancel and CoverSwitchInterrupt have
+        // elapsed, and never while cancelling. Exit and dive moves finish the switch without
+        // re-syncing. Exit finishes it with a sync to the new side; a CancelSwitch is taken above.
         if(   !mCancelling 
         && TimeActive >= mConfig.CoverSwitchCancel
         && TimeActive > mConfig.CoverSwitchInterrupt)

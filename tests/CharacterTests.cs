@@ -863,8 +863,8 @@ public class CharacterTests
 			}
 			new GameObject("Touch").AddComponent<TouchInput>();
 			MakeFloor();
-			Character player = MakeCharacter("Player", position, root => { root.AddComponent<Inventory>(); root.AddComponent<CharacterAim>(); }, clips);
-			player.gameObject.tag = "Player";
+			// Tagged and with its controller as the prefab is, before the character makes its states.
+			Character player = MakeCharacter("Player", position, root => { root.tag = "Player"; root.AddComponent<Inventory>(); root.AddComponent<CharacterAim>(); controller = root.AddComponent<PlayerController>(); }, clips);
 			player.gameObject.AddComponent<Team>();
 			player.gameObject.AddComponent<CharacterProximity>();
 			GameObject reach = new GameObject("MeleeReach");
@@ -873,7 +873,6 @@ public class CharacterTests
 			DMBoundsSphere sphere = reach.AddComponent<DMBoundsSphere>();
 			sphere.BoundsRadius = 1f;
 			player.gameObject.AddComponent<HandToHand>().HandToHandBounds.Bounds = sphere;
-			controller = player.gameObject.AddComponent<PlayerController>();
 		};
 		Application.LoadLevel("Boot");
 		Engine.Frame();
@@ -1062,6 +1061,86 @@ public class CharacterTests
 		Assert.IsType<PCVestibule>(controller.GetFSM().CurrentState);
 		Assert.IsType<CSVestibule>(player.CurrentState);
 		Assert.Same(player, cover.Owner);
+	}
+
+	// A cover with a sync point on each side (left at -x, right at +x) and an aim camera for each.
+	static Vestibule MakeCover(Vector3 position)
+	{
+		GameObject coverObject = new GameObject("Cover");
+		coverObject.transform.position = position;
+		coverObject.SetActive(false);
+		Vestibule cover = coverObject.AddComponent<Vestibule>();
+		cover.CoverType = Vestibule.Type.High;
+		cover.IsSwitchAllowed = true;
+		cover.FaceLeftSync = new GameObject("FaceLeftSync").transform;
+		cover.FaceLeftSync.position = position + new Vector3(-0.5f, 0f, -0.5f);
+		cover.FaceRightSync = new GameObject("FaceRightSync").transform;
+		cover.FaceRightSync.position = position + new Vector3(0.5f, 0f, -0.5f);
+		cover.AimLeftCameraObject = WorldTests.MakeCamera("AimLeft", position + new Vector3(-1f, 1.5f, -2f));
+		cover.AimRightCameraObject = WorldTests.MakeCamera("AimRight", position + new Vector3(1f, 1.5f, -2f));
+		coverObject.AddComponent<InteractionVolume>();
+		coverObject.SetActive(true);
+		return cover;
+	}
+
+	static readonly string[] CoverClips =
+	{
+		"high_cover_left_enter", "high_cover_left_idle", "high_cover_left_switch_to_right", "high_cover_left_to_right_in_place", "high_cover_left_to_aim", "high_cover_left_aim", "high_cover_left_to_idle",
+		"high_cover_right_enter", "high_cover_right_idle", "high_cover_right_switch_to_left", "high_cover_right_to_left_in_place", "high_cover_right_to_aim", "high_cover_right_aim", "high_cover_right_to_idle",
+	};
+
+	// A switch to the cover's other side that the player reverses after CoverSwitchCancel plays back to
+	// the side it left; the vestibule's aim camera, turned toward the reticule while the player aims,
+	// is pushed again the next time as it was made.
+	[Fact]
+	public void InCoverAReversedSwitchPlaysBackAndTheAimCameraIsPushedAsItWasMade()
+	{
+		PlayerController controller = MakePlayer(Vector3.zero, CoverClips);
+		Character player = controller.GetComponent<Character>();
+		WorldTests.CameraManagerWithRig();
+		CameraManager.Push(WorldTests.MakeCamera("On Foot", new Vector3(0f, 2f, -6f)), CameraManager.BlendLayers.Base, CameraManager.BlendModes.Cut, 0f);
+		player.VestibuleConfig.CurrentCameraConfig = new CSVestibuleBase.CoverCameraConfig { AimCamera = CSVestibuleBase.CoverCameraType.CoverDefinedDynamic };
+		Vestibule cover = MakeCover(new Vector3(0f, 0f, 1f));
+		CSVestibule inCover = player.State<CSVestibule>();
+		inCover.Activate(cover);
+		Engine.Run(1f);
+		Vestibule.Side facing = inCover.CurrentFacing;
+
+		inCover.RequestedAction = inCover.CanSwitchLeft ? CSVestibuleBase.Action.SwitchLeft : CSVestibuleBase.Action.SwitchRight;
+		Engine.Run(0.2f);
+		Assert.Equal(CSVestibuleBase.Phase.Inside_Switching, inCover.CurrentPhase);
+		inCover.RequestedAction = CSVestibuleBase.Action.CancelSwitch;
+		Engine.Run(1f);
+		Assert.Equal(CSVestibuleBase.Phase.Inside, inCover.CurrentPhase);
+		Assert.Equal(facing, inCover.CurrentFacing);
+
+		GameObject aimCamera = facing == Vestibule.Side.Left ? cover.AimLeftCameraObject : cover.AimRightCameraObject;
+		Quaternion made = aimCamera.transform.rotation;
+		Engine.SetKey(KeyCode.Mouse1, true);
+		Engine.Run(1f);
+		Assert.Same(aimCamera, CameraManager.ActiveCameraObject);
+		Assert.False(aimCamera.transform.rotation == made);
+		Engine.SetKey(KeyCode.Mouse1, false);
+		Engine.Run(1f);
+		Assert.True(aimCamera.transform.rotation == made);
+	}
+
+	// A guard aims from cover without the vestibule's aim camera: that is the player's.
+	[Fact]
+	public void AGuardAimsFromCoverWithoutTheAimCamera()
+	{
+		Engine.DataRoot = DataRoot();
+		MakeLevelServices();
+		MakeFloor();
+		WorldTests.CameraManagerWithRig();
+		Character guard = MakeCharacter("Guard", Vector3.zero, root => { root.AddComponent<Inventory>(); root.AddComponent<CharacterAim>(); }, CoverClips);
+		guard.VestibuleConfig.CurrentCameraConfig = new CSVestibuleBase.CoverCameraConfig { AimCamera = CSVestibuleBase.CoverCameraType.CoverDefinedStatic };
+		guard.State<CSVestibule>().Activate(MakeCover(new Vector3(0f, 0f, 1f)));
+		Engine.Run(1f);
+		guard.GetComponent<CharacterAim>().AimRequested = true;
+		Engine.Run(1f);
+		Assert.True(guard.State<CSVestibule_Aim>().IsActive());
+		Assert.Null(CameraManager.ActiveCameraObject);
 	}
 
 	[Fact]
