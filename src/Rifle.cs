@@ -79,10 +79,14 @@ public class Rifle : MonoBehaviour
 		yield return new WaitForSeconds(0.03f);
 		shoot.SetActive(false);
 		
-		GameObject clone;
-        clone = ((Transform)Instantiate(decal, decalPos, Parent.rotation)).gameObject;
-        clone.transform.parent = Parent;
-		clone.tag = "Decal";
+		// No decal until the aim ray has hit something.
+		if (Parent != null)
+		{
+			GameObject clone;
+			clone = ((Transform)Instantiate(decal, decalPos, Parent.rotation)).gameObject;
+			clone.transform.parent = Parent;
+			clone.tag = "Decal";
+		}
 		
 		GameObject.FindWithTag("RifleShot").audio.Play();
 		// Ends 0.1 s before the clip so the next steps overlap its tail.

@@ -51,6 +51,30 @@ public class RangeTests
 		Assert.Equal(0, Decals());
 	}
 
+	// Fired at the sky before the aim ray has hit anything, the rifle leaves no hole and still fires
+	// its next round.
+	[Fact]
+	public void RifleFiredBeforeItsAimHitsAnythingLeavesNoHoleAndFiresAgain()
+	{
+		// The range built anew with the rifle pointing up, as its scene is loaded.
+		System.Action<string> build = Engine.SceneBuilder;
+		Transform startPoint = null;
+		Engine.SceneBuilder = name =>
+		{
+			build(name);
+			startPoint = Object.FindObjectOfType<Rifle>().StartPoint.transform;
+			startPoint.rotation = Quaternion.LookRotation(Vector3.up);
+		};
+		Application.LoadLevel(RangeScene.Name);
+		Type("button Fire1", "wait 2");
+		Assert.Equal(0, Decals());
+		Assert.Contains("sound: Shot Sound", shown.ToString());
+
+		startPoint.localRotation = Quaternion.identity;
+		Type("button Fire1", "wait 2");
+		Assert.Equal(1, Decals());
+	}
+
 	[Fact]
 	public void ScopeTogglesOnlyWhenNoShotRuns()
 	{
