@@ -79,7 +79,7 @@ public class HelpDialog : DMUIPanel
 
     public static HelpDialog ShowDialog(HelpDef helpDef)
     {
-        var helpDialog = ShowDialog(helpDef.SpriteName, StringTable.GetEntry(helpDef.Message));
+        var helpDialog = ShowDialog(helpDef.SpriteName, StringTable.GetEntry(helpDef.Message), helpDef.Pauses);
 		helpDialog.helpDef = helpDef;
 		// Fallback for any position the switch does not list.
 		float yOffset = 55f;

@@ -341,6 +341,11 @@ public class UiTests
 			Assert.Equal(1f, Time.timeScale);
 		}
 		Assert.True(HelpEventsModel.IsShown(HelpEvents.PlayerMultipleWeapons));
+
+		// A help whose definition does not pause leaves the game running and touches reach it.
+		HelpDialog running = HelpDialog.ShowDialog(new HelpDef { Identifier = "HELP_RUNNING", Message = "HELP_DIALOG_GAME_WEAPONS_01_MESSAGE" });
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(DMGameObject.FindComponentInChildren<BoxCollider>(running.gameObject).enabled);
 	}
 
 	[Fact]
