@@ -115,8 +115,8 @@ public static class BootScene
 		camera.AddComponent<Camera>();
 		camera.transform.position = new Vector3(0, 2, -12);
 		var cameras = Add("CameraManager").AddComponent<CameraManager>();
-		cameras.MobileCameraPrefab = Resources.Load<GameObject>("Cameras/LiveCamera");
-		cameras.MobilePostEffectCameraPrefab = Resources.Load<GameObject>("Cameras/PostEffectCamera");
+		cameras.CameraPrefab = cameras.MobileCameraPrefab = Resources.Load<GameObject>("Cameras/LiveCamera");
+		cameras.PostEffectCameraPrefab = cameras.MobilePostEffectCameraPrefab = Resources.Load<GameObject>("Cameras/PostEffectCamera");
 
 		Add("TouchInput").AddComponent<TouchInput>();
 		// The menu a trap's wires are cut in (a scene object; traps find it through InteractableMenu.MenuDict).

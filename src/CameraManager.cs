@@ -235,8 +235,11 @@ public class CameraManager : MonoBehaviour
 
         GameObject cameraPrefab = this.CameraPrefab;
         GameObject postCameraPrefab = this.PostEffectCameraPrefab;
-        cameraPrefab = this.MobileCameraPrefab;
-        postCameraPrefab = this.MobilePostEffectCameraPrefab;
+        if (DMPlatformFilter.IsCurrentGameplayPlatform(Configuration.GameplayPlatforms.Mobile))
+        {
+            cameraPrefab = this.MobileCameraPrefab;
+            postCameraPrefab = this.MobilePostEffectCameraPrefab;
+        }
 
         if (FXAACamera != null)
         {

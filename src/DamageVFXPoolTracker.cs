@@ -20,6 +20,14 @@ public class DamageVFXPoolTracker : MonoBehaviour
         mTarget = null;
     }
 
+    // The pool sends this as the effect goes back, so a later spawn that is not tracked keeps
+    // neither this target nor the pool that despawns it.
+    public void OnDespawned()
+    {
+        Reset();
+        Pool = null;
+    }
+
     /// <summary>
     /// Runs in LateUpdate so the effect follows the target after this frame's Update and animation.
     /// The offset is in the target's local frame, and rotOffset is applied about world axes after

@@ -38,6 +38,31 @@ public class WorldTests
 		Assert.True(stray == null);
 	}
 
+	// A damage effect that follows its target is despawned when the target is gone; spawned again
+	// without a target, it stays where it is put.
+	[Fact]
+	public void ATrackedDamageEffectGoesWithItsTargetAndComesBackUntracked()
+	{
+		GameObject sparks = Prefab("Sparks");
+		sparks.AddComponent<ParticleSystem>();
+		DamageVFXPool.InitPool(sparks, 1, 1);
+		GameObject target = new GameObject("Target");
+		GameObject effect = DamageVFXPool.Spawn(sparks, Vector3.zero, Quaternion.identity);
+		DamageVFXPool.Track(effect, target.transform, Vector3.up, Quaternion.identity);
+		target.transform.position = new Vector3(3f, 0f, 0f);
+		Engine.Frame();
+		Assert.True(effect.transform.position == new Vector3(3f, 1f, 0f));
+
+		Object.Destroy(target);
+		Engine.Frame();
+		Engine.Frame();
+		Assert.False(effect.activeSelf);
+		Assert.Same(effect, DamageVFXPool.Spawn(sparks, new Vector3(0f, 0f, 5f), Quaternion.identity));
+		Engine.Frame();
+		Assert.True(effect.activeSelf);
+		Assert.True(effect.transform.position == new Vector3(0f, 0f, 5f));
+	}
+
 	// The CRT test tool: K adds its effect to the post camera's screen effects while the camera is
 	// off, and the effect is made under the camera when it comes back on.
 	[Fact]
@@ -210,8 +235,8 @@ public class WorldTests
 		GameObject managerObject = new GameObject("Camera Manager");
 		managerObject.SetActive(false);
 		CameraManager manager = managerObject.AddComponent<CameraManager>();
-		manager.MobileCameraPrefab = rigPrefab;
-		manager.MobilePostEffectCameraPrefab = postPrefab;
+		manager.CameraPrefab = rigPrefab;
+		manager.PostEffectCameraPrefab = postPrefab;
 		managerObject.SetActive(true);
 		CameraManager.LiveCameraRig.SetActive(true);
 		return manager;
@@ -225,6 +250,8 @@ public class WorldTests
 		GameObject cutscene = MakeCamera("Cutscene", new Vector3(10, 0, -10));
 		GameObject other = MakeCamera("Other", new Vector3(-4, 3, -10));
 		Transform rig = CameraManager.LiveCameraRig.transform;
+		// A level that is not a mobile one sets only the desktop prefabs.
+		Assert.Equal("Camera Rig(Clone)", rig.name);
 
 		CameraManager.Push(onFoot, CameraManager.BlendLayers.Base, CameraManager.BlendModes.Cut, 0f);
 		Engine.Frame();
